@@ -1,0 +1,19 @@
+namespace App.Views {
+    
+    
+    [ViewModel(typeof(ControlHost))]
+    public sealed partial class FirstPanel : System.Windows.Controls.UserControl {
+        
+        public FirstPanel() {
+            InitializeComponent();
+        }
+    }
+    
+    
+    public sealed partial class SecondPanel : System.Windows.Controls.UserControl {
+        
+        public SecondPanel() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System.Windows.Media;
+
+namespace App.Views
+{
+    /// <summary>
+    /// Exercise item that additionally holds a posture view scene and an image.
+    /// </summary>
+    internal class PageSlot : ExerciseItem2
+    {
+        private readonly PostureFramePlayer _framePlayer;
+        private readonly PostureViewScene _pageView;
+        private readonly ImageSource _otherImageSource;
+        private readonly bool _otherIsEasyMode;
+
+        protected PostureViewScene GetPageView()
+        {
+            return _pageView;
+        }
+
+        public ImageSource OtherImageSource
+        {
+            get
+            {
+                return _otherImageSource;
+            }
+        }
+
+        public bool OtherIsEasyMode
+        {
+            get
+            {
+                return _otherIsEasyMode;
+            }
+        }
+
+        /// <summary>
+        /// Only the setter is overridden, so the base item and the posture scene always get the
+        /// same skeleton visibility.
+        /// </summary>
+        public override bool SkeletonVisible
+        {
+            set
+            {
+                base.SkeletonVisible = value;
+                GetPageView().SkeletonVisible = value;
+            }
+        }
+
+        public void UpdateContent(SceneInputState overlayState, SceneInputState sceneState)
+        {
+            // The overlay is applied first, then the scene is initialized with its own state.
+            ApplyOverlay(overlayState);
+            GetPageView().Initialize(sceneState);
+        }
+
+        public override void Dispose()
+        {
+            // The frame player may be null; the page view is always disposed, before the base
+            // item.
+            _framePlayer?.Dispose();
+            GetPageView().Dispose();
+            base.Dispose();
+        }
+    }
+}

@@ -1,0 +1,406 @@
+namespace App.Views
+{
+    using System;
+    using System.ComponentModel;
+    using System.Linq;
+    using System.Threading.Tasks;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Threading;
+    
+    
+    public sealed partial class FeedbackControl : UserControl {
+        
+        private readonly object fallbackLabel;
+        
+        public FeedbackControl() {
+            InitializeComponent();
+            // The resource is looked up by this key object once, at construction, and FindResource
+            // throws if it is not registered.
+            this.fallbackLabel = this.FindResource(FallbackLabelKey);
+            // Buttons get default labels before any DataContext is assigned.
+            UpdateLabels();
+            this.DataContextChanged += OnDataContextChanged;
+        }
+
+        public static readonly object FallbackLabelKey = new object();
+
+        /// <summary>
+        /// The cast throws if DataContext holds anything other than a PageNavigator or null.
+        /// </summary>
+        private PageNavigator PageData => (PageNavigator) DataContext;
+        
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+            if (e.OldValue == e.NewValue) {
+                return;
+            }
+            // The control owns its navigator. A replaced navigator is unsubscribed and then
+            // disposed.
+            PageNavigator oldPage = e.OldValue as PageNavigator;
+            if (oldPage != null) {
+                oldPage.PropertyChanged -= OnPropertyChanged;
+                oldPage.Dispose();
+            }
+            if (PageData != null) {
+                // Labels and focus are refreshed before subscribing, so the new page shows correct
+                // text at once.
+                RefreshAndFocus();
+                PageData.PropertyChanged += OnPropertyChanged;
+            }
+        }
+        
+        private void OnPropertyChanged(object sender, PropertyChangedEventArgs e) {
+            string propertyName = e.PropertyName;
+            if (propertyName != null) {
+                // A change to IsLastPage also moves focus. Label changes only rewrite button text.
+                if (!(propertyName == "IsLastPage")) {
+                    if (!(propertyName == "NextButtonLabel") && !(propertyName == "NextButtonLabelOnLastPage")) 
+                        return;
+                } else {
+                    RefreshAndFocus();
+                    return;
+                }
+                UpdateLabels();
+            }
+        }
+
+        private void RefreshAndFocus() {
+            UpdateLabels();
+            // Focus moves only once the dispatcher is idle, so pending binding and layout work has
+            // run before IsEnabled is read.
+            this.Dispatcher.BeginInvoke(new Action(FocusDefaultButton), DispatcherPriority.ApplicationIdle);
+        }
+
+        private void UpdateLabels() {
+            string label;
+            if (PageData != null && PageData.IsLastPage && !string.IsNullOrEmpty(PageData.NextButtonLabelOnLastPage)) {
+                label = PageData.NextButtonLabelOnLastPage;
+            }
+            else {
+                label = Gallabex.Feedback.Properties.Resources.NextButton;
+            }
+            nextButton.Content = label;
+            previousButton.Content = PageData != null && PageData.IsFirstPage && !string.IsNullOrEmpty(PageData.PreviousButtonLabelOnFirstPage) ? PageData.PreviousButtonLabelOnFirstPage : fallbackLabel;
+        }
+        
+        private void FocusDefaultButton() {
+            // Focus goes to Next when it is enabled and falls back to Previous otherwise.
+            if (nextButton.IsEnabled) {
+                nextButton.Focus();
+            }
+            else {
+                previousButton.Focus();
+            }
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e) {
+            // Clearing DataContext runs OnDataContextChanged, which unsubscribes from and disposes
+            // the navigator when the control leaves the tree.
+            DataContext = null;
+        }
+    }
+    
+    internal sealed partial class ShellWindow : System.Windows.Window {
+        
+        private SceneInputState viewModel;
+
+        private System.Windows.GridLength savedPaneWidth = System.Windows.GridLength.Auto;
+
+        public ShellWindow() {
+            InitializeComponent();
+            SetViewModel(PipelineExtensions.ApplyDefaults(PipelineExtensions.BuildPipeline(sceneView, true)));
+        }
+        
+        public SceneInputState GetViewModel() {
+            return viewModel;
+        }
+        
+        private void SetViewModel(SceneInputState value) {
+            viewModel = value;
+        }
+        
+        private AppServices GetAppServices() {
+            return DataContext as AppServices;
+        }
+        
+        private void OnLoaded(object sender, RoutedEventArgs e) {
+            StartSession();
+        }
+        
+        private async void StartSession() {
+            // Yielding lets the Loaded handler return before initialization runs, so the window
+            // can render first.
+            await Task.Yield();
+            // A false result means the session could not start, and the window closes.
+            if (!await GetAppServices().InitializeAsync()) {
+                Close();
+            }
+        }
+
+        protected override void OnClosing(CancelEventArgs e) {
+            // Services are told about the close before base.OnClosing raises the Closing event.
+            GetAppServices().CloseRequested();
+            base.OnClosing(e);
+        }
+
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+            var oldServices = e.OldValue as AppServices;
+            var newServices = e.NewValue as AppServices;
+            // When the same instance is set again, nothing is rewired, which avoids subscribing
+            // the handler twice.
+            if ((object)oldServices == newServices)
+                return;
+            if (oldServices != null) {
+                oldServices.ShowLogRequested -= new EventHandler(OnShowLogRequested);
+            }
+            if (newServices != null) {
+                newServices.ShowLogRequested += new EventHandler(OnShowLogRequested);
+            }
+        }
+
+        private void OnShowLogRequested(object sender, EventArgs e) {
+            LogViewer.ShowLogWindow(this);
+        }
+        
+        private void OnPaneShown(object sender, EventArgs e) {
+            sidePaneColumn.Width = savedPaneWidth;
+            ShowSplitPane(sidePaneColumn, Visibility.Visible);
+        }
+        
+        private void OnPaneHidden(object sender, EventArgs e) {
+            // The width is remembered on hide and restored on show. It starts as Auto.
+            savedPaneWidth = sidePaneColumn.Width;
+            // Auto lets the column shrink to zero once its children are collapsed.
+            sidePaneColumn.Width = GridLength.Auto;
+            ShowSplitPane(sidePaneColumn, Visibility.Collapsed);
+        }
+
+        private static void ShowSplitPane(ColumnDefinition column, Visibility visibility) {
+            Grid parent = (Grid)column.Parent;
+            // Every child placed in the pane's column has its visibility toggled, not only a
+            // single element.
+            int _splitterColumn = parent.ColumnDefinitions.IndexOf(column);
+            foreach (UIElement e in parent.Children.OfType<UIElement>().Where(c => Grid.GetColumn(c) == _splitterColumn)) {
+                e.Visibility = visibility;
+            }
+        }
+    }
+}
+namespace Gallabex.Authentication {
+    
+    
+    /// <summary>
+    /// Provides information about the current authenticated user.
+    /// </summary>
+    public class AuthenticationContext : IAuthenticationContext {
+        
+        private readonly AuthService authService;
+        
+        private LockedValue2<string> displayName = new LockedValue2<string>(null);
+        
+        /// <summary>
+        /// Initializes an AuthenticationContext.
+        /// </summary>
+        /// <param name="authService">Authentication service instance</param>
+        public AuthenticationContext(AuthService authService) {
+            this.authService = authService;
+        }
+
+        /// <summary>
+        /// The associated authentication service
+        /// </summary>
+        public AuthService Service {
+            get {
+                return authService;
+            }
+        }
+        
+        /// <summary>
+        /// The user login name.
+        /// </summary>
+        public string UserLogin {
+            get {
+                var profile = Service.GetUserProfile();
+                // This is null when no profile is available.
+                return profile != null ? profile.GetSecond() : null;
+            }
+        }
+        
+        /// <summary>
+        /// Display name of user.
+        /// </summary>
+        public string UserDisplayName {
+            get {
+                return displayName.Value;
+            }
+            set {
+                displayName.Value = value;
+            }
+        }
+
+        public System.Threading.Tasks.Task<string> GetAuthorizationHeaderAsync(System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken)) {
+            return Service.GetAccessTokenAsync(cancellationToken);
+        }
+    }
+}
+namespace Gallabex.BaseDataTypes {
+    using System;
+    using System.ComponentModel;
+    using System.Diagnostics.Contracts;
+    using System.Text.RegularExpressions;
+    
+    
+    /// <summary>
+    /// Represents an organization unit code.
+    /// </summary>
+    [TypeConverter(typeof(OrgUnitCodeConverter))]
+    public sealed class OrgUnitCode : System.IEquatable<OrgUnitCode>, System.IEquatable<string> {
+        
+        public const int MIN_LENGTH = 3;
+
+        public const int MAX_LENGTH = 63;
+
+        /// <summary>
+        /// First and last characters must be lowercase letters or digits, with 1 to 61 characters
+        /// between them, so a match is 3 to 63 long. A hyphen may not be followed by another
+        /// hyphen. The literal "$root" is the only other accepted value. There is no IgnoreCase
+        /// option, so "ABC" fails validation even though equality ignores case.
+        /// </summary>
+        public const string VALIDATION_REGEX = @"^[a-z0-9](?:[a-z0-9]|(\-(?!\-))){1,61}[a-z0-9]$|^\$root$";
+
+        private readonly string value;
+        
+        /// <summary>
+        /// Initializes an OrgUnitCode.
+        /// </summary>
+        /// <param name="value">The string containing the value of the OrgUnitCode to be initialized.</param>
+        public OrgUnitCode(string value) {
+            // The constructor does not validate. Unknown and AnonymizedBin start with '$' and so
+            // do not pass IsValid.
+            this.value = value;
+        }
+        
+        /// <summary>
+        /// The Regex used for validation.
+        /// </summary>
+        public static readonly Regex ValidationRegex = new Regex(OrgUnitCode.VALIDATION_REGEX, RegexOptions.Compiled | RegexOptions.CultureInvariant);
+        
+        /// <summary>
+        /// Special code that means the unit is unknown.
+        /// </summary>
+        public static readonly OrgUnitCode Unknown = new OrgUnitCode("$unknown");
+        
+        /// <summary>
+        /// Special code for anonymized data.
+        /// </summary>
+        public static readonly OrgUnitCode AnonymizedBin = new OrgUnitCode("$anonymized");
+
+        [Pure]
+        public static bool IsValid(string value) {
+            if (string.IsNullOrWhiteSpace(value)) 
+                return false;
+            if (value.Length < MIN_LENGTH) 
+                return false;
+            if (value.Length > MAX_LENGTH) 
+                return false;
+            if (!ValidationRegex.IsMatch(value)) 
+                return false;
+            return true;
+        }
+
+        /// <summary>
+        /// True if this instance is equal to OrgUnitCode.Unknown. Otherwise, false.
+        /// </summary>
+        public bool IsUnknown {
+            get {
+                // This comparison ignores case, so "$UNKNOWN" also counts as unknown.
+                return this == Unknown;
+            }
+        }
+
+        /// <summary>
+        /// Determines whether the specified OrgUnitCode is equal to the current instance.
+        /// </summary>
+        /// <param name="other">Other OrgUnitCode</param>
+        public bool Equals(OrgUnitCode other) {
+            if ((object)other == null) 
+                return false;
+            return string.Equals(value, other.value, StringComparison.InvariantCultureIgnoreCase);
+        }
+        
+        /// <summary>
+        /// Determines whether the specified string is equal to the current instance.
+        /// </summary>
+        /// <param name="other">Other string</param>
+        public bool Equals(string other) {
+            // A null or blank string never equals a code, even one holding a null value.
+            if (string.IsNullOrWhiteSpace(other)) 
+                return false;
+            return string.Equals(this.value, other, StringComparison.InvariantCultureIgnoreCase);
+        }
+        
+        /// <summary>
+        /// Determines whether the specified Object is equal to the current instance.
+        /// </summary>
+        /// <param name="obj">Other Object</param>
+        public override bool Equals(object obj) {
+            // A string argument is compared against the code value rather than rejected as a
+            // different type.
+            if (obj is string)
+                return Equals((string)obj);
+            return Equals(obj as OrgUnitCode);
+        }
+        
+        /// <summary>
+        /// Serves as a hash function for this type.
+        /// </summary>
+        public override int GetHashCode() {
+            // Upper-casing keeps the hash consistent with the case-insensitive Equals, so "abc"
+            // and "ABC" hash alike.
+            return value.ToUpperInvariant().GetHashCode();
+        }
+        
+        /// <summary>
+        /// Returns the code value of this instance.
+        /// </summary>
+        public override string ToString() {
+            return value;
+        }
+        
+        public static explicit operator OrgUnitCode(string value) {
+            // A blank string converts to null rather than to a code instance.
+            if (string.IsNullOrWhiteSpace(value))
+                return null;
+            string str = value;
+            OrgUnitCode result = new OrgUnitCode(str);
+            return result;
+        }
+        
+        public static implicit operator string(OrgUnitCode orgUnitCode) {
+            // The != here is the overloaded operator, which checks for a null reference before
+            // calling Equals.
+            return orgUnitCode != (OrgUnitCode)null ? orgUnitCode.ToString() : null;
+        }
+        
+        public static bool operator ==(OrgUnitCode left, OrgUnitCode right) {
+            if ((object)left == null) 
+                return (object)right == null;
+            return left.Equals(right);
+        }
+        
+        public static bool operator !=(OrgUnitCode left, OrgUnitCode right) {
+            return !(left == right);
+        }
+        
+        public static bool operator ==(OrgUnitCode left, string right) {
+            // A null code equals only a null string.
+            if ((object)left == null) 
+                return right == null;
+            return left.Equals(right);
+        }
+        
+        public static bool operator !=(OrgUnitCode left, string right) {
+            return !(left == right);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+/// <summary>
+/// Rent and Allocate always return a fresh array, so nothing is pooled or reused.
+/// </summary>
+sealed class ArrayAllocator<T> : Buffer2<T>
+    where T : struct
+{
+    public static readonly ArrayAllocator<T> Shared = new ArrayAllocator<T>();
+
+    public void Release()
+    {
+    }
+
+    public void Return(T[] array)
+    {
+    }
+
+    public T[] Rent(int size)
+    {
+        return new T[size];
+    }
+
+    public T[] Allocate(int size)
+    {
+        return new T[size];
+    }
+}

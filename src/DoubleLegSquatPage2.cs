@@ -1,0 +1,58 @@
+using System;
+using System.Windows;
+
+using PdfSharp.Drawing;
+using PdfSharp.Drawing.Layout;
+
+using Gallabex.BaseDataTypes;
+using Gallabex.Reports.Properties;
+using Gallabex.PostureAssessment;
+
+public sealed class DoubleLegSquatPage2 : ReportPage
+{
+  private readonly Gender _gender;
+
+  public DoubleLegSquatPage2(AssessmentBundle ass, System.Globalization.CultureInfo ci, string id, Gender gender)
+    : base(ass, ci, id)
+  {
+    _gender = gender;
+  }
+
+  protected override string HeaderText => Localize(() => Resources.DoubleLegSquatPage);
+
+  protected override void DrawCustomItems(XGraphics gfx, DrawContext pageLayout)
+  {
+    var topy = 40.0;
+    var left = 35.0;
+    var width = 40.0;
+    var imgHeight = 0.7 * ReportStyle.LabelOffset;
+
+    if (Bundle.IsModeActive(AssessmentBundle.AssessmentMode.SquatTwoLegs)) {
+      XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(ci), gfx, new XPoint(left + 0.5 * width, topy - imgHeight), new XSize(ReportStyle.BottomMargin, ReportStyle.LabelOffset), true);
+    }
+
+    XGraphicsExtensions.DrawFitted(new PostureDiagramRenderer(Bundle, _gender, ci), gfx, new XRect(left, topy, width, ReportStyle.ChartWidth), true);
+
+    GraphicsExtensions.DrawParagraph(gfx,
+      ReportStyle.NormalLabelStyle,
+      new XRect(95, 30, 150, 30),
+      Localize(() => Resources.DoubleLegSquatPageTopText),
+      XParagraphAlignment.Left);
+    GraphicsExtensions.DrawParagraph(gfx,
+      ReportStyle.NormalLabelStyle,
+      new XRect(95, 60, 150, 30),
+      Localize(() => Resources.DoubleLegSquatPageMiddleText),
+      XParagraphAlignment.Left);
+
+    var squatAngleDiagramModel = new PostureChart(
+      Bundle, ci, string.Empty, Bundle.GetBodyAnalyzer().GetLeftDegreeUp().Value, Bundle.GetBodyAnalyzer().GetLeftFrontDegree().Value.Map(x => -x),
+      Bundle.GetBodyAnalyzer().GetHipDegree().Value, Bundle.GetBodyAnalyzer().GetRightFrontDegree().Value.Map(x => -x),
+      Bundle.GetBodyAnalyzer().GetRightDegreeUp().Value, 81, 60, Array.Empty<DataSeries<double>>());
+    squatAngleDiagramModel.SetFlipped(true);
+
+    GraphicsExtensions.WithTranslation(gfx, new XPoint(135.5, 117), g => squatAngleDiagramModel.Draw(g, pageLayout));
+
+    var diag = PostureReportBuilder3.CreateSummary(Bundle, ci);
+    GraphicsExtensions.WithTranslation(gfx, new XPoint(185, 85), g => diag.Draw(g, pageLayout));
+  }
+}

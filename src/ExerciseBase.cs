@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using Gallabex.BaseDataTypes;
+using Gallabex.PostureAssessment.TrackingPoints;
+
+public abstract class ExerciseBase
+{
+  private string _Title;
+  protected bool completed;
+
+  public string Title
+  {
+    get
+    {
+      return _Title;
+    }
+    private set
+    {
+      _Title = value;
+    }
+  }
+
+  public abstract void Initialize();
+  public abstract ExerciseId GetExerciseId();
+  public abstract IReadOnlyList<TrackingPointType> GetTrackingPoints();
+
+  public abstract void Process(ExerciseDataCache cache);
+
+  public ExerciseBase(string title)
+  {
+    Title = title;
+    completed = false;
+  }
+
+  /// <summary>
+  /// In this class, completed is set false only by the constructor and true only here.
+  /// </summary>
+  public virtual void Finish()
+  {
+    completed = true;
+  }
+}

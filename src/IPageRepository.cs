@@ -1,0 +1,9 @@
+/// <summary>
+/// Pages are available lazily through LazyValue or directly as a DataSeries.
+/// </summary>
+public interface IPageRepository
+{
+    LazyValue<DataSeries<Point2D>> GetPagesAsync();
+    DataSeries<Point2D> GetPages();
+    FrameRange GetPageSettings();
+}

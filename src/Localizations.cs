@@ -1,0 +1,573 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Gallabex.BaseDataTypes;
+using Gallabex.PostureAssessment.TrackingPoints;
+
+/// <summary>
+/// Quickhull-style convex hull and shoelace polygon area over 2D points.
+/// </summary>
+internal static class HullBuilder
+{
+	/// <summary>
+	/// Points must be in boundary order, with either winding, and there must be at least one. Abs
+	/// removes the sign that the winding gives. E.g. the unit square (0,0),(1,0),(1,1),(0,1) sums
+	/// to -1, giving 1.
+	/// </summary>
+	public static double PolygonArea(IReadOnlyList<Point2D> points)
+	{
+		var result = 0.0d;
+		for (var i = 1; i < points.Count; i++)
+		{
+			result += GetShoelaceCalcResult(points[i - 1], points[i]);
+		}
+
+		// Closing edge from the last point back to the first; without it the polygon stays open.
+		result += GetShoelaceCalcResult(points[points.Count - 1], points[0]);
+		return Math.Abs(result);
+	}
+
+	/// <summary>
+	/// Trapezoid term for one edge: horizontal run times mean height.
+	/// </summary>
+	private static double GetShoelaceCalcResult(Point2D a, Point2D b)
+	{
+		var secondPoint = b;
+		var x = secondPoint.X - a.X;
+		var averageY = (secondPoint.Y + a.Y) / 2;
+		var shoelaceResult = x * averageY;
+		return shoelaceResult;
+	}
+
+	/// <summary>
+	/// Hull vertices come back in cyclic order, with the list wrapping from its last entry to its
+	/// first, so the result suits PolygonArea. Points lying exactly on a hull edge are left out.
+	/// </summary>
+	public static List<Point2D> BuildHull(IReadOnlyList<Point2D> points)
+	{
+		var result = new List<Point2D>();
+
+		// Up to three points come back unchanged and in input order.
+		if (points.Count <= 3)
+		{
+			// already convex
+			result.AddRange(points);
+			return result;
+		}
+
+		var pl = points.First(p => p.X == points.Min(fep => fep.X));
+		var pr = points.First(p => p.X == points.Max(fep => fep.X));
+
+		result.Add(pl);
+		result.Add(pr);
+
+		// Points strictly on either side of pl→pr. Points on that line lie between the X extremes,
+		// so they are not hull vertices and drop out.
+		var q1 = points.Where(p => Sign(ref pl, ref pr, ref p) > 0).ToList();
+		var q2 = points.Where(p => Sign(ref pl, ref pr, ref p) < 0).ToList();
+
+		SplitHull(pl, pr, q1, result);
+		// The arguments are swapped so the side negative for pl→pr is positive for pr→pl, as
+		// SplitHull expects. Its points are inserted before pl, wrapping between pr and pl.
+		SplitHull(pr, pl, q2, result);
+
+		return result;
+	}
+
+	/// <summary>
+	/// Inserts just before b the hull vertices among others. Expects b already in result and others
+	/// strictly on the positive side of a→b; others is consumed.
+	/// </summary>
+	public static void SplitHull(
+		Point2D a,
+		Point2D b,
+		List<Point2D> others,
+		List<Point2D> result)
+	{
+		var origIndex = result.IndexOf(b);
+
+		if (others.Count == 0)
+		{
+			// no more points, return
+			return;
+		}
+
+		if (others.Count == 1)
+		{
+			// one last point
+			result.Insert(origIndex, others[0]);
+			others.RemoveAt(0);
+			return;
+		}
+
+		// find the point that is most distant from the line a - b
+		var distanceFromLine = 0.0d;
+		// Every point in others is off the line a–b, so some distance exceeds zero and index gets
+		// set.
+		int index = -1;
+
+		for (var i = 0; i < others.Count; i++)
+		{
+			var eval = GetDistanceFromLine(ref a, ref b, others[i]);
+			if (eval > distanceFromLine)
+			{
+				distanceFromLine = eval;
+				index = i;
+			}
+		}
+
+		var newPoint = others[index];
+
+		// Removed from others first so the sub-lists below cannot pick it again.
+		MoveFurthestPointToHull(result, origIndex, others, index);
+
+		// points outside the lines a - c and c - b
+		var aToC = others.Where(p => Sign(ref a, ref newPoint, ref p) > 0).ToList();
+		var cToB = others.Where(p => Sign(ref newPoint, ref b, ref p) > 0).ToList();
+
+		// Points inside triangle a, c, b are in neither list and drop out. Each call looks up its
+		// own b, so the order of these two calls does not matter.
+		SplitHull(a, newPoint, aToC, result);
+		SplitHull(newPoint, b, cToB, result);
+	}
+
+	/// <summary>
+	/// Cross-product magnitude, i.e. distance times |ab|; with a and b fixed it ranks points as
+	/// true distance would. E.g. a=(0,0), b=(2,0), c=(1,3) gives 6 = 3 × 2.
+	/// </summary>
+	private static double GetDistanceFromLine(ref Point2D a, ref Point2D b, Point2D c)
+	{
+		var bDiffX = b.X - a.X;
+		var evalResult =
+			Math.Abs(
+				(bDiffX * (a.Y - c.Y)) - ((b.Y - a.Y) * (a.X - c.X)));
+		return evalResult;
+	}
+
+	/// <summary>
+	/// Sign of (b−a)×(c−a): 0 on the line, and swapping a and b flips it. E.g. a=(0,0), b=(1,0),
+	/// c=(0,1) gives +1.
+	/// </summary>
+	private static int Sign(ref Point2D a, ref Point2D b, ref Point2D c)
+	{
+		var bDiffX = b.X - a.X;
+		var sign =
+			Math.Sign(
+				(bDiffX * (c.Y - a.Y)) - ((b.Y - a.Y) * (c.X - a.X)));
+		return sign;
+	}
+
+	private static void MoveFurthestPointToHull(
+		List<Point2D> result,
+		int origIndex,
+		List<Point2D> others,
+		int index)
+	{
+		result.Insert(origIndex, others[index]);
+		others.RemoveAt(index);
+	}
+}
+
+internal sealed class FootTrackingProcessor
+{
+	private List<Vector32> _leftVertexBuffer;
+	private List<Vector32> _rightVertexBuffer;
+
+	private readonly double _pxToMmFactor;
+	private double _distanceEpsilon;
+
+	private Point2D[] _pixelLefts;
+	private Vector32[] _worldLefts;
+	private TrackingState[] _heelFlagsLefts;
+
+	private Point2D[] _pixelRights;
+	private Vector32[] _worldRights;
+	private TrackingState[] _heelFlagsRights;
+
+	private GapFiller _multifilter;
+
+	private const double FradeRangeExpansionFactor = 1.4;
+	private const double CloudRadiusMmForRangeLimit = 0.07;
+	private const double MmCloudSurfaceRange = 0.04;
+	private const ushort SqrtInitialWorldRangeForMaxPixelInv = 500;
+	private const ushort SqrtWorldRangeConst = 50;
+	private const int MinimumNumberPointsForConclusion = 5000;
+
+	/// <summary>
+	/// The per-frame arrays are indexed by set number, so cameraCount must be at least the set
+	/// count of every record passed in.
+	/// </summary>
+	public FootTrackingProcessor(double pxToMmFactor, int cameraCount)
+	{
+		_leftVertexBuffer = new List<Vector32>(MinimumNumberPointsForConclusion);
+		_rightVertexBuffer = new List<Vector32>(MinimumNumberPointsForConclusion);
+
+		_pxToMmFactor = pxToMmFactor;
+		_multifilter = new GapFiller(30, 5);
+
+		_pixelLefts = new Point2D[cameraCount];
+		_worldLefts = new Vector32[cameraCount];
+		_heelFlagsLefts = new TrackingState[cameraCount];
+
+		_pixelRights = new Point2D[cameraCount];
+		_worldRights = new Vector32[cameraCount];
+		_heelFlagsRights = new TrackingState[cameraCount];
+	}
+
+	/// <summary>
+	/// Result arrays are indexed from sr.StartFrame (EndFrame exclusive), while the joint arrays
+	/// use the absolute set index. Frames that are skipped or fail keep default entries.
+	/// </summary>
+	public void TrackFeet(ExerciseRecord rec, FrameRange sr, DepthCamera camera, Action<TrackedValue[], TrackingPointType> pointsReconstructedEvent)
+	{
+		var trackLeft = false;
+		var trackRight = false;
+		this.SetTrackFeetEnum(rec.GetExerciseId(), out trackLeft, out trackRight);
+
+		// Must run first: it fills the joint data and _distanceEpsilon read below.
+		this.SetupSolePoints(rec);
+
+		var pointsLeft = new TrackedValue[sr.FrameCount()];
+		var pointsRight = new TrackedValue[sr.FrameCount()];
+		var pointsTipLeft = new TrackedValue[sr.FrameCount()];
+		var pointsTipRight = new TrackedValue[sr.FrameCount()];
+
+		for (var x = sr.StartFrame; x < sr.EndFrame; x++)
+		{
+			var isTrackingLeft = this._heelFlagsLefts[x] != TrackingState.NotTracked && trackLeft;
+			var isTrackingRight = this._heelFlagsRights[x] != TrackingState.NotTracked && trackRight;
+
+			var frameByFrameVertices = new List<StatusPair>();
+
+			var session = rec.GetSets()[x];
+
+			if (isTrackingLeft || isTrackingRight)
+			{
+				StatusPair? leftVertex;
+				StatusPair? rightVertex;
+				CalculateVertices(x, session, camera, isTrackingLeft, isTrackingRight, out leftVertex, out rightVertex);
+
+				var idx = x - sr.StartFrame;
+
+				if (leftVertex.HasValue)
+				{
+					frameByFrameVertices.Add(leftVertex.Value);
+					CalculateHeelPosition(leftVertex.Value, ref pointsLeft[idx], ref pointsTipLeft[idx]);
+				}
+				else
+				{
+					// Marks the joint lost for this frame; SetupSolePoints reloads it from the
+					// record on the next call.
+					_heelFlagsLefts[x] = TrackingState.NotTracked;
+				}
+
+				if (rightVertex.HasValue)
+				{
+					frameByFrameVertices.Add(rightVertex.Value);
+					CalculateHeelPosition(rightVertex.Value, ref pointsRight[idx], ref pointsTipRight[idx]);
+				}
+				else
+				{
+					_heelFlagsRights[x] = TrackingState.NotTracked;
+				}
+			}
+
+			CapturedDataExtensions.SetCachedItems(session, frameByFrameVertices);
+		}
+
+		if (trackLeft)
+		{
+			pointsReconstructedEvent(pointsLeft, TrackingPointType.TechnicalFootCenterLeft);
+			pointsReconstructedEvent(pointsTipLeft, TrackingPointType.TechnicalFootTipLeft);
+		}
+
+		if (trackRight)
+		{
+			pointsReconstructedEvent(pointsRight, TrackingPointType.TechnicalFootCenterRight);
+			pointsReconstructedEvent(pointsTipRight, TrackingPointType.TechnicalFootTipRight);
+		}
+	}
+
+	private void CalculateHeelPosition(StatusPair vertex, ref TrackedValue center, ref TrackedValue tip)
+	{
+		center.Value = vertex.Source.Center;
+		center.Tracking = vertex.State;
+
+		// E.g. MajorSpread 0.03 and Direction (0,0,1) put the tip 0.105 beyond the centre in Z.
+		tip.Value = vertex.Source.Center + vertex.Source.Direction * vertex.Source.MajorSpread * 3.5;
+		tip.Tracking = vertex.State;
+	}
+
+	private void SetupSolePoints(ExerciseRecord rec)
+	{
+		// Reset because it accumulates below and the instance may be reused.
+		_distanceEpsilon = 0;
+		var framesLength = rec.GetSetCount();
+		for (var c = 0; c < framesLength; c++)
+		{
+			var session = rec.GetSets()[c];
+			var worldPoints = session.GetPrimaryStore().GetWorldPoints();
+			var pixelPoints = session.GetPrimaryStore().GetPixelPoints();
+
+			_worldLefts[c] = worldPoints[14];
+			_pixelLefts[c] = pixelPoints[14];
+			_heelFlagsLefts[c] = session.GetPrimaryStore().GetTrackingStates()[14];
+
+			_worldRights[c] = worldPoints[18];
+			_pixelRights[c] = pixelPoints[18];
+			_heelFlagsRights[c] = session.GetPrimaryStore().GetTrackingStates()[18];
+
+			_distanceEpsilon += (int)System.Math.Round(System.Math.Abs(pixelPoints[12].X - pixelPoints[16].X));
+		}
+
+		// Average rounded pixel gap between points 12 and 16, widened by 1.4: an average of 50 px
+		// gives a 70 px margin.
+		_distanceEpsilon *= FradeRangeExpansionFactor / rec.GetSetCount();
+
+		var cameraCount = (double)rec.GetSetCount();
+		// An empty record makes GetSets()[-1] throw.
+		var timeSpan = rec.GetSets()[rec.GetSetCount() - 1].GetElapsed() - rec.GetSets()[0].GetElapsed();
+		// Sets per second, e.g. 300 sets over 10 s gives 30. A single set makes the span zero and
+		// the result infinity.
+		var filterStrength = cameraCount / timeSpan.TotalSeconds;
+
+		// left foot
+		this._multifilter.Fill(rec.GetSetCount(), 14, this._worldLefts, this._pixelLefts, this._worldLefts, this._pixelLefts, this._heelFlagsLefts, filterStrength);
+
+		this._multifilter.Fill(rec.GetSetCount(), 18, _worldRights, _pixelRights, _worldRights, _pixelRights, _heelFlagsRights, filterStrength);
+	}
+
+	/// <summary>
+	/// Tile-local scan window: columns cover the tracked joints plus _distanceEpsilon each side.
+	/// Rows start 7% of the tile height above the larger joint Y and run to the bottom. E.g. height
+	/// 400, Y 300, Top 0 gives rows 272 to 400.
+	/// </summary>
+	private ScanBounds GetNextPixelSet(
+		Point2D pixelLeft,
+		Point2D pixelRight,
+		bool trackLeft,
+		bool trackRight,
+		TileView frame)
+	{
+		var trackBoth = trackLeft & trackRight;
+
+		var minX = trackBoth ? Math.Min(pixelLeft.X, pixelRight.X) : trackLeft ? pixelLeft.X : pixelRight.X;
+		var maxX = trackBoth ? Math.Max(pixelLeft.X, pixelRight.X) : trackLeft ? pixelLeft.X : pixelRight.X;
+		var maxY = trackBoth ? Math.Max(pixelLeft.Y, pixelRight.Y) : trackLeft ? pixelLeft.Y : pixelRight.Y;
+
+		return new ScanBounds
+		{
+			minH = (int)Math.Round(Math.Min(Math.Max(0d, minX - _distanceEpsilon - frame.Left), (double)frame.GetWidth())),
+			maxH = (int)Math.Round(Math.Max(0d, Math.Min((double)frame.GetWidth(), maxX + _distanceEpsilon - frame.Left))),
+			minV = (int)Math.Round(Math.Min((double)frame.Height, Math.Max(0d, maxY - CloudRadiusMmForRangeLimit * frame.Height - frame.Top))),
+			maxV = frame.Height,
+		};
+	}
+
+	private void CalculateVertices(
+		int frameIndex,
+		TrackingSession session,
+		DepthCamera camera,
+		bool trackLeft,
+		bool trackRight,
+		out StatusPair? leftVertex,
+		out StatusPair? rightVertex)
+	{
+		leftVertex = null;
+		rightVertex = null;
+		_leftVertexBuffer.Clear();
+		_rightVertexBuffer.Clear();
+
+		var frame = session.GetMetricsTracker();
+		var errorDetectionValue = _pxToMmFactor * MmCloudSurfaceRange;
+
+		var leftState = _heelFlagsLefts[frameIndex];
+		var leftWorld = _worldLefts[frameIndex];
+		var leftPixel = _pixelLefts[frameIndex];
+		var leftCell = frame.GetCellAt((int)Math.Round(leftPixel.X), (int)Math.Round(leftPixel.Y));
+		var leftReference = leftCell.HasValue ? leftCell.Value : leftWorld;
+		// Depth band in thousandths, from 450 below to 50 above the reference. Z = -2.0 gives 1550
+		// to 2050.
+		var leftMaxDepth = (ushort)(-leftReference.Z * 1000d + SqrtWorldRangeConst);
+		var leftMinDepth = (ushort)(leftMaxDepth - SqrtInitialWorldRangeForMaxPixelInv);
+
+		var rightState = _heelFlagsRights[frameIndex];
+		var rightWorld = _worldRights[frameIndex];
+		var rightPixel = _pixelRights[frameIndex];
+		var rightCell = frame.GetCellAt((int)Math.Round(rightPixel.X), (int)Math.Round(rightPixel.Y));
+		var rightReference = rightCell.HasValue ? rightCell.Value : rightWorld;
+		var rightMaxDepth = (ushort)(-rightReference.Z * 1000d + SqrtWorldRangeConst);
+		var rightMinDepth = (ushort)(rightMaxDepth - SqrtInitialWorldRangeForMaxPixelInv);
+
+		// Uses both joint pixels even when one foot is off. Columns up to and including it feed
+		// the right foot, the rest the left.
+		var middleColumn = (int)Math.Round((leftPixel.X + rightPixel.X) / 2d) - frame.Left;
+
+		var pixelSet = GetNextPixelSet(leftPixel, rightPixel, trackLeft, trackRight, frame);
+
+		for (var row = pixelSet.minV; row < pixelSet.maxV; row++)
+		{
+			var rowOffset = row * frame.GetWidth();
+			for (var col = pixelSet.minH; col < pixelSet.maxH; col++)
+			{
+				// Tiles are row-major; GetRay takes absolute pixels, hence the Left and Top
+				// offsets.
+				var cachedValidFlagAndDepth = frame.GetTiles()[rowOffset + col];
+				if (cachedValidFlagAndDepth.IsValid)
+				{
+					var wrldPos = frame.GetSource().GetRay(col + frame.Left, row + frame.Top, cachedValidFlagAndDepth);
+					if (!(camera.DistanceToFloor(ref wrldPos) > errorDetectionValue))
+					{
+						if (col <= middleColumn)
+						{
+							if (trackRight && cachedValidFlagAndDepth.Thousandths >= rightMinDepth && cachedValidFlagAndDepth.Thousandths <= rightMaxDepth)
+							{
+								_rightVertexBuffer.Add(wrldPos);
+							}
+						}
+						else if (trackLeft && cachedValidFlagAndDepth.Thousandths >= leftMinDepth && cachedValidFlagAndDepth.Thousandths <= leftMaxDepth)
+						{
+							this._leftVertexBuffer.Add(wrldPos);
+						}
+					}
+				}
+			}
+		}
+
+		if (trackRight && this._rightVertexBuffer.Count > 70)
+		{
+			rightVertex = CalculateVertexBasedOnConditions(frameIndex, _rightVertexBuffer, ref camera, rightState, false);
+		}
+
+		if (trackLeft && this._leftVertexBuffer.Count > 70)
+		{
+			leftVertex = CalculateVertexBasedOnConditions(frameIndex, _leftVertexBuffer, ref camera, leftState, true);
+		}
+
+		// Both clusters are refitted with the joint states. A refit may see 70 or fewer points,
+		// and RateCluster then gives at most Inferred.
+		if (leftVertex.HasValue && rightVertex.HasValue)
+		{
+			var leftCenter = leftVertex.Value.Source.Center;
+			var rightCenter = rightVertex.Value.Source.Center;
+
+			// Left runs first; points it moves are nearer the right centre, so the second pass
+			// keeps them.
+			var movedFromLeft = ReassignCloserPoints(_leftVertexBuffer, leftCenter, _rightVertexBuffer, rightCenter);
+			var movedFromRight = ReassignCloserPoints(_rightVertexBuffer, rightCenter, _leftVertexBuffer, leftCenter);
+			if (movedFromLeft | movedFromRight)
+			{
+				rightVertex = CalculateVertexBasedOnConditions(frameIndex, _rightVertexBuffer, ref camera, rightState, false);
+				leftVertex = CalculateVertexBasedOnConditions(frameIndex, _leftVertexBuffer, ref camera, leftState, true);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Ties stay in source; compares X only.
+	/// </summary>
+	private static bool ReassignCloserPoints(List<Vector32> source, Vector32 sourceCenter, List<Vector32> target, Vector32 targetCenter)
+	{
+		var result = false;
+		for (var i = 0; i < source.Count; i++)
+		{
+			var vertex = source[i];
+			if (Math.Abs(vertex.X - targetCenter.X) < Math.Abs(vertex.X - sourceCenter.X))
+			{
+				source.RemoveAt(i);
+				// Steps back so the element shifted into slot i is not skipped.
+				i--;
+				target.Add(vertex);
+				result = true;
+			}
+		}
+
+		return result;
+	}
+
+	private static StatusPair? CalculateVertexBasedOnConditions(
+		int frameIndex,
+		List<Vector32> points,
+		ref DepthCamera camera,
+		TrackingState state,
+		bool isLeft)
+	{
+		StatusPair? result = null;
+		var cluster = FootClusterFactory.Create(points.ToArray());
+		var rating = RateCluster(ref cluster, ref camera, points.Count, state);
+		if (rating != TrackingState.NotTracked)
+		{
+			result = new StatusPair
+			{
+				State = rating,
+				Source = cluster,
+			};
+		}
+
+		return result;
+	}
+
+	/// <summary>
+	/// The result never rises above the joint's state. E.g. ratio 1.5 at tilt 20 gives Inferred.
+	/// </summary>
+	private static TrackingState RateCluster(ref FootClusterFactory.FootCluster cluster, ref DepthCamera camera, int pointCount, TrackingState state)
+	{
+		var angle = Math.Abs(camera.GetTiltAngle(cluster.Direction));
+		// A zero MinorSpread yields ratio 0, which is rejected below.
+		var ratio = cluster.MinorSpread > 0d ? cluster.MajorSpread / cluster.MinorSpread : 0d;
+
+		if (ratio < 1.4 || angle > 40d)
+		{
+			return TrackingState.NotTracked;
+		}
+
+		if (pointCount < 70 || ratio < 1.6 || angle > 33d)
+		{
+			return TrackingState.Inferred;
+		}
+
+		return state;
+	}
+
+	/// <summary>
+	/// Other exercises track neither foot: no callbacks fire, and each frame gets an empty list.
+	/// </summary>
+	private void SetTrackFeetEnum(ExerciseId exerciseId, out bool trackLeft, out bool trackRight)
+	{
+		switch (exerciseId)
+		{
+			case ExerciseId.StandStillFaceView:
+			case ExerciseId.SideBend:
+			case ExerciseId.Squat:
+				trackLeft = true;
+				trackRight = true;
+				break;
+			case ExerciseId.BalanceLeftLeg:
+			case ExerciseId.SquatLeft:
+				trackLeft = true;
+				trackRight = false;
+				break;
+			case ExerciseId.BalanceRightLeg:
+			case ExerciseId.SquatRight:
+				trackLeft = false;
+				trackRight = true;
+				break;
+			default:
+				trackLeft = false;
+				trackRight = false;
+				break;
+		}
+	}
+
+	/// <summary>
+	/// H bounds are columns and V bounds rows, tile-local; min is inclusive and max exclusive.
+	/// </summary>
+	private struct ScanBounds
+	{
+		public int minH;
+		public int maxH;
+		public int minV;
+		public int maxV;
+	}
+}

@@ -1,0 +1,13 @@
+internal sealed class NamedBlob
+{
+    private string blobName;
+    private byte[] blobData;
+    /// <summary>
+    /// Keeps the given array itself, not a copy, so later changes to it show through.
+    /// </summary>
+    public NamedBlob(string method, byte[] body) { SetBlobName((method)); SetBlobData((body)); }
+    public string GetBlobName() { return blobName; }
+    private void SetBlobName(string value) { blobName = value; }
+    public byte[] GetBlobData() { return blobData; }
+    private void SetBlobData(byte[] value) { blobData = value; }
+}

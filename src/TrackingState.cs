@@ -1,0 +1,12 @@
+/// <summary>
+/// Description attributes supply display text; NotTracked (0) displays as a dash.
+/// </summary>
+public enum TrackingState : System.Int32
+{
+    [System.ComponentModel.Description("-")]
+    NotTracked = 0,
+    [System.ComponentModel.Description("Inferred")]
+    Inferred = 1,
+    [System.ComponentModel.Description("Tracked")]
+    Tracked = 2,
+}

@@ -1,0 +1,46 @@
+using PdfSharp.Drawing;
+
+internal sealed class WatermarkPage : PlotSeriesBase
+{
+    protected override bool ShouldDeferLayout()
+    {
+        return GetBundle().HasSecondaryLegAnalyzer();
+    }
+
+    private bool ShouldDrawMarker()
+    {
+        if (ReportOverlayBase.HasReportableFailures(GetBundle().GetBalanceRightFailures()))
+        {
+            return true;
+        }
+        return !GetBundle().HasSecondaryLegAnalyzer();
+    }
+
+    protected override void DrawContent(XGraphics g)
+    {
+        // Without a secondary-leg analyzer only the circle is drawn.
+        if (!ShouldDeferLayout())
+        {
+            DrawCircle(g);
+            return;
+        }
+        // Here the analyzer exists, so the marker appears only for reportable right-side balance
+        // failures.
+        if (ShouldDrawMarker())
+        {
+            DrawMarker(g);
+        }
+        // Points go down before the connecting lines, which draw over them.
+        DrawPoints(g, GetBundle().GetSecondaryLegAnalyzer().GetTrajectory().Value.GetPoints());
+        DrawConnectingLines(g, GetBundle().GetSecondaryLegAnalyzer().GetLinePoints());
+    }
+
+    protected override void DrawTransformed(XGraphics g, XMatrix transform)
+    {
+        if (!GetBundle().HasSecondaryLegAnalyzer())
+        {
+            return;
+        }
+        DrawCentroid(g, GetBundle().GetSecondaryLegAnalyzer().GetTrajectory().Value.GetPoints(), transform);
+    }
+}

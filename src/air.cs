@@ -1,0 +1,108 @@
+using Gallabex.BaseDataTypes;
+using Gallabex.PostureAssessment.TrackingPoints;
+using System.Collections.Generic;
+
+/// <summary>
+/// Checks the tracked points of exercise sets and logs matching sets.
+/// </summary>
+internal static class PoseRangeChecker
+{
+    private static Logger logger = new Logger("PRELOG");
+
+    /// <summary>
+    /// The end frame is exclusive, and each frame index selects a set. Both bounds must lie within
+    /// GetSets(). Sets are logged 1-based, so r = 0 is logged as Set 1.
+    /// </summary>
+    public static void LogExerciseRanges(
+        ExerciseRecord exportData, FrameRange range )
+    {
+        ExerciseId exercise;
+        for( int r = range.StartFrame; r < range.EndFrame; ++r)
+        {
+            if (HasTrackedRange( 
+                exportData.GetSets()[r].GetSnapshot()))
+            {
+                exercise = exportData.GetExerciseId();
+                logger.Info("PRELOG: {0} Set: {1}",
+                    new object[] { exercise.ToString(), r + 1 });
+            }
+        }
+    }
+
+    /// <summary>
+    /// True when either block pair is ordered: 12 before 16 is checked first, then 4 before 8. The
+    /// second pair is read only if the first fails.
+    /// </summary>
+    public static bool HasTrackedRange(StateSnapshot tracking)
+    {
+        if (HasTrackedRange(
+            tracking, 
+            12,
+            16))
+        {
+            return true;
+        }
+
+        if (HasTrackedRange(
+            tracking,
+            4,
+            8))
+        {
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Strict comparison: equal YRel values do not match. Both indices must exist in the snapshot's
+    /// blocks.
+    /// </summary>
+    private static bool HasTrackedRange(
+        StateSnapshot tracking, int t1, int t2)
+    {
+        var x0 = tracking.GetBlocks()[t1].YRel;
+        var x1 = tracking.GetBlocks()[t2].YRel;
+        return x0 < x1;
+    }
+}
+
+internal sealed class TrackingPointSource 
+    : ExerciseTrackingBase
+{
+    public TrackingPointType PointType;
+
+    /// <summary>
+    /// Returns a new single-element list on every call.
+    /// </summary>
+    public override IReadOnlyList<TrackingPointType> 
+        GetTrackingPointTypes()
+    {
+        var result = new List<TrackingPointType>();
+        result.Add(PointType);
+        return result;
+    }
+
+    public IEnumerable<Vector32> GetPointSamples( 
+        ExerciseDataCache x, int begin, int end)
+    {
+        return x.EnumerateWindowFrames(exerciseId, PointType, begin, end);
+    }
+}
+
+internal sealed class DefaultScalingSource 
+    : CompressionTransform
+{
+    private readonly int m_Width;
+
+    public DefaultScalingSource( int width = 1)
+    {
+        m_Width = width;
+    }
+
+    public int DefaultCapacity() => 16;
+    
+    public int ScaleByTwo( int value)
+    {
+        return 2 * value;
+    }
+}
