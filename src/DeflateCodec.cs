@@ -23,14 +23,14 @@ internal sealed class DeflateCodec : IDataCodec
 		// being truncated.
 		using (var stream = new MemoryStream(byteArrayOutput, byteArrayOutputOffset, byteArrayOutput.Length - byteArrayOutputOffset))
 		{
-			// The stream is left open so its length can be read after disposing the deflate stream
-			// flushes the final block.
+			// The stream is left open so its position, the compressed length, can be read after
+			// disposing the deflate stream flushes the final block.
 			using (var deflateStream = new DeflateStream(stream, CompressionLevel.Optimal, true))
 			{
 				deflateStream.Write(byteArrayInput, byteArrayInputOffset, maxLength);
 			}
 
-			return (int)(stream.Length);
+			return (int)(stream.Position);
 		}
 	}
 }
