@@ -1,12 +1,12 @@
 /// <summary>
-/// Rent and Allocate always return a fresh array, so nothing is pooled or reused.
+/// Rent and RentExact always return a fresh array, so nothing is pooled or reused.
 /// </summary>
 sealed class ArrayAllocator<T> : Buffer2<T>
     where T : struct
 {
     public static readonly ArrayAllocator<T> Shared = new ArrayAllocator<T>();
 
-    public void Release()
+    public void Clear()
     {
     }
 
@@ -19,7 +19,7 @@ sealed class ArrayAllocator<T> : Buffer2<T>
         return new T[size];
     }
 
-    public T[] Allocate(int size)
+    public T[] RentExact(int size)
     {
         return new T[size];
     }

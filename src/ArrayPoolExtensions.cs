@@ -14,9 +14,9 @@ internal static class ArrayPoolExtensions
 	{
 		if (ptr != null)
 		{
-			memory.__n788bf8950523d68dc4f64425(ptr);
+			memory.Return(ptr);
 			// Clearing the caller's reference keeps a later call from passing the same array to
-			// __n788bf8950523d68dc4f64425 again.
+			// Return again.
 			ptr = null;
 		}
 	}
@@ -33,13 +33,13 @@ internal static class ArrayPoolExtensions
 	{
 		if (ptr != null)
 		{
-			memory.__n788bf8950523d68dc4f64425(ptr);
+			memory.Return(ptr);
 			ptr = null;
 		}
 
 		// Old contents are not carried over, since the new array is obtained from size alone. A
 		// null ptr skips the release step.
-		ptr = memory.__ne5edbbf6aedcd8e59d771ef8(size);
+		ptr = memory.Rent(size);
 	}
 
 	/// <summary>
@@ -54,11 +54,11 @@ internal static class ArrayPoolExtensions
 	{
 		if (ptr != null)
 		{
-			memory.__n788bf8950523d68dc4f64425(ptr);
+			memory.Return(ptr);
 			ptr = null;
 		}
 
-		// Same steps as ResizeArray, but the new array comes from __n6782cdc0e09e5e24a67d93ac.
-		ptr = memory.__n6782cdc0e09e5e24a67d93ac(size);
+		// Same steps as ResizeArray, but the new array comes from RentExact.
+		ptr = memory.RentExact(size);
 	}
 }

@@ -30,9 +30,9 @@ public sealed class BalanceExercise : ProfiledReport
     public double CalculateWeightShare()
     {
         var points = GetProfile().Value.hha();
-        var totalArea = points.Sum(a => Math.Abs(a.ohd));
+        var totalArea = points.Sum(a => Math.Abs(a.X));
         var leftArea = totalArea > 0
-            ? points.Where(a => a.ohd > 0).Sum(a => Math.Abs(a.ohd)) * 100 / totalArea
+            ? points.Where(a => a.X > 0).Sum(a => Math.Abs(a.X)) * 100 / totalArea
             : 0;
         // For the left leg this is the share of area with positive ohd; any other leg gets the
         // complement. Example: 30 of 120 positive gives 25, or 75 for the right leg. With zero
@@ -43,11 +43,11 @@ public sealed class BalanceExercise : ProfiledReport
     public double CalculateForwardShare()
     {
         var points = GetProfile().Value.hha();
-        var totalArea = points.Sum(a => Math.Abs(a.ohe));
+        var totalArea = points.Sum(a => Math.Abs(a.Y));
         // The result is a percentage from 0 to 100. A zero total returns 0 rather than dividing by
         // zero.
         return totalArea > 0
-            ? points.Where(a => a.ohe > 0).Sum(a => Math.Abs(a.ohe)) * 100 / totalArea
+            ? points.Where(a => a.Y > 0).Sum(a => Math.Abs(a.Y)) * 100 / totalArea
             : 0;
     }
 

@@ -21,7 +21,7 @@ internal static class BinaryRecordExtensions
   {
     var r = new TimeSlice(rh, writer.BaseStream.Position);
     if (!rh.Length.HasValue) {
-      writer.BaseStream.Position = rh.HeaderEnd + 2;
+      writer.BaseStream.Position = rh.Start + 2;
       writer.Write(r.Length);
       writer.BaseStream.Position = r.GetEnd();
     }

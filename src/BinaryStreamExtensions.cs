@@ -27,8 +27,8 @@ internal static class BinaryStreamExtensions
             x.originX = b.ReadInt32();
             x.originY = b.ReadInt32();
             BinaryExtensions4.ReadDimension(b, out x.cellGrid);
-            SqBinaryExtensions.ReadShortCodes(b, out x.minTile);
-            SqBinaryExtensions.ReadShortCodes(b, out x.maxTile);
+            SqBinaryExtensions.ReadShortCode(b, out x.minTile);
+            SqBinaryExtensions.ReadShortCode(b, out x.maxTile);
             b.ReadInt32();
             if (b.BaseStream.Position < bc.GetEnd()) {
                 kind = BinaryExtensions3.ReadEnumInt32<BlockKind>(b, false);
@@ -44,8 +44,8 @@ internal static class BinaryStreamExtensions
             throw new InvalidDataException(StringTable.Resolve(1922795940));
 
         // The existing array is reused when the cell count already matches.
-        if (x.tiles.Length != x.cellGrid.GetCellCount())
-            x.tiles = new FixedValue[x.cellGrid.GetCellCount()];
+        if (x.tiles.Length != x.cellGrid.Area())
+            x.tiles = new FixedValue[x.cellGrid.Area()];
 
         var codec = WriterFactory.CreateWriter(x, kind, buffer);
         BinaryRecordExtensions.ReadRecord(a, 182, (b, bc) => { codec.ReadBody(b, bc.Length, x.tiles); });

@@ -6,10 +6,10 @@ internal static class BinaryVector4Extensions
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static void WriteVector4Double(this BinaryWriter writer, ref DepthCamera value)
 	{
-		writer.Write(value.hed);
-		writer.Write(value.hee);
-		writer.Write(value.hef);
-		writer.Write(value.heg);
+		writer.Write(value.X);
+		writer.Write(value.Y);
+		writer.Write(value.Z);
+		writer.Write(value.W);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -21,12 +21,12 @@ internal static class BinaryVector4Extensions
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static void ReadVector4Double(this BinaryReader reader, out DepthCamera value)
 	{
-		// Fields must be read in the same hed, hee, hef, heg order the writer uses, or components
+		// Fields must be read in the same X, Y, Z, W order the writer uses, or components
 		// silently swap. A stream with fewer than 32 bytes left throws EndOfStreamException.
-		value.hed = reader.ReadDouble();
-		value.hee = reader.ReadDouble();
-		value.hef = reader.ReadDouble();
-		value.heg = reader.ReadDouble();
+		value.X = reader.ReadDouble();
+		value.Y = reader.ReadDouble();
+		value.Z = reader.ReadDouble();
+		value.W = reader.ReadDouble();
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -42,10 +42,10 @@ internal static class BinaryVector4Extensions
 	{
 		// Narrowing to float loses precision, so a value read back may differ from the original
 		// double. This form takes 16 bytes instead of 32.
-		writer.Write((float)value.hed);
-		writer.Write((float)value.hee);
-		writer.Write((float)value.hef);
-		writer.Write((float)value.heg);
+		writer.Write((float)value.X);
+		writer.Write((float)value.Y);
+		writer.Write((float)value.Z);
+		writer.Write((float)value.W);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -59,10 +59,10 @@ internal static class BinaryVector4Extensions
 	{
 		// Pair only with WriteVector4Float, since reading these values as doubles would misalign
 		// the stream.
-		value.hed = reader.ReadSingle();
-		value.hee = reader.ReadSingle();
-		value.hef = reader.ReadSingle();
-		value.heg = reader.ReadSingle();
+		value.X = reader.ReadSingle();
+		value.Y = reader.ReadSingle();
+		value.Z = reader.ReadSingle();
+		value.W = reader.ReadSingle();
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]

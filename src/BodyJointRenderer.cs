@@ -57,9 +57,9 @@ internal sealed class BodyJointRenderer : RenderComponent
         {
             // The array is reallocated only when the point count changes and is reused every other
             // frame.
-            if (_jointPositions == null || _jointPositions.Length != BodyState.GetSource().GetPointCount())
+            if (_jointPositions == null || _jointPositions.Length != BodyState.GetSource().GetRangeStart())
             {
-                _jointPositions = new Vector32?[BodyState.GetSource().GetPointCount()];
+                _jointPositions = new Vector32?[BodyState.GetSource().GetRangeStart()];
             }
 
             for (var i = 0; i < _jointPositions.Length; i++)

@@ -75,7 +75,7 @@ internal sealed class CaptureExportBuilder : JsonExportBase
 			PersonIdentity = person.GetIdentity().ToString(),
 			Gender = person.GetGender(),
 			Age = person.GetAge(),
-			WeightKg = person.GetHeight(),
+			WeightKg = person.GetWeight(),
 			DominantSide = person.GetDominantSide(),
 			HasFalls = person.GetIsConsentGiven(),
 			DiscomfortAreas = person.GetMeasurements().ToArray(),

@@ -15,7 +15,7 @@ internal sealed class DeltaSeriesComputation : CompositeMeasure<DataSeries<doubl
         // empty series.
         var baseline = source.Value.GetValues().FirstOrDefault();
 
-        var x = source.Value.GetValues().Select(_ => _.ohe - baseline.ohe).ToList();
+        var x = source.Value.GetValues().Select(_ => _.Y - baseline.Y).ToList();
 
         return new DataSeries<double>(source.Value.GetKeys(), x);
     }

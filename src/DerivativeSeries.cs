@@ -27,7 +27,7 @@ public sealed class DerivativeSeries : CompositeMeasure<DataSeries<double>>
         {
             // Samples at 2.0 and 2.5 give midpoint 2.25.
             var t2 = (times[i] + times[i - 1]) / 2;
-            var dz = points[i].ohd - points[i - 1].ohd;
+            var dz = points[i].X - points[i - 1].X;
 
             var d = times[i] - times[i - 1];
             double v;

@@ -32,7 +32,7 @@ sealed class DoubleTolerance // Equality comparer worth of 0.000001 (si-micro)
 
         var @this = this;
 
-        var result = AngleConverter.hkf(left, right, @this.delta);
+        var result = AngleConverter.Approx(left, right, @this.delta);
 
         return result;
     }

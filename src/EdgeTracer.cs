@@ -382,7 +382,7 @@ internal static class EdgeTracer
         }
         // Cell coordinates are shifted back by the view origin before unprojecting. Radius 2
         // covers up to 25 cells and radius 5 up to 121.
-        sum.Add(view.GetSource().Unproject(point.X + view.Left, point.Y + view.Top, value));
+        sum.Add(view.GetSource().GetRay(point.X + view.Left, point.Y + view.Top, value));
         count++;
       }
     }
@@ -455,8 +455,8 @@ internal static class EdgeTracer
     // may still fall outside the grid.
     return point.X >= 0 &&
            point.Y >= 0 &&
-           point.X < view.GetSource().Size.GetWidth() &&
-           point.Y < view.GetSource().Size.Height;
+           point.X < view.GetSource().Primary.GetWidth() &&
+           point.Y < view.GetSource().Primary.Height;
   }
 
   // Convert floating point value to integer (rounding half up)
@@ -517,7 +517,7 @@ internal static class EdgeTracer
       return null;
     }
     var value = tiles[grid.ToIndex(best.Value)];
-    return view.GetSource().Unproject(best.Value.X + view.Left, best.Value.Y + view.Top, value);
+    return view.GetSource().GetRay(best.Value.X + view.Left, best.Value.Y + view.Top, value);
   }
 
   // Keep the location that lies further along the direction
@@ -563,7 +563,7 @@ internal static class EdgeTracer
       }
       // FindEdge returns only valid cells inside the grid, so this index is in range.
       var value = tiles[grid.ToIndex(edge.Value)];
-      sum.Add(view.GetSource().Unproject(edge.Value.X + view.Left, edge.Value.Y + view.Top, value));
+      sum.Add(view.GetSource().GetRay(edge.Value.X + view.Left, edge.Value.Y + view.Top, value));
       count++;
     }
   }

@@ -74,20 +74,20 @@ internal sealed class EllipsoidRenderer : RenderComponent
 		}
 	}
 
-	public Matrix BuildWorldMatrix(ref FootCluster cluster)
+	public Matrix BuildWorldMatrix(ref FootClusterFactory.FootCluster cluster)
 	{
 		// The sphere is built with diameter 1, so a factor of 3.5 draws a radius of 1.75 times
 		// each semi-axis. A 0.1 semi-axis gives a 0.175 radius.
-		Matrix scale = Matrix.Scaling((float)cluster.XSemiAxisLength * 3.5f, (float)cluster.YSemiAxisLength * 3.5f, (float)cluster.ZSemiAxisLength * 3.5f);
+		Matrix scale = Matrix.Scaling((float)cluster.MajorSpread * 3.5f, (float)cluster.NormalSpread * 3.5f, (float)cluster.MinorSpread * 3.5f);
 
-		Matrix orientation = Matrix.RotationQuaternion(VectorExtensions.ToQuaternion(Vector42.Rotation(Vector32.UnitX, cluster.Direction, null)));
+		Matrix orientation = Matrix.RotationQuaternion(VectorExtensions.ToQuaternion(Vector42.RotationBetween(Vector32.UnitX, cluster.Direction, null)));
 
-		double tiltAngle = Vector32.Angle(Vector32.UnitY, cluster.Tilt);
+		double tiltAngle = Vector32.AngleBetween(Vector32.UnitY, cluster.Tilt);
 		Matrix tiltRotation = Matrix.RotationAxis(VectorExtensions.ToVector3(cluster.Direction), (float)tiltAngle);
 
 		// With row-vector matrices, this applies scale, then direction, then tilt about the
 		// direction, then position. Moving the translation earlier would rotate the position too.
-		return scale * orientation * tiltRotation * Matrix.Translation(VectorExtensions.ToVector3(cluster.PinholePosition));
+		return scale * orientation * tiltRotation * Matrix.Translation(VectorExtensions.ToVector3(cluster.Center));
 	}
 
 	private static Color Convert(Color baseColor, float transperancy)

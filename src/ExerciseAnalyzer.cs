@@ -574,7 +574,7 @@ internal static class ExerciseAnalyzer
                     {
                         Vector32 knee = leg.KneePoints[i].Value;
                         Vector32 ankle = leg.AnkleReferencePoints[i].Value;
-                        var axis = new DepthCamera(knee - ankle, new Vector32(ankle.X, shank.Y, shank.Z));
+                        var axis = new Line3(knee - ankle, new Vector32(ankle.X, shank.Y, shank.Z));
                         Vector32 projected = axis.Project(knee);
                         distances.Add((projected - ankle).Length());
                         // The lateral offsets are always 0, so SpreadTwo is 0 whenever any frame
@@ -2234,7 +2234,7 @@ internal static class ExerciseAnalyzer
                 FixedValue cell = cells[offset + x];
                 if (cell.IsValid)
                 {
-                    sum += tiles.GetSource().ToWorld(tiles.Left + x, tiles.Top + y, cell);
+                    sum += tiles.GetSource().GetRay(tiles.Left + x, tiles.Top + y, cell);
                     count++;
                 }
             }
@@ -3123,7 +3123,7 @@ internal static class ExerciseAnalyzer
                 break;
             }
 
-            Vector32 world = tiles.GetSource().ToWorld(cell.X + tiles.Left, cell.Y + tiles.Top, value);
+            Vector32 world = tiles.GetSource().GetRay(cell.X + tiles.Left, cell.Y + tiles.Top, value);
             // A jump of more than 0.1 in world units from the last accepted point counts as a gap,
             // like an invalid cell. More than maxGaps gaps in a row end the walk on that side.
             if (hasPrevious && (world - previous).Length() > 0.1)
@@ -3174,7 +3174,7 @@ internal static class ExerciseAnalyzer
                 break;
             }
 
-            Vector32 world = tiles.GetSource().ToWorld(cell.X + tiles.Left, cell.Y + tiles.Top, value);
+            Vector32 world = tiles.GetSource().GetRay(cell.X + tiles.Left, cell.Y + tiles.Top, value);
             if (hasPrevious && (world - previous).Length() > 0.1)
             {
                 gaps++;

@@ -12,9 +12,9 @@ internal sealed class ExerciseCompressor : ISerializableScan
         this.bufferPool = bufferPool;
     }
 
-    public BlockKind Kind
+    public BlockKind GetBlockKind()
     {
-        get { return WriterFactory.Pack(transform.GetTransformId(), ConversionFlags.Compressed); }
+        return WriterFactory.Pack(transform.GetTransformId(), ConversionFlags.Compressed);
     }
 
     public void WriteBody(FixedValue[] values, BinaryWriter writer)

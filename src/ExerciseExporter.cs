@@ -24,7 +24,7 @@ internal sealed class ExerciseExporter
             #region Marker Captures
             // Markers are read in order, row by row, as float X then float Y. The list must hold
             // at least Height × width entries.
-            var captures = this.record.GetFirstScanPart().GetRayCache();
+            var captures = this.record.GetFirstScanPart().GetFormat();
             var size = captures.Primary;
             var markers = captures.GetPoints();
             var i = 0;

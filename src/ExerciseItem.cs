@@ -66,7 +66,7 @@ internal sealed class ExerciseItem : ObservableObject, IResettable
       // text, failed text)".
       string str = EnumHelper.GetEnumDisplayName(_exercise.GetExerciseId(), null);
       List<string> list = new List<string>();
-      if (_exercise.GetExerciseMode() != EatSubType.None)
+      if (_exercise.GetExerciseMode() != ExerciseMode.Normal)
         list.Add(EnumHelper.GetEnumDisplayName(_exercise.GetExerciseMode(), null));
       if (_exercise.GetRepeatCount() > 1)
         list.Add(string.Format(Gallabex.Lab.Properties.Resources.AttemptPostfixInExerciseName, _exercise.GetRepeatCount()));

@@ -91,12 +91,12 @@ public abstract class ExerciseReportBase : ITrackingPointSource
 		_transform = evaluator.GetSecondaryTransform();
 	}
 
-	IEnumerable<TrackingPointType> ITrackingPointSource.GetTrackingPointTypesWithRecords()
+	IEnumerable<TrackingPointType> ITrackingPointSource.GetTrackingPointTypes()
 	{
 		return GetTrackingPoints();
 	}
 
-	TrackedValue? ITrackingPointSource.GetData(TrackingPointType trackingPointType, int frameIndex)
+	TrackedValue? ITrackingPointSource.GetTrackedValue(TrackingPointType trackingPointType, int frameIndex)
 	{
 		var record = dataStore.GetSampleAt(GetExerciseId(), trackingPointType, frameIndex);
 		// A missing sample returns null unchanged. A present one keeps its tracking state and only

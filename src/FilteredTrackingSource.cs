@@ -37,7 +37,7 @@ internal sealed class FilteredTrackingSource : ITrackingPointSource
     /// A null point set falls back to the source's own points, so this never returns null unless
     /// the source does.
     /// </summary>
-    public IEnumerable<TrackingPointType> ValidTrackingPoints => _validTrackingPoints ?? _originalFrame.ValidTrackingPoints;
+    public IEnumerable<TrackingPointType> GetTrackingPointTypes() => _validTrackingPoints ?? _originalFrame.GetTrackingPointTypes();
 
 
     /// <summary>
@@ -46,7 +46,7 @@ internal sealed class FilteredTrackingSource : ITrackingPointSource
     /// <param name="trackingPoint"><see cref="TrackingPointType"/> queried</param>
     /// <param name="percentile">Percentile queried</param>
     /// <returns>The value, or <c>null</c> if the tracking point or the percentile is excluded</returns>
-    public TrackedValue? GetPercentile(TrackingPointType trackingPoint, int percentile)
+    public TrackedValue? GetTrackedValue(TrackingPointType trackingPoint, int percentile)
     {
         // With no point set, the null-conditional gives null rather than false, so every point
         // passes.
@@ -54,6 +54,6 @@ internal sealed class FilteredTrackingSource : ITrackingPointSource
         // Both bounds are inclusive; the defaults reject only negative percentiles.
         if (percentile < _minPercentile || _maxPercentile < percentile) return null;
 
-        return _originalFrame.GetPercentile(trackingPoint, percentile);
+        return _originalFrame.GetTrackedValue(trackingPoint, percentile);
     }
 }

@@ -107,7 +107,7 @@ internal sealed class FootOverlayRenderer : RenderComponent
         // Unit cylinder scaled to a 0.025-thick shaft; length grows by 1.44, e.g. a 0.1 projected
         // distance gives 0.144.
         var scaling = Matrix.Scaling(0.025f, length * 1.2f * 1.2f, 0.025f);
-        var rotation = Matrix.RotationQuaternion(Vector42.BetweenDirections(Vector32.UnitY, diff, Vector32.UnitX).ToQuaternion());
+        var rotation = Matrix.RotationQuaternion(Vector42.RotationBetween(Vector32.UnitY, diff, Vector32.UnitX).ToQuaternion());
         // Scale before rotating so the stretch follows the arrow direction rather than world Y.
         var translation = scaling * rotation * Matrix.Translation(from.ToVector3());
         return translation;

@@ -238,8 +238,8 @@ internal sealed class SessionLoader {
 
             // The angle is in degrees. For example, 90 becomes π/2 ≈ 1.5708 rad.
             double num = ParseDoubleValues(xPathNodeIterator3.Current.Value);
-            direction.normalize();
-            Vector42 sampleR = Vector42.CreateFromDirection(direction, num * (Math.PI / 180.0));
+            direction.Normalize();
+            Vector42 sampleR = Vector42.Rotation(direction, num * (Math.PI / 180.0));
             sampleR.Normalize();
             orientation = sampleR * orientation;
         }
@@ -356,9 +356,9 @@ internal sealed class SessionLoader {
             var list2 = new List<FrameJoint>();
             foreach (JointSpec item3 in list) {
                 var position = default(Vector32);
-                position.x = ParseDoubleValues(values[item3.XIndex.Index]);
-                position.y = ParseDoubleValues(values[item3.YIndex.Index]);
-                position.z = ParseDoubleValues(values[item3.ZIndex.Index]);
+                position.X = ParseDoubleValues(values[item3.XIndex.Index]);
+                position.Y = ParseDoubleValues(values[item3.YIndex.Index]);
+                position.Z = ParseDoubleValues(values[item3.ZIndex.Index]);
                 var item = new FrameJoint {
                     JointId = item3.ColumnIndex,
                     TrackingPoint = item3.TrackingPoint,

@@ -17,13 +17,13 @@ internal static class IdentityTextExtensions
 
         string rv = V.ToString();
         // The default kind keeps the plain text. Every other kind is hashed.
-        if (V.Kind == default(PersonIdentity.ActorType))
+        if (V.Kind == default(PersonIdentityKind))
             return rv;
 
         // Trimming and lowercasing make " Bob" and "bob" give the same hash. A null text is hashed
         // as an empty string.
         rv = rv != null ? rv.Trim().ToLowerInvariant() : string.Empty;
-        rv = HexConverter.ToHexString(CryptoUtils.ComputeSha1(rv)).ToLowerInvariant();
+        rv = BitConverter.ToString(CryptoUtils.ComputeSha1(rv)).Replace("-", "").ToLowerInvariant();
 
         return rv;
     }

@@ -59,7 +59,7 @@ sealed class GapFiller
 
         for (int positionIndex = 1; positionIndex < positionsCount; positionIndex++)
         {
-            thisUnexpectedMotion = Vector32.MagnitudeOfDifference(ref positions[positionIndex], ref lastPos);
+            thisUnexpectedMotion = Vector32.Distance(positions[positionIndex], lastPos);
 
             // Rejected frames do not move lastPos. Later frames are therefore still compared with
             // the last accepted position.

@@ -22,22 +22,22 @@ internal sealed class GrayscalePngCodec : ISerializableScan
 		bufferPool = buffers;
 	}
 
-	public BlockKind __n087ffca8e0c00318fe53127f()
+	public BlockKind GetBlockKind()
 	{
-		return WriterFactory.Pack(compression.__n2875b6758b3336bbc8cf26d6(), ConversionFlags.Png);
+		return WriterFactory.Pack(compression.GetTransformId(), ConversionFlags.Png);
 	}
 
 	public void WriteBody(FixedValue[] data, BinaryWriter writer)
 	{
-		int capacity = compression.__nb7b55002eaea0df1264f9506(data.Length);
-		byte[] array = bufferPool.__n6782cdc0e09e5e24a67d93ac(capacity);
-		compression.__n0e7694f17c21d4ceb5f2d0e7(data, array);
+		int capacity = compression.GetByteCount(data.Length);
+		byte[] array = bufferPool.RentExact(capacity);
+		compression.Encode(data, array);
 		// Any depth other than 8 is written as Gray16.
-		var format = compression.__n2875b6758b3336bbc8cf26d6() == 8 ? PixelFormats.Gray8 : PixelFormats.Gray16;
+		var format = compression.GetTransformId() == 8 ? PixelFormats.Gray8 : PixelFormats.Gray16;
 		// The stride is width times bits over eight, e.g. 640 pixels at 16 bits gives 1280 bytes
 		// per row. The 150 DPI is metadata only.
 		var bitmapSource = BitmapSource.Create(frameSize.GetWidth(), frameSize.Height, 150.0, 150.0, format, null, array,
-			frameSize.GetWidth() * compression.__n2875b6758b3336bbc8cf26d6() / 8);
+			frameSize.GetWidth() * format.BitsPerPixel / 8);
 		new PngBitmapEncoder
 		{
 			Frames =
@@ -46,12 +46,12 @@ internal sealed class GrayscalePngCodec : ISerializableScan
 			}
 		}.Save(writer.BaseStream);
 
-		bufferPool.__n788bf8950523d68dc4f64425(array);
+		bufferPool.Return(array);
 	}
 
 	public void ReadBody(BinaryReader reader, int length, FixedValue[] values)
 	{
-		byte[] array = bufferPool.__n6782cdc0e09e5e24a67d93ac(length);
+		byte[] array = bufferPool.RentExact(length);
 		// A read that returns fewer than length bytes rejects the record.
 		if (reader.Read(array, 0, length) != length)
 		{
@@ -71,24 +71,25 @@ internal sealed class GrayscalePngCodec : ISerializableScan
 			}
 
 			BitmapFrame bitmapFrame = pngBitmapDecoder.Frames[0];
+			var format = compression.GetTransformId() == 8 ? PixelFormats.Gray8 : PixelFormats.Gray16;
 			if (bitmapFrame.PixelWidth != frameSize.GetWidth() || bitmapFrame.PixelHeight != frameSize.Height ||
-				bitmapFrame.Format.BitsPerPixel != compression.__n2875b6758b3336bbc8cf26d6())
+				bitmapFrame.Format.BitsPerPixel != format.BitsPerPixel)
 			{
 				throw new InvalidDataException();
 			}
 
-			int num = compression.__nb7b55002eaea0df1264f9506(values.Length);
-			array2 = bufferPool.__n6782cdc0e09e5e24a67d93ac(num);
+			int num = compression.GetByteCount(values.Length);
+			array2 = bufferPool.RentExact(num);
 			// With BitmapCacheOption.None the pixels come from the stream, so this copy must stay
 			// inside the using block.
 			bitmapFrame.CopyPixels(
 				new System.Windows.Int32Rect(0, 0, frameSize.GetWidth(), frameSize.Height),
-				array2, frameSize.GetWidth() * compression.__n2875b6758b3336bbc8cf26d6() / 8, 0);
-			compression.__nd5f0c9e923aeeb996f88cddf(array2, values);
-			bufferPool.__n788bf8950523d68dc4f64425(array2);
+				array2, frameSize.GetWidth() * format.BitsPerPixel / 8, 0);
+			compression.Decode(array2, values);
+			bufferPool.Return(array2);
 		}
 
 		// The encoded bytes go back to the pool only after decoding is finished.
-		bufferPool.__n788bf8950523d68dc4f64425(array);
+		bufferPool.Return(array);
 	}
 }

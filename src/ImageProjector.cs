@@ -44,7 +44,7 @@ public sealed class ImageProjector
 			|| double.IsInfinity(actualPoint.Y)
 			|| double.IsNaN(actualPoint.Z)
 			|| double.IsInfinity(actualPoint.Z)
-			|| AngleConverter.IsNearlyEqual(actualPoint.Z, 0.0, 1e-6))
+			|| AngleConverter.Approx(actualPoint.Z, 0.0, 1e-6))
 		{
 			return null;
 		}

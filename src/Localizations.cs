@@ -307,16 +307,16 @@ internal sealed class FootTrackingProcessor
 		for (var c = 0; c < framesLength; c++)
 		{
 			var session = rec.GetSets()[c];
-			var worldPoints = session.GetPrimaryStore().GetWorldPoints();
-			var pixelPoints = session.GetPrimaryStore().GetPixelPoints();
+			var worldPoints = session.GetPrimaryStore().GetBlocks();
+			var pixelPoints = session.GetPrimaryStore().GetElements();
 
 			_worldLefts[c] = worldPoints[14];
 			_pixelLefts[c] = pixelPoints[14];
-			_heelFlagsLefts[c] = session.GetPrimaryStore().GetTrackingStates()[14];
+			_heelFlagsLefts[c] = session.GetPrimaryStore().GetTrackStates()[14];
 
 			_worldRights[c] = worldPoints[18];
 			_pixelRights[c] = pixelPoints[18];
-			_heelFlagsRights[c] = session.GetPrimaryStore().GetTrackingStates()[18];
+			_heelFlagsRights[c] = session.GetPrimaryStore().GetTrackStates()[18];
 
 			_distanceEpsilon += (int)System.Math.Round(System.Math.Abs(pixelPoints[12].X - pixelPoints[16].X));
 		}
@@ -417,7 +417,7 @@ internal sealed class FootTrackingProcessor
 				if (cachedValidFlagAndDepth.IsValid)
 				{
 					var wrldPos = frame.GetSource().GetRay(col + frame.Left, row + frame.Top, cachedValidFlagAndDepth);
-					if (!(camera.DistanceToFloor(ref wrldPos) > errorDetectionValue))
+					if (!(camera.GetSignedDistance(wrldPos) > errorDetectionValue))
 					{
 						if (col <= middleColumn)
 						{

@@ -44,13 +44,13 @@ public struct Orientation : IEquatable<Orientation>, IFormattable
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public double GetRollScaled()
     {
-        return AngleConverter.Scale(roll);
+        return AngleConverter.ToDegrees(roll);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void SetRollScaled(double value)
     {
-        roll = AngleConverter.Unscale(value);
+        roll = AngleConverter.ToRadians(value);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -68,13 +68,13 @@ public struct Orientation : IEquatable<Orientation>, IFormattable
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public double GetPitchScaled()
     {
-        return AngleConverter.Scale(pitch);
+        return AngleConverter.ToDegrees(pitch);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void SetPitchScaled(double value)
     {
-        pitch = AngleConverter.Unscale(value);
+        pitch = AngleConverter.ToRadians(value);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -92,13 +92,13 @@ public struct Orientation : IEquatable<Orientation>, IFormattable
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public double GetYawScaled()
     {
-        return AngleConverter.Scale(yaw);
+        return AngleConverter.ToDegrees(yaw);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void SetYawScaled(double value)
     {
-        yaw = AngleConverter.Unscale(value);
+        yaw = AngleConverter.ToRadians(value);
     }
 
     public bool Equals(Orientation other)
@@ -123,9 +123,9 @@ public struct Orientation : IEquatable<Orientation>, IFormattable
     {
         // All three angles must lie within epsilon. Roll is checked first, and the check stops at
         // the first mismatch.
-        if (AngleConverter.WithinEpsilon(roll, other.roll, epsilon) && AngleConverter.WithinEpsilon(pitch, other.pitch, epsilon))
+        if (AngleConverter.Approx(roll, other.roll, epsilon) && AngleConverter.Approx(pitch, other.pitch, epsilon))
         {
-            return AngleConverter.WithinEpsilon(yaw, other.yaw, epsilon);
+            return AngleConverter.Approx(yaw, other.yaw, epsilon);
         }
 
         return false;

@@ -6,7 +6,7 @@ sealed class PassThroughChecksumProvider
     public string Name => StringTable.Resolve(1922791285);
     #region Methods
 
-    public bool IsSupported => true;
+    public bool IsSupported() => true;
 
     public int ComputeChecksum(byte[] source, byte[] target, int sourceOffset = 0, int count = int.MaxValue,
       int targetOffset = 0)

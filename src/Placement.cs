@@ -45,7 +45,7 @@ public struct Placement : IEquatable<Placement>
         Vector32 up = Vector32.UnitY;
         // alignment turns the camera normal onto +Y. The result is then turned about Y by the
         // angle between ReferenceAxis and the aligned X axis.
-        Vector42 alignment = Vector42.Rotation(camera.GetNormal(), up, null);
+        Vector42 alignment = Vector42.RotationBetween(camera.GetNormal(), up, null);
         Vector32 alignedAxis = Vector32.Rotate(Vector32.UnitX, alignment);
         double angle = DepthCamera.AngleBetween(DepthCamera.ReferenceAxis, alignedAxis);
         Vector42 rotation = Vector42.Rotation(Vector32.UnitY, angle) * alignment;

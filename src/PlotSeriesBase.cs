@@ -176,8 +176,8 @@ internal abstract class PlotSeriesBase : ReportOverlayBase {
         // Y is added unchanged, so positive y runs down the page in the default XGraphics
         // coordinates.
         XPoint location = new XPoint(
-            originX + point.ohd * scale,
-            originY + point.ohe * scale);
+            originX + point.X * scale,
+            originY + point.Y * scale);
 
         return location;
     }

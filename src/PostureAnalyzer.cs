@@ -345,12 +345,12 @@ internal static class PostureAnalyzer
 		}
 
 		int elbowIndex = side == HandSide.Left ? 5 : 9;
-		if (!Accept(session.GetPrimaryStore().GetStatuses()[elbowIndex], ref inferred))
+		if (!Accept(session.GetPrimaryStore().GetTrackStates()[elbowIndex], ref inferred))
 		{
 			return;
 		}
 
-		Vector32 elbow = session.GetPrimaryStore().GetPositions()[elbowIndex];
+		Vector32 elbow = session.GetPrimaryStore().GetBlocks()[elbowIndex];
 		handToElbow = Vector32.Distance(handTip.Value, elbow);
 		handToShoulder = Vector32.Distance(handTip.Value, elbow) + Vector32.Distance(elbow, shoulderPoint.Value);
 		state = inferred ? TrackingState.Inferred : TrackingState.Tracked;

@@ -59,7 +59,7 @@ public sealed class PostureAngleCalculator : CompositeMeasure<FigureSet>
                         angleBetweenLegs += Math.PI;
                     }
                 }
-                else if (points[crossIndex].x > middlePoint.x)
+                else if (points[crossIndex].X > middlePoint.X)
                 {
                     angleBetweenLegs += Math.PI;
                 }
@@ -67,8 +67,8 @@ public sealed class PostureAngleCalculator : CompositeMeasure<FigureSet>
                 // The left angle is measured from -PI/2. Its offsets run from the first point to
                 // the cross point.
                 result.LeftAngle = (-(Math.PI * 0.5) - angleBetweenLegs);
-                result.LeftDistY = points[crossIndex].y - points[0].y; // mm
-                result.LeftDistX = points[crossIndex].x - points[0].x; // mm
+                result.LeftDistY = points[crossIndex].Y - points[0].Y; // mm
+                result.LeftDistX = points[crossIndex].X - points[0].X; // mm
             }
             else
             {
@@ -89,7 +89,7 @@ public sealed class PostureAngleCalculator : CompositeMeasure<FigureSet>
                         angleBetweenLegs += Math.PI;
                     }
                 }
-                else if (points[crossIndex].x > middlePoint.x)
+                else if (points[crossIndex].X > middlePoint.X)
                 {
                     angleBetweenLegs += Math.PI;
                 }
@@ -97,8 +97,8 @@ public sealed class PostureAngleCalculator : CompositeMeasure<FigureSet>
                 // The right angle is measured from +PI/2. Its offsets run from the cross point to
                 // the last point.
                 result.RightAngle = ((Math.PI * 0.5) - angleBetweenLegs);
-                result.RightDistY = points[points.Count-1].y - points[crossIndex].y; // mm
-                result.RightDistX = points[points.Count-1].x - points[crossIndex].x; // mm
+                result.RightDistY = points[points.Count-1].Y - points[crossIndex].Y; // mm
+                result.RightDistX = points[points.Count-1].X - points[crossIndex].X; // mm
             }
             else
             {

@@ -112,7 +112,7 @@ internal static class PostureConfig
 	{
 		return new TrackingPointRange
 		{
-			pointSource = MetricKey.Angle,
+			pointSource = MetricKey.AngleChange,
 			exerciseId = ExerciseId.Any,
 			FirstPoint = firstPoint,
 			SecondPoint = secondPoint,

@@ -131,7 +131,7 @@ public sealed class PostureFrameSequence
         {
             ThemeSet current = centerOfMass.GetCurrentItem();
             snapshot.SetSecondaryStatus(new TrackedValue(current.GetPrimaryFont(),
-                basePlaneInWorld.ProjectOntoPlane(current.GetPrimaryColor())));
+                basePlaneInWorld.ProjectPoint(current.GetPrimaryColor())));
         }
 
         return snapshot;
@@ -164,7 +164,7 @@ public sealed class PostureFrameSequence
                     Z = samples.Sum(sample => sample.Value.Z) / samples.Count
                 };
                 return new TrackedValue(samples.Min(sample => sample.Tracking),
-                    basePlaneInWorld.ProjectOntoPlane(average));
+                    basePlaneInWorld.ProjectPoint(average));
             }
         }
 
@@ -173,7 +173,7 @@ public sealed class PostureFrameSequence
 
     private TrackedValue? BetterTrackedPointValue(TrackingPointType pointType, int frame)
     {
-        TrackedValue? value = trackedPoints.FirstVisible(pointType, frame);
+        TrackedValue? value = trackedPoints.GetTrackedValue(pointType, frame);
         if (value == null)
         {
             // The ankle midpoint is derived only when the source does not supply it and both
@@ -182,8 +182,8 @@ public sealed class PostureFrameSequence
             if (!trackedPoints.GetTrackingPointTypes().Contains(pointType) &&
                 pointType == TrackingPointType.AnklesMiddleAnatomic)
             {
-                TrackedValue? left = trackedPoints.FirstVisible(TrackingPointType.AnkleLeftAnatomic, frame);
-                TrackedValue? right = trackedPoints.FirstVisible(TrackingPointType.AnkleRightAnatomic, frame);
+                TrackedValue? left = trackedPoints.GetTrackedValue(TrackingPointType.AnkleLeftAnatomic, frame);
+                TrackedValue? right = trackedPoints.GetTrackedValue(TrackingPointType.AnkleRightAnatomic, frame);
                 if (left != null && right != null)
                 {
                     TrackingState tracking = left.Value.Tracking < right.Value.Tracking
@@ -235,7 +235,7 @@ public sealed class PostureFrameSequence
 
     private TrackedValue GetTrackedPointCloud(TrackingPointType pointType, int frame)
     {
-        TrackedValue? value = trackedPoints.FirstVisible(pointType, frame);
+        TrackedValue? value = trackedPoints.GetTrackedValue(pointType, frame);
         if (value == null)
         {
             return TrackedValue.Untracked;

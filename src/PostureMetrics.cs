@@ -38,7 +38,7 @@ internal static class PostureMetrics
 
     static double ComputeLowestPoint(TrackingPointSource source, DerivedResult result)
     {
-        IEnumerable<Vector32> samples = source.GetPointSamples(result.Payload, result.Owner.StartIndex, result.Owner.EndIndex);
+        IEnumerable<Vector32> samples = source.GetPointSamples(result.Payload, result.Owner.StartFrame, result.Owner.EndFrame);
         // Min throws if the index range holds no samples.
         return samples.Select(point => point.Y).Min();
     }

@@ -40,7 +40,7 @@ internal sealed class PostureSampleSource : ITrackingPointSource
     /// <summary>
     /// Ruft die von der Exercise verwendeten Tracking-Point-Typen ab.
     /// </summary>
-    public IEnumerable<TrackingPointType> UsedTrackingPointTypes => this.mUsedTrackingPointTypes;
+    public IEnumerable<TrackingPointType> GetTrackingPointTypes() => this.mUsedTrackingPointTypes;
 
     /// <inheritdoc/>
     public TrackedValue? GetTrackedValue(TrackingPointType pType, int pFrameIndex)

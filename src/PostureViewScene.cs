@@ -200,7 +200,7 @@ public sealed class PostureViewScene : SceneBase
             this.plumbline.FrameAnalysis = this.frameToDisplay.GetOwner();
             // The camera orbits the reference joint of the displayed body.
             this.cameraSystem.RotationOrigin = VectorExtensions.ToVector3(
-                displayFrame.GetBlocks()[this.frameToDisplay.GetItem().GetProfile().GetReferenceJointIndex()]);
+                displayFrame.GetBlocks()[this.frameToDisplay.GetItem().GetProfile().GetRangeEnd()]);
 
             ParticleFrame rec = this.frameToDisplay.GetItem().GetContext().Background;
             // UpdateVertices runs only when a different background object arrives; later frames
@@ -669,9 +669,9 @@ public sealed class PostureViewScene : SceneBase
         IEnumerable<Vector32> bodyPositions = sessions
             .Where((TrackingSession s) =>
                 s.GetPrimaryStore().HasTrackedState() &&
-                s.GetPrimaryStore().GetTrackStates()[s.GetProfile().GetReferenceJointIndex()] != TrackingState.NotTracked)
+                s.GetPrimaryStore().GetTrackStates()[s.GetProfile().GetRangeEnd()] != TrackingState.NotTracked)
             .Select((TrackingSession s) =>
-                s.GetPrimaryStore().GetBlocks()[s.GetProfile().GetReferenceJointIndex()]);
+                s.GetPrimaryStore().GetBlocks()[s.GetProfile().GetRangeEnd()]);
         // If no session has a tracked reference joint, the back wall keeps its previous body
         // position.
         if (bodyPositions.Any())

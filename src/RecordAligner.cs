@@ -19,9 +19,9 @@ internal static class RecordAligner
 	{
 		foreach (TrackingSession registration in exercise.GetSets())
 		{
-			SensorModel sensorModel = registration.GetContext().GetSensorModel();
+			SensorModel sensorModel = registration.GetContext().GetModel();
 			StateSnapshot snapshot = registration.GetPrimaryStore();
-			ImageProjector projector = exercise.GetSource().GetCalibration().GetProjector();
+			ImageProjector projector = exercise.GetSource().GetFormat().GetIndex();
 			DoExercise(sensorModel, snapshot, projector);
 		}
 	}
@@ -50,7 +50,7 @@ internal static class RecordAligner
 		// Indexing returns a copy of the struct, so the Translate below never alters the shared
 		// template. Sensor models missing from the table throw KeyNotFoundException.
 		JointPoseSet pose = mirrored ? JointPoseSet.mirroredPoses[sensorModel] : JointPoseSet.unmirroredPoses[sensorModel];
-		Vector42 rotation = Vector42.Rotation(pose.baseAngle, direction, null);
+		Vector42 rotation = Vector42.RotationBetween(pose.baseAngle, direction, null);
 		pose.Translate(scale, ref rotation, ref origin);
 		return pose;
 	}
@@ -194,7 +194,7 @@ internal static class RecordAligner
 			// and 0.2 / 0.5 = 0.4 for Kinect 2.
 			pose.handRotation = Vector42.Rotation(Vector32.UnitZ, handAngle) * Vector42.Slerp(pose.elbowRotation, pose.wristRotation,
 				upperSegmentLengths[sensorModel] / (upperSegmentLengths[sensorModel] + lowerSegmentLengths[sensorModel]));
-			Vector42 alignment = Vector42.Rotation(Axis, pose.baseAngle, null);
+			Vector42 alignment = Vector42.RotationBetween(Axis, pose.baseAngle, null);
 			pose.shoulderRotation.Concatenate(alignment);
 			pose.elbowRotation.Concatenate(alignment);
 			pose.wristRotation.Concatenate(alignment);

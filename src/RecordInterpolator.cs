@@ -60,8 +60,8 @@ internal static class RecordInterpolator
         InterpolateParameters(exercise);
 
         // Per joint, the index of the last frame where it was not NotTracked; -1 means none yet.
-        int[] lastTracked = Enumerable.Repeat(-1, exercise.GetCurrentKey().GetJointCount()).ToArray();
-        bool[] pending = Enumerable.Repeat(false, exercise.GetCurrentKey().GetJointCount()).ToArray();
+        int[] lastTracked = Enumerable.Repeat(-1, exercise.GetCurrentKey().GetRangeStart()).ToArray();
+        bool[] pending = Enumerable.Repeat(false, exercise.GetCurrentKey().GetRangeStart()).ToArray();
         int lastValid = -1;
         bool gapOpen = false;
 
@@ -79,7 +79,7 @@ internal static class RecordInterpolator
             }
             else
             {
-                for (int joint = 0; joint < exercise.GetCurrentKey().GetJointCount(); joint++)
+                for (int joint = 0; joint < exercise.GetCurrentKey().GetRangeStart(); joint++)
                 {
                     if (snapshot.GetTrackStates()[joint] != TrackingState.NotTracked)
                     {
@@ -119,7 +119,7 @@ internal static class RecordInterpolator
         }
 
         // Gaps still open after the last frame are held at the last known value up to the end.
-        for (int joint = 0; joint < exercise.GetCurrentKey().GetJointCount(); joint++)
+        for (int joint = 0; joint < exercise.GetCurrentKey().GetRangeStart(); joint++)
         {
             if (pending[joint] && lastTracked[joint] >= 0)
             {
@@ -152,7 +152,7 @@ internal static class RecordInterpolator
             StateSnapshot target = exercise.GetSets()[i].GetPrimaryStore();
             target.GetBlocks()[joint] = start.GetBlocks()[joint] + blockDelta * (double)(i - from) / (double)(to - from);
             target.GetElements()[joint] = start.GetElements()[joint] + elementDelta * (double)(i - from) / (double)(to - from);
-            target.GetParameters()[joint] = Vector42.Interpolate(ref startParameter, ref endParameter, (double)(i - from) / (double)(to - from));
+            target.GetParameters()[joint] = Vector42.Slerp(startParameter, endParameter, (double)(i - from) / (double)(to - from));
             target.GetTrackStates()[joint] = TrackingState.Inferred;
         }
     }
@@ -178,7 +178,7 @@ internal static class RecordInterpolator
         StateSnapshot start = exercise.GetSets()[from].GetPrimaryStore();
         StateSnapshot end = exercise.GetSets()[to].GetPrimaryStore();
 
-        for (int k = 0; k < exercise.GetCurrentKey().GetProgressCount(); k++)
+        for (int k = 0; k < exercise.GetCurrentKey().GetCount(); k++)
         {
             JointState combined = CombineStates(start.GetProgresses()[k], end.GetProgresses()[k]);
             for (int i = from + 1; i < to; i++)
@@ -189,7 +189,7 @@ internal static class RecordInterpolator
 
         // Bounds come from the frame that closes the gap and are used to test both endpoints.
         Size3 bounds = exercise.GetSets()[to].GetMetricsTracker().GetBounds();
-        for (int k = 0; k < exercise.GetCurrentKey().GetExtraCount(); k++)
+        for (int k = 0; k < exercise.GetCurrentKey().GetDefaultValue(); k++)
         {
             Point2D startPoint = start.GetExtras()[k];
             Point2D endPoint = end.GetExtras()[k];
@@ -223,11 +223,11 @@ internal static class RecordInterpolator
         for (int i = from + 1; i < to; i++)
         {
             StateSnapshot target = exercise.GetSets()[i].GetPrimaryStore();
-            for (int k = 0; k < exercise.GetCurrentKey().GetProgressCount(); k++)
+            for (int k = 0; k < exercise.GetCurrentKey().GetCount(); k++)
             {
                 target.GetProgresses()[k] = source.GetProgresses()[k];
             }
-            for (int k = 0; k < exercise.GetCurrentKey().GetExtraCount(); k++)
+            for (int k = 0; k < exercise.GetCurrentKey().GetDefaultValue(); k++)
             {
                 target.GetExtras()[k] = source.GetExtras()[k];
             }
@@ -271,13 +271,13 @@ internal static class RecordInterpolator
     /// </summary>
     private static void InterpolateParameters(ExerciseRecord exercise)
     {
-        int[] lastKnown = Enumerable.Repeat(-1, exercise.GetCurrentKey().GetJointCount()).ToArray();
-        bool[] missing = Enumerable.Repeat(false, exercise.GetCurrentKey().GetJointCount()).ToArray();
+        int[] lastKnown = Enumerable.Repeat(-1, exercise.GetCurrentKey().GetRangeStart()).ToArray();
+        bool[] missing = Enumerable.Repeat(false, exercise.GetCurrentKey().GetRangeStart()).ToArray();
 
         for (int i = 0; i < exercise.GetSetCount(); i++)
         {
             Vector42[] parameters = exercise.GetSets()[i].GetPrimaryStore().GetParameters();
-            for (int joint = 0; joint < exercise.GetCurrentKey().GetJointCount(); joint++)
+            for (int joint = 0; joint < exercise.GetCurrentKey().GetRangeStart(); joint++)
             {
                 if (parameters[joint] == Vector42.Zero)
                 {
@@ -303,7 +303,7 @@ internal static class RecordInterpolator
                             {
                                 // With previous 1 and i 5, frame 2 gets weight 0.25 toward the end
                                 // value.
-                                exercise.GetSets()[k].GetPrimaryStore().GetParameters()[joint] = Vector42.Interpolate(ref start, ref end, (double)(k - previous) / (double)(i - previous));
+                                exercise.GetSets()[k].GetPrimaryStore().GetParameters()[joint] = Vector42.Slerp(start, end, (double)(k - previous) / (double)(i - previous));
                             }
                         }
                         missing[joint] = false;
@@ -313,7 +313,7 @@ internal static class RecordInterpolator
             }
         }
 
-        for (int joint = 0; joint < exercise.GetCurrentKey().GetJointCount(); joint++)
+        for (int joint = 0; joint < exercise.GetCurrentKey().GetRangeStart(); joint++)
         {
             if (missing[joint])
             {

@@ -82,7 +82,7 @@ internal static class RecordSerializer2
         {
             BinaryRecordExtensions.WriteItems<ExerciseRecord>(w, 130, record.Exercises, (itemWriter, exercise) =>
             {
-                ExerciseSerialization.WriteExercises(itemWriter, exercise, TempBuffer);
+                XdfHelper.WriteExercises(itemWriter, exercise, TempBuffer);
             });
         });
 
@@ -217,7 +217,7 @@ internal static class RecordSerializer2
 
                     var exercise = new ExerciseRecord(TrackingPoints[trajectoryIndex], 512);
 
-                    ExerciseSerialization.ReadExercises(exerciseReader, exercise, TempBuffer);
+                    XdfHelper.ReadExercises(exerciseReader, exercise, TempBuffer);
                     record.AddExercise(exercise);
                 });
 

@@ -129,12 +129,12 @@ internal abstract class ReportWriterBase
         WriteSection(writer, CmdStrings.CsvHeaderSectionRecordAndPerson);
         this.WriteField(writer, CmdStrings.CsvHeaderTimestampRecord, FormatDateTime(this.CapturedRecord.GetEventLog().GetTimestamp()));
         this.WriteField(writer, CmdStrings.CsvHeaderDataVersion, FormatDateTime(this.CapturedRecord.GetCapturedAt()));
-        this.WriteField(writer, CmdStrings.CsvHeaderRecordGUID, this.CapturedRecord.GetSubject().GetId().FormatForTitle(this.GetFormatForTitle()));
+        this.WriteField(writer, CmdStrings.CsvHeaderRecordGUID, this.CapturedRecord.GetSubject().GetIdentity().FormatForTitle(this.GetFormatForTitle()));
         this.WriteField(writer, CmdStrings.CsvHeaderUsername, FormatEnum(this.CapturedRecord.GetSubject().GetGender()));
-        this.WriteField(writer, CmdStrings.CsvHeaderPseudonym, FormatInt(this.CapturedRecord.GetSubject().GetAge()));
-        this.WriteField(writer, CmdStrings.CsvHeaderGuid, FormatDouble(this.CapturedRecord.GetSubject().GetHeight()));
+        this.WriteField(writer, CmdStrings.CsvHeaderPseudonym, FormatNullableBool(this.CapturedRecord.GetSubject().GetAge()));
+        this.WriteField(writer, CmdStrings.CsvHeaderGuid, FormatNullableBool(this.CapturedRecord.GetSubject().GetHeight()));
         this.WriteField(writer, CmdStrings.CsvHeaderTestpersonId, FormatEnum(this.CapturedRecord.GetSubject().GetLanguage()));
-        this.WriteField(writer, CmdStrings.CsvHeaderTestpersonWeight, FormatDouble(this.CapturedRecord.GetSubject().GetWeight()));
+        this.WriteField(writer, CmdStrings.CsvHeaderTestpersonWeight, FormatNullableBool(this.CapturedRecord.GetSubject().GetWeight()));
         this.WriteField(writer, CmdStrings.CsvHeaderLanguageId, FormatEnumList(this.CapturedRecord.GetSubject().GetLanguages().Cast<Enum>()));
         this.WriteField(writer, CmdStrings.CsvHeaderApplicationLanguages, FormatNullableRounded(this.Assessment.GetMotionMetric()));
         writer.WriteLine();

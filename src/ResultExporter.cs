@@ -135,7 +135,7 @@ internal sealed class ResultExporter
         // Loops over all exercises in the record, not only those with an assessed range.
         foreach( ExerciseRecord exercise in record.Exercises )
         {
-            exporter.Export( exercise.GetExerciseId(), Path.Combine( GetExportFolder( ExportFolder.KinectSkeletons, exercise.GetExerciseId() ), BundleFileName ) );
+            exporter.Export( exercise, Path.Combine( GetExportFolder( ExportFolder.KinectSkeletons, exercise.GetExerciseId() ), BundleFileName ) );
         }
     }
 

@@ -7,7 +7,7 @@ static class SaveDataSerializer
     /// </summary>
     public static void WriteData(this BinaryWriter a, StateSnapshot s)
     {
-        BinaryRecordExtensions.WriteRecord(a, 111, w=>HeaderCodec.fxu(w,s.GetSource()));
+        BinaryRecordExtensions.WriteRecord(a, 111, w=>HeaderCodec.WriteDescriptor(w,s.GetSource()));
 		BinaryRecordExtensions.WriteRecord(a, 112, w=>w.WriteArray(s.GetTrackStates()));
 		BinaryRecordExtensions.WriteRecord(a, 113, w=>w.WriteArray(s.GetBlocks()));
 		BinaryRecordExtensions.WriteRecord(a, 114, w=>w.WriteArray(s.GetParameters()));
@@ -23,14 +23,14 @@ static class SaveDataSerializer
     {
         // The header is compared by reference, so a stored model that is equal to the snapshot's
         // model but a different instance still throws.
-        BinaryRecordExtensions.ReadRecord(a, 111, r=>{ var header = HeaderCodec.fxv(r,true); if((object)header != (object)s.GetSource()) throw new InvalidDataException(string.Format(StringTable.Resolve(1922795908),s.GetSource().GetModelId(),header.GetModelId())); });
+        BinaryRecordExtensions.ReadRecord(a, 111, r=>{ var header = HeaderCodec.ReadDescriptor(r,true); if((object)header != (object)s.GetSource()) throw new InvalidDataException(string.Format(StringTable.Resolve(1922795908),s.GetSource().GetModelId(),header.GetModelId())); });
         ReadSections(a,s);
     }
 	
 	public static StateSnapshot ReadData(this BinaryReader a)
 	{
 		var source = null as BodyModelDescriptor;
-		BinaryRecordExtensions.ReadRecord(a, 111, r=>{ source = HeaderCodec.fxv(r,true); });
+		BinaryRecordExtensions.ReadRecord(a, 111, r=>{ source = HeaderCodec.ReadDescriptor(r,true); });
 		// The snapshot is built from the stored header first, so its arrays are sized before the
 		// sections fill them.
 		var snapshot = new StateSnapshot(source);
@@ -98,10 +98,10 @@ static class SaveDataSerializer
     }
     
     private static void WriteArray(this BinaryWriter a, Point2D[] s)
-    {for(var i = 0; i < s.Length; i++){MarkerCodec.npz(a,ref s[i]);}
+    {for(var i = 0; i < s.Length; i++){BinaryPoint2DExtensions.WriteSinglePoint(a,ref s[i]);}
     }
     
     private static void ReadArray(this BinaryReader a, Point2D[] s)
-    {for(var i = 0; i < s.Length; i++){MarkerCodec.nqa(a,out s[i]);}
+    {for(var i = 0; i < s.Length; i++){BinaryPoint2DExtensions.ReadSinglePointInto(a,out s[i]);}
     }
 }

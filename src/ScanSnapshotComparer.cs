@@ -42,7 +42,7 @@ internal sealed class ScanSnapshotComparer : IEqualityComparer<StateSnapshot>
     {
       if (snapshot == null)
         return 0;
-      int hashCode1 = snapshot.GetSource().dpw().GetHashCode();
+      int hashCode1 = snapshot.GetSource().GetModelId().GetHashCode();
       TrackingState[] array1 = snapshot.GetTrackStates();
       // The state values are summed, so this hash ignores their order even though Equals does not.
       // That only adds collisions.

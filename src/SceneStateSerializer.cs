@@ -26,7 +26,7 @@ internal static class SceneStateSerializer
             BinaryRecordExtensions.WriteItems<StateSnapshot>(w, SnapshotItemId, new[] { session.GetSecondaryStore() }, SaveDataSerializer.WriteData));
         BinaryRecordExtensions.WriteRecord(writer, NodesRecordId, w =>
             BinaryRecordExtensions.WriteItems<TileView>(w, NodeItemId, new[] { session.GetMetricsTracker() },
-                (nodeWriter, node) => BinaryStreamExtensions.WriteTileView(nodeWriter, node, blob)));
+                (nodeWriter, node) => BinaryStreamExtensions.Write(nodeWriter, node, blob)));
     }
     public static void ReadSceneState(this BinaryReader reader, TrackingSession session, Buffer2<byte> blob)
     {
@@ -53,6 +53,6 @@ internal static class SceneStateSerializer
         TileView[] nodes = { session.GetMetricsTracker() };
         BinaryRecordExtensions.ReadRecord(reader, NodesRecordId, r =>
             BinaryRecordExtensions.ReadItems<TileView>(r, NodeItemId, nodes,
-                (nodeReader, node) => BinaryStreamExtensions.ReadTileView(nodeReader, node, blob)));
+                (nodeReader, node) => BinaryStreamExtensions.Read(nodeReader, node, blob)));
     }
 }

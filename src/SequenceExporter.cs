@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Gallabex.BaseDataTypes;
+using Gallabex.CapturedData;
 
 /// <summary>
 /// Writes an exercise's sets as JSON, with times relative to the first set so the output does not
@@ -8,9 +9,13 @@ using Gallabex.BaseDataTypes;
 /// </summary>
 internal sealed class SequenceExporter : JsonExportBase
 {
-    public void Export(ExerciseId exerciseId, string filePath)
+    public SequenceExporter(Record record) : base(record)
     {
-        FrameHolder minimalExercise = ToDeterministicMinimalExercises(exerciseId.FrameData());
+    }
+
+    public void Export(ExerciseRecord exercise, string filePath)
+    {
+        FrameHolder minimalExercise = ToDeterministicMinimalExercises(exercise);
         WriteJson(minimalExercise, filePath);
     }
 

@@ -4,7 +4,7 @@ internal static class SerializationExtensions
 {
     public static void WriteElementTree(this BinaryWriter writer, ReportState state, Buffer2<byte> buffer)
     {
-        HeaderCodec.fxu(writer, state.GetProvider());
+        HeaderCodec.WriteDescriptor(writer, state.GetProvider());
         BinaryExtensions3.WriteNullableString(writer, state.GetTitle());
         BinaryExtensions3.WriteNullableString(writer, state.GetLabel());
         BinaryRecordExtensions.WriteRecord(writer, 170,
@@ -24,7 +24,7 @@ internal static class SerializationExtensions
             BinaryRecordExtensions.WriteRecord(writer, 210,
                 b =>
                 {
-                    rm.fwy(b, state.Background, buffer);
+                    ParticleFrameSerializer.Write(b, state.Background, buffer);
                 });
         }
         BinaryRecordExtensions.WriteRecord(writer, 151,
@@ -36,7 +36,7 @@ internal static class SerializationExtensions
 
     public static ReportState ReadElementTree(this BinaryReader reader, Buffer2<byte> buffer)
     {
-        BodyModelDescriptor descriptor = HeaderCodec.fxv(reader, true);
+        BodyModelDescriptor descriptor = HeaderCodec.ReadDescriptor(reader, true);
         ReportState state = new ReportState(descriptor);
         state.SetTitle(BinaryExtensions3.ReadNullableString(reader));
         state.SetLabel(BinaryExtensions3.ReadNullableString(reader));
@@ -71,7 +71,7 @@ internal static class SerializationExtensions
                 // The frame is sized from the format, so record 170 must be read before record
                 // 210.
                 ParticleFrame frame = new ParticleFrame(state.GetFormat());
-                rm.fwz(b, frame, buffer);
+                ParticleFrameSerializer.ReadInto(b, frame, buffer);
                 state.Background = frame;
             });
 

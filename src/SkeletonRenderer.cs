@@ -77,13 +77,13 @@ internal sealed class SkeletonRenderer : RenderComponent
     SharpDX.Color color;
     this.basicEffect.DiffuseColor = (color = SkeletonRenderer.JOINT_COLOR).ToVector4();
     this.basicEffect.SpecularColor = (color = SkeletonRenderer.JOINT_COLOR).ToVector3();
-    for (int a = 0; a < this.BodyState.GetSource().GetJointCount(); ++a)
+    for (int a = 0; a < this.BodyState.GetSource().GetRangeStart(); ++a)
     {
       Vector3 t = VectorExtensions.ToVector3(this.BodyState.GetBlocks()[a]);
       // A negative parent index means no single parent. If no parents remain, All is true on the
       // empty list and the joint gets the small sphere.
-      var parents = this.BodyState.GetSource().GetParents(a).ToList();
-      var parent = this.BodyState.GetSource().GetParent(a);
+      var parents = this.BodyState.GetSource().SelectLineIndices(a).ToList();
+      var parent = this.BodyState.GetSource().IndexOf(a);
       if (parent >= 0) parents.Add(parent);
       bool nearParents = parents.All(p => (t - VectorExtensions.ToVector3(this.BodyState.GetBlocks()[p])).Length() < 0.15f);
       // A joint gets 0.02 when every parent lies within 0.15, else 0.03, so clustered joints don't
@@ -98,12 +98,12 @@ internal sealed class SkeletonRenderer : RenderComponent
     SharpDX.Color color;
     this.basicEffect.DiffuseColor = (color = SkeletonRenderer.BONE_COLOR).ToVector4();
     this.basicEffect.SpecularColor = (color = SkeletonRenderer.BONE_COLOR).ToVector3();
-    foreach (var foo in this.BodyState.GetSource().GetBones())
+    foreach (var foo in this.BodyState.GetSource().GetItems())
     {
       this.basicEffect.World = Matrix.Identity;
-      Vector32 p1 = this.BodyState.GetBlocks()[foo.GetParentIndex()];
-      Vector32 p2 = this.BodyState.GetBlocks()[foo.GetChildIndex()];
-      float length = (float)(p2 - p1).Norm();
+      Vector32 p1 = this.BodyState.GetBlocks()[foo.GetLineIndex()];
+      Vector32 p2 = this.BodyState.GetBlocks()[foo.GetSegmentIndex()];
+      float length = (float)(p2 - p1).Length();
       float thickness = (length < 0.15f) ? 0.01f : 0.02f;
       // Shifting by half a unit puts the cylinder's base at the origin. Scaling then stretches it
       // from y=0 to y=length. For example, a length of 0.4 is over 0.15, so the bone is 0.02
@@ -111,7 +111,7 @@ internal sealed class SkeletonRenderer : RenderComponent
       this.basicEffect.World *= Matrix.Translation(0.5f * Vector3.UnitY) * Matrix.Scaling(new Vector3(thickness, length, thickness));
       // A zero-length bone takes the identity rotation, since no direction can be taken from a
       // zero vector.
-      Vector42 r = (length > 0 ? Vector42.FromToRotation(Vector32.UnitY, p2 - p1, Vector32.UnitX) : Vector42.Identity);
+      Vector42 r = (length > 0 ? Vector42.RotationBetween(Vector32.UnitY, p2 - p1, Vector32.UnitX) : Vector42.Identity);
       this.basicEffect.World *= Matrix.RotationQuaternion(VectorExtensions.ToQuaternion(r));
       this.basicEffect.World *= Matrix.Translation(VectorExtensions.ToVector3(p1));
       this.cylinder.Draw(this.basicEffect);

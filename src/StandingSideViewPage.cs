@@ -80,7 +80,7 @@ public sealed partial class StandingSideViewPage : ReportPage
     {
         // Math.Round rounds midpoints to even, so 12.5 degrees shows as 12 and 13.5 degrees as 14.
         int neckAngle = (int)Math.Round(
-            AngleConverter.RadiansToDegrees(Bundle.GetMotionTracker().GetNeckSpanAngle().Value));
+            AngleConverter.ToDegrees(Bundle.GetMotionTracker().GetNeckSpanAngle().Value));
 
         // The table keeps style settings between calls. The background is cleared after the
         // caption so only the header row is filled, and alignment goes back to Left before the
@@ -115,8 +115,8 @@ public sealed partial class StandingSideViewPage : ReportPage
     /// </summary>
     XRect DrawThighAngleTable(XGraphics graphics, double x, double y)
     {
-        int leftThighAngle = (int)Math.Round(AngleConverter.RadiansToDegrees(Bundle.GetMotionTracker().GetLeftThighAngle().Value));
-        int rightThighAngle = (int)Math.Round(AngleConverter.RadiansToDegrees(Bundle.GetMotionTracker().GetRightThighAngle().Value));
+        int leftThighAngle = (int)Math.Round(AngleConverter.ToDegrees(Bundle.GetMotionTracker().GetLeftThighAngle().Value));
+        int rightThighAngle = (int)Math.Round(AngleConverter.ToDegrees(Bundle.GetMotionTracker().GetRightThighAngle().Value));
 
         return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 4)
             .SetColumnWidths(new double[] {72, 8})
@@ -194,8 +194,8 @@ public sealed partial class StandingSideViewPage : ReportPage
     {
         // The tracker is fetched once here and used for both knee values.
         PostureAnalyzer2 analyzer = Bundle.GetMotionTracker();
-        int leftKnee = (int)Math.Round(AngleConverter.RadiansToDegrees(analyzer.ComputeThighShinOffset()));
-        int rightKnee = (int)Math.Round(AngleConverter.RadiansToDegrees(analyzer.ComputeKneeAnkleOffset()));
+        int leftKnee = (int)Math.Round(AngleConverter.ToDegrees(analyzer.ComputeThighShinOffset()));
+        int rightKnee = (int)Math.Round(AngleConverter.ToDegrees(analyzer.ComputeKneeAnkleOffset()));
 
         return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 4)
             .SetColumnWidths(new double[] {50, 8})

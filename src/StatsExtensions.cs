@@ -54,15 +54,15 @@ internal static class StatsExtensions {
 
         long count = 0;
 
-        total = Vector32.eog;
+        total = Vector32.Zero;
 
         foreach (Vector32 point in points) {
-            total.eou(point);
+            total.Add(point);
             count++;
         }
 
         if (count > 0) {
-            total.eox(count);
+            total.Divide(count);
             return total;
         } else {
             throw new InvalidOperationException(
@@ -76,15 +76,15 @@ internal static class StatsExtensions {
 
         long count = 0;
 
-        total = Point2D.oha;
+        total = Point2D.Zero;
 
         foreach (Point2D point in points) {
-            total.ohm(point);
+            total.Add(point);
             count++;
         }
 
         if (count > 0) {
-            total.ohp(count);
+            total /= count;
             return total;
         } else {
             throw new InvalidOperationException(
@@ -170,8 +170,8 @@ internal static class StatsExtensions {
         double meanY;
         double varianceX;
         double covariance;
-        xs = points.Select(point => point.ohd).ToArray();
-        ys = points.Select(point => point.ohe).ToArray();
+        xs = points.Select(point => point.X).ToArray();
+        ys = points.Select(point => point.Y).ToArray();
         meanX = xs.Average();
         meanY = ys.Average();
         varianceX = SampleCovariance(xs, meanX, xs, meanX);
@@ -205,8 +205,8 @@ internal static class StatsExtensions {
         double varianceY;
         double covariance;
         double spread;
-        xs = points.Select(point => point.ohd).ToArray();
-        ys = points.Select(point => point.ohe).ToArray();
+        xs = points.Select(point => point.X).ToArray();
+        ys = points.Select(point => point.Y).ToArray();
         meanX = xs.Average();
         meanY = ys.Average();
         varianceX = SampleCovariance(xs, meanX, xs, meanX);
@@ -248,11 +248,11 @@ internal static class StatsExtensions {
         sumXY = 0;
 
         foreach (Point2D point in points) {
-            sumX += point.ohd;
-            sumXX += point.ohd * point.ohd;
-            sumY += point.ohe;
-            sumYY += point.ohe * point.ohe;
-            sumXY += point.ohd * point.ohe;
+            sumX += point.X;
+            sumXX += point.X * point.X;
+            sumY += point.Y;
+            sumYY += point.Y * point.Y;
+            sumXY += point.X * point.Y;
         }
 
         scale = 1.0 / count;

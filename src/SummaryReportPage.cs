@@ -131,7 +131,7 @@ public sealed partial class SummaryReportPage : ReportPage
 	private string __GetWeight__()
 	{
 		// The null-conditional chain turns a missing record or subject into a blank cell.
-		var value = this.Record?.GetSubject()?.GetHeight();
+		var value = this.Record?.GetSubject()?.GetWeight();
 		if (!value.HasValue)
 		{
 			return string.Empty;

@@ -34,11 +34,11 @@ public class TrackedPointPair : ExerciseTrackingBase
 
     public IReadOnlyList<TrackedValue> GetFirstAngles(ExerciseDataCache cache)
     {
-        return __n341ad4fdfc4a60a76ebaed61(cache, FirstPoint);
+        return GetTrackedValues(cache, FirstPoint);
     }
 
     public IReadOnlyList<TrackedValue> GetSecondAngles(ExerciseDataCache cache)
     {
-        return __n341ad4fdfc4a60a76ebaed61(cache, SecondPoint);
+        return GetTrackedValues(cache, SecondPoint);
     }
 }

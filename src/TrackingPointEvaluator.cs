@@ -466,7 +466,7 @@ public sealed partial class TrackingPointEvaluator
 
 	private static Vector32 MeasureWeightedLength(TrackingSession session, StateSnapshot snapshot, TileView view)
 	{
-		var bodyModel = snapshot.GetSource().GetBodyModelId();
+		var bodyModel = snapshot.GetSource().GetModelId();
 		return SkeletonBoneTable.ComputeWeightedLength(bodyModel, snapshot.GetBlocks());
 	}
 
@@ -598,7 +598,7 @@ public sealed partial class TrackingPointEvaluator
 		var anchor = edge.HasValue ? edge.GetValueOrDefault() : FrameIndexer.GetTrackingPoint(snapshot, 3);
 
 		// This line runs along the neck-to-head axis through the sampled anchor.
-		var line = new DepthCamera(axis, anchor);
+		var line = new Line3(axis, anchor);
 
 		// When no valid line can be formed, the unprojected display point is returned.
 		if (!line.IsValid)

@@ -106,17 +106,17 @@ internal sealed class TrackingPointSet
 
 		public double GetX()
 		{
-			return GetReading().eok;
+			return GetReading().X;
 		}
 
 		public double GetY()
 		{
-			return GetReading().eol;
+			return GetReading().Y;
 		}
 
 		public double GetZ()
 		{
-			return GetReading().eom;
+			return GetReading().Z;
 		}
 	}
 }

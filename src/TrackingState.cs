@@ -9,4 +9,6 @@ public enum TrackingState : System.Int32
     Inferred = 1,
     [System.ComponentModel.Description("Tracked")]
     Tracked = 2,
+    [System.ComponentModel.Description("Warning")]
+    Warning = 3,
 }

@@ -136,7 +136,7 @@ public sealed class TrajectorySeries : LazyValue<DataSeries<Point2D>>, IPageRepo
                 if (!sample.IsTracked())
                     continue;
 
-                double weight = AngleConverter.KernelWeight(sampleTime, 1.0, stepTime, stepLength);
+                double weight = AngleConverter.Logistic(sampleTime, 1.0, stepTime, stepLength);
 
                 // Negligible weights are skipped so they neither dilute the sum nor count as an
                 // earlier or later neighbour.

@@ -53,11 +53,11 @@ internal sealed class SampleToleranceComparer : IEqualityComparer<DepthCamera>
  
     public bool Equals(DepthCamera x, DepthCamera y)
     {
-        if (this.doubleEqualityComparer.Equals(x.FocalLengthX, y.FocalLengthX)
-            && this.doubleEqualityComparer.Equals(x.FocalLengthY, y.FocalLengthY)
-            && this.doubleEqualityComparer.Equals(x.PrincipalPointX, y.PrincipalPointX))
+        if (this.doubleEqualityComparer.Equals(x.X, y.X)
+            && this.doubleEqualityComparer.Equals(x.Y, y.Y)
+            && this.doubleEqualityComparer.Equals(x.Z, y.Z))
         {
-            return this.doubleEqualityComparer.Equals(x.PrincipalPointY, y.PrincipalPointY);
+            return this.doubleEqualityComparer.Equals(x.W, y.W);
         }
  
         return false;
@@ -65,10 +65,10 @@ internal sealed class SampleToleranceComparer : IEqualityComparer<DepthCamera>
  
     public int GetHashCode(DepthCamera obj)
     {
-        return this.doubleEqualityComparer.GetHashCode(obj.FocalLengthX)
-               ^ this.doubleEqualityComparer.GetHashCode(obj.FocalLengthY)
-               ^ this.doubleEqualityComparer.GetHashCode(obj.PrincipalPointX)
-               ^ this.doubleEqualityComparer.GetHashCode(obj.PrincipalPointY);
+        return this.doubleEqualityComparer.GetHashCode(obj.X)
+               ^ this.doubleEqualityComparer.GetHashCode(obj.Y)
+               ^ this.doubleEqualityComparer.GetHashCode(obj.Z)
+               ^ this.doubleEqualityComparer.GetHashCode(obj.W);
     }
 }
 

@@ -38,7 +38,7 @@ public sealed class WeightedOffset
         DepthCamera floor = scene.Floor;
         Vector32 target = GetTargetPoint(exercise);
         Vector32 floorNormal = scene.Floor.GetNormal();
-        Vector32 acrossFloor = floorNormal * Vector32.UnitX;
+        Vector32 acrossFloor = Vector32.Cross(floorNormal, Vector32.UnitX);
         // Points from ToWorld(UnitX) towards ToWorld(Zero).
         Vector32 alongFloor = Vector32.Normalize(floor.ToWorld(Vector32.Zero) - floor.ToWorld(Vector32.UnitX));
         // The camera is placed at target + offset and looks back towards the target. The weights
@@ -59,7 +59,7 @@ public sealed class WeightedOffset
             StateSnapshot snapshot = session.GetPrimaryStore();
             if (snapshot != null)
             {
-                return snapshot.GetBlocks()[snapshot.GetSource().GetIndex()];
+                return snapshot.GetBlocks()[snapshot.GetSource().GetRangeEnd()];
             }
         }
 

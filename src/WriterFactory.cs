@@ -37,7 +37,7 @@ static class WriterFactory
         switch (encoded)
         {
             case 8:
-                codec = new DirectStage(view.minTile, view.maxTile);
+                codec = new IdentityTransform(view.minTile, view.maxTile);
                 break;
             case 12:
                 codec = new PairedStage(view.minTile, view.maxTile);

@@ -20,7 +20,7 @@ internal static class PoseRangeChecker
         for( int r = range.StartFrame; r < range.EndFrame; ++r)
         {
             if (HasTrackedRange( 
-                exportData.GetSets()[r].GetSnapshot()))
+                exportData.GetSets()[r].GetPrimaryStore()))
             {
                 exercise = exportData.GetExerciseId();
                 logger.Info("PRELOG: {0} Set: {1}",
@@ -54,14 +54,14 @@ internal static class PoseRangeChecker
     }
 
     /// <summary>
-    /// Strict comparison: equal YRel values do not match. Both indices must exist in the snapshot's
+    /// Strict comparison: equal Y values do not match. Both indices must exist in the snapshot's
     /// blocks.
     /// </summary>
     private static bool HasTrackedRange(
         StateSnapshot tracking, int t1, int t2)
     {
-        var x0 = tracking.GetBlocks()[t1].YRel;
-        var x1 = tracking.GetBlocks()[t2].YRel;
+        var x0 = tracking.GetBlocks()[t1].Y;
+        var x1 = tracking.GetBlocks()[t2].Y;
         return x0 < x1;
     }
 }
@@ -86,23 +86,5 @@ internal sealed class TrackingPointSource
         ExerciseDataCache x, int begin, int end)
     {
         return x.EnumerateWindowFrames(exerciseId, PointType, begin, end);
-    }
-}
-
-internal sealed class DefaultScalingSource 
-    : CompressionTransform
-{
-    private readonly int m_Width;
-
-    public DefaultScalingSource( int width = 1)
-    {
-        m_Width = width;
-    }
-
-    public int DefaultCapacity() => 16;
-    
-    public int ScaleByTwo( int value)
-    {
-        return 2 * value;
     }
 }

@@ -143,7 +143,7 @@ namespace App.Views
 
         public FlipCardView(AssessmentSession session, IExerciseInfo exercise, WeightedOffset alternate) : base(session, exercise)
         {
-            record = session.GetRecord().pei(exercise.GetExerciseId());
+            record = session.GetRecord().FindExercise(exercise.GetExerciseId());
             frontStyle = exercise.GetExerciseStyle();
             alternateStyle = alternate;
             IsFrontView = true;

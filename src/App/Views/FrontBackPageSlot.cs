@@ -15,8 +15,8 @@ namespace App.Views
         public
         FrontBackPageSlot(AssessmentSession session, IExerciseView view) : base(session, view)
         {
-            this.primaryRecord = session.GetRecord().GetExercise(view.GetExerciseId());
-            this.secondaryRecord = session.GetRecord().GetExercise(view.GetExerciseId2());
+            this.primaryRecord = session.GetRecord().FindExercise(view.GetExerciseId());
+            this.secondaryRecord = session.GetRecord().FindExercise(view.GetExerciseId2());
             this.offset = view.GetExerciseStyle();
 
             // Assigned through the property so the front offsets are applied. The field starts

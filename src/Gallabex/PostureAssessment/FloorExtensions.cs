@@ -103,7 +103,7 @@ namespace Gallabex.PostureAssessment
                     continue;
                 }
 
-                var distance = point.DistanceTo(ref priorBodyModel.GetBlocks()[jointId]);
+                var distance = point.GetSignedDistance(priorBodyModel.GetBlocks()[jointId]);
                 if (distance < result)
                 {
                     result = distance;
@@ -179,7 +179,7 @@ namespace Gallabex.PostureAssessment
             }
 
             // VarianceX is compared in degrees against 0.5, and VarianceY directly against 0.02.
-            if (AngleConverter.RadiansToDegrees(floorPoints.VarianceX) > 0.5 || floorPoints.VarianceY > 0.02)
+            if (AngleConverter.ToDegrees(floorPoints.VarianceX) > 0.5 || floorPoints.VarianceY > 0.02)
             {
                 // Floor points are not in good horizontal plane, then points have not be extracted from floor
                 return initial;
@@ -187,7 +187,7 @@ namespace Gallabex.PostureAssessment
 
             // If both initial point (observed from point cloud) and frequent point (extracted from floor) are close
             // to each other then it's safe to keep the initial point.
-            if ((AngleConverter.RadiansToDegrees(Vector32.AngleBetween(initial.GetNormal(), floorPoints.Point.GetNormal())) < 0.5)
+            if ((AngleConverter.ToDegrees(Vector32.AngleBetween(initial.GetNormal(), floorPoints.Point.GetNormal())) < 0.5)
                 && (Math.Abs(initial.Y - floorPoints.Point.Y) < 0.02))
             {
                 return initial;
@@ -195,7 +195,7 @@ namespace Gallabex.PostureAssessment
 
             // The joint-distance comparison below is only done for Kinect2 body models; any other
             // model throws. A null source skips this check.
-            if (lo != null && (lo.GetProvider().GetBodyModelId() != BodyModelId.Kinect2 && lo.GetProvider().GetBodyModelId() != BodyModelId.Kinect2WithFace))
+            if (lo != null && (lo.GetProvider().GetModelId() != BodyModelId.Kinect2 && lo.GetProvider().GetModelId() != BodyModelId.Kinect2WithFace))
             {
                 throw new NotSupportedException();
             }
@@ -300,7 +300,7 @@ namespace Gallabex.PostureAssessment
         {
             return body != null &&
                 body.HasTrackedState() &&
-                (body.GetSource().GetBodyModelId() == BodyModelId.Kinect2 || body.GetSource().GetBodyModelId() == BodyModelId.Kinect2WithFace) &&
+                (body.GetSource().GetModelId() == BodyModelId.Kinect2 || body.GetSource().GetModelId() == BodyModelId.Kinect2WithFace) &&
                 body.GetTrackStates()[0] == TrackingState.Tracked;
         }
 

@@ -20,16 +20,16 @@ namespace Gallabex.PostureAssessment.TrackingPoints
             // their order.
             this.trackedPointsMap = (ITrackingPointSource[])trackedPointsMap.Clone();
             Func<ITrackingPointSource, IEnumerable<TrackingPointType>> clonedTrackedPointsMap
-                = pointCacheMap => pointCacheMap.TrackedPointsAvailable;
+                = pointCacheMap => pointCacheMap.GetTrackingPointTypes();
             // The union is built once here, so points a source adds later are never reported.
             trackedPointsAvailable = new HashSet<TrackingPointType>(
                 this.trackedPointsMap.SelectMany(clonedTrackedPointsMap));
         }
 
-        public IEnumerable<TrackingPointType> TrackedPointsAvailable => trackedPointsAvailable;
+        public IEnumerable<TrackingPointType> GetTrackingPointTypes() => trackedPointsAvailable;
 
 
-        public TrackedValue? GetPosition(TrackingPointType type, int subject)
+        public TrackedValue? GetTrackedValue(TrackingPointType type, int subject)
         {
             if (!trackedPointsAvailable.Contains(type))
             {
@@ -39,7 +39,7 @@ namespace Gallabex.PostureAssessment.TrackingPoints
             // Order matters: earlier sources take precedence over later ones.
             foreach (var pointCache in trackedPointsMap)
             {
-                TrackedValue? pos = pointCache.GetPosition(type, subject);
+                TrackedValue? pos = pointCache.GetTrackedValue(type, subject);
                 if (pos != null)
                 {
                     return pos;

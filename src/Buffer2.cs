@@ -1,0 +1,14 @@
+/// <summary>
+/// A source of temporary arrays. Rent may return a longer array than asked for; RentExact returns
+/// one of exactly the given length.
+/// </summary>
+internal interface Buffer2<T> where T : struct
+{
+    T[] Rent(int size);
+
+    T[] RentExact(int size);
+
+    void Return(T[] array);
+
+    void Clear();
+}

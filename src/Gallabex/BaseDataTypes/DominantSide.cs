@@ -1,0 +1,10 @@
+namespace Gallabex.BaseDataTypes
+{
+    public enum DominantSide
+    {
+        Left,
+        Right,
+        Mixed,
+        Unknown
+    }
+}

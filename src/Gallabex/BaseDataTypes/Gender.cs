@@ -1,0 +1,9 @@
+namespace Gallabex.BaseDataTypes
+{
+    public enum Gender
+    {
+        Male,
+        Female,
+        Unknown
+    }
+}

@@ -1,0 +1,8 @@
+namespace Gallabex.CapturedData
+{
+    public enum BodyModelId
+    {
+        Kinect2,
+        Kinect2WithFace
+    }
+}

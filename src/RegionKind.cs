@@ -1,0 +1,5 @@
+public enum RegionKind
+{
+    AllRejected,
+    AllRejectedPartialOverlap
+}

@@ -1,0 +1,7 @@
+public enum RegionLevel
+{
+    AllAccepted,
+    SomeNoise,
+    SmallNoise,
+    AllRejected
+}

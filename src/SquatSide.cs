@@ -1,0 +1,6 @@
+public enum SquatSide
+{
+    Left,
+    Right,
+    Both
+}

@@ -1,0 +1,6 @@
+public enum TrackState2
+{
+    Unknown,
+    Accepted,
+    Rejected
+}
