@@ -414,7 +414,7 @@ internal abstract class ApiClientBase
     {
         if (url.EndsWith("/base", StringComparison.InvariantCultureIgnoreCase))
         {
-            url = url.Substring(0, url.Length - 12);
+            url = url.Substring(0, url.Length - 5);
         }
         return url;
     }
@@ -423,7 +423,7 @@ internal abstract class ApiClientBase
     {
         if (url.EndsWith("/web", StringComparison.InvariantCultureIgnoreCase))
         {
-            url = url.Substring(0, url.Length - 5);
+            url = url.Substring(0, url.Length - 4);
         }
         return url;
     }

@@ -14,6 +14,11 @@ internal sealed class ApiUploader : ApiClientBase, IScanRemoteApi
     static readonly string ServiceUrl = RemoveTrailingSegment(StringTable.Resolve(1922800068));
     static readonly Logger Log = new Logger(StringTable.Resolve(1922800068));
 
+    public ApiUploader(string baseAddress, Func<System.Net.Http.HttpMessageHandler> httpMessageHandlerFunc)
+        : base(baseAddress, httpMessageHandlerFunc)
+    {
+    }
+
     public async Task UploadScanData(ScanData scanData, CancellationToken cancellationToken)
     {
         // An already-cancelled token fails before any request is built or sent.

@@ -18,6 +18,11 @@ internal sealed class InstallationClient : ApiClientBase, IInstallationClient
 	/// </summary>
 	private static readonly Logger logger = new Logger(StringTable.Resolve(1922797649));
 
+	public InstallationClient(string baseAddress, Func<System.Net.Http.HttpMessageHandler> httpMessageHandlerFunc)
+		: base(baseAddress, httpMessageHandlerFunc)
+	{
+	}
+
 	/// <summary>
 	/// Sends the installation information to the web service.
 	/// </summary>

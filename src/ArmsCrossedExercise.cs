@@ -13,8 +13,16 @@ internal sealed partial class ArmsCrossedExercise : IRenderContext
     private int failedFrames;
     private ArmsCrossedState lastState;
     private object syncRoot;
-    private static readonly IEnumerable<int> RequiredJoints;
-    private static readonly IEnumerable<int> HandJoints;
+    /// <summary>Shoulders and hips (Kinect joints 4, 8, 12, 16), which span the body frame.</summary>
+    private static readonly IEnumerable<int> RequiredJoints = new[] { 4, 8, 12, 16 };
+    /// <summary>Left and right hand (Kinect joints 7 and 11).</summary>
+    private static readonly IEnumerable<int> HandJoints = new[] { 7, 11 };
+
+    public ArmsCrossedExercise(bool useWideBounds)
+    {
+        this.useWideBounds = useWideBounds;
+        syncRoot = new object();
+    }
 
     public ArmsCrossedState TakeSnapshot()
     {
@@ -238,6 +246,10 @@ internal sealed partial class ArmsCrossedExercise : IRenderContext
         public double Progress;
         public Vector32 MinBounds;
         public Vector32 MaxBounds;
+
+        public ArmsCrossedState()
+        {
+        }
 
         public ArmsCrossedState(ArmsCrossedState other)
         {

@@ -34,7 +34,7 @@ internal sealed class AssessmentReportBuilder
         ExerciseId exercise, string text)
     {
         var assessments = ConstructExportObject(
-            RecordData.FindExercise(exercise));
+            sourceRecord.FindExercise(exercise));
 
         WriteJson(assessments, text);
     }
@@ -166,17 +166,17 @@ internal sealed class AssessmentReportBuilder
 
     /// <summary>
     /// Each Bounds6 field holds the FigureSet value assigned to it here, e.g. Height carries
-    /// Right2D. Readers must follow this mapping, not the field names.
+    /// LeftAngle. Readers must follow this mapping, not the field names.
     /// </summary>
     private static Bounds6 FigureSetToPoco(FigureSet value)
     {
         Bounds6 result = default(Bounds6);
-        result.Height = value.Right2D;
-        result.Width = value.Right3D;
-        result.Top = value.Left2D;
-        result.Bottom = value.Left3D;
-        result.Left = value.Sagittal;
-        result.Right = value.Transversal;
+        result.Height = value.LeftAngle;
+        result.Width = value.RightAngle;
+        result.Top = value.LeftDistY;
+        result.Bottom = value.RightDistY;
+        result.Left = value.LeftDistX;
+        result.Right = value.RightDistX;
         return result;
     }
 

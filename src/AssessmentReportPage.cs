@@ -32,9 +32,9 @@ internal sealed class AssessmentReportPage : PlotSeriesBase
 
         double graphicScale = GetUnitScale();
         double width = GetBundle().GetFaceTracker().ScoreSignal().Value * graphicScale;
-        double height = GetSvgDimension("fillbar-height");
+        double height = GetAnchorValue("fillbar-height");
 
-        double partMaxWidth = GetSvgDimension("fillbar-max-width");
+        double partMaxWidth = GetAnchorValue("fillbar-max-width");
 
         // Half the difference between scaled score width and bar height; negative moves the bars
         // inward.
@@ -61,11 +61,11 @@ internal sealed class AssessmentReportPage : PlotSeriesBase
         SetViewBox(new XRect(viewbox.X - padding, viewbox.Y, viewbox.Width + 2.0f * padding, viewbox.Height));
     }
 
-    protected override void DrawGauge(XGraphics gfx)
+    protected override void DrawContent(XGraphics gfx)
     {
         StandStillFaceView2 tracker = GetBundle().GetFaceTracker();
 
-        this.DrawPoints(gfx, tracker.GetProfile().Value.ToPointD());
+        this.DrawPoints(gfx, tracker.GetProfile().Value.GetValues());
 
         this.DrawConnectingLines(gfx, tracker.GetItems());
 
@@ -95,6 +95,6 @@ internal sealed class AssessmentReportPage : PlotSeriesBase
 
     protected override void DrawOverlay(XGraphics gfx, XMatrix globalTransformation)
     {
-        this.DrawCentroid(gfx, GetBundle().GetFaceTracker().GetProfile().Value.ToPointD(), globalTransformation);
+        this.DrawCentroid(gfx, GetBundle().GetFaceTracker().GetProfile().Value.GetValues(), globalTransformation);
     }
 }

@@ -22,7 +22,7 @@ public sealed class AuthorizationHeaderSource : IProductInfo
 		productVersionText = productVersion.ToString(3);
 	}
 
-	public Task<string> __n424b6f8bb000f7a7dadaa13c(CancellationToken token = default(CancellationToken))
+	public Task<string> GetLatestVersionAsync(CancellationToken token = default(CancellationToken))
 	{
 		return authenticationContext.GetAuthorizationHeaderAsync(token);
 	}

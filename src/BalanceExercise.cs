@@ -29,7 +29,7 @@ public sealed class BalanceExercise : ProfiledReport
 
     public double CalculateWeightShare()
     {
-        var points = GetProfile().Value.hha();
+        var points = GetProfile().Value.GetValues();
         var totalArea = points.Sum(a => Math.Abs(a.X));
         var leftArea = totalArea > 0
             ? points.Where(a => a.X > 0).Sum(a => Math.Abs(a.X)) * 100 / totalArea
@@ -42,7 +42,7 @@ public sealed class BalanceExercise : ProfiledReport
 
     public double CalculateForwardShare()
     {
-        var points = GetProfile().Value.hha();
+        var points = GetProfile().Value.GetValues();
         var totalArea = points.Sum(a => Math.Abs(a.Y));
         // The result is a percentage from 0 to 100. A zero total returns 0 rather than dividing by
         // zero.

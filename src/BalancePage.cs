@@ -9,6 +9,8 @@ using Gallabex.Reports.Properties;
 
 public sealed partial class BalancePage : ReportPage
 {
+    public const int PageNumber = 5;
+
     private readonly Gender patientGender;
 
     public BalancePage(AssessmentBundle assessmentBundle, CultureInfo cultureInfo, string reportImagesFolderPath, Gender patientGender)
@@ -19,14 +21,14 @@ public sealed partial class BalancePage : ReportPage
 
     protected override string HeaderText
     {
-        get { return UseDefault(() => Resources.StandingBalanceUnilateralPage); }
+        get { return Localize(() => Resources.StandingBalanceUnilateralPage); }
     }
 
     /// <summary>
     /// The left-leg block is anchored at y 110 and the right-leg block at y 165. Each leg header
     /// sits 16 above its chart, at 94 and 149.
     /// </summary>
-    protected override void DrawContents(XGraphics gfx, DrawContext progress)
+    protected override void DrawBody(XGraphics gfx, DrawContext progress)
     {
         var imageHeight = 0.7 * ReportStyle.TickLength;
         var footImageX = 40.0;
@@ -36,9 +38,9 @@ public sealed partial class BalancePage : ReportPage
         if (this.Bundle.IsModeActive(AssessmentBundle.AssessmentMode.BalanceLeft))
         {
             firstY += imageHeight;
-            XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(this.ReportFormat), gfx, new XPoint(footImageX, firstY - 0.5 * ReportStyle.TopMargin - imageHeight), new XSize(ReportStyle.RightMargin, ReportStyle.TickLength), true);
+            XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(this.Culture), gfx, new XPoint(footImageX, firstY - 0.5 * ReportStyle.TopMargin - imageHeight), new XSize(ReportStyle.RightMargin, ReportStyle.TickLength), true);
         }
-        var starsLeftImage = new OverlayRenderer2(this.Bundle, this.ReportFormat);
+        var starsLeftImage = new OverlayRenderer2(this.Bundle, this.Culture);
         starsLeftImage.SetCentroidVisible(true);
         XGraphicsExtensions.DrawCentered(starsLeftImage, gfx, new XPoint(footImageX, firstY), new XSize(ReportStyle.LeftMargin, ReportStyle.TopMargin), true);
         // The centre-of-mass legend stays at y 135 whether or not the left image was shifted.
@@ -48,13 +50,13 @@ public sealed partial class BalancePage : ReportPage
         if (this.Bundle.IsModeActive(AssessmentBundle.AssessmentMode.BalanceRight))
         {
             secondY += imageHeight;
-            XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(this.ReportFormat), gfx, new XPoint(footImageX, secondY - 0.5 * ReportStyle.TopMargin - imageHeight), new XSize(ReportStyle.RightMargin, ReportStyle.TickLength), true);
+            XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(this.Culture), gfx, new XPoint(footImageX, secondY - 0.5 * ReportStyle.TopMargin - imageHeight), new XSize(ReportStyle.RightMargin, ReportStyle.TickLength), true);
         }
-        var starsRightImage = new WatermarkPage(this.Bundle, this.ReportFormat);
+        var starsRightImage = new WatermarkPage(this.Bundle, this.Culture);
         starsRightImage.SetCentroidVisible(true);
         XGraphicsExtensions.DrawCentered(starsRightImage, gfx, new XPoint(footImageX, secondY), new XSize(ReportStyle.LeftMargin, ReportStyle.TopMargin), true);
 
-        GraphicsExtensions.DrawParagraph(gfx, ReportStyle.NormalLabelStyle, new XRect(75, 30, 105, 40), UseDefault(() => Resources.StandingBalanceUnilateralPageTopTextFormat), XParagraphAlignment.Left);
+        GraphicsExtensions.DrawParagraph(gfx, ReportStyle.NormalLabelStyle, new XRect(75, 30, 105, 40), Localize(() => Resources.StandingBalanceUnilateralPageTopTextFormat), XParagraphAlignment.Left);
 
         var assessment2dLeft = this.Bundle.HasPrimaryLegAnalyzer() ? this.Bundle.GetPrimaryLegAnalyzer() : null;
         var assessment2dRight = this.Bundle.HasSecondaryLegAnalyzer() ? this.Bundle.GetSecondaryLegAnalyzer() : null;
@@ -67,16 +69,16 @@ public sealed partial class BalancePage : ReportPage
         {
             // The left leg's X is negated here just as it is in its chart below, so the scale is
             // measured on the values actually drawn.
-            arrowOffset = PostureChartDrawable.MaxMagnitude(assessment2dLeft.GetProfile().Value.GetItems().Select(age => age.Y), assessment2dLeft.GetProfile().Value.GetItems().Select(age => -age.X));
+            arrowOffset = PostureChartDrawable.MaxMagnitude(assessment2dLeft.GetProfile().Value.GetValues().Select(age => age.Y), assessment2dLeft.GetProfile().Value.GetValues().Select(age => -age.X));
         }
         if (assessment2dRight != null)
         {
-            arrowOffset = System.Math.Max(arrowOffset, PostureChartDrawable.MaxMagnitude(assessment2dRight.GetProfile().Value.GetItems().Select(age => age.Y), assessment2dRight.GetProfile().Value.GetItems().Select(age => age.X)));
+            arrowOffset = System.Math.Max(arrowOffset, PostureChartDrawable.MaxMagnitude(assessment2dRight.GetProfile().Value.GetValues().Select(age => age.Y), assessment2dRight.GetProfile().Value.GetValues().Select(age => age.X)));
         }
 
         if (assessment2dLeft != null)
         {
-            var pageItem = new PostureChartDrawable(this.Bundle, this.ReportFormat, string.Empty,
+            var pageItem = new PostureChartDrawable(this.Bundle, this.Culture, string.Empty,
                 assessment2dLeft.GetProfile().Value.Map(age => age.Y),
                 assessment2dLeft.GetProfile().Value.Map(age => -age.X),
                 assessment2dLeft.GetSecondEntry().Value,
@@ -86,17 +88,17 @@ public sealed partial class BalancePage : ReportPage
             pageItem.SetLegendVisible(true);
             pageItem.SetTimeOffset(20.0);
             GraphicsExtensions.WithTranslation(gfx, new XPoint(128, 110), g => pageItem.Draw(g, progress));
-            DrawLegHeader(gfx, 188, 94, UseDefault(() => Resources.LeftLegStance), assessment2dLeft.CalculateWeightShare(), assessment2dLeft.CalculateForwardShare(), assessment2dLeft.GetTotalValue());
+            DrawLegHeader(gfx, 188, 94, Localize(() => Resources.LeftLegStance), assessment2dLeft.CalculateWeightShare(), assessment2dLeft.CalculateForwardShare(), assessment2dLeft.GetTotalValue());
         }
         else
         {
             // Without an analyzer, the chart area shows a bold header and a not-estimated note
             // instead.
-            DrawNotEstimatedHeader(gfx, new XRect(73, 94, 105, 40), UseDefault(() => Resources.BiomechLeftLegStanceHeader));
+            DrawNotEstimatedHeader(gfx, new XRect(73, 94, 105, 40), Localize(() => Resources.BiomechLeftLegStanceHeader));
         }
         if (assessment2dRight != null)
         {
-            var pageItem = new PostureChartDrawable(this.Bundle, this.ReportFormat, string.Empty,
+            var pageItem = new PostureChartDrawable(this.Bundle, this.Culture, string.Empty,
                 assessment2dRight.GetProfile().Value.Map(age => age.Y),
                 assessment2dRight.GetProfile().Value.Map(age => age.X),
                 assessment2dRight.GetSecondEntry().Value,
@@ -104,11 +106,11 @@ public sealed partial class BalancePage : ReportPage
                 arrowOffset, 105.0, 40.0);
             pageItem.SetLegendVisible(false);
             GraphicsExtensions.WithTranslation(gfx, new XPoint(128, 165), g => pageItem.Draw(g, progress));
-            DrawLegHeader(gfx, 188, 149, UseDefault(() => Resources.RightLegStance), assessment2dRight.CalculateWeightShare(), assessment2dRight.CalculateForwardShare(), assessment2dRight.GetTotalValue());
+            DrawLegHeader(gfx, 188, 149, Localize(() => Resources.RightLegStance), assessment2dRight.CalculateWeightShare(), assessment2dRight.CalculateForwardShare(), assessment2dRight.GetTotalValue());
         }
         else
         {
-            DrawNotEstimatedHeader(gfx, new XRect(73, 149, 105, 40), UseDefault(() => Resources.BiomechRightLegStanceHeader));
+            DrawNotEstimatedHeader(gfx, new XRect(73, 149, 105, 40), Localize(() => Resources.BiomechRightLegStanceHeader));
         }
     }
 
@@ -118,15 +120,45 @@ public sealed partial class BalancePage : ReportPage
         var bounds = rect;
         // The details text starts 8 below the header, inside the same rectangle width.
         bounds.Y += 8.0;
-        GraphicsExtensions.DrawParagraph(con, ReportStyle.NormalLabelStyle, bounds, UseDefault(() => Resources.BiomechNotEstimatedDetails), XParagraphAlignment.Left);
+        GraphicsExtensions.DrawParagraph(con, ReportStyle.NormalLabelStyle, bounds, Localize(() => Resources.BiomechNotEstimatedDetails), XParagraphAlignment.Left);
+    }
+
+    /// <summary>
+    /// A table right of a leg's chart: the leg's title, the sideways and forward shares of the
+    /// trajectory in whole percent and the sway envelope in square centimetres.
+    /// </summary>
+    private void DrawLegHeader(XGraphics g, double x, double y, string title, double sidewaysShare, double forwardShare, double envelopeArea)
+    {
+        new Gallabex.Reports.Drawing.Table(g, x, y, 2, 4)
+            .SetColumnWidths(new double[] { 40, 20 })
+            .SetRowHeights(ReportStyle.SmallTextSize)
+            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+            .SetAlignment(CellAlignment.Left)
+            .SetTextStyle(ReportStyle.InverseBoldStyle)
+            .SetBackground(ReportStyle.PrimaryColor)
+            .DrawCellText(0, 0, title, 2, 1)
+            .SetBackground(null)
+            .SetTextStyle(ReportStyle.NormalLabelStyle)
+            .DrawCellText(0, 1, Localize(() => Resources.Sideways), 1, 1)
+            .DrawCellText(0, 2, Localize(() => Resources.Forward), 1, 1)
+            .DrawCellText(0, 3, Localize(() => Resources.SwayEnvelope), 1, 1)
+            .SetAlignment(CellAlignment.Center)
+            .DrawCellText(1, 1, ((int)System.Math.Round(sidewaysShare)).ToString(this.Culture), 1, 1)
+            .DrawCellText(1, 2, ((int)System.Math.Round(forwardShare)).ToString(this.Culture), 1, 1)
+            .DrawCellText(1, 3, (envelopeArea * 10000.0).ToString("0.0", this.Culture), 1, 1)
+            .SetLineStyle(ReportStyle.GridLine)
+            .DrawHorizontalRulesInRange(0, 4, 0, 2)
+            .DrawVerticalRules(0, 0, 3)
+            .DrawVerticalRules(1, 1, 3)
+            .DrawVerticalRules(2, 0, 3);
     }
 
     private void DrawCenterOfMass(XGraphics g, double x, double y)
     {
-        GraphicsExtensions.DrawAlignedText(g, ReportStyle.NormalLabelStyle, x, y, UseDefault(() => Resources.CenterOfMass), XStringAlignment.Center, XLineAlignment.Center);
+        GraphicsExtensions.DrawAlignedText(g, ReportStyle.NormalLabelStyle, x, y, Localize(() => Resources.CenterOfMass), XStringAlignment.Center, XLineAlignment.Center);
         // The highlight dot sits just left of the net position label, 0.5 lower than its text
         // centre.
         GraphicsExtensions.DrawDot(g, ReportStyles.HighlightStroke, x - 8.5, y + 5);
-        GraphicsExtensions.DrawAlignedText(g, ReportStyle.NormalLabelStyle, x - 6, y + 4.5, UseDefault(() => Resources.NetPosition), XStringAlignment.Near, XLineAlignment.Center);
+        GraphicsExtensions.DrawAlignedText(g, ReportStyle.NormalLabelStyle, x - 6, y + 4.5, Localize(() => Resources.NetPosition), XStringAlignment.Near, XLineAlignment.Center);
     }
 }

@@ -2,10 +2,29 @@ using System;
 
 internal static class BilateralDepthFilter
 {
-    public static readonly int[] KernelRowOffsets;
-    public static readonly int[] KernelColumnOffsets;
-    public static readonly int[] KernelRowWeights;
-    public static readonly int[] KernelColumnWeights;
+    /// <summary>
+    /// The smoothing kernels, square and row by row: KernelRowOffsets is the 5x5 mean,
+    /// KernelColumnOffsets the 5x5 Gaussian, KernelRowWeights the 7x7 mean and KernelColumnWeights
+    /// the 7x7 Gaussian. The Gaussians are binomial weights (1 4 6 4 1 and 1 6 15 20 15 6 1 times
+    /// themselves), so they stay integers.
+    /// </summary>
+    public static readonly int[] KernelRowOffsets = SquareKernel(new[] { 1, 1, 1, 1, 1 });
+    public static readonly int[] KernelColumnOffsets = SquareKernel(new[] { 1, 4, 6, 4, 1 });
+    public static readonly int[] KernelRowWeights = SquareKernel(new[] { 1, 1, 1, 1, 1, 1, 1 });
+    public static readonly int[] KernelColumnWeights = SquareKernel(new[] { 1, 6, 15, 20, 15, 6, 1 });
+
+    private static int[] SquareKernel(int[] weights)
+    {
+        int[] kernel = new int[weights.Length * weights.Length];
+        for (int row = 0; row < weights.Length; row++)
+        {
+            for (int column = 0; column < weights.Length; column++)
+            {
+                kernel[row * weights.Length + column] = weights[row] * weights[column];
+            }
+        }
+        return kernel;
+    }
 
 
     /// <summary>

@@ -57,9 +57,9 @@ internal sealed class BodyJointRenderer : RenderComponent
         {
             // The array is reallocated only when the point count changes and is reused every other
             // frame.
-            if (_jointPositions == null || _jointPositions.Length != BodyState.GetSource().GetRangeStart())
+            if (_jointPositions == null || _jointPositions.Length != BodyState.GetSource().GetDefaultValue())
             {
-                _jointPositions = new Vector32?[BodyState.GetSource().GetRangeStart()];
+                _jointPositions = new Vector32?[BodyState.GetSource().GetDefaultValue()];
             }
 
             for (var i = 0; i < _jointPositions.Length; i++)
@@ -116,9 +116,9 @@ internal sealed class BodyJointRenderer : RenderComponent
             case 0:
                 // Progress entries 6 and 7 control joints 0 and 1. A missing entry reads as None,
                 // so these joints stay blue while the progress list is too short.
-                return GetJointState(6) != JointState.Completed;
+                return GetJointState(6) != JointState.Full;
             case 1:
-                return GetJointState(7) != JointState.Completed;
+                return GetJointState(7) != JointState.Full;
             default:
                 return false;
         }
@@ -129,7 +129,7 @@ internal sealed class BodyJointRenderer : RenderComponent
         if (index == 3 || index == 4)
         {
             // Joints 3 and 4 turn red together once progress entry 11 is completed.
-            return GetJointState(11) == JointState.Completed;
+            return GetJointState(11) == JointState.Full;
         }
 
         return false;

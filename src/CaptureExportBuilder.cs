@@ -26,7 +26,7 @@ internal sealed class CaptureExportBuilder : JsonExportBase
 
 		switch (format)
 		{
-			case ExportFormat.PascalCase:
+			case ExportFormat.Original:
 				return name;
 			case ExportFormat.CamelCase:
 				return ToCamelCase(name);
@@ -48,15 +48,15 @@ internal sealed class CaptureExportBuilder : JsonExportBase
 	{
 		var metadata = new CaptureMetadata
 		{
-			CapturedAt = this.Record.GetCapturedAt(),
-			CapturedBy = this.Record.GetLabel(),
+			CapturedAt = this.sourceRecord.GetCapturedAt(),
+			CapturedBy = this.sourceRecord.GetLabel(),
 			Language = this.language.HasValue ? CultureExtensions.ToCultureInfo(this.language.Value).TwoLetterISOLanguageName : string.Empty,
-			Person = this.Convert(this.Record.GetSubject()),
-			Sensor = this.Convert(this.Record.GetFirstScanPart()),
+			Person = this.Convert(this.sourceRecord.GetSubject()),
+			Sensor = this.Convert(this.sourceRecord.GetFirstScanPart()),
 			Geometry = ConvertGeometry(this.bundle.GetSessionInfo()),
 		};
 
-		foreach (ExerciseRecord exercise in this.Record.Exercises)
+		foreach (ExerciseRecord exercise in this.sourceRecord.Exercises)
 		{
 			// The formatted key must be unique per record. Stripping the suffix can map two
 			// exercise ids onto one key.

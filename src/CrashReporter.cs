@@ -9,8 +9,8 @@ using Gallabex.Utilities.Wpf;
 public sealed class CrashReporter
 {
     /// <summary>
-    /// Starts null and must be assigned before any report, crash or Stop call, since every use
-    /// dereferences it directly.
+    /// Nothing assigns it, so it stays null. Stop skips it; the report and crash handlers, which
+    /// nothing calls or subscribes, would dereference it.
     /// </summary>
     private volatile IDocumentWriter _crashHandlerReportProvider = null;
 
@@ -47,9 +47,10 @@ public sealed class CrashReporter
             _crashHandlerReportProvider.WriteTo(e.GetMessage());
         });
 
-        // Flush runs before Dispose so buffered lines are written.
-        _crashHandlerReportProvider.Flush();
-        _crashHandlerReportProvider.Dispose();
+        // Flush runs before Dispose so buffered lines are written. Stop runs on exit and must
+        // not throw, so a writer that was never set is skipped.
+        _crashHandlerReportProvider?.Flush();
+        _crashHandlerReportProvider?.Dispose();
     }
 
     private void HandleAppCrash(object sender, ThreadCancelEventArgs e)

@@ -8,6 +8,15 @@ internal sealed class CylinderPrimitive : GeometricPrimitive<VertexPositionNorma
     private static readonly int[] Indices;
 
     /// <summary>
+    /// A cone of the given height standing on a disc of the given diameter, with its tip on +Y and
+    /// its base centred on the origin.
+    /// </summary>
+    public CylinderPrimitive(GraphicsDevice device, float height, float diameter)
+        : base(device, CreateVertices(height, diameter), Indices)
+    {
+    }
+
+    /// <summary>
     /// Shared by every instance: indices depend only on the 32 ring points, tip 32 and centre 33.
     /// </summary>
     static CylinderPrimitive()

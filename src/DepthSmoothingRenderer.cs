@@ -165,7 +165,7 @@ internal sealed class DepthSmoothingRenderer : RenderComponent
     {
         if (polygonCount > 0)
         {
-            GetGraphicsDevice().SetDepthStencilState(GetGraphicsDevice().DepthStencilStates.Default, 0U);
+            GetGraphicsDevice().SetDepthStencilState(GetGraphicsDevice().DepthStencilStates.Default, 0);
             GetGraphicsDevice().SetBlendState(GetGraphicsDevice().BlendStates.AlphaBlend);
 
             // The surface is drawn twice. The first pass culls front faces and uses the normals as

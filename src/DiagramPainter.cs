@@ -405,7 +405,7 @@ internal sealed partial class DiagramPainter
 	{
 		// Besides measuring, this draws one dot per point. With fewer than two points nothing is
 		// drawn and a zero-size rectangle at center is returned.
-		IReadOnlyList<Point2D> piLines = page.GetPolyline().GetPoints();
+		IReadOnlyList<Point2D> piLines = page.GetSeries().GetValues();
 		if ( piLines.Count < 2 )
 		{
 			return new XRect( center, center );
@@ -655,7 +655,7 @@ internal sealed partial class DiagramPainter
 		[NotNull]
 		CultureInfo cultureInfo )
 	{
-		IReadOnlyList<Point2D> points = page.GetPolyline().GetPoints();
+		IReadOnlyList<Point2D> points = page.GetSeries().GetValues();
 		if ( points.Count < 2 )
 		{
 			return false;
@@ -856,6 +856,18 @@ internal sealed partial class DiagramPainter
 			brush,
 			head );
 		graphics.Restore();
+	}
+
+	public enum Side
+	{
+		Left,
+		Right,
+	}
+
+	public enum Orientation
+	{
+		Start,
+		End,
 	}
 
 	public enum AnchorPosition

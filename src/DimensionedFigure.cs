@@ -2,7 +2,11 @@ using PdfSharp.Drawing;
 
 internal sealed class DimensionedFigure : ReportOverlayBase
 {
-    protected override void ResetLayout()
+    public DimensionedFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
+    {
+    }
+
+    protected override void ApplyLayout()
     {
         LoadTemplate(StringTable.Resolve(1922786868));
     }
@@ -11,9 +15,9 @@ internal sealed class DimensionedFigure : ReportOverlayBase
     /// Builds the figure bottom-up: each joint derives from the one below it. Feet, knees and hips
     /// must exist before the torso, shoulders and head.
     /// </summary>
-    protected override void DrawDimensions(XGraphics graphics)
+    protected override void DrawContent(XGraphics graphics)
     {
-        PostureAnalyzer2 analyzer = GetBundle().GetPostureAnalyzer();
+        PostureAnalyzer2 analyzer = GetBundle().GetMotionTracker();
 
         XPoint leftFoot = GetAnchorPoint(StringTable.Resolve(1922786853));
         XPoint footCenter = GetAnchorPoint(StringTable.Resolve(1922786837));
@@ -22,7 +26,7 @@ internal sealed class DimensionedFigure : ReportOverlayBase
         XPoint shoulderLevel = GetAnchorPoint(StringTable.Resolve(1922786928));
         XPoint shoulderSide = GetAnchorPoint(StringTable.Resolve(1922786905));
         XPoint headLevel = GetAnchorPoint(StringTable.Resolve(1922786884));
-        double scale = GetScale(StringTable.Resolve(1922786294));
+        double scale = GetAnchorValue(StringTable.Resolve(1922786294));
 
         // The right foot mirrors the left foot around the center between the feet
         XPoint rightFoot = footCenter - (leftFoot - footCenter);
@@ -78,9 +82,9 @@ internal sealed class DimensionedFigure : ReportOverlayBase
         DiagramPainter.DrawPivotDots(graphics, scale, shoulderCenter);
         DiagramPainter.DrawPivotDots(graphics, scale, headTop);
 
-        DiagramPainter.DrawEndMarker(graphics, scale, leftHipEnd, DiagramPainter.Orientation.Horizontal, analyzer.GetHipLevelCheck(), -1d, GetCulture());
+        DiagramPainter.DrawEndMarker(graphics, scale, leftHipEnd, DiagramPainter.Orientation.Start, analyzer.GetHipLevelCheck(), -1d, GetCulture());
         DiagramPainter.DrawDimensionLabel(graphics, scale, torsoBase, shoulderCenter, analyzer.GetTorsoAlignmentCheck(), -1d, GetCulture());
-        DiagramPainter.DrawEndMarker(graphics, scale, shoulderCenter + shoulderTilt, DiagramPainter.Orientation.Vertical, analyzer.GetShoulderLevelCheck(), -1d, GetCulture());
+        DiagramPainter.DrawEndMarker(graphics, scale, shoulderCenter + shoulderTilt, DiagramPainter.Orientation.End, analyzer.GetShoulderLevelCheck(), -1d, GetCulture());
         DiagramPainter.DrawDimensionLabel(graphics, scale, shoulderCenter, headTop, analyzer.GetNeckAlignmentCheck(), -1d, GetCulture());
         DiagramPainter.DrawSideLabel(graphics, scale, rightHipEnd, DiagramPainter.Side.Left, analyzer.GetHipsMiddlePoint(), -1d, GetCulture());
         DiagramPainter.DrawSideLabel(graphics, scale, headTop, DiagramPainter.Side.Right, analyzer.GetHeadTopPoint(), -1d, GetCulture());

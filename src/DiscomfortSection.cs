@@ -10,12 +10,12 @@ internal sealed class DiscomfortSection(IEnumerable<DiscomfortArea>? discomfortA
     /// </summary>
     private readonly DiscomfortArea[] _discomfortAreas = discomfortAreas?.ToArray() ?? [];
 
-    protected override void AddDiscomfortLines()
+    protected override void ApplyLayout()
     {
         foreach (var area in _discomfortAreas)
         {
             var currentContext = $"{area}";
-            AddLine(currentContext);
+            LoadTemplate(currentContext);
         }
     }
 }

@@ -10,6 +10,8 @@ using Gallabex.PostureAssessment;
 
 public sealed class DoubleLegSquatPage2 : ReportPage
 {
+  public const int PageNumber = 7;
+
   private readonly Gender _gender;
 
   public DoubleLegSquatPage2(AssessmentBundle ass, System.Globalization.CultureInfo ci, string id, Gender gender)
@@ -20,7 +22,7 @@ public sealed class DoubleLegSquatPage2 : ReportPage
 
   protected override string HeaderText => Localize(() => Resources.DoubleLegSquatPage);
 
-  protected override void DrawCustomItems(XGraphics gfx, DrawContext pageLayout)
+  protected override void DrawBody(XGraphics gfx, DrawContext pageLayout)
   {
     var topy = 40.0;
     var left = 35.0;
@@ -28,10 +30,10 @@ public sealed class DoubleLegSquatPage2 : ReportPage
     var imgHeight = 0.7 * ReportStyle.LabelOffset;
 
     if (Bundle.IsModeActive(AssessmentBundle.AssessmentMode.SquatTwoLegs)) {
-      XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(ci), gfx, new XPoint(left + 0.5 * width, topy - imgHeight), new XSize(ReportStyle.BottomMargin, ReportStyle.LabelOffset), true);
+      XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(Culture), gfx, new XPoint(left + 0.5 * width, topy - imgHeight), new XSize(ReportStyle.BottomMargin, ReportStyle.LabelOffset), true);
     }
 
-    XGraphicsExtensions.DrawFitted(new PostureDiagramRenderer(Bundle, _gender, ci), gfx, new XRect(left, topy, width, ReportStyle.ChartWidth), true);
+    XGraphicsExtensions.DrawFitted(new PostureDiagramRenderer(Bundle, _gender, Culture), gfx, new XRect(left, topy, width, ReportStyle.ChartWidth), true);
 
     GraphicsExtensions.DrawParagraph(gfx,
       ReportStyle.NormalLabelStyle,
@@ -45,14 +47,14 @@ public sealed class DoubleLegSquatPage2 : ReportPage
       XParagraphAlignment.Left);
 
     var squatAngleDiagramModel = new PostureChart(
-      Bundle, ci, string.Empty, Bundle.GetBodyAnalyzer().GetLeftDegreeUp().Value, Bundle.GetBodyAnalyzer().GetLeftFrontDegree().Value.Map(x => -x),
-      Bundle.GetBodyAnalyzer().GetHipDegree().Value, Bundle.GetBodyAnalyzer().GetRightFrontDegree().Value.Map(x => -x),
-      Bundle.GetBodyAnalyzer().GetRightDegreeUp().Value, 81, 60, Array.Empty<DataSeries<double>>());
+      Bundle, Culture, string.Empty, Bundle.GetBodyAnalyzer().LeftKneeDistance().Value, Bundle.GetBodyAnalyzer().RightKneeDistance().Value.Map(x => -x),
+      Bundle.GetBodyAnalyzer().ShoulderLeftMeasure().Value, Bundle.GetBodyAnalyzer().ShoulderRightMeasure().Value.Map(x => -x),
+      Bundle.GetBodyAnalyzer().HipsMeasure().Value, 81, 60, Array.Empty<DataSeries<double>>());
     squatAngleDiagramModel.SetFlipped(true);
 
     GraphicsExtensions.WithTranslation(gfx, new XPoint(135.5, 117), g => squatAngleDiagramModel.Draw(g, pageLayout));
 
-    var diag = PostureReportBuilder3.CreateSummary(Bundle, ci);
+    var diag = PostureReportBuilder3.CreateSummary(Bundle, Culture);
     GraphicsExtensions.WithTranslation(gfx, new XPoint(185, 85), g => diag.Draw(g, pageLayout));
   }
 }

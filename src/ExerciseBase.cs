@@ -19,7 +19,7 @@ public abstract class ExerciseBase
     }
   }
 
-  public abstract void Initialize();
+  public abstract void Load();
   public abstract ExerciseId GetExerciseId();
   public abstract IReadOnlyList<TrackingPointType> GetTrackingPoints();
 
@@ -34,7 +34,7 @@ public abstract class ExerciseBase
   /// <summary>
   /// In this class, completed is set false only by the constructor and true only here.
   /// </summary>
-  public virtual void Finish()
+  public virtual void Reset()
   {
     completed = true;
   }

@@ -6,7 +6,6 @@ internal static partial class ExerciseEvaluator
         Left,
         Right,
         Both,
-        Front,
         LeftHidesRight,
         RightHidesLeft,
         LegsClosed

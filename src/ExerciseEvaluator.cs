@@ -8,19 +8,33 @@ using Gallabex.CapturedData;
 internal static partial class ExerciseEvaluator
 {
     private static readonly Logger Log;
-    public static readonly IEnumerable<int> SideBendJointIds;
-    public static readonly IEnumerable<int> BalanceJointIds;
+    /// <summary>Spine shoulder and both hips (Kinect joints 20, 12, 16).</summary>
+    public static readonly IEnumerable<int> SideBendJointIds = new[] { 12, 16, 20 };
+    /// <summary>Both hips and ankles, which ClassifyFrame reads.</summary>
+    public static readonly IEnumerable<int> BalanceJointIds = new[] { 12, 14, 16, 18 };
     /// <summary>
     /// Any of these failure reasons makes the balance classifiers return Unknown without reading
-    /// frames.
+    /// frames. They are the live leg-position failures, after which the leg joints cannot be
+    /// trusted.
     /// </summary>
-    private static readonly ExerciseFailureReason[] BalanceBlockingReasons;
-    public static readonly IEnumerable<int> SquatJointIds;
+    private static readonly ExerciseFailureReason[] BalanceBlockingReasons =
+    {
+        ExerciseFailureReason.LegsInWrongPosition,
+        ExerciseFailureReason.LeftLegHidesRightLeg,
+        ExerciseFailureReason.RightLegHidesLeftLeg
+    };
+    /// <summary>Hips, knees and ankles of both legs.</summary>
+    public static readonly IEnumerable<int> SquatJointIds = new[] { 12, 13, 14, 16, 17, 18 };
     /// <summary>
     /// Any of these failure reasons makes the squat classifiers return Unknown without reading
-    /// frames.
+    /// frames. As for the balance, these are the leg-position failures.
     /// </summary>
-    private static readonly ExerciseFailureReason[] SquatBlockingReasons;
+    private static readonly ExerciseFailureReason[] SquatBlockingReasons =
+    {
+        ExerciseFailureReason.LegsInWrongPosition,
+        ExerciseFailureReason.LeftLegHidesRightLeg,
+        ExerciseFailureReason.RightLegHidesLeftLeg
+    };
 
     /// <summary>
     /// Returns true only when nothing failed. Evaluation continues after a failure, so every

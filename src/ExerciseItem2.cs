@@ -32,7 +32,7 @@ internal abstract class ExerciseItem2 : ObservableObject, IDisposable
         this.GetSkeletonView().ApplySettings(protocolExercise.GetStorage());
         this.GetSkeletonView().LoadRecord(protocolExercise.GetRecord());
         this.captureSession = RenderHelpers.CreateFrameSession(this.GetSkeletonView(), exercise, protocolExercise);
-        protocolExerciseTask.GetExerciseStyle().InitSession(this.GetSkeletonView(), exercise);
+        protocolExerciseTask.GetExerciseStyle().ApplyDirectionalOffset(this.GetSkeletonView(), exercise);
 
         this.imageSource = RenderHelpers.CreateDrawingImage(dc => protocolExerciseTask.GetDrawAction()(protocolExercise.GetDataSource(), dc));
         // An explanation player is created only when the task has a description and the session

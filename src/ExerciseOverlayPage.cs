@@ -2,9 +2,13 @@ using PdfSharp.Drawing;
 
 internal sealed class ExerciseOverlayPage : ReportOverlayBase
 {
-    protected override void OnInitialize()
+    public ExerciseOverlayPage(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
     {
-        base.OnInitialize();
+    }
+
+    protected override void ApplyLayout()
+    {
+        base.ApplyLayout();
         if (!HasStillnessData())
         {
             DrawEmptyState();
@@ -32,10 +36,10 @@ internal sealed class ExerciseOverlayPage : ReportOverlayBase
     /// Without stillness data, only the not-estimated overlay is drawn at the hips point and the
     /// method returns. So below that point, failed depends on the squat failures alone.
     /// </summary>
-    protected override void OnDraw(XGraphics graphics)
+    protected override void DrawContent(XGraphics graphics)
     {
-        XPoint hips = GetLayoutPoint(StringTable.Resolve(1922786578));
-        double scale = GetLayoutValue(StringTable.Resolve(1922786294));
+        XPoint hips = GetAnchorPoint(StringTable.Resolve(1922786578));
+        double scale = GetAnchorValue(StringTable.Resolve(1922786294));
         if (!HasStillnessData())
         {
             DrawNotEstimatedOverlay(graphics, hips.X, hips.Y, scale);
@@ -50,15 +54,15 @@ internal sealed class ExerciseOverlayPage : ReportOverlayBase
         }
 
         SquatRightKneeAssessment analyzer = GetBundle().GetStillnessAnalyzer();
-        XPoint shoulderLeft = GetLayoutPoint(StringTable.Resolve(1922786009));
-        XPoint shoulderRight = GetLayoutPoint(StringTable.Resolve(1922786623));
-        XPoint knee = GetLayoutPoint(StringTable.Resolve(1922787269));
-        XPoint reference = GetLayoutPoint(StringTable.Resolve(1922786596));
+        XPoint shoulderLeft = GetAnchorPoint(StringTable.Resolve(1922786009));
+        XPoint shoulderRight = GetAnchorPoint(StringTable.Resolve(1922786623));
+        XPoint knee = GetAnchorPoint(StringTable.Resolve(1922787269));
+        XPoint reference = GetAnchorPoint(StringTable.Resolve(1922786596));
 
         // Converts units to pixels through the hips-to-reference distance. At 200 px over a
         // reference length of 0.5, that is 400 px per unit.
         XVector referenceDistance = hips - reference;
-        double pixelsPerUnit = referenceDistance.Length / GetBundle().GetMotionTracker().GetReferenceLength().Value;
+        double pixelsPerUnit = referenceDistance.Length / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value;
 
         // The bounds are measured before anything is drawn and are passed to each matching
         // callout.

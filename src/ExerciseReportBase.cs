@@ -58,9 +58,8 @@ public abstract class ExerciseReportBase : ITrackingPointSource
 
 	public ICollection<TrackingPointType> GetVisibleTrackingPoints()
 	{
-		// Drops types that PointExclusions marks optional and returns a new list rather than the
-		// cache's collection.
-		return GetTrackingPoints().Where(type => !PointExclusions.IsOptional(type)).ToList();
+		// Drops the technical points and returns a new list rather than the cache's collection.
+		return GetTrackingPoints().Where(type => !PointExclusions.IsTechnicalPoint(type)).ToList();
 	}
 
 	public IReadOnlyList<TrackedValue> GetReadings(TrackingPointType trackingPointType)

@@ -1,3 +1,4 @@
+using MigraDoc.DocumentObjectModel.Shapes;
 using MigraDoc.Rendering;
 
 /// <summary>
@@ -6,6 +7,10 @@ using MigraDoc.Rendering;
 internal sealed class FormattedShapeRenderInfo : ShapeRenderInfo
 {
     private ShapeOffsetInfo _formatInfo;
+
+    public FormattedShapeRenderInfo(Shape shape) : base(shape)
+    {
+    }
 
     /// <summary>
     /// Gets the formatting information.

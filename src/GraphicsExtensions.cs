@@ -40,7 +40,7 @@ internal static class GraphicsExtensions
     /// gives the rect (7,7,6,6).
     /// </summary>
     public static XRect DrawDot(this XGraphics xg, DotStyle p, double x, double y) {
-        var brush = new XSolidBrush(p.BackgroundColor);
+        var brush = new XSolidBrush(p.Color);
         var r = p.Radius * 2;
         var oval = new XRect(x - p.Radius, y - p.Radius, r, r);
         xg.DrawEllipse(brush, oval);
@@ -64,9 +64,9 @@ internal static class GraphicsExtensions
     }
 
     public static XFont CreateFont(this ColorLabelStyle no) {
-        var fontStyle = XFontStyle.Regular;
+        var fontStyle = XFontStyleEx.Regular;
         // IsVisible only switches the font to bold here.
-        if (no.IsVisible) fontStyle |= XFontStyle.Bold;
+        if (no.IsVisible) fontStyle |= XFontStyleEx.Bold;
         // Unicode encoding lets text outside the standard PDF font encodings render.
         var opt = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
         // Label is passed as the font family name.

@@ -183,6 +183,13 @@ class GridRenderer : RenderComponent
 
         GetGraphicsDevice().SetDepthStencilState(GetGraphicsDevice().DepthStencilStates.Default, 0);
 
+        DrawGridLines();
+    }
+    /// <summary>
+    /// Draws the grid lines, opaque, in the grid color.
+    /// </summary>
+    protected void DrawGridLines()
+    {
         effect.DiffuseColor = GridColor.ToVector4();
         // The effect is shared with DrawPlane, so the plane's alpha must be reset for opaque
         // lines.

@@ -4,6 +4,6 @@
 public interface IPageRepository
 {
     LazyValue<DataSeries<Point2D>> GetPagesAsync();
-    DataSeries<Point2D> GetPages();
+    DataSeries<Point2D> GetSeries();
     FrameRange GetPageSettings();
 }

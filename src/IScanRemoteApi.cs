@@ -24,7 +24,7 @@ internal interface IScanRemoteApi
     /// Format is nullable, and the two Boolean flags are positional, so their order must not be
     /// swapped.
     /// </summary>
-    System.Threading.Tasks.Task RequestReport(
+    System.Threading.Tasks.Task RequestLanguageReport(
         Gallabex.BaseDataTypes.ScanIdentity scan,
         Gallabex.BaseDataTypes.Language language,
         System.String text,
@@ -42,7 +42,7 @@ internal interface IScanRemoteApi
         System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<System.String, System.String>> answers,
         System.DateTimeOffset submitted,
         System.Threading.CancellationToken cancellationToken);
-    System.Threading.Tasks.Task<System.Boolean> CheckPerson(
+    System.Threading.Tasks.Task<System.Boolean> NotifyPersonChanged(
         Gallabex.BaseDataTypes.PersonIdentity person,
         System.Threading.CancellationToken cancellationToken);
     System.Threading.Tasks.Task<System.Boolean> SendUserNotification(

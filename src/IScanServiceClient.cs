@@ -18,7 +18,7 @@ internal interface IScanServiceClient
     /// <summary>
     /// Returns the record together with the server status; callers must read both tuple items.
     /// </summary>
-    System.Threading.Tasks.Task<System.Tuple<ScanRecord, Gallabex.Communication.Shared.ScanServerStatus>> GetScanRecord(
+    System.Threading.Tasks.Task<System.Tuple<ScanRecord, Gallabex.Communication.Shared.ScanServerStatus>> GetScanMetadataAsync(
         Gallabex.BaseDataTypes.ScanIdentity scan,
         System.Threading.CancellationToken cancellationToken);
     System.Threading.Tasks.Task<System.IO.Stream> OpenScanStream(
@@ -36,18 +36,18 @@ internal interface IScanServiceClient
         Gallabex.BaseDataTypes.ScanIdentity scan,
         Gallabex.BaseDataTypes.ReportKind kind,
         System.Int32 version);
-    System.Threading.Tasks.Task<MadrsScores> GetMadrsScores(
+    System.Threading.Tasks.Task<MadrsScores> GetMADRSDataAsync(
         Gallabex.BaseDataTypes.ScanIdentity scan);
     /// <summary>
     /// Four strings and a byte array are positional, so argument order must match exactly.
     /// </summary>
-    System.Threading.Tasks.Task<System.Boolean> UpdateScanDetails(
+    System.Threading.Tasks.Task<System.Boolean> SendReportByEmailAsync(
         Gallabex.BaseDataTypes.ScanIdentity scan,
-        System.String first,
-        System.String second,
-        System.String third,
-        System.Byte[] data,
-        System.String fourth);
+        System.String recipient,
+        System.String subject,
+        System.String message,
+        System.Byte[] attachment,
+        System.String fileName);
     System.Threading.Tasks.Task<System.String> GetScanNote(
         Gallabex.BaseDataTypes.ScanIdentity scan);
     System.Threading.Tasks.Task<Gallabex.Communication.Shared.ScansAccessibilityData> GetScanAccessibility(
@@ -55,7 +55,7 @@ internal interface IScanServiceClient
     System.Threading.Tasks.Task<System.Boolean> SetScanArchived(
         Gallabex.BaseDataTypes.ScanIdentity scan,
         System.Boolean archived);
-    System.Threading.Tasks.Task<System.Boolean> SetScanPersonAccess(
+    System.Threading.Tasks.Task<System.Boolean> RenamePersonInLibraryAsync(
         Gallabex.BaseDataTypes.ScanIdentity scan,
         Gallabex.BaseDataTypes.PersonIdentity person,
         System.Boolean granted);

@@ -15,12 +15,12 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
 
   internal ImageShapeRenderer2(XGraphics graphics, PictureCustomShape2 shape, FieldInfos fieldInfos) : base(graphics, shape, fieldInfos) {
     this.pictureShape = shape;
-    this.renderInfo = new CustomFormatShapeRenderInfo(base.shape);
+    this.renderInfo = new FormattedShapeRenderInfo(base.shape);
   }
   internal ImageShapeRenderer2(XGraphics graphics, PictureCustomShape2 shape, RenderInfo renderInfo, FieldInfos fieldInfos) : base(graphics, renderInfo, fieldInfos) => this.pictureShape = shape;
 
   public override void Format(Area area, FormatInfo previousFormatInfo) {
-    var formatInfo = (ShapeFormatInfo2) base.renderInfo.FormatInfo;
+    var formatInfo = (ShapeOffsetInfo) base.renderInfo.FormatInfo;
 
     // Do Initialization & Precalculation.
     CalcShapeContentSize();
@@ -32,23 +32,23 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
   /// <summary>
   /// The outline width is added to the content size so the line fits around the picture.
   /// </summary>
-  protected override XUnit ShapeHeight => ((ShapeFormatInfo2) base.renderInfo.FormatInfo).ContentHeight + this.lineFormatRenderer.GetWidth();
+  protected override XUnit ShapeHeight => ((ShapeOffsetInfo) base.renderInfo.FormatInfo).Spacing + this.lineFormatRenderer.GetWidth();
 
-  protected override XUnit ShapeWidth => ((ShapeFormatInfo2) base.renderInfo.FormatInfo).ContentWidth + this.lineFormatRenderer.GetWidth();
+  protected override XUnit ShapeWidth => ((ShapeOffsetInfo) base.renderInfo.FormatInfo).LineWidth + this.lineFormatRenderer.GetWidth();
 
   public override void Render() {
     base.RenderFilling();
 
-    ShapeFormatInfo2 formatInfo = (ShapeFormatInfo2) base.renderInfo.FormatInfo;
+    ShapeOffsetInfo formatInfo = (ShapeOffsetInfo) base.renderInfo.FormatInfo;
     Area contentArea = base.renderInfo.LayoutInfo.ContentArea;
-    XRect destRect = new XRect(contentArea.X, contentArea.Y, formatInfo.ContentWidth, formatInfo.ContentHeight);
+    XRect destRect = new XRect(contentArea.X, contentArea.Y, formatInfo.LineWidth, formatInfo.Spacing);
 
     // Format has already set imageFailed, so a picture that could not be sized is not loaded again
     // here.
     if (!this.imageFailed) {
       XImage image = null;
       try {
-        XRect sourceRect = new XRect(formatInfo.SourceX, formatInfo.SourceY, formatInfo.SourceWidth, formatInfo.SourceHeight);
+        XRect sourceRect = new XRect(formatInfo.Left, formatInfo.Top, formatInfo.Right, formatInfo.Bottom);
         image = XImage.FromBitmapSource(EmbeddedResources.LoadBitmapSource(pictureShape.GetSourceName()));
         gfx.DrawImage(image, destRect, sourceRect, XGraphicsUnit.Point);
       }
@@ -70,7 +70,7 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
     Unit unit;
     XUnit width, height;
 
-    ShapeFormatInfo2 formatInfo = (ShapeFormatInfo2) base.renderInfo.FormatInfo;
+    ShapeOffsetInfo formatInfo = (ShapeOffsetInfo) base.renderInfo.FormatInfo;
 
     if (!this.imageFailed) {
       XImage image = null;
@@ -180,8 +180,8 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
           }
 
           // Source size starts as the full pixel size and cropping below only reduces it.
-          formatInfo.SourceWidth = (int) pixelWidth;
-          formatInfo.SourceHeight = (int) pixelHeight;
+          formatInfo.Right = (int) pixelWidth;
+          formatInfo.Bottom = (int) pixelHeight;
 
           // consider the cropping property value. 
           if (pictureShape.GetPictureFormat() != null) {
@@ -192,12 +192,12 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
             XUnit cropBottom = (XUnit) pictureFormat.CropBottom.Point;
 
             // top-left corner of cropped picture relative to origin
-            formatInfo.SourceX = (int) (horizontalResolution * cropLeft.Inch);
-            formatInfo.SourceY = (int) (verticalResolution * cropTop.Inch);
+            formatInfo.Left = (int) (horizontalResolution * cropLeft.Inch);
+            formatInfo.Top = (int) (verticalResolution * cropTop.Inch);
 
             // cropped picture size based on actual image dimension
-            formatInfo.SourceWidth -= (int) (horizontalResolution * XUnit.FromPoint((double) cropLeft + (double) cropRight).Inch);
-            formatInfo.SourceHeight -= (int) (verticalResolution * XUnit.FromPoint((double) cropTop + (double) cropBottom).Inch);
+            formatInfo.Right -= (int) (horizontalResolution * XUnit.FromPoint((double) cropLeft + (double) cropRight).Inch);
+            formatInfo.Bottom -= (int) (verticalResolution * XUnit.FromPoint((double) cropTop + (double) cropBottom).Inch);
 
             // cropped picture size relative to the shape content area
             double horizontalScale = (double) contentWidth / (double) imageWidth;
@@ -212,13 +212,13 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
           // A non-positive size, for example from crops larger than the content, falls back to a
           // 2.5 cm square and marks the image failed so Render draws only filling and line.
           if ((double) contentHeight <= 0d || (double) contentWidth <= 0d) {
-            formatInfo.ContentWidth = XUnit.FromCentimeter(2.5);
-            formatInfo.ContentHeight = XUnit.FromCentimeter(2.5);
+            formatInfo.LineWidth = XUnit.FromCentimeter(2.5);
+            formatInfo.Spacing = XUnit.FromCentimeter(2.5);
             this.imageFailed = true;
           }
           else {
-            formatInfo.ContentWidth = contentWidth;
-            formatInfo.ContentHeight = contentHeight;
+            formatInfo.LineWidth = contentWidth;
+            formatInfo.Spacing = contentHeight;
           }
         } catch (System.Exception ex) {
           Trace.TraceWarning(ex.ToString());
@@ -233,17 +233,17 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
     // only unset sides use 2.5 cm.
     if (imageFailed) {
       if (!pictureShape.IsNull(StringTable.Resolve(1922764977))) {
-        formatInfo.ContentWidth = pictureShape.Width.Point;
+        formatInfo.LineWidth = pictureShape.Width.Point;
       }
       else {
-        formatInfo.ContentWidth = XUnit.FromCentimeter(2.5);
+        formatInfo.LineWidth = XUnit.FromCentimeter(2.5);
       }
 
       if (!pictureShape.IsNull(StringTable.Resolve(1922801421))) {
-        formatInfo.ContentHeight = pictureShape.Height.Point;
+        formatInfo.Spacing = pictureShape.Height.Point;
       }
       else {
-        formatInfo.ContentHeight = XUnit.FromCentimeter(2.5);
+        formatInfo.Spacing = XUnit.FromCentimeter(2.5);
       }
     }
   }

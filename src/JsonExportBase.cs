@@ -129,7 +129,7 @@ abstract class JsonExportBase
         {
             case ExportFormat.Original: return data;
             case ExportFormat.CamelCase: return ToCamelCase(data);
-            case ExportFormat.SnakCase: return ToSnakeCase(data);
+            case ExportFormat.SnakeCase: return ToSnakeCase(data);
             // Values outside the three handled styles throw, the same as in GetContractResolver.
             default: throw new NotSupportedException();
         }
@@ -141,7 +141,7 @@ abstract class JsonExportBase
         {
             case ExportFormat.Original: return new DefaultContractResolver();
             case ExportFormat.CamelCase: return new CamelCasePropertyNamesContractResolver();
-            case ExportFormat.SnakCase: return new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() };
+            case ExportFormat.SnakeCase: return new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() };
             default: throw new NotSupportedException();
         }
     }

@@ -82,7 +82,7 @@ public sealed class PostureFramePlayer: PeriodicTicker {
   /// A negative index clears the displayed frame instead of building one. The base tick runs only
   /// after the scene has been updated.
   /// </summary>
-  protected override void OnTick() {
+  protected override void OnTicked() {
     if (GetCurrentIndex() >= 0) {
       PostureSnapshot a = frames.BuildFrame(GetCurrentIndex());
       scene.FrameToDisplay = new ChartItemInfo(exercise, GetCurrentIndex(), a);
@@ -90,7 +90,7 @@ public sealed class PostureFramePlayer: PeriodicTicker {
     else {
       scene.FrameToDisplay = null;
     }
-    base.OnTick();
+    base.OnTicked();
   }
 }
 
@@ -165,6 +165,7 @@ internal static class ReportStyles {
   public static readonly PdfSharp.Drawing.XColor MarkerColor = LightBlueColor;
   public static readonly PdfSharp.Drawing.XColor AccentColor = MagentaColor;
   public static readonly double StrokeWidth = 1.25;
+  public static readonly double ArrowWidth = 1.25;
   public static readonly double SmallSize = 7.0;
   public static readonly double ArcRadius = 4.11;
   public static readonly double ArcOffset = 3.56;
@@ -172,7 +173,7 @@ internal static class ReportStyles {
   /// -0.30 × 3.56 = -1.068.
   /// </summary>
   public static readonly double ArcShift = -0.30*ArcOffset;
-  public static readonly DotStyle HighlightStroke = new DotStyle{Color = PurpleColor, Width = 1.0};
+  public static readonly DotStyle HighlightStroke = new DotStyle{Color = PurpleColor, Radius = 1.0};
   public static readonly double CircleRadius = 36;
   public static readonly double CircleDiameter = 2*CircleRadius;
   public static readonly double Radius = 36;

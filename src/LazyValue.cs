@@ -6,6 +6,10 @@ public abstract class LazyValue<T0> : ExerciseBase
 {
     protected T0 cachedValue;
 
+    protected LazyValue(string title) : base(title)
+    {
+    }
+
     protected abstract T0 CreateValue();
 
     /// <summary>

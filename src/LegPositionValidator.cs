@@ -27,8 +27,10 @@ sealed class LegPositionValidator : IRenderContext
     private Placement lastPlacement;
     private readonly bool extensions;
     private int failures = 0;
-    private static readonly IEnumerable<int> legPointIds;
-    private static readonly IEnumerable<int> framePointIds;
+    /// <summary>Hips, knees and ankles, whose image points outline the legs.</summary>
+    private static readonly IEnumerable<int> legPointIds = new[] { 12, 13, 14, 16, 17, 18 };
+    /// <summary>Hips and ankles, which ClassifyFrame reads.</summary>
+    private static readonly IEnumerable<int> framePointIds = new[] { 12, 14, 16, 18 };
     private readonly object padlock = new object();
     private bool lastFrameResult = true;
     private double xFactor = 1;

@@ -28,7 +28,7 @@ public sealed class LiteGroupQueue<T>
     {
         // serialize BsonDocument and store in NoSql queue
         using (var connection = OpenDatabase())
-        using (var transaction = connection.nrm())
+        using (var transaction = connection.BeginUnitOfWork())
         {
             var doc = new StoredItem();
             doc.Id = LiteDB.ObjectId.NewObjectId();
@@ -37,7 +37,7 @@ public sealed class LiteGroupQueue<T>
 
             var queue = connection.GetOrOpenCollection(_collection);
             queue.Insert(doc);
-            transaction.fno();
+            transaction.Commit();
 
             return new EntryKey(doc.Id);
         }
@@ -51,7 +51,7 @@ public sealed class LiteGroupQueue<T>
 
         // serialize BsonDocument and store in NoSql queue
         using (var connection = OpenDatabase())
-        using (var transaction = connection.nrm())
+        using (var transaction = connection.BeginUnitOfWork())
         {
             var queue = connection.GetOrOpenCollection(_collection);
 
@@ -69,7 +69,7 @@ public sealed class LiteGroupQueue<T>
                 doc.GroupId = group;
 
                 queue.Insert(doc);
-                transaction.fno();
+                transaction.Commit();
 
                 return new EntryKey(doc.Id);
             }
@@ -84,7 +84,7 @@ public sealed class LiteGroupQueue<T>
         value = default(T);
 
         using (var connection = OpenDatabase())
-        using (var transaction = connection.nrm())
+        using (var transaction = connection.BeginUnitOfWork())
         {
             var queue = connection.GetOrOpenCollection(_collection);
 
@@ -104,7 +104,7 @@ public sealed class LiteGroupQueue<T>
             // the result rather than the out values.
             if (!queue.Delete(minId)) return false;
 
-            transaction.fno();
+            transaction.Commit();
         }
         return true;
     }
@@ -112,13 +112,13 @@ public sealed class LiteGroupQueue<T>
     public IEnumerable<T> DrainGroup(string group)
     {
         using (var db = OpenDatabase())
-        using (var tr = db.nrm())
+        using (var tr = db.BeginUnitOfWork())
         {
             var col = db.GetOrOpenCollection(_collection);
             // Read all messages with matching group and then delete them from the queue in a single transaction
             var purge = col.Find(x => x.GroupId == group).ToList();
             col.Delete(x => x.GroupId == group);
-            tr.fno();
+            tr.Commit();
 
             return purge.Select(x => x.Value).ToList();
         }
@@ -145,11 +145,11 @@ public sealed class LiteGroupQueue<T>
     public bool Remove(EntryKey id)
     {
         using (var db = OpenDatabase())
-        using (var tr = db.nrm())
+        using (var tr = db.BeginUnitOfWork())
         {
             // id must be non-null; its ObjectId is used as the document key.
             var deleted = db.GetOrOpenCollection(_collection).Delete(new BsonValue(id.objectKey));
-            tr.fno();
+            tr.Commit();
             return deleted;
         }
     }
@@ -188,7 +188,7 @@ public sealed class LiteGroupQueue<T>
     public bool MoveToGroup(EntryKey id, string collection)
     {
         using (var db = OpenDatabase())
-        using (var tr = db.nrm())
+        using (var tr = db.BeginUnitOfWork())
         {
             var col = db.GetOrOpenCollection(_collection);
             var bvId = new BsonValue(id.objectKey);
@@ -200,11 +200,11 @@ public sealed class LiteGroupQueue<T>
 
             doc.Id = LiteDB.ObjectId.NewObjectId();
             // The item gets a fresh ObjectId so it sorts after everything already in the target
-            // queue. Returning here skips fno(), with the original already deleted.
+            // queue. Returning here skips Commit(), with the original already deleted.
             if (db.GetOrOpenCollection(collection).Insert(doc)?.AsObjectId != doc.Id)
                 return false;
 
-            tr.fno();
+            tr.Commit();
         }
 
         return true;
@@ -215,7 +215,7 @@ public sealed class LiteGroupQueue<T>
         List<StoredItem> events;
 
         using (var connection = OpenDatabase())
-        using (var transaction = connection.nrm())
+        using (var transaction = connection.BeginUnitOfWork())
         {
             var col = connection.GetOrOpenCollection(_collection);
 
@@ -237,7 +237,7 @@ public sealed class LiteGroupQueue<T>
                 queue.Insert(@event);
             }
 
-            transaction.fno();
+            transaction.Commit();
         }
 
         return events.Count;
@@ -313,7 +313,7 @@ public sealed class LiteGroupQueue<T>
     {
         static DatabaseSession()
         {
-            DatabaseBase.nro<StoredItem>(() => new StoredItem());
+            DatabaseBase.RegisterFactory<StoredItem>(() => new StoredItem());
         }
 
         /// <summary>

@@ -16,6 +16,11 @@ public sealed class Logger
 		this.moduleName = name;
 	}
 
+	public Logger(Type type)
+		: this(type.Name)
+	{
+	}
+
 	public string Name { get { return moduleName; } }
 
 	/// Debug message. Trace Verbose

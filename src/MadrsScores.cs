@@ -40,7 +40,7 @@ internal sealed class MadrsScores
         {
             // The total stays null until every listed question has an answer. After that it is the
             // sum of all stored answers.
-            foreach (var item in MadrsItems.Questions)
+            foreach (var item in MadrsItems.All)
             {
                 if (!this[item.GetQuestion()].HasValue)
                 {

@@ -17,7 +17,7 @@ internal sealed class NearestTrackingPointMetric : TrackedExercise<int>
     protected override int CreateValue()
     {
         FrameRange initationTime = _initiationTime.Value;
-        IReadOnlyList<TrackedValue> maxSurpasses = frameSink.GetTrackedValues(GetExerciseId(), _bodyOfInterest, initationTime.StartFrame, initationTime.EndFrame);
+        IReadOnlyList<TrackedValue> maxSurpasses = frameSink.GetWindowSamples(GetExerciseId(), _bodyOfInterest, initationTime.StartFrame, initationTime.EndFrame);
 
         int indexOfMinValue = -1;
         double minValue = double.MaxValue;

@@ -39,8 +39,8 @@ internal sealed class MoveScanDialog : ScanAccessibilityViewModel
         if (!this.SetProperty<OrgUnitCode>(value, ref this.selectedOrgUnitCode, nameof (SelectedOrgUnitCode)))
           return;
         // Both derived properties depend on the selected code, so bindings must be told here.
-        this.NotifyPropertyChanged("IsCustomOrgUnitName");
-        this.NotifyPropertyChanged("IsValid");
+        this.OnPropertyChanged("IsCustomOrgUnitName");
+        this.OnPropertyChanged("IsValid");
       }
     }
 
@@ -52,7 +52,7 @@ internal sealed class MoveScanDialog : ScanAccessibilityViewModel
         if (!this.SetProperty<string?>(value, ref this.customOrgUnitName, nameof (CustomOrgUnitName)))
           return;
         // A typed name matters for validity only while the custom entry is selected.
-        this.NotifyPropertyChanged("IsValid");
+        this.OnPropertyChanged("IsValid");
       }
     }
 
@@ -79,7 +79,7 @@ internal sealed class MoveScanDialog : ScanAccessibilityViewModel
       await base.LoadAccessibilityDataAsync();
       // If AccessibilityData is null, the count is null and formats as empty.
       this.ForAllAccessibleScansOfPersonCheckboxLabel = string.Format(Resources.MoveAllScansOfPerson, (object) this.Identity.PersonIdentity.FormatForTitle(false), (object) this.AccessibilityData?.AccessibleScanCount);
-      UserInfo userInfo = await ServiceProviderExtensions.ResolveRequiredService<IServiceLocator>(this.Services).GetUserService().__n418578dab01f0394e9a774a8(CancellationToken.None);
+      UserInfo userInfo = await ServiceProviderExtensions.ResolveRequiredService<IServiceLocator>(this.Services).GetUserService().GetCurrentUser(CancellationToken.None);
       if (userInfo == null)
         throw new ApplicationException(Resources.InvalidDataFromServer);
       // The custom entry goes last, after the accessible units.

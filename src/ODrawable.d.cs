@@ -5,6 +5,10 @@ using PdfSharp.Drawing;
 /// </summary>
 internal abstract class DrawableElement : ChartBase, IPrintable
 {
+    protected DrawableElement(System.Globalization.CultureInfo culture) : base(culture)
+    {
+    }
+
     public abstract void Draw(XGraphics graphics, DrawContext context);
 
     public XGraphicsUnit GetUnit()

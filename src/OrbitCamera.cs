@@ -322,9 +322,9 @@ internal sealed class OrbitCamera : RenderComponent, ICameraView
     {
         ViewportF vp = this.GetGraphicsDevice().Viewport;
 
-        // This uses the drag-start pose, world up and the current mirror, so the unprojected drag
-        // matches what is on screen.
-        Matrix viewMatrix = Matrix.LookAtRH(this.rotationPosStart, this.rotationPosStart + this.rotationViewStart, Vector3.Up) * mirrorMatrix;
+        // This uses the drag-start pose, the current up direction and mirror, so the unprojected
+        // drag matches what is on screen.
+        Matrix viewMatrix = Matrix.LookAtRH(this.rotationPosStart, this.rotationPosStart + this.rotationViewStart, this.UpDirection) * mirrorMatrix;
 
         // Mouse positions are scaled by the viewport size here, so they are taken as fractions of
         // the viewport. Z = 0 unprojects onto the near plane.

@@ -3,15 +3,19 @@ using System.Windows.Media;
 
 internal sealed class OverlayRenderer2: PlotSeriesBase
 {
-    protected override bool ShouldDeferLayout() => GetBundle().IsAvailable();
+    public OverlayRenderer2(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
+    {
+    }
+
+    protected override bool ShouldDeferLayout() => GetBundle().HasPrimaryLegAnalyzer();
 
 
     bool ShouldDrawMarker()
     {
-        if (ReportOverlayBase.HasReportableFailures(GetBundle().GetFailures()))
+        if (ReportOverlayBase.HasReportableFailures(GetBundle().GetBalanceLeftFailures()))
             return true;
 
-        return !GetBundle().IsAvailable();
+        return !GetBundle().HasPrimaryLegAnalyzer();
     }
 
 
@@ -31,17 +35,17 @@ internal sealed class OverlayRenderer2: PlotSeriesBase
             DrawMarker(gx);
         }
 
-        DrawPoints(gx, GetBundle().GetResult().GetPointSet().Value.GetPoints());
-        DrawConnectingLines(gx, GetBundle().GetResult().GetLines());
+        DrawPoints(gx, GetBundle().GetPrimaryLegAnalyzer().GetProfile().Value.GetValues());
+        DrawConnectingLines(gx, GetBundle().GetPrimaryLegAnalyzer().GetItems());
     }
 
 
     protected override void DrawOverlay(PdfSharp.Drawing.XGraphics gx, PdfSharp.Drawing.XMatrix m)
     {
         // GetResult is only read once availability is confirmed.
-        if (!GetBundle().IsAvailable())
+        if (!GetBundle().HasPrimaryLegAnalyzer())
             return;
 
-        DrawCentroid(gx, GetBundle().GetResult().GetPointSet().Value.GetPoints(), m);
+        DrawCentroid(gx, GetBundle().GetPrimaryLegAnalyzer().GetProfile().Value.GetValues(), m);
     }
 }

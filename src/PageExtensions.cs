@@ -16,6 +16,34 @@ public static partial class PageExtensions
         return size;
     }
 
+    internal static XSize GetDimensions(this PageSize a, PageOrientation o, XGraphicsUnit unit)
+    {
+        var pdfSharpSize = PageSizeConverter.ToSize(a);
+
+        var width = XUnit.FromPoint(pdfSharpSize.Width);
+
+        var height = XUnit.FromPoint(pdfSharpSize.Height);
+
+        // Every orientation other than portrait swaps the sides, so landscape reports the long
+        // side as width.
+        if (o != PageOrientation.Portrait)
+        {
+            var temp = width;
+
+            width = height;
+            height = temp;
+        }
+
+        // Sizes arrive in points and are converted only after the swap.
+        width.ConvertType(unit);
+
+        height.ConvertType(unit);
+
+        var size = new XSize(width.Value, height.Value);
+
+        return size;
+    }
+
     /// <summary>
     /// Writes the image to the supplied stream
     /// </summary>
@@ -39,7 +67,7 @@ public static partial class PageExtensions
         // the page from the top-left corner.
         if (a.GetPagePreview() != null)
         {
-            var size = a.GetDimensions(a.GetGraphicsUnit());
+            var size = a.GetDimensions(a.GetUnit());
 
             var image = XImage.FromBitmapSource(a.GetPagePreview());
 

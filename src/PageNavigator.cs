@@ -176,7 +176,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
             f.SetStyle(WeightedOffset.NegXTilt);
             f.SetLabel(StringTable.Resolve(1922819739));
 
-            return new ComparisonPage(a, f);
+            return new FrontBackPageSlot(a, f);
         },
 
         a =>
@@ -253,7 +253,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
             f.SetStyle(WeightedOffset.NegX);
             f.SetLabel(StringTable.Resolve(1922820361));
 
-            return new ComparisonPage(a, f);
+            return new FrontBackPageSlot(a, f);
         },
     };
 
@@ -591,10 +591,10 @@ public sealed class PageNavigator : ObservableObject, IDisposable
         // honours the toggle.
         page.SkeletonVisible = skeletonVisible;
         currentPage = page;
-        RaisePropertyChanged(StringTable.Resolve(1922819865));
-        RaisePropertyChanged(StringTable.Resolve(1922820126));
-        RaisePropertyChanged(StringTable.Resolve(1922820109));
-        RaisePropertyChanged(StringTable.Resolve(1922820219));
+        OnPropertyChanged(StringTable.Resolve(1922819865));
+        OnPropertyChanged(StringTable.Resolve(1922820126));
+        OnPropertyChanged(StringTable.Resolve(1922820109));
+        OnPropertyChanged(StringTable.Resolve(1922820219));
         nextPageCommand.RaiseCanExecuteChanged();
         previousPageCommand.RaiseCanExecuteChanged();
 

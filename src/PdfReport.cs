@@ -39,9 +39,9 @@ public sealed class PdfReport : ChartBase, IPageDocument, IEnumerable<IPageSourc
             yield return this[index];
     }
 
-    public CultureInfo Culture => base.culture;
+    public CultureInfo Culture => base.Culture;
 
-    public void Save(Stream stream)
+    public void WriteTo(Stream stream)
     {
         var renderer = new PdfDocumentRenderer(true) { Document = view.CreateFooteredDocument() };
         renderer.RenderDocument();

@@ -4,7 +4,7 @@ using System.Windows.Media;
 
 public static class PipelineExtensions
 {
-    public static SceneInputState BuildPipeline(this App.Views.dje_zTB3JGHR8EFS48MZAN5AUL8LABESHGKDX96366SD696LBCTA_ejd value, bool withMouse)
+    public static SceneInputState BuildPipeline(this App.Views.RenderUserControl value, bool withMouse)
     {
         var state = new SceneInputState();
         state.SetSession(value);

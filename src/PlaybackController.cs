@@ -66,7 +66,7 @@ internal sealed class PlaybackController : ObservableObject, System.IDisposable
         nextFrameCommand = new RelayCommand(GoToNextFrame, CanGoToNextFrame);
         previousFrameCommand = new RelayCommand(GoToPreviousFrame, CanGoToPreviousFrame);
         firstFrameCommand = new RelayCommand(GoToFirstFrame, null);
-        lastFrameCommand = new RelayCommand(delegate
+        lastFrameCommand = new RelayCommand(delegate ()
             {
                 Pause();
                 CurrentFrameNumber = FrameCount;

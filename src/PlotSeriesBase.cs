@@ -11,6 +11,9 @@ using Gallabex.Lab.Properties;
 /// scale, which mirrors both axes through the origin.
 /// </summary>
 internal abstract class PlotSeriesBase : ReportOverlayBase {
+    protected PlotSeriesBase(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture, string templateName) : base(bundle, culture, templateName) {
+    }
+
     #region FIELDS
     protected bool isReversed;
     // centro del riquadro
@@ -29,14 +32,14 @@ internal abstract class PlotSeriesBase : ReportOverlayBase {
     {
         XRect bounds;
 
-        kgv();
+        ApplyTemplate();
 
         double centerY =
             originY;
-        bounds = kgr();
+        bounds = GetViewBox();
         double offset =
             centerY - bounds.Top;
-        bounds = kgr();
+        bounds = GetViewBox();
         double ratio =
             offset / bounds.Height;
 
@@ -49,16 +52,16 @@ internal abstract class PlotSeriesBase : ReportOverlayBase {
         ApplyLayout
         ()
     {
-        XPoint origin = kgy(StringTable.Resolve(1922765203));
+        XPoint origin = GetAnchorPoint(StringTable.Resolve(1922765203));
         originX = origin.X;
         originY = origin.Y;
-        spacing = kgz(StringTable.Resolve(1922786188));
-        radius = kgz(StringTable.Resolve(1922786294));
+        spacing = GetAnchorValue(StringTable.Resolve(1922786188));
+        radius = GetAnchorValue(StringTable.Resolve(1922786294));
 
         // Origin, spacing and radius are read first, so ShouldDeferLayout overrides and both
         // branches can use them.
         if (ShouldDeferLayout()) {
-            kgx(StringTable.Resolve(1922765214));
+            LoadTemplate(StringTable.Resolve(1922765214));
         } else {
             DrawEmptyState();
         }
@@ -259,7 +262,7 @@ internal abstract class PlotSeriesBase : ReportOverlayBase {
             throw new ApplicationException(StringTable.Resolve(1922786283));
         }
         double currentSize =
-            GetBundle().pkp().nuk().Value / 6.5D;
+            GetBundle().GetMotionTracker().GetHeadTopValue().Value / 6.5D;
         double scale =
             this.spacing / currentSize;
         return

@@ -23,7 +23,7 @@ public sealed class PostureAngleCalculator : CompositeMeasure<FigureSet>
     {
         FigureSet result = new FigureSet();
 
-        var points = PoseSource.GetPoints().GetValue();
+        var points = PoseSource.GetSeries().GetValues();
         FrameRange timePoints = PoseSource.GetPageSettings();
         Int32 timeValue = StepIndex.Value;
         // Outside [StartFrame, EndFrame), or with no points, both sides take their fallback

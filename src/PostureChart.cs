@@ -89,7 +89,7 @@ internal sealed class PostureChart : DrawableElement
 	{
 		// The origin is shifted by half the size so the chart is centred on the current graphics
 		// origin; width 120 spans x from -60 to 60.
-		ChartPainter painter = new ChartPainter(graphics, -width / 2.0, -height / 2.0, width, height, mqt);
+		ChartPainter painter = new ChartPainter(graphics, -width / 2.0, -height / 2.0, width, height, Culture);
 		painter.SetShowYLabels(true);
 		painter.SetTickScale(100.0);
 		ChartPainter styled = painter.WithAxisPen(ReportStyle.FaintLine).WithTextBrush(ReportStyle.NormalLabelStyle).WithTickLength(ReportStyle.MinScale)
@@ -110,8 +110,8 @@ internal sealed class PostureChart : DrawableElement
 				rightShoulder?.GetValues(),
 				hips?.GetValues()
 			}).ToArray())
-			.DrawXAxis(20, null, mqu(() => Resources.TimeAxisLabel))
-			.DrawYAxis(4, mqu(() => Resources.LateralLabel), mqu(() => Resources.MedialLabel));
+			.DrawXAxis(20, null, Localize(() => Resources.TimeAxisLabel))
+			.DrawYAxis(4, Localize(() => Resources.LateralLabel), Localize(() => Resources.MedialLabel));
 		// Series are drawn in this order, so hips paint over knee and shoulder lines where they
 		// cross.
 		if (leftKnee != null)
@@ -139,11 +139,11 @@ internal sealed class PostureChart : DrawableElement
 			// The legend sits below the chart's lower edge in two rows, 6 and 11 units down, with
 			// columns 0, 35 and 68 right of the left edge plus offsetX. With width 120 and the
 			// default offsetX of 5, the first column starts at x = -55.
-			painter.DrawLeaderLabel(ReportStyle.ActiveAlertLine, mqu(() => Resources.LeftKnee), GetOffsetX() - width / 2.0, GetOffsetY() + 6.0 + height / 2.0)
-				.DrawLeaderLabel(ReportStyle.ActiveBlueLine, mqu(() => Resources.RightKnee), GetOffsetX() - width / 2.0, GetOffsetY() + 11.0 + height / 2.0)
-				.DrawLeaderLabel(ReportStyle.OrangeDottedLine, mqu(() => Resources.LeftShoulder), GetOffsetX() - width / 2.0 + 35.0, GetOffsetY() + 6.0 + height / 2.0)
-				.DrawLeaderLabel(ReportStyle.GreenDotDashLine, mqu(() => Resources.RightShoulder), GetOffsetX() - width / 2.0 + 35.0, GetOffsetY() + 11.0 + height / 2.0)
-				.DrawLeaderLabel(ReportStyle.BlueThinLine, mqu(() => Resources.Hips), GetOffsetX() - width / 2.0 + 68.0, GetOffsetY() + 6.0 + height / 2.0);
+			painter.DrawLeaderLabel(ReportStyle.ActiveAlertLine, Localize(() => Resources.LeftKnee), GetOffsetX() - width / 2.0, GetOffsetY() + 6.0 + height / 2.0)
+				.DrawLeaderLabel(ReportStyle.ActiveBlueLine, Localize(() => Resources.RightKnee), GetOffsetX() - width / 2.0, GetOffsetY() + 11.0 + height / 2.0)
+				.DrawLeaderLabel(ReportStyle.OrangeDottedLine, Localize(() => Resources.LeftShoulder), GetOffsetX() - width / 2.0 + 35.0, GetOffsetY() + 6.0 + height / 2.0)
+				.DrawLeaderLabel(ReportStyle.GreenDotDashLine, Localize(() => Resources.RightShoulder), GetOffsetX() - width / 2.0 + 35.0, GetOffsetY() + 11.0 + height / 2.0)
+				.DrawLeaderLabel(ReportStyle.BlueThinLine, Localize(() => Resources.Hips), GetOffsetX() - width / 2.0 + 68.0, GetOffsetY() + 6.0 + height / 2.0);
 		}
 	}
 }

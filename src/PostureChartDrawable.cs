@@ -226,7 +226,7 @@ internal sealed class PostureChartDrawable : DrawableElement
                 var marker = new DotStyle
                 {
                   Color = sequencePen.Color,
-                  Size = 2 * sequencePen.Width,
+                  Radius = 2 * sequencePen.Width,
                 };
                 GraphicsExtensions.DrawDot(painter.Graphics, marker, painter.ToScreenX(time), painter.ToScreenY(value));
             }

@@ -16,11 +16,11 @@ internal static class PostureConfig
 
 	static PostureConfig()
 	{
-		// Five midline points from the ankles up to the head top, valid for any exercise.
+		// Five midline points from the ankles up to the head top, read in the face view.
 		Defaults = new TrackingPointSelector
 		{
 			pointSource = MetricKey.PointSet,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			TrackingPoints = new List<TrackingPointType>
 			{
 				TrackingPointType.AnklesMiddleAnatomic,
@@ -51,7 +51,7 @@ internal static class PostureConfig
 		return new SingleTrackingPointSource
 		{
 			pointSource = MetricKey.SinglePoint,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			TrackingPoint = trackingPoint,
 			Filter = AxisChoice.Y
 		};
@@ -66,7 +66,7 @@ internal static class PostureConfig
 		return new TrackingPointSelector2
 		{
 			pointSource = MetricKey.PointSelection,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			StartPoint = startPoint,
 			EndPoint = TrackingPointType.AnklesMiddleAnatomic,
 			FirstFilter = AxisChoice.X,
@@ -80,7 +80,7 @@ internal static class PostureConfig
 		return new TrackingPointSelector2
 		{
 			pointSource = MetricKey.PointSelection,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			StartPoint = startPoint,
 			EndPoint = TrackingPointType.AnklesMiddleAnatomic,
 			FirstFilter = AxisChoice.Z,
@@ -98,7 +98,7 @@ internal static class PostureConfig
 		return new AngleRule
 		{
 			pointSource = MetricKey.Angle,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			FirstPoint = firstPoint,
 			SecondPoint = secondPoint,
 			FirstAxis = AxisChoice.Z,
@@ -113,7 +113,7 @@ internal static class PostureConfig
 		return new TrackingPointRange
 		{
 			pointSource = MetricKey.AngleChange,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			FirstPoint = firstPoint,
 			SecondPoint = secondPoint,
 			Start = start,
@@ -129,7 +129,7 @@ internal static class PostureConfig
 		return new AngleRule
 		{
 			pointSource = MetricKey.Angle,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			FirstPoint = firstPoint,
 			SecondPoint = secondPoint,
 			FirstAxis = AxisChoice.X,
@@ -143,7 +143,7 @@ internal static class PostureConfig
 		return new AngleRule
 		{
 			pointSource = MetricKey.Angle,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			FirstPoint = firstPoint,
 			SecondPoint = secondPoint,
 			FirstAxis = AxisChoice.Y,
@@ -157,7 +157,7 @@ internal static class PostureConfig
 		return new AngleRule
 		{
 			pointSource = MetricKey.Angle,
-			exerciseId = ExerciseId.Any,
+			exerciseId = ExerciseId.StandStillFaceView,
 			FirstPoint = firstPoint,
 			SecondPoint = secondPoint,
 			FirstAxis = AxisChoice.X,
@@ -196,7 +196,7 @@ internal static class PostureConfig
 		var startPoint = new PostureTrackingInfo
 		{
 			CurrentExercise = exerciseId,
-			PrimaryPoint = TrackingPointType.None,
+			PrimaryPoint = TrackingPointType.CenterOfMass,
 			Tracking = AxisChoice.Y
 		};
 
@@ -223,7 +223,7 @@ internal static class PostureConfig
 		return new PostureTrackingInfo
 		{
 			CurrentExercise = exerciseId,
-			PrimaryPoint = TrackingPointType.None,
+			PrimaryPoint = TrackingPointType.CenterOfMass,
 			Tracking = AxisChoice.Y,
 			SecondaryPoint = secondaryPoint
 		};

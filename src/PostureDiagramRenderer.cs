@@ -2,9 +2,13 @@ using Draw = PdfSharp.Drawing;
 
 internal sealed class PostureDiagramRenderer : ReportOverlayBase
 {
-    protected override void DrawOverlay(Draw.XGraphics graphics)
+    public PostureDiagramRenderer(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
     {
-        SquatAssessment assessment = GetBundle().GetAssessment();
+    }
+
+    protected override void DrawContent(Draw.XGraphics graphics)
+    {
+        SquatAssessment assessment = GetBundle().GetBodyAnalyzer();
         Draw.XPoint shoulderLeftPoint = GetAnchorPoint(StringTable.Resolve(1922786009));
         Draw.XPoint shoulderRightPoint = GetAnchorPoint(StringTable.Resolve(1922786623));
         Draw.XPoint leftKneePoint = GetAnchorPoint(StringTable.Resolve(1922787285));
@@ -14,7 +18,7 @@ internal sealed class PostureDiagramRenderer : ReportOverlayBase
         double centerX = GetAnchorValue(StringTable.Resolve(1922786294));
         // Diagram units per measured unit: for example, 120 between the hips and reference anchors
         // over a scale of 0.6 gives 200.
-        double scale = (hipsPoint - referencePoint).Length / GetBundle().GetMeasurement().GetScale().Value;
+        double scale = (hipsPoint - referencePoint).Length / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value;
         // All label bounds are measured before anything is drawn, so each callout can be placed
         // using its marker's rect.
         Draw.XRect hipsRect = DiagramPainter.MeasurePointBounds(graphics, centerX, hipsPoint, assessment.HipsMiddle(), scale, true);

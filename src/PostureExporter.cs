@@ -22,6 +22,41 @@ internal static partial class PostureExporter
     }
 
     /// <summary>
+    /// Each inner tile becomes the trimmed mean of its 3 x 3 neighbourhood; the outermost rows and
+    /// columns keep their values. The view itself is not changed.
+    /// </summary>
+    public static unsafe FixedValue[] FilterTiles(TileView view)
+    {
+        FixedValue[] source = view.GetTiles();
+        FixedValue[] result = (FixedValue[])source.Clone();
+        int width = view.GetWidth();
+        int height = view.Height;
+        int* offsets = stackalloc int[8];
+        offsets[0] = -width - 1;
+        offsets[1] = -width;
+        offsets[2] = -width + 1;
+        offsets[3] = -1;
+        offsets[4] = 1;
+        offsets[5] = width - 1;
+        offsets[6] = width;
+        offsets[7] = width + 1;
+        int* buffer = stackalloc int[9];
+        fixed (FixedValue* tiles = source)
+        {
+            ushort* samples = (ushort*)tiles;
+            for (int y = 1; y < height - 1; y++)
+            {
+                for (int x = 1; x < width - 1; x++)
+                {
+                    int index = y * width + x;
+                    result[index] = FilterSample(samples, index, offsets, 8, buffer);
+                }
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
     /// A center of 0 or ushort.MaxValue is returned as it is. The buffer needs room for offsetCount
     /// + 1 ints, and every index + offsets[i] must be inside samples.
     /// </summary>

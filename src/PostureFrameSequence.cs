@@ -250,7 +250,7 @@ public sealed class PostureFrameSequence
         // it.
         return
             postures.Select((posture, index)
-                    => new RangeIndexPair<FrameRange, int>(posture, index))
+                    => new Pair<FrameRange, int>(posture, index))
                 .Where(pair => pair.GetFirst().Contains(frame))
                 .FirstOrDefault()?.GetSecond();
     }

@@ -2,25 +2,29 @@ using PdfSharp.Drawing;
 
 internal sealed class PostureOverlayView : ReportOverlayBase
 {
-	protected override void UpdateState()
+	public PostureOverlayView(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
 	{
-		base.UpdateState();
+	}
+
+	protected override void ApplyLayout()
+	{
+		base.ApplyLayout();
 		// Without a camera-view estimate, the empty state is drawn after the base update.
 		if(!doRenderCameraView()) DrawEmptyState();
 	}
 	private bool doRenderCameraView()
 	{
-		return GetBundle().isRenderingCameraViewAssets();
+		return GetBundle().HasTrunkAnalyzer();
 	}
 	private bool allRefIsEnabled()
 	{
-		if(ReportOverlayBase.HasReportableFailures(GetBundle().pointsFound())) return true;
-		return !GetBundle().isRenderingCameraViewAssets();
+		if(ReportOverlayBase.HasReportableFailures(GetBundle().GetSquatLeftFailures())) return true;
+		return !GetBundle().HasTrunkAnalyzer();
 	}
-	protected override void DrawOverlay(XGraphics graphics)
+	protected override void DrawContent(XGraphics graphics)
 	{
-		XPoint hips  = P(StringTable.Resolve(1922786578));
-		double scale = V(StringTable.Resolve(1922786294));
+		XPoint hips  = GetAnchorPoint(StringTable.Resolve(1922786578));
+		double scale = GetAnchorValue(StringTable.Resolve(1922786294));
 		// With no estimate, only the not-estimated view is drawn at the hips point. This is why
 		// hips and scale are read before this check.
 		if(!doRenderCameraView()) { DrawNotEstimatedOverlay(graphics, hips.X, hips.Y, scale); return; }
@@ -30,16 +34,16 @@ internal sealed class PostureOverlayView : ReportOverlayBase
 		// The failure overlay is drawn first, so the dots and callouts below are painted over it.
 		if(hasFailures) DrawFailedExercisesOverlay(graphics, scale);
 
-		SquatLeftAssessment assessment = GetBundle().squatLeftAssessment();
-		XPoint shoulderLeft  = P(StringTable.Resolve(1922786009));
-		XPoint shoulderRight = P(StringTable.Resolve(1922786623));
-		XPoint knee          = P(StringTable.Resolve(1922787285));
-		XPoint reference     = P(StringTable.Resolve(1922786596));
+		SquatLeftAssessment assessment = GetBundle().GetTrunkAnalyzer();
+		XPoint shoulderLeft  = GetAnchorPoint(StringTable.Resolve(1922786009));
+		XPoint shoulderRight = GetAnchorPoint(StringTable.Resolve(1922786623));
+		XPoint knee          = GetAnchorPoint(StringTable.Resolve(1922787285));
+		XPoint reference     = GetAnchorPoint(StringTable.Resolve(1922786596));
 		XVector diff   = hips - reference;
 
-		// Distance from hips to reference relative to hip width. For example, a distance of 120
-		// and a hip width of 40 give a ratio of 3.
-		double ratio = diff.Length / GetBundle().lowerLeftPointModel().hipWidth().Value;
+		// Distance from hips to reference relative to the hip height. For example, a distance of 120
+		// and a hip height of 0.9 give about 133 per unit.
+		double ratio = diff.Length / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value;
 		// All callout bounds are measured before anything is drawn, because each DrawEndCallout
 		// call needs its own rectangle.
 		XRect hipsView          = DiagramPainter.MeasurePointBounds(graphics, scale,          hips, assessment.HipsMiddle(),     ratio, true);

@@ -248,12 +248,12 @@ internal static class PostureReport
             } else if (machine is LazyValue<FigureSet>)
             {
                 var machineTyped = ((LazyValue<FigureSet>)machine).Value;
-                WriteDoubleField(machineTyped.PositionX, s);
-                WriteDoubleField(machineTyped.PositionY, s);
-                WriteDoubleField(machineTyped.PositionZ, s);
-                WriteDoubleField(machineTyped.OrientationX, s);
-                WriteDoubleField(machineTyped.OrientationY, s);
-                WriteDoubleField(machineTyped.OrientationZ, s);
+                WriteDoubleField(machineTyped.LeftAngle, s);
+                WriteDoubleField(machineTyped.RightAngle, s);
+                WriteDoubleField(machineTyped.LeftDistY, s);
+                WriteDoubleField(machineTyped.RightDistY, s);
+                WriteDoubleField(machineTyped.LeftDistX, s);
+                WriteDoubleField(machineTyped.RightDistX, s);
             } else
             {
                 WriteMultiVarEmptyValues(s, GetColumnCount(machine));

@@ -397,8 +397,8 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         var headerTitle = this.m_Params.Title;
         // Both strings are formatted from the capture date with the report culture, and AddFooter
         // builds the same two.
-        var footerCenter = string.Format(this.m_CultureInfo, StringTable.Resolve(1922786541), this.m_Params.ReportDate);
-        var footerRight = string.Format(this.m_CultureInfo, StringTable.Resolve(1922786529), this.m_Params.ReportDate);
+        var footerCenter = string.Format(this.Culture, StringTable.Resolve(1922786541), this.m_Params.ReportDate);
+        var footerRight = string.Format(this.Culture, StringTable.Resolve(1922786529), this.m_Params.ReportDate);
         var section1 = CreateOneSection(document);
         section1.PageSetup.SectionStart = BreakType.BreakNextPage;
         var frame1OverFiguresAlignment = section1.AddTextFrame();
@@ -511,8 +511,8 @@ public sealed partial class PostureReportBuilder2 : ChartBase
             return;
 
         var headerTitle = this.m_Params.Title;
-        var footerCenter = string.Format(this.m_CultureInfo, StringTable.Resolve(1922786541), this.m_Params.ReportDate);
-        var footerRight = string.Format(this.m_CultureInfo, StringTable.Resolve(1922786529), this.m_Params.ReportDate);
+        var footerCenter = string.Format(this.Culture, StringTable.Resolve(1922786541), this.m_Params.ReportDate);
+        var footerRight = string.Format(this.Culture, StringTable.Resolve(1922786529), this.m_Params.ReportDate);
         var paragraph = document.Sections[0].Footers.Primary.AddParagraph();
         paragraph.AddText(headerTitle + StringTable.Resolve(1922787077) + footerCenter + StringTable.Resolve(1922787077) + footerRight);
         paragraph.AddTab();
@@ -566,21 +566,21 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         row.VerticalAlignment = VerticalAlignment.Bottom;
         row.Format.Alignment = ParagraphAlignment.Center;
         {
-            var largeShape = new PictureCustomShape(new DimensionedFigure(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+            var largeShape = new PictureCustomShape(new DimensionedFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             var cell = row.Cells[0].AddParagraph();
             cell.Format.Alignment = ParagraphAlignment.Center;
             cell.Add(largeShape);
         }
         {
-            var largeShape = new PictureCustomShape(new PostureDiagram(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+            var largeShape = new PictureCustomShape(new PostureDiagram(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             var cell = row.Cells[1].AddParagraph();
             cell.Format.Alignment = ParagraphAlignment.Center;
             cell.Add(largeShape);
         }
         {
-            var largeShape = new PictureCustomShape(new AngleMarkerRenderer(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+            var largeShape = new PictureCustomShape(new AngleMarkerRenderer(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             var paragraph = row.Cells[2].AddParagraph();
             paragraph.Format.Alignment = ParagraphAlignment.Center;
@@ -592,7 +592,7 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         var heightLoss = this.Localize(() => Resources.HeightLoss);
         // The height loss goes under the middle figure, formatted as a percent with one decimal in
         // the report culture.
-        var value = NumberFormatting.FormatPercent(this.m_bundle.GetMotionTracker().GetHeightLoss().Value, 1, this.m_CultureInfo);
+        var value = NumberFormatting.FormatPercent(this.m_bundle.GetMotionTracker().GetStandingHeight().Value, 1, this.Culture);
         paragraphSpacingAboveLine.AddText(string.Format(StringTable.Resolve(1922802939), heightLoss, value));
         paragraphSpacingAboveLine.Style = this.m_Style_PatientName;
         row.Height = heightLine;
@@ -621,17 +621,17 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         row.Height = heightFigureRow;
         row.VerticalAlignment = VerticalAlignment.Bottom;
         {
-            var largeShape = new PictureCustomShape(new ExerciseOverlayPage(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+            var largeShape = new PictureCustomShape(new ExerciseOverlayPage(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             SetupShapeInTableCell(row.Cells[0], largeShape);
         }
         {
-            var largeShape = new PictureCustomShape(new PostureDiagramRenderer(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+            var largeShape = new PictureCustomShape(new PostureDiagramRenderer(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             SetupShapeInTableCell(row.Cells[1], largeShape);
         }
         {
-            var largeShape = new PictureCustomShape(new PostureOverlayView(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+            var largeShape = new PictureCustomShape(new PostureOverlayView(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             SetupShapeInTableCell(row.Cells[2], largeShape);
         }
@@ -662,15 +662,15 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         row = tablePage1.AddRow();
         row.Height = heightLastRow;
         row.VerticalAlignment = VerticalAlignment.Bottom;
-        var figure1 = new WatermarkPage(this.m_bundle, this.m_CultureInfo);
+        var figure1 = new WatermarkPage(this.m_bundle, this.Culture);
         var largeShape1 = new PictureCustomShape(figure1);
         largeShape1.SetWidthUnit(m_widthSideFigures);
 
-        var figure2 = new AssessmentReportPage(this.m_bundle, this.m_CultureInfo);
+        var figure2 = new AssessmentReportPage(this.m_bundle, this.Culture);
         var largeShape2 = new PictureCustomShape(figure2);
         largeShape2.SetWidthUnit(m_widthCenterFigure);
 
-        var figure3 = new OverlayRenderer2(this.m_bundle, this.m_CultureInfo);
+        var figure3 = new OverlayRenderer2(this.m_bundle, this.Culture);
         var largeShape3 = new PictureCustomShape(figure3);
         largeShape3.SetWidthUnit(m_widthSideFigures);
 
@@ -700,7 +700,7 @@ public sealed partial class PostureReportBuilder2 : ChartBase
             return;
         }
 
-        ((IPageLayout)new ExerciseLabelRenderer(this.m_CultureInfo)).GetMargins(out _, out var unitHeight);
+        ((IPageLayout)new ExerciseLabelRenderer(this.Culture)).GetMargins(out _, out var unitHeight);
         // The label row takes the height reported by ExerciseLabelRenderer's margins, carried over
         // through points into a MigraDoc unit.
         CreateSectionRows_Generic_1_3(tablePage1, pingPositions, Unit.FromPoint(unitHeight.Point), out verticalMargin);
@@ -724,7 +724,7 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         for (var i = 0; i < pingPositions.Count; i++)
         {
             if (this.m_bundle.IsModeActive(pingPositions[i]))
-                SetupShapeInTableCell(row.Cells[i], new PictureCustomShape(new ExerciseLabelRenderer(this.m_CultureInfo)));
+                SetupShapeInTableCell(row.Cells[i], new PictureCustomShape(new ExerciseLabelRenderer(this.Culture)));
         }
         AdjustRowHeightForSection(tablePage1, m_heightBottomMargin);
         heightHeader = 2;
@@ -760,19 +760,19 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         void CrateBigAlignmentRows(Table table, int r, int r1)
         {
             var row = table.Rows[r];
-            var shape1 = new PictureCustomShape(new DimensionedFigure(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+            var shape1 = new PictureCustomShape(new DimensionedFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             shape1.Height = m_heightOfTableShapes_1_3;
             var paragraph1 = row.Cells[0].AddParagraph();
             paragraph1.Format.Alignment = ParagraphAlignment.Center;
             paragraph1.Add(shape1);
-            var shape2 = new PictureCustomShape(new PostureDiagram(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+            var shape2 = new PictureCustomShape(new PostureDiagram(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             shape2.Height = m_heightOfTableShapes_1_3;
             var paragraph2 = row.Cells[1].AddParagraph();
             paragraph2.Format.Alignment = ParagraphAlignment.Center;
             paragraph2.Add(shape2);
             var paragraphSpacingAboveLine = table.Rows[r1].Cells[1].AddParagraph();
             var heightLoss = this.Localize(() => Resources.HeightLoss);
-            var value = NumberFormatting.FormatPercent(this.m_bundle.GetMotionTracker().GetHeightLoss().Value, 1, this.m_CultureInfo);
+            var value = NumberFormatting.FormatPercent(this.m_bundle.GetMotionTracker().GetStandingHeight().Value, 1, this.Culture);
             paragraphSpacingAboveLine.AddText(string.Format(StringTable.Resolve(1922802939), heightLoss, value));
             paragraphSpacingAboveLine.Style = this.m_Style_PatientName;
         }
@@ -790,7 +790,7 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         {
             var row = table.Rows[r];
             var shape1X = new PictureCustomShape(new AngleMarkerRenderer(
-                this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+                this.m_bundle, this.m_Params.GenderValue, this.Culture));
             shape1X.Height = m_heightOfTableShapes_1_3;
             var paragraph = row.Cells[0].AddParagraph();
             paragraph.Format.Alignment = ParagraphAlignment.Center;
@@ -943,19 +943,33 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         AddTextWithFormatting(headerFrame0, this.Localize(() => Resources.SmallReportSideBendPageCol1), null);
     }
 
+    private void CreatePageSquat1And2(Document document)
+    {
+        CreateDocumentSingleSection(document, this.Localize(() => Resources.SmallReportSquatPageCaption),
+            new[] { AssessmentBundle.AssessmentMode.SquatRight, AssessmentBundle.AssessmentMode.SquatTwoLegs, AssessmentBundle.AssessmentMode.SquatLeft },
+            CreateBigSquatRows, ConfigureStatusSquat1, ConfigureStatusSquat2);
+    }
+
+    private void CreatePageBalance1And2(Document document)
+    {
+        CreateDocumentSingleSection(document, this.Localize(() => Resources.SmallReportBalancePageCaption),
+            new[] { AssessmentBundle.AssessmentMode.BalanceRight, AssessmentBundle.AssessmentMode.BalanceTwoLegs, AssessmentBundle.AssessmentMode.BalanceLeft },
+            CreateBigBalanceRows, ConfigureStatusBalance1, ConfigureStatusBalance2);
+    }
+
     /// <summary>
     /// r1 is not used here; the three squat figures fill row r.
     /// </summary>
     private void CreateBigSquatRows(Table table, int r, int r1)
     {
         var row = table.Rows[r];
-        var shape1X = new PictureCustomShape(new ExerciseOverlayPage(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+        var shape1X = new PictureCustomShape(new ExerciseOverlayPage(this.m_bundle, this.m_Params.GenderValue, this.Culture));
         shape1X.Height = m_heightOfTableShapes_1_3;
         SetupShapeInTableCell(row.Cells[0], shape1X);
-        var shape2X = new PictureCustomShape(new PostureDiagramRenderer(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+        var shape2X = new PictureCustomShape(new PostureDiagramRenderer(this.m_bundle, this.m_Params.GenderValue, this.Culture));
         shape2X.Height = m_heightOfTableShapes_1_3;
         SetupShapeInTableCell(row.Cells[1], shape2X);
-        var shape3X = new PictureCustomShape(new PostureOverlayView(this.m_bundle, this.m_Params.GenderValue, this.m_CultureInfo));
+        var shape3X = new PictureCustomShape(new PostureOverlayView(this.m_bundle, this.m_Params.GenderValue, this.Culture));
         shape3X.Height = m_heightOfTableShapes_1_3;
         SetupShapeInTableCell(row.Cells[2], shape3X);
     }
@@ -972,13 +986,13 @@ public sealed partial class PostureReportBuilder2 : ChartBase
 
     private void CreateBigBalanceRows(Table table, int r, int r1)
     {
-        var largeShape1 = new WatermarkPage(this.m_bundle, this.m_CultureInfo);
+        var largeShape1 = new WatermarkPage(this.m_bundle, this.Culture);
         var largeShape1X = new PictureCustomShape(largeShape1);
         largeShape1X.SetWidthUnit(m_widthSideFigures);
-        var largeShape2 = new AssessmentReportPage(this.m_bundle, this.m_CultureInfo);
+        var largeShape2 = new AssessmentReportPage(this.m_bundle, this.Culture);
         var largeShape2X = new PictureCustomShape(largeShape2);
         largeShape2X.SetWidthUnit(m_widthCenterFigure);
-        var largeShape3 = new OverlayRenderer2(this.m_bundle, this.m_CultureInfo);
+        var largeShape3 = new OverlayRenderer2(this.m_bundle, this.Culture);
         var largeShape3X = new PictureCustomShape(largeShape3);
         largeShape3X.SetWidthUnit(m_widthSideFigures);
         // Runs after SetWidthUnit on all three shapes and before they are placed, since the crops
@@ -1059,6 +1073,19 @@ public sealed partial class PostureReportBuilder2 : ChartBase
     private static readonly Unit m_widthCenterFigure;
     private static readonly Unit m_heightBottomMargin;
     private static readonly Unit m_heightOfTableShapes_1_3;
+
+    /// <summary>
+    /// The three figure columns fill the 16 cm between the default 2.5 cm margins of A4.
+    /// </summary>
+    static PostureReportBuilder2()
+    {
+        XmlTags = new[] { '\r', '\n', '\t' };
+        m_LengthSectionColumns = new Unit[] { "5cm", "6cm", "5cm" };
+        m_widthSideFigures = "4.5cm";
+        m_widthCenterFigure = "5.5cm";
+        m_heightBottomMargin = "0.3cm";
+        m_heightOfTableShapes_1_3 = "8cm";
+    }
 
     #endregion // Micellaneous and Adopted Code
 }

@@ -43,7 +43,7 @@ internal sealed class PostureSequenceBuilder : JsonExportBase
 
    public void WriteReport(ExerciseId exerciseId, string path)
    {
-      TrackingData data = BuildTrackingData(record.FindExercise(exerciseId));
+      TrackingData data = BuildTrackingData(sourceRecord.FindExercise(exerciseId));
       WriteJson(data, path);
    }
 
@@ -51,9 +51,9 @@ internal sealed class PostureSequenceBuilder : JsonExportBase
    {
       TrackingData data = new TrackingData();
       IReadOnlyCollection<TrackingPointType> allPoints = ExerciseTrackingPoints.GetTrackingPoints(exercise.GetExerciseId());
-      TrackingPointType[] points = allPoints.Where(point => !PointExclusions.IsExcluded(point)).ToArray();
+      TrackingPointType[] points = allPoints.Where(point => !PointExclusions.IsTechnicalPoint(point)).ToArray();
       // With no usable points, the data goes out with names and frames unset.
-      if (!ArrayUtil.HasElements(points))
+      if (!ArrayUtil.IsNotEmpty(points))
       {
          return data;
       }
@@ -64,7 +64,7 @@ internal sealed class PostureSequenceBuilder : JsonExportBase
             && report.GetTypedRecords().Any(range => !range.Value.IsEmpty()))
          .ToArray();
       // Reports whose ranges are all empty were dropped above, so this also covers that case.
-      if (!ArrayUtil.HasElements(reports))
+      if (!ArrayUtil.IsNotEmpty(reports))
       {
          return data;
       }
@@ -111,7 +111,7 @@ internal sealed class PostureSequenceBuilder : JsonExportBase
                {
                   // Only Sensor uses the raw value. Every other mode goes through the device
                   // transform.
-                  Vector32 position = GetPositionSource() == CaptureMode.Sensor ? reading.Value : bundle.GetDeviceInfo().TransformPosition(reading.Value);
+                  Vector32 position = GetPositionSource() == CaptureMode.Sensor ? reading.Value : bundle.GetDeviceInfo().Apply(reading.Value);
                   frame.PointsPositions[i] = ToPoint3D(position);
                }
             }

@@ -2,10 +2,14 @@ using PdfSharp.Drawing;
 
 internal sealed class PostureSummaryRenderer : PlotSeriesBase
 {
+    public PostureSummaryRenderer(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
+    {
+    }
+
     /// <inheritdoc/>
-    protected override void RenderContent(XGraphics gfx)
+    protected override void DrawContent(XGraphics gfx)
     {
         // Plots only the fixed body points from the bundle's pose settings.
-        this.DrawPoints(gfx, this.GetBundle().GetPoseSettings().GetFixedBodyPoints().Value.GetValues());
+        this.DrawPoints(gfx, this.GetBundle().GetPoseSettings().GetRightAnklePoint().Value.GetValues());
     }
 }

@@ -132,7 +132,6 @@ public sealed class PostureViewScene : SceneBase
         // NeedsRender are updated as well.
         TrackingPointsDisplayMode = TrackingPointsDisplayMode.None;
         BodyPointsVisible = false;
-        FeetDirectionsVisible = false;
         BoxManVisible = false;
     }
 
@@ -190,13 +189,12 @@ public sealed class PostureViewScene : SceneBase
             this.skeleton.BodyState = displayFrame;
             this.trackingPointsDisplay.FrameAnalysis = this.frameToDisplay.GetOwner();
             this.trackingPointsDisplayProjectionPoint.ProjectionPoint =
-                this.frameToDisplay.GetOwner().GetReferencePointForDisplay();
+                this.frameToDisplay.GetOwner().GetSecondaryStatus();
             this.boxManSkeleton.BodyState = displayFrame;
             this.bodyPlot.BodyState = displayFrame;
             this.bodyPlot.BodyDepthMap = bgDepthMap;
             this.bodyDepthMap.SetSampleWindow(
                 this.frameToDisplay.GetItems(), this.frameToDisplay.GetIndex());
-            this.frameToDisplay.GetOwner().GetClippingBoxNormalizedOrientedToGlobalCoordinateSystemFactor();
             this.plumbline.FrameAnalysis = this.frameToDisplay.GetOwner();
             // The camera orbits the reference joint of the displayed body.
             this.cameraSystem.RotationOrigin = VectorExtensions.ToVector3(
@@ -747,6 +745,10 @@ public sealed class PostureViewScene : SceneBase
     /// </summary>
     private sealed class ClearScreenComponent : RenderComponent
     {
+        public ClearScreenComponent(IServiceRegistry services) : base(services)
+        {
+        }
+
         public override void Draw2()
         {
             // Depth is reset to 1 and stencil to 0; the colour argument has no effect because only

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Gallabex.BaseDataTypes;
 
 public abstract class ProfiledReport : ExerciseReportBase
 {
@@ -7,6 +8,10 @@ public abstract class ProfiledReport : ExerciseReportBase
     private DerivativeSeries firstEntry;
 
     private MidpointSlopeSeries secondEntry;
+
+    protected ProfiledReport(ExerciseId exerciseId, string title) : base(exerciseId, title)
+    {
+    }
 
     #region Methods
 
@@ -61,7 +66,7 @@ public abstract class ProfiledReport : ExerciseReportBase
     /// </summary>
     public IReadOnlyList<Point2D> GetItems()
     {
-        var result = HullBuilder.BuildHull(GetProfile().Value.hha());
+        var result = HullBuilder.BuildHull(GetProfile().Value.GetValues());
 
         return result;
     }

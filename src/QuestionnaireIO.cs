@@ -25,7 +25,7 @@ static class QuestionnaireIO
 
   /// <summary>
   /// Unknown keys are ignored. A value that fails to parse or validate leaves the field unchanged.
-  /// If a key repeats, the last valid value wins.
+  /// If a key repeats, only its last value is read.
   /// </summary>
   public static void ReadGeneralData ( this GeneralQuestionnaireData a,
       TextReader s )

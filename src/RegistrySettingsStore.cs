@@ -648,11 +648,11 @@ public sealed class RegistrySettingsStore
     /// <returns>The full name of the value.</returns>
     private string GetFullValueName(string valueName)
     {
-        // Example: section "Display" and name "Zoom" give
-        // "Software\Gallabex\MovementLab\User\Preferences\Display\Zoom". string.Concat treats a
-        // null section as empty, which gives "...Preferences\\Zoom".
+        // Example: section "Display" and name "Zoom" give "User\Preferences\Display\Zoom", which
+        // RegistryHelper places below the application key "Software\Gallabex\<AppName>".
+        // string.Concat treats a null section as empty, which gives "...Preferences\\Zoom".
         return string.Concat(
-                   @"Software\Gallabex\MovementLab\User\Preferences\",
+                   @"User\Preferences\",
                    this.sectionName,
                    @"\",
                    valueName);

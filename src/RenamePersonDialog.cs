@@ -72,6 +72,6 @@ internal sealed class RenamePersonDialog : ScanAccessibilityViewModel
     protected override async Task RunLongActionAsync()
     {
         if (!IsValid) throw new InvalidOperationException();
-        if (!await ServiceProviderExtensions.ResolveRequiredService<IScanServiceClient>(Services).RenamePersonAsync(Identity, NewPersonIdentity, ForAllAccessibleScansOfPerson)) throw new ApplicationException(Gallabex.Lab.Properties.Resources.ScanNotFoundOnServer);
+        if (!await ServiceProviderExtensions.ResolveRequiredService<IScanServiceClient>(Services).RenamePersonInLibraryAsync(Identity, NewPersonIdentity, ForAllAccessibleScansOfPerson)) throw new ApplicationException(Gallabex.Lab.Properties.Resources.ScanNotFoundOnServer);
     }
 }

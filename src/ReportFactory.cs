@@ -132,7 +132,7 @@ public sealed class ReportFactory {
         var reporter1 = new SummaryReportPage(_record, _diagnoses, theCulture, title);
         reporter1.SetPageNumber(1);
 
-        var reporter2 = new UpperCervicalRptr(_diagnoses, theCulture, title, patientGender);
+        var reporter2 = new StandingPostureFrontViewPage(_diagnoses, theCulture, title, patientGender);
         reporter2.SetPageNumber(2);
 
         var reporter3 = new StandingSideViewPage(_diagnoses, theCulture, title, patientGender);

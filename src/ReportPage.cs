@@ -11,7 +11,7 @@ public abstract class ReportPage : ChartBase, IPageSource, IPrintable
     private int? pageNumber;
     private BitmapSource pagePreview;
 
-    protected abstract string HeaderText();
+    protected abstract string HeaderText { get; }
 
     protected abstract void DrawBody(XGraphics g, DrawContext context);
 
@@ -58,11 +58,11 @@ public abstract class ReportPage : ChartBase, IPageSource, IPrintable
         pagePreview = value;
     }
 
-    public void Render(XGraphics g, DrawContext context)
+    public void Draw(XGraphics g, DrawContext context)
     {
         // The frame is sized from this page's own dimensions in millimetres.
         ReportPage2 page = new ReportPage2(Culture, PageExtensions.GetDimensions(this, XGraphicsUnit.Millimeter));
-        page.SetFooterText(HeaderText());
+        page.SetFooterText(HeaderText);
         page.SetHeaderText(Caption);
         // Passes null when no number was set.
         page.SetPageNumber(GetPageNumber());
@@ -72,7 +72,7 @@ public abstract class ReportPage : ChartBase, IPageSource, IPrintable
         PageExtensions.DrawImage(this, g);
     }
 
-    public XGraphicsUnit DefaultUnit()
+    public XGraphicsUnit GetUnit()
     {
         return ReportStyle.DefaultUnit;
     }

@@ -113,7 +113,7 @@ internal sealed class ReportPage2 : DrawableElement
 
   private void RenderClinicFooter(XGraphics graphics)
   {
-    var footerText = this.GetText(() => Gallabex.Reports.Properties.Resources.BiomechReportFooter);
+    var footerText = this.Localize(() => Gallabex.Reports.Properties.Resources.BiomechReportFooter);
 
     // The footer box is one SectionSpacing tall and ends at the middle of the bottom padding. For
     // example, with page height 842, bottom padding 40 and spacing 20, it spans 802 to 822.

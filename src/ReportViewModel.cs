@@ -246,7 +246,7 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 
 	private void WritePdf(Stream stream)
 	{
-		ServiceProviderExtensions.ResolveRequiredService<IUserInteractionService>(services).DoLongBackgroundAction(() => Report.SaveAsPdf(stream), null, false);
+		ServiceProviderExtensions.ResolveRequiredService<IUserInteractionService>(services).DoLongBackgroundAction(() => Report.WriteTo(stream), null, false);
 	}
 
 	public ICommand PrintReportCommand
@@ -291,7 +291,7 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 			switch (format)
 			{
 				case ReportFormat.PdfDocument:
-					Report.SaveAsPdf(stream);
+					Report.WriteTo(stream);
 					break;
 				case ReportFormat.ImageWithDrawings:
 					// Uses the main page when there is one, otherwise the current page.

@@ -127,7 +127,7 @@ internal abstract class ReportWriterBase
     protected virtual void WriteDetails(TextWriter writer)
     {
         WriteSection(writer, CmdStrings.CsvHeaderSectionRecordAndPerson);
-        this.WriteField(writer, CmdStrings.CsvHeaderTimestampRecord, FormatDateTime(this.CapturedRecord.GetEventLog().GetTimestamp()));
+        this.WriteField(writer, CmdStrings.CsvHeaderTimestampRecord, FormatDateTime(this.CapturedRecord.GetCapturedAt()));
         this.WriteField(writer, CmdStrings.CsvHeaderDataVersion, FormatDateTime(this.CapturedRecord.GetCapturedAt()));
         this.WriteField(writer, CmdStrings.CsvHeaderRecordGUID, this.CapturedRecord.GetSubject().GetIdentity().FormatForTitle(this.GetFormatForTitle()));
         this.WriteField(writer, CmdStrings.CsvHeaderUsername, FormatEnum(this.CapturedRecord.GetSubject().GetGender()));
@@ -270,10 +270,10 @@ internal abstract class ReportWriterBase
     {
         string d = new String(GetSeparator(), 1);
         String[] comp = new String[4];
-        comp[0] = FormatRounded(v.Fx);
-        comp[1] = FormatRounded(v.Fy);
-        comp[2] = FormatRounded(v.Cx);
-        comp[3] = FormatRounded(v.Cy);
+        comp[0] = FormatRounded(v.X);
+        comp[1] = FormatRounded(v.Y);
+        comp[2] = FormatRounded(v.Z);
+        comp[3] = FormatRounded(v.W);
 
         return String.Join(d, comp);
     }

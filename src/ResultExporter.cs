@@ -108,7 +108,7 @@ internal sealed class ResultExporter
     {
         string parent = GetExportFolder( folder );
         // Adds one subfolder per exercise under the type folder.
-        string path = Path.Combine( parent, CaptureExportBuilder.FormatExerciseId( exerciseId, ExportFormat._3dPointsInReal ) );
+        string path = Path.Combine( parent, CaptureExportBuilder.FormatExerciseId( exerciseId, ExportFormat.SnakeCase ) );
         Directory.CreateDirectory( path );
         return path;
     }
@@ -117,7 +117,7 @@ internal sealed class ResultExporter
     {
         CaptureExportBuilder builder = new CaptureExportBuilder( record, bundle, language );
         builder.SetIndented( IsExportEnabled() );
-        builder.SetNamingStyle( ExportFormat._3dPointsInReal );
+        builder.SetNamingStyle( ExportFormat.SnakeCase );
         builder.Export( Path.Combine( EnsureOutputFolder(), BundleFileName ) );
     }
 

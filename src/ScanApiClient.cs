@@ -29,7 +29,12 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 
 	private static readonly Logger Log = new Logger(StringTable.Resolve(1922798905));
 
-	public async Task<ScanDescriptor[]> GetScanDescriptorsAsync(PersonIdentity person, CancellationToken token)
+	public ScanApiClient(string baseAddress, Func<HttpMessageHandler> httpMessageHandlerFunc)
+		: base(baseAddress, httpMessageHandlerFunc)
+	{
+	}
+
+	public async Task<ScanDescriptor[]> GetScansOwnedByPersonAsync(PersonIdentity person, CancellationToken token)
 	{
 		token.ThrowIfCancellationRequested();
 		try
@@ -47,7 +52,7 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 		}
 	}
 
-	public async Task<bool> UploadScanStreamAsync(ScanIdentity scan, Stream stream, Action<double, string> progress, CancellationToken token)
+	public async Task<bool> FetchScanRawDataAsync(ScanIdentity scan, Stream stream, Action<double, string> progress, CancellationToken token)
 	{
 		token.ThrowIfCancellationRequested();
 		try
@@ -89,7 +94,7 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 		}
 	}
 
-	public async Task<bool> UploadScanBytesAsync(ScanIdentity scan, byte[] data, CancellationToken token)
+	public async Task<bool> UploadReportAsync(ScanIdentity scan, byte[] data, CancellationToken token)
 	{
 		token.ThrowIfCancellationRequested();
 		try
@@ -112,7 +117,7 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 		}
 	}
 
-	public async Task<byte[]> DownloadScanAsync(ScanIdentity scan, CancellationToken token)
+	public async Task<byte[]> DownloadReportAsync(ScanIdentity scan, CancellationToken token)
 	{
 		token.ThrowIfCancellationRequested();
 		try
@@ -205,14 +210,14 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 		}
 	}
 
-	public Task<bool> SetScanEnabledAsync(ScanIdentity scan, bool enabled, CancellationToken token)
+	public Task<bool> SetScanArchivedAsync(ScanIdentity scan, bool all, CancellationToken token)
 	{
 		token.ThrowIfCancellationRequested();
 		try
 		{
 			RequestBuilder request = new RequestBuilder(ServicePath, RemoveJsonExtension(StringTable.Resolve(1922799034)));
 			request.AddQueryParameter(StringTable.Resolve(1922797701), scan);
-			request.AddQueryParameter(StringTable.Resolve(1922799012), enabled);
+			request.AddQueryParameter(StringTable.Resolve(1922799012), all);
 			// There is no request body. Scan and flag are sent only as query parameters.
 			return PostAsync<object, bool>(request, null, token, Log);
 		}
@@ -223,7 +228,7 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 		}
 	}
 
-	public Task<bool> AssignScanToPersonAsync(ScanIdentity scan, PersonIdentity person, bool assign, CancellationToken token)
+	public Task<bool> RenamePersonInLibraryAsync(ScanIdentity scan, PersonIdentity person, bool all, CancellationToken token)
 	{
 		token.ThrowIfCancellationRequested();
 		try
@@ -231,7 +236,7 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 			RequestBuilder request = new RequestBuilder(ServicePath, RemoveJsonExtension(StringTable.Resolve(1922799072)));
 			request.AddQueryParameter(StringTable.Resolve(1922797701), scan);
 			request.AddQueryParameter(StringTable.Resolve(1922799048), person);
-			request.AddQueryParameter(StringTable.Resolve(1922799012), assign);
+			request.AddQueryParameter(StringTable.Resolve(1922799012), all);
 			return PostAsync<object, bool>(request, null, token, Log);
 		}
 		catch (Exception exception)
@@ -241,7 +246,7 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 		}
 	}
 
-	public Task<bool> AssignScanToOrgUnitAsync(ScanIdentity scan, OrgUnitCode orgUnit, bool assign, CancellationToken token)
+	public Task<bool> AssignScanToOrgUnitAsync(ScanIdentity scan, OrgUnitCode orgUnit, bool all, CancellationToken token)
 	{
 		token.ThrowIfCancellationRequested();
 		try
@@ -249,7 +254,7 @@ internal sealed class ScanApiClient : ApiClientBase, IScanApi
 			RequestBuilder request = new RequestBuilder(ServicePath, RemoveJsonExtension(StringTable.Resolve(1922798597)));
 			request.AddQueryParameter(StringTable.Resolve(1922797701), scan);
 			request.AddQueryParameter(StringTable.Resolve(1922798705), orgUnit);
-			request.AddQueryParameter(StringTable.Resolve(1922799012), assign);
+			request.AddQueryParameter(StringTable.Resolve(1922799012), all);
 			return PostAsync<object, bool>(request, null, token, Log);
 		}
 		catch (Exception exception)

@@ -158,7 +158,7 @@ internal sealed class ScanRecordBrowserViewModel : ObservableObject
 
         if (!downloaded)
         {
-            svcs.ResolveService<ErrorMessageService>()?.ShowErrorMessage(Gallabex.Lab.Properties.Resources.ServerError, null);
+            svcs.ResolveService<IUserInteractionService>()?.ShowErrorMessage(Gallabex.Lab.Properties.Resources.ServerError, null);
             return;
         }
 

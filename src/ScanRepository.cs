@@ -323,7 +323,7 @@ internal sealed class ScanRepository : IScanServiceClient
         if (m_localStorage.GetScanMetadata(scanIdentity) == null)
             return;
 
-        var customData = await m_rootClient.GetCustomDataAsync(scanIdentity, CancellationToken.None).ConfigureAwait(false);
+        var customData = await m_rootClient.GetCustomSurveyDataAsync(scanIdentity, CancellationToken.None).ConfigureAwait(false);
         if (customData != null)
             try
             {
@@ -410,14 +410,14 @@ internal sealed class ScanRepository : IScanServiceClient
         return null;
     }
 
-    public Task<bool> UpdateScanDetails(ScanIdentity identity, string diagnosis, string prescriptionAndMedication, string followUp, byte[] drawing, string criticalResults)
+    public Task<bool> SendReportByEmailAsync(ScanIdentity identity, string recipient, string subject, string message, byte[] attachment, string fileName)
     {
-        return m_rootClient.UpdateScanDetails(identity, diagnosis, prescriptionAndMedication, followUp, drawing, criticalResults, CancellationToken.None);
+        return m_rootClient.SendReportByEmailAsync(identity, recipient, subject, message, attachment, fileName, CancellationToken.None);
     }
 
     public Task<String> GetScanNote(ScanIdentity identity)
     {
-        return m_rootClient.GetScanNote(identity, CancellationToken.None);
+        return m_rootClient.GetScanNoteAsync(identity, CancellationToken.None);
     }
 
     private void HandleStorageFull(IOException ex)
@@ -436,12 +436,12 @@ internal sealed class ScanRepository : IScanServiceClient
 
     public Task<ScansAccessibilityData> GetScanAccessibility(ScanIdentity identity)
     {
-        return m_rootClient.GetScanAccessibility(identity, CancellationToken.None);
+        return m_rootClient.GetScanAccessibilityAsync(identity, CancellationToken.None);
     }
 
     public async Task<bool> SetScanArchived(ScanIdentity identity, bool isArchived)
     {
-        if (!await m_rootClient.SetScanArchived(identity, isArchived, CancellationToken.None).ConfigureAwait(false))
+        if (!await m_rootClient.SetScanArchivedAsync(identity, isArchived, CancellationToken.None).ConfigureAwait(false))
             return false;
 
         // Local copies change only after the server accepts the change. Archiving affects all of
@@ -473,7 +473,7 @@ internal sealed class ScanRepository : IScanServiceClient
 
     public async Task<bool> SetScanOrgUnitAccess(ScanIdentity identity, OrgUnitCode orgUnitCode, bool set)
     {
-        if (!await m_rootClient.SetScanOrgUnitAccess(identity, orgUnitCode, set, CancellationToken.None).ConfigureAwait(false))
+        if (!await m_rootClient.AssignScanToOrgUnitAsync(identity, orgUnitCode, set, CancellationToken.None).ConfigureAwait(false))
             return false;
 
         // When set is true, all of the person's local scans move to the unit. Otherwise only this
@@ -511,6 +511,6 @@ internal sealed class ScanRepository : IScanServiceClient
 
     public Task<OrgUnitCode> GetOrgUnitCode(string orgUnitLine)
     {
-        return m_rootClient.GetOrgUnitCode(orgUnitLine, CancellationToken.None);
+        return m_rootClient.ResolveOrgUnitCodeAsync(orgUnitLine, CancellationToken.None);
     }
 }

@@ -198,6 +198,7 @@ public sealed class ScanStore : IScansStorage
             return;
         }
 
+        var replacedFiles = new List<StoredFile>();
         using (var db = CreateDb())
         using (var t = db.BeginUnitOfWork())
         {
@@ -215,18 +216,21 @@ public sealed class ScanStore : IScansStorage
             entry.PersonIdentity = newIdentity.PersonIdentity;
             entry.Id = ScanRecord.ComputeId(newIdentity);
 
-            // A scan already stored under the new identity is replaced. DeleteScan is called
-            // without deleteReports, so only that scan's own files go. Report records keep the
-            // ScanIdentity they were stored with.
+            // A scan already stored under the new identity is replaced in this same transaction,
+            // as DeleteScan without deleteReports would: only that scan's own files go, after
+            // commit. Report records keep the ScanIdentity they were stored with.
             var existingScan = db.Scans().FindById(entry.Id);
             if (existingScan != null)
             {
-                DeleteScan(existingScan.ToScanIdentity());
+                db.Scans().Delete(existingScan.Id);
+                replacedFiles.AddRange(existingScan.EnumerateDrawings());
             }
 
             db.Scans().Insert(entry);
             t.Commit();
         }
+
+        replacedFiles.ForEach(DeleteRawData);
     }
 
     public async Task WriteScanRawDataAsync(ScanIdentity identity, Stream data)
@@ -742,7 +746,7 @@ public sealed class ScanStore : IScansStorage
             }
             catch (IOException)
             {
-                if (!File.Exists(relativeFilePath))
+                if (!File.Exists(GetAbsoluteFilePath(relativeFilePath)))
                 {
                     throw;
                 }
@@ -1063,13 +1067,13 @@ public sealed class ScanStore : IScansStorage
         /// </summary>
         static ScanDatabase()
         {
-            RegisterMappingFor(() => new StoredFile());
-            RegisterMappingFor(() => new ReportDataRecord());
-            RegisterMappingFor(() => new ReportComment());
-            RegisterMappingFor(() => new List<ReportComment>());
-            RegisterMappingFor(() => new SurveyRecord());
-            RegisterMappingFor(() => new List<SurveyRecord>());
-            RegisterMappingFor(() => new ScanRecord());
+            RegisterFactory(() => new StoredFile());
+            RegisterFactory(() => new ReportDataRecord());
+            RegisterFactory(() => new ReportComment());
+            RegisterFactory(() => new List<ReportComment>());
+            RegisterFactory(() => new SurveyRecord());
+            RegisterFactory(() => new List<SurveyRecord>());
+            RegisterFactory(() => new ScanRecord());
         }
 
         public ScanDatabase(string filePath) : base(filePath, true)

@@ -349,7 +349,7 @@ internal sealed class ScenePresenter:
         TrackingPointsDisplayMode[] modes = (TrackingPointsDisplayMode[])Enum.GetValues(typeof(TrackingPointsDisplayMode));
         // IndexOf gives -1 for an unknown mode, so the cycle restarts at the first value.
         int current = Array.IndexOf(modes, TrackingPointsDisplayMode);
-        // Wraps around. With three modes, index 2 gives (2+1)%3 = 0.
+        // Wraps around. With four modes, index 3 gives (3+1)%4 = 0.
         current = (current + 1) % modes.Length;
 
         TrackingPointsDisplayMode = modes[current];

@@ -2,12 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Security;
 using System.Text;
+using Gallabex.BaseDataTypes;
+using Gallabex.Communication.Shared;
+using Gallabex.Installation;
 using Microsoft.Win32;
 
 /// <summary>
 /// Stores and retrieves protected values by key.
 /// </summary>
 public static class SecureStorage {
+    /// <summary>
+    /// Callers hold this while reading or changing a group of values, so they see it whole.
+    /// </summary>
+    public static readonly object Lock = new object();
+
     /// <summary>
     /// The key loads once per process, and this is thread-safe. In this Lazy mode, an exception
     /// from LoadKey is cached and rethrown on every later access.
@@ -358,6 +366,56 @@ public static class SecureStorage {
         }
         value = default(T);
         return false;
+    }
+
+    /// <summary>
+    /// Reads the installation stored under folder, as InstallationRepository.TrySave writes it.
+    /// False when the storage key cannot be opened or a field is missing.
+    /// </summary>
+    public static bool Read(string folder, out InstallationInfo installationInfo) {
+        installationInfo = null;
+        using (var storageKey = OpenStorageKey(false)) {
+            if (storageKey == null) {
+                return false;
+            }
+        }
+
+        long? id;
+        string name;
+        string orgUnit;
+        string orgUnitDisplayName;
+        OrgUnitKind orgUnitKind;
+        if (!Retrieve(folder + "/" + FieldNames.Id, out id) ||
+            !Retrieve(folder + "/" + FieldNames.Name, out name) ||
+            !Retrieve(folder + "/" + FieldNames.OrgUnitParentIds, out orgUnit) ||
+            !Retrieve(folder + "/" + FieldNames.OrgUnitDisplayName, out orgUnitDisplayName) ||
+            !RetrieveEnum(folder + "/" + FieldNames.OrgUnitKind, out orgUnitKind)) {
+            return false;
+        }
+
+        installationInfo = new InstallationInfo {
+            Id = id,
+            Name = name,
+            OrgUnit = (OrgUnitCode)orgUnit,
+            OrgUnitDisplayName = orgUnitDisplayName,
+            OrgUnitKind = orgUnitKind
+        };
+        return true;
+    }
+
+    /// <summary>
+    /// Removes every stored value. False when the storage key cannot be opened.
+    /// </summary>
+    public static bool Clear() {
+        using (var storageKey = OpenStorageKey(true)) {
+            if (storageKey == null) {
+                return false;
+            }
+            foreach (var valueName in storageKey.GetValueNames()) {
+                storageKey.DeleteValue(valueName);
+            }
+        }
+        return true;
     }
 
     private static string ToValueName(string key) {

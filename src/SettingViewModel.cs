@@ -204,7 +204,7 @@ public abstract class SettingViewModel : ObservableObject, IDataErrorInfo
         if (newValue != this.settingsSourceName)
         {
             this.settingsSourceName = newValue;
-            this.RaisePropertyChanged(nameof(this.EffectiveSourceName));
+            this.OnPropertyChanged(nameof(this.EffectiveSourceName));
         }
     }
 
@@ -252,7 +252,7 @@ public abstract class SettingViewModel : ObservableObject, IDataErrorInfo
         }
     }
 
-    protected override void RaisePropertyChanged(
+    protected override void OnPropertyChanged(
         [CallerMemberName] string propertyName = null)
     {
         if (propertyName == nameof(this.Value))
@@ -262,13 +262,13 @@ public abstract class SettingViewModel : ObservableObject, IDataErrorInfo
             this.Error = this.ComputeError();
         }
 
-        base.RaisePropertyChanged(propertyName);
+        base.OnPropertyChanged(propertyName);
 
         if (propertyName == nameof(this.IsOverridenLocally))
         {
             // EffectiveSourceName depends on the override flag, so it is re-raised here, and the
             // remove command's availability is refreshed.
-            this.RaisePropertyChanged(nameof(this.EffectiveSourceName));
+            this.OnPropertyChanged(nameof(this.EffectiveSourceName));
             this.removeLocalValueCommand.RaiseCanExecuteChanged();
         }
     }

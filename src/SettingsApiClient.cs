@@ -10,6 +10,11 @@ internal sealed class SettingsApiClient : ApiClientBase, ISettingsClient
     private static readonly string mServiceName = @"Authentication-Management-Service";
     private static readonly Logger mLogger = new Logger(StringTable.Resolve(1922800440));
 
+    public SettingsApiClient(string baseAddress, Func<System.Net.Http.HttpMessageHandler> httpMessageHandlerFunc)
+        : base(baseAddress, httpMessageHandlerFunc)
+    {
+    }
+
     /// <summary>
     /// Calls go out with CancellationToken.None, so a caller cannot cancel them.
     /// </summary>
@@ -33,12 +38,12 @@ internal sealed class SettingsApiClient : ApiClientBase, ISettingsClient
     /// </summary>
     public async Task<string> UploadSetting(string orgUnitID, SettingCode settingCode, Stream data)
     {
-        RequestBuilder request = new RequestBuilder(mServiceName, @"GetSettingValueBinary");
+        RequestBuilder request = new RequestBuilder(mServiceName, @"AuthMgmt_SetSettingsValueBinary");
         request.AddQueryParameter(@"orgUnitID", orgUnitID);
         request.AddQueryParameter(@"settingCode", settingCode);
         try
         {
-            return await DownloadToStreamAsync(request, data, CancellationToken.None, @"AuthMgmt_SetSettingsValueBinary", mLogger).ConfigureAwait(false);
+            return await PostStreamAsync<string>(request, data, @"application/octet-stream", CancellationToken.None, mLogger).ConfigureAwait(false);
         }
         catch (AbortException)
         {

@@ -47,7 +47,7 @@ public sealed class SettingsEditorViewModel : ObservableObject
         if (args.PropertyName == StringTable.Resolve(1922788246))
         {
             OnPropertyChanged(StringTable.Resolve(1922787890));
-            fSaveChangesCommand.UpdateCanExecuteState();
+            fSaveChangesCommand.RaiseCanExecuteChanged();
         }
     }
     #endregion
@@ -188,7 +188,7 @@ public sealed class SettingsEditorViewModel : ObservableObject
                                                                     .Select(s => s.GetCode());
             if (settingCodes != null)
             {
-                codesToLoad = codesToLoad.Except(settingCodes);
+                codesToLoad = codesToLoad.Intersect(settingCodes);
             }
 
             IEnumerable<SettingViewModel> editors = await codesToLoad.SelectAsync(code => CreateEditorAsync(code, overridableCodes.Contains(code)), false);
@@ -215,13 +215,13 @@ public sealed class SettingsEditorViewModel : ObservableObject
         SettingViewModel setting;
         // The first matching rule type wins; any other rule falls back to a plain text editor.
         if (definition.GetValidator() is SettingRule.BooleanRule)
-        { setting = new BooleanSettingItem(definition, isReadOnly); }
+        { setting = new YesNoSettingViewModel(definition, isReadOnly); }
         else if (definition.GetValidator() is SettingRule.MultilineTextRule)
         { setting = new MultilineTextSettingItem(definition, isReadOnly); }
         else if (definition.GetValidator() is SettingRule.IntegerRangeRule)
         { setting = new IntRangeOption(definition, isReadOnly); }
         else if (definition.GetValidator() is SettingRule.EnumRule)
-        { setting = new EnumSettingItem(definition, isReadOnly); }
+        { setting = new EnumSettingViewModel(definition, isReadOnly); }
         else if (definition.GetValidator() is SettingRule.ImageFormatRule)
         { setting = new ImageSettingItem(definition, isReadOnly, fUserInteractionService); }
         else

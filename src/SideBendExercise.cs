@@ -66,8 +66,8 @@ public sealed class SideBendExercise : ExerciseReportBase
         _calibration = calibration;
         // Each side's definition uses that side's calibration range, and every trajectory of that
         // side is tied to its definition.
-        _leftDefinition = new ExerciseDefinition(StringTable.Resolve(1922775382), ExerciseId.SideBend, calibration.leftCalibration);
-        _rightDefinition = new ExerciseDefinition(StringTable.Resolve(1922775362), ExerciseId.SideBend, calibration.rightCalibration);
+        _leftDefinition = new ExerciseDefinition(StringTable.Resolve(1922775382), ExerciseId.SideBend, ref _calibration.leftCalibration);
+        _rightDefinition = new ExerciseDefinition(StringTable.Resolve(1922775362), ExerciseId.SideBend, ref _calibration.rightCalibration);
 
         SetLeftShoulderAngle(new ValueSource<double>(StringTable.Resolve(1922775469), PostureConfig.HandTipLeft, _leftDefinition));
         SetRightShoulderAngle(new ValueSource<double>(StringTable.Resolve(1922775436), PostureConfig.HandTipRight, _rightDefinition));
@@ -192,7 +192,8 @@ public sealed class SideBendExercise : ExerciseReportBase
 
         // The measured frame range is the union of both calibration ranges. It is added between
         // the per-side records and the whole-exercise records.
-        AddMeasurement(FrameRange.Union(calibration.leftCalibration, calibration.rightCalibration));
+        FrameRange measured = FrameRange.Union(ref _calibration.leftCalibration, ref _calibration.rightCalibration);
+        AddMeasurement(ref measured);
 
         AddRecords(
             new List<ExerciseBase>
@@ -368,7 +369,7 @@ public sealed class SideBendExercise : ExerciseReportBase
     private double ComputeExtent(SampleSeries range, bool isRightSide)
     {
         // A null or empty item list yields 0, so a side without samples reports no movement.
-        IReadOnlyList<double> values = range.Value.GetItems();
+        IReadOnlyList<double> values = range.Value.GetValues();
         if (values == null || values.Count == 0)
         {
             return 0d;
@@ -414,7 +415,7 @@ public sealed class SideBendExercise : ExerciseReportBase
         // least StartFrame and below EndFrame for the index to fall inside the list.
         int index = (frame - frameRange.StartFrame) * point.Value.GetCount() / (frameRange.EndFrame - frameRange.StartFrame);
         // Only the X component of the sample counts.
-        double offset = point.Value.GetItems()[index].X;
+        double offset = point.Value.GetValues()[index].X;
         // A zero offset lands at half the tilt and scores 50, and an offset of plus or minus half
         // the tilt reaches 100 or 0. For example, tilt 0.4 and offset 0.1 give 0.3 / 0.4 = 75,
         // while offset -0.3 gives -0.1, which is clamped to 0.

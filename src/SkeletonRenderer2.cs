@@ -53,18 +53,18 @@ internal sealed class SkeletonRenderer2 : RenderComponent
 		// With no snapshot assigned, nothing is drawn.
 		if ( this.BodyState != null )
 		{
-			foreach ( var bodyPart in this.BodyState.GetSource().GetBodyParts() )
+			foreach ( var bodyPart in this.BodyState.GetSource().GetItems() )
 			{
-				var orientation = this.BodyState.GetParameters()[bodyPart.GetProximalBodyJoint()]
+				var orientation = this.BodyState.GetParameters()[bodyPart.GetLineIndex()]
 					.ToQuaternion();
-				var proximalJoint = this.BodyState.GetBlocks()[bodyPart.GetProximalBodyJoint()].ToVector3();
-				var distalJoint = this.BodyState.GetBlocks()[bodyPart.GetDistalBodyJoint()].ToVector3();
+				var proximalJoint = this.BodyState.GetBlocks()[bodyPart.GetLineIndex()].ToVector3();
+				var distalJoint = this.BodyState.GetBlocks()[bodyPart.GetSegmentIndex()].ToVector3();
 				var extremityLength = Vector3.Distance( proximalJoint, distalJoint );
 
 				// The two joints are passed as proximal, then distal, so the correction aims the
 				// box's far end at the proximal joint.
 				this.FixExtremityOrientationOnZeroQuaternion( ref orientation, proximalJoint, distalJoint, extremityLength );
-				var cylinderDepth = DetermineCylinderDepth( bodyPart.GetBodySegment(), extremityLength );
+				var cylinderDepth = DetermineCylinderDepth( bodyPart.GetKind(), extremityLength );
 
 				// Order matters because each factor applies after the ones before it. The unit
 				// cube is first lifted to span y 0..1, then stretched to the segment length and

@@ -7,6 +7,8 @@ using System.Globalization;
 
 public sealed class SquatPage : ReportPage
 {
+  public const int PageNumber = 8;
+
   private readonly Gender gender;
   
   public SquatPage(AssessmentBundle pAssessment, CultureInfo pCulture, string pLicencee, Gender pGender) : base(pAssessment, pCulture, pLicencee)
@@ -19,7 +21,7 @@ public sealed class SquatPage : ReportPage
     get { return Localize(() => Resources.SingleLegSquatPage); }
   }
 
-  protected override void PaintContent(XGraphics pGraphics, DrawContext pContext)
+  protected override void DrawBody(XGraphics pGraphics, DrawContext pContext)
   {
     double imageRowIndent = 40;
     double imageX = imageRowIndent;
@@ -30,12 +32,12 @@ public sealed class SquatPage : ReportPage
     // The label depends on the left squat mode being active. The overlay below is drawn in either
     // case.
     if (Bundle.IsModeActive(AssessmentBundle.AssessmentMode.SquatLeft))
-      XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(language), 
+      XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(Culture), 
                                        pGraphics, 
                                        new XPoint(imageX, imageY - 0.5 * ReportStyle.ChartHeight - additionalImageHorizontalSpacing), 
                                        new XSize(ReportStyle.RightMargin, ReportStyle.TickLength),
                                        true);
-    XGraphicsExtensions.DrawCentered(new PostureOverlayView(Bundle, gender, language),
+    XGraphicsExtensions.DrawCentered(new PostureOverlayView(Bundle, gender, Culture),
                                      pGraphics,
                                      new XPoint(imageX, imageY),
                                      new XSize(30, ReportStyle.ChartHeight),
@@ -44,12 +46,12 @@ public sealed class SquatPage : ReportPage
     // The second image starts one chart height plus 10 below the first.
     double secondImageY = imageY + ReportStyle.ChartHeight + 10;
     if (Bundle.IsModeActive(AssessmentBundle.AssessmentMode.SquatRight))
-      XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(language),
+      XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(Culture),
                                        pGraphics,
                                        new XPoint(imageX, secondImageY - 0.5 * ReportStyle.ChartHeight - additionalImageHorizontalSpacing),
                                        new XSize(ReportStyle.RightMargin, ReportStyle.TickLength),
                                        true);
-    XGraphicsExtensions.DrawCentered(new ExerciseOverlayPage(Bundle, gender, language),
+    XGraphicsExtensions.DrawCentered(new ExerciseOverlayPage(Bundle, gender, Culture),
                                      pGraphics,
                                      new XPoint(imageX, secondImageY),
                                      new XSize(30, ReportStyle.ChartHeight),
@@ -60,24 +62,24 @@ public sealed class SquatPage : ReportPage
     
     // The left series are all null when the bundle has no trunk analyzer. Only leftKneeAngle
     // decides whether the left chart or the "not estimated" note is drawn.
-    DataSeries<double> leftKneeAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().CamSquatKneeAngle().Value : null;
-    DataSeries<double> leftFliAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().CamSquatFLIAngle().Value : null;
-    DataSeries<double> leftRlAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().CamSquatRlAngle().Value : null;
-    DataSeries<double> leftHipAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().CamSquatHipAngle().Value : null;
+    DataSeries<double> leftKneeAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().GetAlignmentCheck().Value : null;
+    DataSeries<double> leftFliAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().ShoulderLeftMeasure().Value : null;
+    DataSeries<double> leftRlAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().ShoulderRightMeasure().Value : null;
+    DataSeries<double> leftHipAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().HipsMeasure().Value : null;
 
     // Right-side series are sign-flipped before plotting, so a right value of 12 is charted as
     // -12. Each is null when the bundle has no stillness analyzer.
-    DataSeries<double> rightKneeAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().CamSquatKneeDeviation().Value.Map(v => -v) : null;
-    DataSeries<double> rightFliAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().CamSquatFLIAngle().Value.Map(v => -v) : null;
-    DataSeries<double> rightRlAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().CamSquatRlAngle().Value.Map(v => -v) : null;
-    DataSeries<double> rightHipAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().CamSquatHipAngle().Value.Map(v => -v) : null;
+    DataSeries<double> rightKneeAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().AlignmentChecker().Value.Map(v => -v) : null;
+    DataSeries<double> rightFliAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().ShoulderLeftMeasure().Value.Map(v => -v) : null;
+    DataSeries<double> rightRlAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().ShoulderRightMeasure().Value.Map(v => -v) : null;
+    DataSeries<double> rightHipAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().HipsMeasure().Value.Map(v => -v) : null;
 
     if (leftKneeAngle != null)
     {  
       // The chart gets its own side's series and the opposite side's series as a comparison array.
       // That array may hold nulls when the other side has no data.
       var hip = new PostureChart(Bundle,
-                                 language,
+                                 Culture,
                                  string.Empty,
                                  leftKneeAngle,
                                  null,
@@ -89,7 +91,7 @@ public sealed class SquatPage : ReportPage
                                          new XPoint(123, 102), 
                                          g => hip.Draw(g, pContext));
       // Details go beside the left chart. Risk notes go beside the right chart.
-      var details = PostureReportBuilder3.CreateDetails(Bundle, language);
+      var details = PostureReportBuilder3.CreateDetails(Bundle, Culture);
       GraphicsExtensions.WithTranslation(pGraphics,
                                          new XPoint(188, 77),
                                          g => details.Draw(g, pContext));
@@ -106,7 +108,7 @@ public sealed class SquatPage : ReportPage
     if (rightKneeAngle != null)
     {
       var rightHip = new PostureChart(Bundle,
-                                      language,
+                                      Culture,
                                       string.Empty,
                                       null,
                                       rightKneeAngle,
@@ -121,7 +123,7 @@ public sealed class SquatPage : ReportPage
       GraphicsExtensions.WithTranslation(pGraphics,
                                          new XPoint(123, 102 + nextScalableYStart),
                                          g => rightHip.Draw(g, pContext));
-      var risk = PostureReportBuilder3.CreateRisk(Bundle, language);
+      var risk = PostureReportBuilder3.CreateRisk(Bundle, Culture);
       GraphicsExtensions.WithTranslation(pGraphics,
                                          new XPoint(188, 77 + nextScalableYStart),
                                          g => risk.Draw(g, pContext));

@@ -23,7 +23,8 @@ internal sealed partial class SquatTracker : IRenderContext
     private double hipBaseline;
     private double lowestKneeHeight;
     private int hipSamples;
-    private static readonly IEnumerable<int> JointIds;
+    /// <summary>Hips, knees, ankles and the spine shoulder, which the knee, hip and spine angles read.</summary>
+    private static readonly IEnumerable<int> JointIds = new[] { 12, 13, 14, 16, 17, 18, 20 };
     private object sync = new object();
     private double currentProgress = -1d;
     private double currentTilt = -1d;
@@ -338,7 +339,7 @@ internal sealed partial class SquatTracker : IRenderContext
         // Before the start position, only a front view is accepted, whatever the side.
         if (phase == SquatPhase.WaitInitialPosition)
         {
-            if (sideKind != ExerciseEvaluator.SideKind.Front)
+            if (sideKind != ExerciseEvaluator.SideKind.Both)
                 wrongPosition = true;
         }
         else if (phase == SquatPhase.MoveUp && stableFrames > 0)
@@ -347,7 +348,7 @@ internal sealed partial class SquatTracker : IRenderContext
             // views drop the frame, which resets the completion count.
             if (sideKind != ExerciseEvaluator.SideKind.Left
                 && sideKind != ExerciseEvaluator.SideKind.Right
-                && sideKind != ExerciseEvaluator.SideKind.Front)
+                && sideKind != ExerciseEvaluator.SideKind.Both)
                 return -1d;
         }
         else
@@ -363,7 +364,7 @@ internal sealed partial class SquatTracker : IRenderContext
                         wrongPosition = true;
                     break;
                 case SquatSide.Both:
-                    if (sideKind != ExerciseEvaluator.SideKind.Front)
+                    if (sideKind != ExerciseEvaluator.SideKind.Both)
                         wrongPosition = true;
                     break;
                 default:
@@ -381,7 +382,7 @@ internal sealed partial class SquatTracker : IRenderContext
                 expected = ExerciseEvaluator.SideKind.Right;
                 break;
             case SquatSide.Both:
-                expected = ExerciseEvaluator.SideKind.Front;
+                expected = ExerciseEvaluator.SideKind.Both;
                 break;
             default:
                 throw new NotImplementedException(StringTable.Resolve(1922772812));

@@ -11,6 +11,8 @@ using Gallabex.Reports.Properties;
 /// </summary>
 public sealed class StandingBalanceBilateralPage2 : ReportPage
 {
+    public const int PageNumber = 4;
+
     private readonly Gender gender;
 
     /// <summary>
@@ -22,9 +24,9 @@ public sealed class StandingBalanceBilateralPage2 : ReportPage
         this.gender = gender;
     }
 
-    protected override string HeaderText() => Localize(() => Resources.StandingBalanceBilateralPage);
+    protected override string HeaderText => Localize(() => Resources.StandingBalanceBilateralPage);
 
-    protected override void RenderContent(XGraphics gfx, DrawContext context)
+    protected override void DrawBody(XGraphics gfx, DrawContext context)
     {
         double imageSize = 0.2 * ReportStyle.TickLength;
 
@@ -56,10 +58,10 @@ public sealed class StandingBalanceBilateralPage2 : ReportPage
         var faceView = Bundle.GetFaceTracker();
         // One magnitude covers both the Y and X series, so both axes share a scale.
         double maxMagnitude = PostureChartDrawable.MaxMagnitude(
-            faceView.GetProfile().Value.GetPoints().Select(point => point.Y),
-            faceView.GetProfile().Value.GetPoints().Select(point => point.X));
+            faceView.GetProfile().Value.GetValues().Select(point => point.Y),
+            faceView.GetProfile().Value.GetValues().Select(point => point.X));
         var chart = new PostureChartDrawable(Bundle, Culture, String.Empty,
-            faceView.GetProfile().Value.Project<double>(point => point.Y), faceView.GetProfile().Value.Project<double>(point => point.X), faceView.GetSecondEntry().Value, faceView.GetFirstEntry().Value,
+            faceView.GetProfile().Value.Map<double>(point => point.Y), faceView.GetProfile().Value.Map<double>(point => point.X), faceView.GetSecondEntry().Value, faceView.GetFirstEntry().Value,
             maxMagnitude, 180, 44);
         chart.SetIsForwardView(true);
 
@@ -86,5 +88,35 @@ public sealed class StandingBalanceBilateralPage2 : ReportPage
         // of the dot.
         GraphicsExtensions.DrawDot(gfx, ReportStyles.HighlightStroke, 31.5, 180);
         GraphicsExtensions.DrawAlignedText(gfx, ReportStyle.NormalLabelStyle, 34, 179.5, Localize(() => Resources.NetPosition), XStringAlignment.Near, XLineAlignment.Center);
+    }
+
+    /// <summary>
+    /// A table under the middle text: the weight distribution score and the sway envelope of the
+    /// two-legged stance in square centimetres.
+    /// </summary>
+    private void DrawCommonContent(XGraphics gfx)
+    {
+        var faceView = Bundle.GetFaceTracker();
+
+        new Gallabex.Reports.Drawing.Table(gfx, 73, 141, 2, 3)
+            .SetColumnWidths(new double[] { 60, 20 })
+            .SetRowHeights(ReportStyle.SmallTextSize)
+            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+            .SetAlignment(CellAlignment.Left)
+            .SetTextStyle(ReportStyle.InverseBoldStyle)
+            .SetBackground(ReportStyle.PrimaryColor)
+            .DrawCellText(0, 0, Localize(() => Resources.BilateralStance), 2, 1)
+            .SetBackground(null)
+            .SetTextStyle(ReportStyle.NormalLabelStyle)
+            .DrawCellText(0, 1, Localize(() => Resources.WeightDistribution), 1, 1)
+            .DrawCellText(0, 2, Localize(() => Resources.SwayEnvelope), 1, 1)
+            .SetAlignment(CellAlignment.Center)
+            .DrawCellText(1, 1, ((int)Math.Round(faceView.Score())).ToString(Culture), 1, 1)
+            .DrawCellText(1, 2, (faceView.GetTotalValue() * 10000.0).ToString("0.0", Culture), 1, 1)
+            .SetLineStyle(ReportStyle.GridLine)
+            .DrawHorizontalRulesInRange(0, 3, 0, 2)
+            .DrawVerticalRules(0, 0, 2)
+            .DrawVerticalRules(1, 1, 2)
+            .DrawVerticalRules(2, 0, 2);
     }
 }

@@ -7,6 +7,8 @@ using Gallabex.Reports.Properties;
 
 public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPage` describing
 {                                                                      // standing posture front view
+    public const int PageNumber = 2;
+
     private readonly Gender gender;
 
     #region Construction
@@ -24,13 +26,13 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
     {
         get
         {
-            var result = mqu(() => Resources.StandingPostureFrontViewPage);
+            var result = Localize(() => Resources.StandingPostureFrontViewPage);
 
             return result;
         }
     }
 
-    protected override void DrawCore(XGraphics graphics, DrawContext page)
+    protected override void DrawBody(XGraphics graphics, DrawContext page)
     {
         // The exercise label sits 0.7 of LabelOffset above the figure's top edge.
         var background = 0.7 * ReportStyle.LabelOffset;
@@ -44,7 +46,7 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
         // The label is drawn only in StandStill mode; the figure below is always drawn.
         if (Bundle.IsModeActive(AssessmentBundle.AssessmentMode.StandStill))
         {
-            var source = new ExerciseLabelRenderer(mqt);
+            var source = new ExerciseLabelRenderer(Culture);
 
             // Centred over the figure column: 35 + 0.5 × 45 = 57.5.
             var point1 = new XPoint(x0 + 0.5 * width, y0 - background);
@@ -54,7 +56,7 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
             XGraphicsExtensions.DrawCentered(source, graphics, point1, size1, true);
         }
 
-        var source0 = new DimensionedFigure(Bundle, gender, mqt);
+        var source0 = new DimensionedFigure(Bundle, gender, Culture);
 
         var rectangle1 = new XRect(x0, y0, width, ReportStyle.ChartWidth);
 
@@ -67,28 +69,158 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
 
         var rectangle2 = new XRect(x2, y2, 180.0, 10.0);
 
-        var text0 = mqu(() => Resources.StandingPostureFrontViewPageTopText);
+        var text0 = Localize(() => Resources.StandingPostureFrontViewPageTopText);
 
         GraphicsExtensions.DrawParagraph(graphics, ReportStyle.NormalLabelStyle, rectangle2, text0,
           XParagraphAlignment.Left);
 
         // Sections are stacked downward, each starting 8 below the previous bottom, except the
         // second, which starts 6 below.
-        var height = ier(graphics, x2, 45.0);
+        var height = DrawLateralDisplacementTable(graphics, x2, 45.0);
 
-        height = ies(graphics, x2, height.Bottom + 8.0 - 2.0);
+        height = DrawHorizontalTiltTable(graphics, x2, height.Bottom + 8.0 - 2.0);
         
-        height = ieu(graphics, x2, height.Bottom + 8.0);
+        height = DrawVerticalTiltTable(graphics, x2, height.Bottom + 8.0);
         
-        height = iev(graphics, x2, height.Bottom + 8.0);
+        height = DrawCriticalAnglesTable(graphics, x2, height.Bottom + 8.0);
 
-        height = iew(graphics, x2, height.Bottom + 8.0);
+        height = DrawHeightLossTable(graphics, x2, height.Bottom + 8.0);
+    }
+
+    /// <summary>
+    /// The sideways offsets of head, shoulders, body mass and pelvis from the ankle midpoint in
+    /// whole centimetres, with the page's note underneath.
+    /// </summary>
+    private XRect DrawLateralDisplacementTable(XGraphics graphics, double x, double y)
+    {
+        var analyzer = Bundle.GetMotionTracker();
+        int head = (int)System.Math.Round(analyzer.GetHeadTopPoint().Value * 100.0);
+        int shoulders = (int)System.Math.Round(analyzer.GetShouldersMiddleValue().Value * 100.0);
+        int bodyMass = (int)System.Math.Round(analyzer.GetCenterOfMassValue().Value * 100.0);
+        int pelvis = (int)System.Math.Round(analyzer.GetHipsMiddlePoint().Value * 100.0);
+
+        return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 6)
+            .SetColumnWidths(new double[] { 60, 8 })
+            .SetRowHeights(ReportStyle.SmallTextSize)
+            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+            .SetAlignment(CellAlignment.Left)
+            .SetTextStyle(ReportStyle.InverseBoldStyle)
+            .SetBackground(ReportStyle.PrimaryColor)
+            .DrawCellText(0, 0, Localize(() => Resources.LateralDisplacementFromMidline), 2, 1)
+            .SetBackground(null)
+            .SetTextStyle(ReportStyle.NormalLabelStyle)
+            .DrawCellText(0, 1, Localize(() => Resources.CenterOfHead), 1, 1)
+            .DrawCellText(0, 2, Localize(() => Resources.CenterOfShoulders), 1, 1)
+            .DrawCellText(0, 3, Localize(() => Resources.CenterOfBodyMass), 1, 1)
+            .DrawCellText(0, 4, Localize(() => Resources.CenterOfPelvis), 1, 1)
+            .DrawCellText(0, 5, Localize(() => Resources.StandingPostureFrontViewPageNoteUnderTopTable), 2, 1)
+            .SetAlignment(CellAlignment.Center)
+            .DrawCellText(1, 1, head.ToString(Culture), 1, 1)
+            .DrawCellText(1, 2, shoulders.ToString(Culture), 1, 1)
+            .DrawCellText(1, 3, bodyMass.ToString(Culture), 1, 1)
+            .DrawCellText(1, 4, pelvis.ToString(Culture), 1, 1)
+            .SetLineStyle(ReportStyle.GridLine)
+            .DrawHorizontalRulesInRange(0, 5, 0, 2)
+            .DrawVerticalRules(0, 0, 4)
+            .DrawVerticalRules(1, 1, 4)
+            .DrawVerticalRules(2, 0, 4)
+            .GetTableBounds();
+    }
+
+    /// <summary>
+    /// The shoulder and pelvis tilts against the horizontal in whole degrees.
+    /// </summary>
+    private XRect DrawHorizontalTiltTable(XGraphics graphics, double x, double y)
+    {
+        var analyzer = Bundle.GetMotionTracker();
+
+        return DrawAngleTable(graphics, x, y, Localize(() => Resources.RelativeToHorizontal),
+            new[] { Localize(() => Resources.ShoulderAngleOfTilt), Localize(() => Resources.PelvicAngleOfTilt) },
+            new[] { analyzer.GetShoulderLevelCheck().Value, analyzer.GetHipLevelCheck().Value });
+    }
+
+    /// <summary>
+    /// The neck tilt against the vertical in whole degrees.
+    /// </summary>
+    private XRect DrawVerticalTiltTable(XGraphics graphics, double x, double y)
+    {
+        return DrawAngleTable(graphics, x, y, Localize(() => Resources.RelativeToVertical),
+            new[] { Localize(() => Resources.NeckAngleOfTilt) },
+            new[] { Bundle.GetMotionTracker().GetNeckAlignmentCheck().Value });
+    }
+
+    /// <summary>
+    /// The angles between the trunk line and the neck and hip lines in whole degrees.
+    /// </summary>
+    private XRect DrawCriticalAnglesTable(XGraphics graphics, double x, double y)
+    {
+        var analyzer = Bundle.GetMotionTracker();
+
+        return DrawAngleTable(graphics, x, y, Localize(() => Resources.CriticalAnglesSideTableCaption),
+            new[] { Localize(() => Resources.BetweenTrunkAndNeckLine), Localize(() => Resources.BetweenTrunkAndHipLine) },
+            new[] { analyzer.ComputeNeckTorsoOffset(), analyzer.ComputeTorsoHipOffset() });
+    }
+
+    /// <summary>
+    /// The height lost to the posture, written as the summary report writes it.
+    /// </summary>
+    private XRect DrawHeightLossTable(XGraphics graphics, double x, double y)
+    {
+        return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 1)
+            .SetColumnWidths(new double[] { 60, 8 })
+            .SetRowHeights(ReportStyle.SmallTextSize)
+            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+            .SetAlignment(CellAlignment.Left)
+            .SetTextStyle(ReportStyle.InverseBoldStyle)
+            .SetBackground(ReportStyle.PrimaryColor)
+            .DrawCellText(0, 0, Localize(() => Resources.EstimatedHeightLoss), 1, 1)
+            .SetBackground(null)
+            .SetTextStyle(ReportStyle.NormalLabelStyle)
+            .SetAlignment(CellAlignment.Center)
+            .DrawCellText(1, 0, NumberFormatting.FormatPercent(Bundle.GetMotionTracker().GetStandingHeight().Value, 1, Culture), 1, 1)
+            .SetLineStyle(ReportStyle.GridLine)
+            .DrawHorizontalRulesInRange(0, 1, 0, 2)
+            .DrawVerticalRulesInRange(0, 2, 0, 0)
+            .GetTableBounds();
+    }
+
+    /// <summary>
+    /// A caption across both columns, then one row per label with its angle in whole degrees.
+    /// </summary>
+    private XRect DrawAngleTable(XGraphics graphics, double x, double y, string caption, string[] labels, double[] angles)
+    {
+        var table = new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, labels.Length + 1)
+            .SetColumnWidths(new double[] { 60, 8 })
+            .SetRowHeights(ReportStyle.SmallTextSize)
+            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+            .SetAlignment(CellAlignment.Left)
+            .SetTextStyle(ReportStyle.InverseBoldStyle)
+            .SetBackground(ReportStyle.PrimaryColor)
+            .DrawCellText(0, 0, caption, 2, 1)
+            .SetBackground(null)
+            .SetTextStyle(ReportStyle.NormalLabelStyle);
+
+        for (int i = 0; i < labels.Length; i++)
+        {
+            int degrees = (int)System.Math.Round(AngleConverter.ToDegrees(angles[i]));
+            table.SetAlignment(CellAlignment.Left)
+                .DrawCellText(0, i + 1, labels[i], 1, 1)
+                .SetAlignment(CellAlignment.Center)
+                .DrawCellText(1, i + 1, degrees.ToString(Culture), 1, 1);
+        }
+
+        return table.SetLineStyle(ReportStyle.GridLine)
+            .DrawHorizontalRulesInRange(0, labels.Length + 1, 0, 2)
+            .DrawVerticalRules(0, 0, labels.Length)
+            .DrawVerticalRules(1, 1, labels.Length)
+            .DrawVerticalRules(2, 0, labels.Length)
+            .GetTableBounds();
     }
 
     private string Degree(double value)
     {
-        // Negative values, and NaN, give an empty string; zero and above are formatted with mqt.
-        var s = value.ToString(mqt);
+        // Negative values, and NaN, give an empty string; zero and above are formatted with Culture.
+        var s = value.ToString(Culture);
         
         var result = value >= 0.0 ? s : string.Empty;
         

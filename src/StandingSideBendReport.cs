@@ -9,6 +9,8 @@ using Gallabex.Reports.Properties;
 
 public sealed partial class StandingSideBendReport : ReportPage
 {
+	public const int PageNumber = 6;
+
 	private readonly Gender _gender;
 	private readonly double _tooMuchTilt = 10;
 	private readonly double _tooMuchRotation = 15;
@@ -19,9 +21,9 @@ public sealed partial class StandingSideBendReport : ReportPage
 		_gender = gender;
 	}
 
-	protected override string HeaderText => GetResourceString(() => Resources.StandingSideBendPage);
+	protected override string HeaderText => Localize(() => Resources.StandingSideBendPage);
 
-	protected override void RenderPage(XGraphics graphics, DrawContext context)
+	protected override void DrawBody(XGraphics graphics, DrawContext context)
 	{
 		// When side-bend mode is on, the image moves down by 0.7 tick lengths. The label is drawn
 		// at the unshifted bottom (30 plus the shift, minus the shift), above the image.
@@ -33,20 +35,20 @@ public sealed partial class StandingSideBendReport : ReportPage
 		if (Bundle.IsModeActive(AssessmentBundle.AssessmentMode.SideBend)) {
 			imageY_bottom += center;
 
-			XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(cultureInfo), graphics, new XPoint(imageX + 0.5 * imageWidth, imageY_bottom - center),
+			XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(Culture), graphics, new XPoint(imageX + 0.5 * imageWidth, imageY_bottom - center),
 				new XSize(ReportStyle.RightMargin, ReportStyle.TickLength), true);
 		}
 
-		XGraphicsExtensions.DrawFitted(new AngleMarkerRenderer(Bundle, _gender, cultureInfo), graphics, new XRect(imageX, imageY_bottom, imageWidth, ReportStyle.ChartHeight), true);
-		XGraphicsExtensions.DrawCentered(new ImagePainter(Bundle, cultureInfo), graphics, new XPoint(40, 110),
+		XGraphicsExtensions.DrawFitted(new AngleMarkerRenderer(Bundle, _gender, Culture), graphics, new XRect(imageX, imageY_bottom, imageWidth, ReportStyle.ChartHeight), true);
+		XGraphicsExtensions.DrawCentered(new ImagePainter(Bundle, Culture), graphics, new XPoint(40, 110),
 			new XSize(ReportStyle.LeftMargin, ReportStyle.LeftMargin), true);
 
 		DrawCForm(graphics, 40, 137.5);
 
-		XGraphicsExtensions.DrawCentered(new PostureSummaryRenderer(Bundle, cultureInfo), graphics, new XPoint(40, 165), new XSize(ReportStyle.LeftMargin, ReportStyle.LeftMargin), true);
+		XGraphicsExtensions.DrawCentered(new PostureSummaryRenderer(Bundle, Culture), graphics, new XPoint(40, 165), new XSize(ReportStyle.LeftMargin, ReportStyle.LeftMargin), true);
 
-		var text = GetResourceString(() => Resources.StandingSideBendPageTopText);
-		var range = Bundle.GetFaceTracker().GetFrameRange().Value;
+		var text = Localize(() => Resources.StandingSideBendPageTopText);
+		var range = Bundle.GetFaceTracker().PoseSignal().Value;
 		// Duration is rounded to whole seconds before formatting, e.g. 12.6 s prints as 13.
 		var formattedText = string.Format(text, (int)Math.Round(range.DurationSeconds()));
 
@@ -58,26 +60,76 @@ public sealed partial class StandingSideBendReport : ReportPage
 		DrawStats(graphics, 198, 145, SideBendSide.Right, true);
 	}
 
+	/// <summary>
+	/// A table right of a side's chart: the largest sideways shifts of hand, shoulder and hips in
+	/// whole centimetres, mirrored for the right side as in its chart, and the centre-of-mass
+	/// score at the side's limit frame. The caption row names the side when shown.
+	/// </summary>
+	private void DrawStats(XGraphics graphics, double x, double y, SideBendSide side, bool showCaption)
+	{
+		var exercise = Bundle.GetPoseSettings();
+		var left = side == SideBendSide.Left;
+		var sign = left ? 1.0 : -1.0;
+		var hand = left ? exercise.ComputeLeftHandExtent() : exercise.ComputeRightHandExtent();
+		var shoulder = left ? exercise.ComputeLeftShoulderExtent() : exercise.ComputeRightShoulderExtent();
+		var hips = left ? exercise.ComputeLeftHipExtent() : exercise.ComputeRightHipExtent();
+		var centerOfMass = left ? exercise.ComputeLeftAnkleScore() : exercise.ComputeRightAnkleScore();
+		var first = showCaption ? 1 : 0;
+
+		var table = new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, first + 4)
+			.SetColumnWidths(new double[] { 55, 20 })
+			.SetRowHeights(ReportStyle.SmallTextSize)
+			.SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+			.SetAlignment(CellAlignment.Left);
+		if (showCaption) {
+			table.SetTextStyle(ReportStyle.InverseBoldStyle)
+				.SetBackground(ReportStyle.PrimaryColor)
+				.DrawCellText(0, 0, left ? Localize(() => Resources.Left) : Localize(() => Resources.Right), 2, 1)
+				.SetBackground(null);
+		}
+		table.SetTextStyle(ReportStyle.NormalLabelStyle)
+			.DrawCellText(0, first, left ? Localize(() => Resources.LeftHand) : Localize(() => Resources.RightHand), 1, 1)
+			.DrawCellText(0, first + 1, left ? Localize(() => Resources.LeftShoulder) : Localize(() => Resources.RightShoulder), 1, 1)
+			.DrawCellText(0, first + 2, Localize(() => Resources.Hips), 1, 1)
+			.DrawCellText(0, first + 3, Localize(() => Resources.CenterOfMass), 1, 1)
+			.SetAlignment(CellAlignment.Center)
+			.DrawCellText(1, first, ((int)Math.Round(sign * hand * 100)).ToString(Culture), 1, 1)
+			.DrawCellText(1, first + 1, ((int)Math.Round(sign * shoulder * 100)).ToString(Culture), 1, 1)
+			.DrawCellText(1, first + 2, ((int)Math.Round(sign * hips * 100)).ToString(Culture), 1, 1)
+			.DrawCellText(1, first + 3, ((int)Math.Round(centerOfMass)).ToString(Culture), 1, 1)
+			.SetLineStyle(ReportStyle.GridLine)
+			.DrawHorizontalRulesInRange(0, first + 4, 0, 2)
+			.DrawVerticalRules(0, 0, first + 3)
+			.DrawVerticalRules(1, first, first + 3)
+			.DrawVerticalRules(2, 0, first + 3);
+	}
+
+	private enum SideBendSide
+	{
+		Left,
+		Right
+	}
+
 	private void DrawCForm(XGraphics graphics, double left, double top)
 	{
-		GraphicsExtensions.DrawAlignedText(graphics, ReportStyle.NormalLabelStyle, left, top, GetResourceString(() => Resources.CenterOfMass), XStringAlignment.Center, XLineAlignment.Center);
+		GraphicsExtensions.DrawAlignedText(graphics, ReportStyle.NormalLabelStyle, left, top, Localize(() => Resources.CenterOfMass), XStringAlignment.Center, XLineAlignment.Center);
 	}
 
 	public void DrawBendCharts(XGraphics graphics)
 	{
 		// Values are scaled by 100. Right-side values are also negated to mirror them against the
 		// left, and the right chart swaps its Left/Right axis labels to match.
-		var middle = Bundle.GetPoseSettings().GetCenterOfMassLeft().Value.Map(v => v * 100);
-		var leftHand = Bundle.GetPoseSettings().GetLeftHand().Value.Map(v => v * 100);
-		var leftShoulder = Bundle.GetPoseSettings().GetLeftShoulder().Value.Map(v => v * 100);
-		var hips = Bundle.GetPoseSettings().GetHipsLeft().Value.Map(v => v * 100);
+		var middle = Bundle.GetPoseSettings().GetLeftAnkleRange().Value.Map(v => v * 100);
+		var leftHand = Bundle.GetPoseSettings().GetLeftHandRange().Value.Map(v => v * 100);
+		var leftShoulder = Bundle.GetPoseSettings().GetLeftShoulderRange().Value.Map(v => v * 100);
+		var hips = Bundle.GetPoseSettings().GetLeftHipRange().Value.Map(v => v * 100);
 
-		var middleRight = Bundle.GetPoseSettings().GetCenterOfMassRight().Value.Map(v => -v * 100);
-		var rightHand = Bundle.GetPoseSettings().GetRightHand().Value.Map(v => -v * 100);
-		var rightShoulder = Bundle.GetPoseSettings().GetRightShoulder().Value.Map(v => -v * 100);
-		var hipsRight = Bundle.GetPoseSettings().GetHipsRight().Value.Map(v => -v * 100);
+		var middleRight = Bundle.GetPoseSettings().GetRightAnkleRange().Value.Map(v => -v * 100);
+		var rightHand = Bundle.GetPoseSettings().GetRightHandRange().Value.Map(v => -v * 100);
+		var rightShoulder = Bundle.GetPoseSettings().GetRightShoulderRange().Value.Map(v => -v * 100);
+		var hipsRight = Bundle.GetPoseSettings().GetRightHipRange().Value.Map(v => -v * 100);
 
-		var leftChart = new ChartPainter(graphics, 73, 90, 110, 40, cultureInfo);
+		var leftChart = new ChartPainter(graphics, 73, 90, 110, 40, Culture);
 		leftChart.SetShowYLabels(true);
 		// X range comes from this side's series only, but Y range spans all eight series, so both
 		// charts share one vertical scale and can be compared directly.
@@ -87,14 +139,14 @@ public sealed partial class StandingSideBendReport : ReportPage
 			.SetLeaderLength(ReportStyle.MaxScale * 0.8)
 			.ScaleToSeries(new IEnumerable<double>[] {middle?.GetKeys(), leftHand?.GetKeys(), leftShoulder?.GetKeys(), hips?.GetKeys()})
 			.ScaleYToSeries(new IEnumerable<double>[] {middle?.GetValues(), leftHand?.GetValues(), leftShoulder?.GetValues(), hips?.GetValues(), middleRight?.GetValues(), rightHand?.GetValues(), rightShoulder?.GetValues(), hipsRight?.GetValues()})
-			.DrawXAxis(20, null, GetResourceString(() => Resources.TimeAxisLabel))
-			.DrawYAxis(4, GetResourceString(() => Resources.Left), GetResourceString(() => Resources.Right))
-			.DrawSeries(ReportStyle.AlertLine, leftHand, GetResourceString(() => Resources.LeftHand), 73, 135)
-			.DrawSeries(ReportStyle.OrangeDottedLine, leftShoulder, GetResourceString(() => Resources.LeftShoulder), 103, 135)
-			.DrawSeries(ReportStyle.BlueThinLine, hips, GetResourceString(() => Resources.Hips), 137, 135)
-			.DrawSeries(ReportStyle.MagentaDashedLine, middle, GetResourceString(() => Resources.CenterOfMass), 161, 135);
+			.DrawXAxis(20, null, Localize(() => Resources.TimeAxisLabel))
+			.DrawYAxis(4, Localize(() => Resources.Left), Localize(() => Resources.Right))
+			.DrawSeries(ReportStyle.AlertLine, leftHand, Localize(() => Resources.LeftHand), 73, 135)
+			.DrawSeries(ReportStyle.OrangeDottedLine, leftShoulder, Localize(() => Resources.LeftShoulder), 103, 135)
+			.DrawSeries(ReportStyle.BlueThinLine, hips, Localize(() => Resources.Hips), 137, 135)
+			.DrawSeries(ReportStyle.MagentaDashedLine, middle, Localize(() => Resources.CenterOfMass), 161, 135);
 
-		var rightChart = new ChartPainter(graphics, 73, 145, 110, 40, cultureInfo);
+		var rightChart = new ChartPainter(graphics, 73, 145, 110, 40, Culture);
 		rightChart.SetShowYLabels(true);
 		// Centre of mass and hips use the same pens as on the left chart and pass no label, so the
 		// left chart's legend names them for both.
@@ -104,11 +156,11 @@ public sealed partial class StandingSideBendReport : ReportPage
 			.SetLeaderLength(ReportStyle.MaxScale * 0.8)
 			.ScaleToSeries(new IEnumerable<double>[] {middleRight?.GetKeys(), rightHand?.GetKeys(), rightShoulder?.GetKeys(), hipsRight?.GetKeys()})
 			.ScaleYToSeries(new IEnumerable<double>[] {middle?.GetValues(), leftHand?.GetValues(), leftShoulder?.GetValues(), hips?.GetValues(), middleRight?.GetValues(), rightHand?.GetValues(), rightShoulder?.GetValues(), hipsRight?.GetValues()})
-			.DrawXAxis(20, null, GetResourceString(() => Resources.TimeAxisLabel))
-			.DrawYAxis(4, GetResourceString(() => Resources.Right), GetResourceString(() => Resources.Left))
+			.DrawXAxis(20, null, Localize(() => Resources.TimeAxisLabel))
+			.DrawYAxis(4, Localize(() => Resources.Right), Localize(() => Resources.Left))
 			.DrawSeries(ReportStyle.MagentaDashedLine, middleRight, null, 0, 0)
-			.DrawSeries(ReportStyle.BlueDashedLine, rightHand, GetResourceString(() => Resources.RightHand), 73, 140)
-			.DrawSeries(ReportStyle.GreenDotDashLine, rightShoulder, GetResourceString(() => Resources.RightShoulder), 103, 140)
+			.DrawSeries(ReportStyle.BlueDashedLine, rightHand, Localize(() => Resources.RightHand), 73, 140)
+			.DrawSeries(ReportStyle.GreenDotDashLine, rightShoulder, Localize(() => Resources.RightShoulder), 103, 140)
 			.DrawSeries(ReportStyle.BlueThinLine, hipsRight, null, 0, 0);
 	}
 

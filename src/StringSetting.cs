@@ -34,9 +34,9 @@ public sealed class StringSetting : ValueBinding<string>
 			if (GetTrimValues() && value != null) { value = value.Trim(); }
 
 			// When the minimum length is above zero, null or empty input is rejected before the
-			// range check.
+			// range check; with a minimum of zero, null passes.
 			if (GetMinLength() > 0 && string.IsNullOrEmpty(value)) { throw new ArgumentNullException(StringTable.Resolve(1922800717)); }
-			if (value.Length < GetMinLength() || value.Length > GetMaxLength())
+			if (value != null && (value.Length < GetMinLength() || value.Length > GetMaxLength()))
 			{ throw new ArgumentOutOfRangeException(StringTable.Resolve(1922801611)); }
 
 			// Saves only after every check has passed.

@@ -1,7 +1,6 @@
 using PdfSharp.Drawing;
 
 using Gallabex.Reports.Drawing;
-using Gallabex.Reports.PostureAssessment;
 using Gallabex.Reports.Properties;
 
 public sealed partial class SummaryReportPage : ReportPage
@@ -22,7 +21,7 @@ public sealed partial class SummaryReportPage : ReportPage
 	protected override string HeaderText
 		=> this.Localize(() => Resources.AssessmentSummaryPage);
 
-	protected override void __FillContentForSubclasses__(XGraphics xg, DrawContext context)
+	protected override void DrawBody(XGraphics xg, DrawContext context)
 	{
 		this.__DrawGeneralInfoAboutTest__(xg);
 		this.__DrawBodyDiscomfortAreas__(xg);
@@ -47,19 +46,19 @@ public sealed partial class SummaryReportPage : ReportPage
 			.SetTextStyle(ReportStyle.NormalLabelStyle)
 			.SetBackground(null)
 			.DrawCellText(0, 1, this.Localize(() => Resources.StandingPostureFrontViewPage), 1, 1)
-			.DrawCellText(1, 1, this.Localize(() => Resources.Page) + " " + StandingFrontViewPage.PageNumber, 1, 1)
+			.DrawCellText(1, 1, this.Localize(() => Resources.Page) + " " + StandingPostureFrontViewPage.PageNumber, 1, 1)
 			.DrawCellText(0, 2, this.Localize(() => Resources.StandingPostureSideViewPage), 1, 1)
 			.DrawCellText(1, 2, this.Localize(() => Resources.Page) + " " + StandingSideViewPage.PageNumber, 1, 1)
 			.DrawCellText(0, 3, this.Localize(() => Resources.StandingBalanceBilateralPage), 1, 1)
-			.DrawCellText(1, 3, this.Localize(() => Resources.Page) + " " + StandingBalanceBilateralPage.PageNumber, 1, 1)
+			.DrawCellText(1, 3, this.Localize(() => Resources.Page) + " " + StandingBalanceBilateralPage2.PageNumber, 1, 1)
 			.DrawCellText(0, 4, this.Localize(() => Resources.StandingBalanceUnilateralPage), 1, 1)
-			.DrawCellText(1, 4, this.Localize(() => Resources.Page) + " " + StandingBalanceUnilateralPage.PageNumber, 1, 1)
+			.DrawCellText(1, 4, this.Localize(() => Resources.Page) + " " + BalancePage.PageNumber, 1, 1)
 			.DrawCellText(0, 5, this.Localize(() => Resources.StandingSideBendPage), 1, 1)
-			.DrawCellText(1, 5, this.Localize(() => Resources.Page) + " " + StandingSideBendPage.PageNumber, 1, 1)
+			.DrawCellText(1, 5, this.Localize(() => Resources.Page) + " " + StandingSideBendReport.PageNumber, 1, 1)
 			.DrawCellText(0, 6, this.Localize(() => Resources.DoubleLegSquatPage), 1, 1)
-			.DrawCellText(1, 6, this.Localize(() => Resources.Page) + " " + DoubleLegSquatPage.PageNumber, 1, 1)
+			.DrawCellText(1, 6, this.Localize(() => Resources.Page) + " " + DoubleLegSquatPage2.PageNumber, 1, 1)
 			.DrawCellText(0, 7, this.Localize(() => Resources.SingleLegSquatPage), 1, 1)
-			.DrawCellText(1, 7, this.Localize(() => Resources.Page) + " " + SingleLegSquatPage.PageNumber, 1, 1)
+			.DrawCellText(1, 7, this.Localize(() => Resources.Page) + " " + SquatPage.PageNumber, 1, 1)
 			.SetLineStyle(ReportStyle.GridLine)
 			.DrawVerticalRules(0, 0, int.MaxValue)
 			.DrawVerticalRules(2, 0, int.MaxValue)
@@ -101,6 +100,29 @@ public sealed partial class SummaryReportPage : ReportPage
 			.DrawCellText(1, 7, this.__GetBodyMassIndexAsString__(), 1, 1)
 			.DrawCellText(1, 8, this.__GetCapturedAtStringOriginalFormat__(), 1, 1)
 			.DrawCellText(1, 9, this.__GetCapturedAtStringInUniversalTime__(), 1, 1)
+			.SetLineStyle(ReportStyle.GridLine)
+			.DrawVerticalRules(0, 0, int.MaxValue)
+			.DrawVerticalRules(2, 0, int.MaxValue)
+			.DrawHorizontalRulesInRange(0, int.MaxValue, 0, int.MaxValue);
+	}
+
+	/// <summary>
+	/// The estimated height loss, in a one-row table under the general information.
+	/// </summary>
+	private void __DrawExtraContent__(XGraphics xg)
+	{
+		var margins = ReportStyle.PagePadding;
+		var value = this.Bundle?.GetMotionTracker()?.GetStandingHeight()?.Value;
+		new Table(xg, margins.Left + 20, margins.Top + 60 + 10 * ReportStyle.SmallTextSize + 8, 2, 1)
+			.SetColumnWidths(new double[] { 45, 60 })
+			.SetRowHeights(ReportStyle.SmallTextSize)
+			.SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+			.SetAlignment(CellAlignment.Left)
+			.SetTextStyle(ReportStyle.NormalLabelStyle)
+			.SetBackground(XColors.LightGray)
+			.DrawCellText(0, 0, this.Localize(() => Resources.EstimatedHeightLoss), 1, 1)
+			.SetBackground(null)
+			.DrawCellText(1, 0, value.HasValue ? NumberFormatting.FormatPercent(value.Value, 1, this.Culture) : string.Empty, 1, 1)
 			.SetLineStyle(ReportStyle.GridLine)
 			.DrawVerticalRules(0, 0, int.MaxValue)
 			.DrawVerticalRules(2, 0, int.MaxValue)
@@ -184,7 +206,7 @@ public sealed partial class SummaryReportPage : ReportPage
 
 	private string __GetApproximateHeightCmAsString__()
 	{
-		var value = this.Bundle?.GetMotionTracker()?.GetEstimatedHeight();
+		var value = this.Bundle?.GetMotionTracker()?.ComputeTotalDeviation();
 		if (!value.HasValue)
 		{
 			return string.Empty;
@@ -197,7 +219,7 @@ public sealed partial class SummaryReportPage : ReportPage
 
 	private string __GetBodyMassIndexAsString__()
 	{
-		var value = this.Bundle?.GetMotionTracker()?.GetBodyMassIndex();
+		var value = this.Bundle?.GetMotionTracker()?.ComputeNormalizedDeviation();
 		if (!value.HasValue)
 		{
 			return string.Empty;

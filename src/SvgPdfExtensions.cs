@@ -126,14 +126,14 @@ static class SvgPdfExtensions
     /// <summary>
     ///     Converts sweepdirection
     /// </summary>
-    public static SweepDirection GetSweepDirection(this SvgArcSweep a)
+    public static XSweepDirection GetSweepDirection(this SvgArcSweep a)
     {
         switch (a)
         {
             case SvgArcSweep.Negative:
-                return SweepDirection.Counterclockwise;
+                return XSweepDirection.Counterclockwise;
             case SvgArcSweep.Positive:
-                return SweepDirection.Clockwise;
+                return XSweepDirection.Clockwise;
         }
         // Any other sweep value throws.
         throw new ArgumentOutOfRangeException(StringTable.Resolve(1922793091));

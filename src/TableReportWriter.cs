@@ -5,13 +5,18 @@ using System.Linq;
 
 internal sealed partial class TableReportWriter : ReportWriterBase
 {
+    public TableReportWriter(Gallabex.CapturedData.Record data, Gallabex.PostureAssessment.AssessmentBundle dataAssessment, string applicationName)
+        : base(data, dataAssessment, applicationName)
+    {
+    }
+
     /// <summary>
-    /// Each report from the assessment becomes one titled section, in the order GetReports returns
-    /// them.
+    /// Each report from the assessment becomes one titled section, in the order GetComponents
+    /// returns them.
     /// </summary>
     protected override void WriteBody(TextWriter writer)
     {
-        foreach (var record in Assessment.GetReports())
+        foreach (var record in Assessment.GetComponents())
         {
             WriteRecord(writer, record);
         }
@@ -31,7 +36,7 @@ internal sealed partial class TableReportWriter : ReportWriterBase
 
         // Each block is written only when it has items, so a record with no scalars or no lists
         // gets no stray blank line for that block.
-        if (ArrayUtil.Any(scalarItems))
+        if (ArrayUtil.IsNotEmpty(scalarItems))
         {
             WriteScalarItems(writer, scalarItems);
             writer.WriteLine();
@@ -42,7 +47,7 @@ internal sealed partial class TableReportWriter : ReportWriterBase
             .ToArray();
 
         // This check also protects WriteValueListRows, because Max throws on an empty sequence.
-        if (ArrayUtil.Any(valueLists))
+        if (ArrayUtil.IsNotEmpty(valueLists))
         {
             WriteValueLists(writer, valueLists);
             writer.WriteLine();
@@ -169,12 +174,12 @@ internal sealed partial class TableReportWriter : ReportWriterBase
 
     private string CreateFigureSetString(FigureSet value)
     {
-        return CreateDecimalString(value.M11) + GetSeparator()
-            + CreateDecimalString(value.M12) + GetSeparator()
-            + CreateDecimalString(value.M21) + GetSeparator()
-            + CreateDecimalString(value.M22) + GetSeparator()
-            + CreateDecimalString(value.OffsetX) + GetSeparator()
-            + CreateDecimalString(value.OffsetY);
+        return CreateDecimalString(value.LeftAngle) + GetSeparator()
+            + CreateDecimalString(value.RightAngle) + GetSeparator()
+            + CreateDecimalString(value.LeftDistY) + GetSeparator()
+            + CreateDecimalString(value.RightDistY) + GetSeparator()
+            + CreateDecimalString(value.LeftDistX) + GetSeparator()
+            + CreateDecimalString(value.RightDistX);
     }
 
     /// <summary>

@@ -71,6 +71,14 @@ public sealed partial class TileView : ICloneable
         }
     }
 
+    /// <summary>
+    /// The size of the source's full frame, which pixel coordinates of the whole image fall in.
+    /// </summary>
+    public Size3 GetBounds()
+    {
+        return GetSource().Primary;
+    }
+
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     public Size3 GetCellGrid()
     {

@@ -29,7 +29,7 @@ public sealed class TrackingPointAverage : TrackedExercise<Vector32>
     protected override Vector32 CreateValue()
     {
         IReadOnlyList<TrackedValue> trackingPointValues =
-            frameSink.GetTrackingPointValues(GetExerciseId(), trackingPointType);
+            frameSink.GetSamples(GetExerciseId(), trackingPointType);
 
         // Calculate the average based on the tracked points only
         Vector32 sumDistanceFromTrackingPoint = Vector32.Zero;

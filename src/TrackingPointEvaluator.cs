@@ -355,7 +355,7 @@ public sealed partial class TrackingPointEvaluator
 	{
 		// Combines to the worst state: any NotTracked source or dependency returns NotTracked at
 		// once, any Inferred lowers Tracked to Inferred, and other states are ignored. Null or
-		// empty SourceIndices and Dependencies give Tracked, so FloorOrigin and SensorOrigin
+		// empty SourceIndices and Dependencies give Tracked, so CoordinateSystemOrigin and SensorOrigin
 		// always count as Tracked.
 		var inferred = TrackingState.Tracked;
 		var source = session.GetPrimaryStore();
@@ -481,43 +481,43 @@ public sealed partial class TrackingPointEvaluator
 	{
 		var rules = new Dictionary<TrackingPointType, PointRule>();
 
-		rules.Add(TrackingPointType.None, new PointRule { State = RuleKind.OverrideOnly });
-		rules.Add(TrackingPointType.BodyHeight, new PointRule { SourceIndices = GetWeightedJointIndices(), Measure = MeasureWeightedLength });
+		rules.Add(TrackingPointType.CenterOfMass, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.CenterOfMassRaw, new PointRule { SourceIndices = GetWeightedJointIndices(), Measure = MeasureWeightedLength });
 		rules.Add(TrackingPointType.ShoulderLeftAnatomic, new PointRule { SourceIndices = new[] { 4 }, Measure = (session, snapshot, view) => ToDisplayValue(4, ScoringWeights.SmallRaiseWeight, snapshot) });
-		rules.Add(TrackingPointType.ShoulderLeft, new PointRule { SourceIndices = new[] { 4, 8 }, Measure = MeasureNearDistance });
+		rules.Add(TrackingPointType.ShoulderLeftSurface, new PointRule { SourceIndices = new[] { 4, 8 }, Measure = MeasureNearDistance });
 		rules.Add(TrackingPointType.NeckBase, new PointRule { State = RuleKind.OverrideOnly });
 		rules.Add(TrackingPointType.ShoulderRightAnatomic, new PointRule { SourceIndices = new[] { 8 }, Measure = (session, snapshot, view) => ToDisplayValue(8, ScoringWeights.SmallRaiseWeight, snapshot) });
-		rules.Add(TrackingPointType.ShoulderRight, new PointRule { SourceIndices = new[] { 8, 4 }, Measure = MeasureFarDistance });
+		rules.Add(TrackingPointType.ShoulderRightSurface, new PointRule { SourceIndices = new[] { 8, 4 }, Measure = MeasureFarDistance });
 		rules.Add(TrackingPointType.Sacrum, new PointRule { State = RuleKind.OverrideOnly });
 		// The state comes from the two dependencies and the value is their midpoint.
-		rules.Add(TrackingPointType.ShoulderCenterAnatomic, new PointRule { Dependencies = new[] { TrackingPointType.ShoulderLeftAnatomic, TrackingPointType.ShoulderRightAnatomic }, Measure = MeasureShoulderCenter });
-		rules.Add(TrackingPointType.HipLeft, new PointRule { SourceIndices = new[] { 12 }, Measure = (session, snapshot, view) => GetJointPosition(12, snapshot) });
-		rules.Add(TrackingPointType.HipRight, new PointRule { SourceIndices = new[] { 16 }, Measure = (session, snapshot, view) => GetJointPosition(16, snapshot) });
-		rules.Add(TrackingPointType.KneeLeft, new PointRule { SourceIndices = new[] { 13 }, Measure = (session, snapshot, view) => GetJointPosition(13, snapshot) });
-		rules.Add(TrackingPointType.KneeRight, new PointRule { SourceIndices = new[] { 17 }, Measure = (session, snapshot, view) => GetJointPosition(17, snapshot) });
-		rules.Add(TrackingPointType.HipCenterAnatomic, new PointRule { Dependencies = new[] { TrackingPointType.HipLeftAnatomic, TrackingPointType.HipRightAnatomic }, Measure = MeasureHipCenter });
-		rules.Add(TrackingPointType.AnkleLeft, new PointRule { SourceIndices = new[] { 14 }, Measure = (session, snapshot, view) => GetJointPosition(14, snapshot) });
-		rules.Add(TrackingPointType.AnkleRight, new PointRule { SourceIndices = new[] { 18 }, Measure = (session, snapshot, view) => GetJointPosition(18, snapshot) });
+		rules.Add(TrackingPointType.ShouldersMiddleAnatomic, new PointRule { Dependencies = new[] { TrackingPointType.ShoulderLeftAnatomic, TrackingPointType.ShoulderRightAnatomic }, Measure = MeasureShoulderCenter });
+		rules.Add(TrackingPointType.HipLeftJoint, new PointRule { SourceIndices = new[] { 12 }, Measure = (session, snapshot, view) => GetJointPosition(12, snapshot) });
+		rules.Add(TrackingPointType.HipRightJoint, new PointRule { SourceIndices = new[] { 16 }, Measure = (session, snapshot, view) => GetJointPosition(16, snapshot) });
+		rules.Add(TrackingPointType.KneeLeftJoint, new PointRule { SourceIndices = new[] { 13 }, Measure = (session, snapshot, view) => GetJointPosition(13, snapshot) });
+		rules.Add(TrackingPointType.KneeRightJoint, new PointRule { SourceIndices = new[] { 17 }, Measure = (session, snapshot, view) => GetJointPosition(17, snapshot) });
+		rules.Add(TrackingPointType.HipsMiddleAnatomic, new PointRule { Dependencies = new[] { TrackingPointType.HipLeftAnatomic, TrackingPointType.HipRightAnatomic }, Measure = MeasureHipCenter });
+		rules.Add(TrackingPointType.ShankLeftJoint, new PointRule { SourceIndices = new[] { 14 }, Measure = (session, snapshot, view) => GetJointPosition(14, snapshot) });
+		rules.Add(TrackingPointType.ShankRightJoint, new PointRule { SourceIndices = new[] { 18 }, Measure = (session, snapshot, view) => GetJointPosition(18, snapshot) });
 		// Both dependencies are override-only, so this point is NotTracked unless both ankles have
 		// cached entries.
-		rules.Add(TrackingPointType.AnkleCenterAnatomic, new PointRule { Dependencies = new[] { TrackingPointType.AnkleLeftAnatomic, TrackingPointType.AnkleRightAnatomic }, Measure = (session, snapshot, view) => Midpoint(TrackingPointType.AnkleLeftAnatomic, TrackingPointType.AnkleRightAnatomic, session) });
-		rules.Add(TrackingPointType.KneeCenterAnatomic, new PointRule { Dependencies = new[] { TrackingPointType.KneeLeftAnatomic, TrackingPointType.KneeRightAnatomic }, Measure = MeasureKneeCenter });
+		rules.Add(TrackingPointType.AnklesMiddleAnatomic, new PointRule { Dependencies = new[] { TrackingPointType.AnkleLeftAnatomic, TrackingPointType.AnkleRightAnatomic }, Measure = (session, snapshot, view) => Midpoint(TrackingPointType.AnkleLeftAnatomic, TrackingPointType.AnkleRightAnatomic, session) });
+		rules.Add(TrackingPointType.KneesMiddleAnatomic, new PointRule { Dependencies = new[] { TrackingPointType.KneeLeftAnatomic, TrackingPointType.KneeRightAnatomic }, Measure = MeasureKneeCenter });
 		rules.Add(TrackingPointType.SpineShoulder, new PointRule { SourceIndices = new[] { 20 }, Measure = (session, snapshot, view) => GetJointPosition(20, snapshot) });
 		// The empty index array makes the state always Tracked; the value is the fixed floor
 		// origin.
-		rules.Add(TrackingPointType.FloorOrigin, new PointRule { SourceIndices = new int[0], Measure = GetFloorOrigin });
+		rules.Add(TrackingPointType.CoordinateSystemOrigin, new PointRule { SourceIndices = new int[0], Measure = GetFloorOrigin });
 		rules.Add(TrackingPointType.WristLeft, new PointRule { State = RuleKind.OverrideOnly });
-		rules.Add(TrackingPointType.HandLeft, new PointRule { SourceIndices = new[] { 21, 7 }, Measure = MeasureSegmentAngle, Adjust = AdjustSegmentAngle });
+		rules.Add(TrackingPointType.HandTipLeftSurfaceRaw, new PointRule { SourceIndices = new[] { 21, 7 }, Measure = MeasureSegmentAngle, Adjust = AdjustSegmentAngle });
 		rules.Add(TrackingPointType.WristRight, new PointRule { State = RuleKind.OverrideOnly });
-		// Mirrors HandLeft with the right-side joints and the right-side adjustment.
-		rules.Add(TrackingPointType.HandRight, new PointRule { SourceIndices = new[] { 23, 11 }, Measure = MeasureSegmentAngleAlt, Adjust = (values, exercise, offset, transformed) => SegmentAngleAdjustments.AdjustRight(values, exercise, offset, GetPrimaryTransform(), transformed) });
+		// Mirrors HandTipLeftSurfaceRaw with the right-side joints and the right-side adjustment.
+		rules.Add(TrackingPointType.HandTipRightSurfaceRaw, new PointRule { SourceIndices = new[] { 23, 11 }, Measure = MeasureSegmentAngleAlt, Adjust = (values, exercise, offset, transformed) => SegmentAngleAdjustments.AdjustRight(values, exercise, offset, GetPrimaryTransform(), transformed) });
 		rules.Add(TrackingPointType.AnkleLeftAnatomic, new PointRule { State = RuleKind.OverrideOnly });
 		rules.Add(TrackingPointType.AnkleRightAnatomic, new PointRule { State = RuleKind.OverrideOnly });
 		rules.Add(TrackingPointType.KneeLeftAnatomic, new PointRule { State = RuleKind.OverrideOnly });
 		rules.Add(TrackingPointType.KneeRightAnatomic, new PointRule { State = RuleKind.OverrideOnly });
 		rules.Add(TrackingPointType.HipLeftAnatomic, new PointRule { SourceIndices = new[] { 12 }, Measure = MeasureHipLeftAnatomic });
 		rules.Add(TrackingPointType.HipRightAnatomic, new PointRule { SourceIndices = new[] { 16 }, Measure = (session, snapshot, view) => ToDisplayValue(16, ScoringWeights.RightShiftWeight, snapshot) });
-		rules.Add(TrackingPointType.HeadTop, new PointRule { SourceIndices = new[] { 3, 2 }, Measure = MeasureHeadTop });
+		rules.Add(TrackingPointType.HeadTopAnatomic, new PointRule { SourceIndices = new[] { 3, 2 }, Measure = MeasureHeadTop });
 		rules.Add(TrackingPointType.HeadEdge, new PointRule
 		{
 			SourceIndices = new[] { 3 },
@@ -545,6 +545,18 @@ public sealed partial class TrackingPointEvaluator
 		rules.Add(TrackingPointType.EarRight, new PointRule { State = RuleKind.OverrideOnly });
 		rules.Add(TrackingPointType.EarLeft, new PointRule { State = RuleKind.OverrideOnly });
 		rules.Add(TrackingPointType.Chin, new PointRule { State = RuleKind.OverrideOnly });
+		// Points that only the analysis steps produce; they are read from the cache.
+		rules.Add(TrackingPointType.ShoulderLeftSurfaceCalibrated, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.ShoulderRightSurfaceCalibrated, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.HandTipLeftSurface, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.HandTipRightSurface, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.TechnicalHipsMiddleAnatomic, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.TechnicalPointAnkleLeft, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.TechnicalPointAnkleRight, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.TechnicalFootCenterLeft, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.TechnicalFootCenterRight, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.TechnicalFootTipLeft, new PointRule { State = RuleKind.OverrideOnly });
+		rules.Add(TrackingPointType.TechnicalFootTipRight, new PointRule { State = RuleKind.OverrideOnly });
 
 		mRules = rules;
 	}

@@ -19,7 +19,7 @@ internal sealed class TrackingPointSet
 		if (snapshot != null)
 		{
 			var source = (from x in snapshot.GetReadings()
-						  where !PointExclusions.hfd(x.Key)
+						  where !PointExclusions.IsTechnicalPoint(x.Key)
 						  select x).Select(x =>
 						  {
 							  var point = new TrackingPointItem { Name = EnumHelper.GetEnumDisplayName(x.Key, null) };

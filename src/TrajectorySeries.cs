@@ -40,9 +40,9 @@ public sealed class TrajectorySeries : LazyValue<DataSeries<Point2D>>, IPageRepo
     #region Functions
 
     /// <inheritdoc/>
-    public LazyValue<DataSeries<Point2D>> GetPagesAsync
+    public LazyValue<DataSeries<Point2D>> GetPagesAsync()
     {
-        get { return this; }
+        return this;
     }
 
     /// <summary>

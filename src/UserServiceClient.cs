@@ -12,6 +12,11 @@ internal sealed class UserServiceClient : ApiClientBase, IUserService
     private static readonly string BaseRoute = ApiClientBase.RemoveTrailingSegment(StringTable.Resolve(1922797826));
     private static readonly Logger Log = new Logger(StringTable.Resolve(1922797826));
 
+    public UserServiceClient(string baseAddress, Func<System.Net.Http.HttpMessageHandler> httpMessageHandlerFunc)
+        : base(baseAddress, httpMessageHandlerFunc)
+    {
+    }
+
     public Task<bool> SetExpiryDate(DateTime expiryDate, CancellationToken cancellationToken)
     {
         // The resolved path has its JSON extension removed before use.

@@ -5,6 +5,11 @@ internal sealed class UserStatusModel
     private string formattedUserInfo;
     private string authenticationStatus;
 
+    public UserStatusModel(Gallabex.Authentication.AuthenticationContext authenticationContext, System.Func<IUserService> getCommunicator, Gallabex.IUserInteractionService userInteractionService = null)
+        : base(authenticationContext, getCommunicator, userInteractionService)
+    {
+    }
+
     public string FormattedUserInfo
     {
         get { return formattedUserInfo; }

@@ -2,6 +2,10 @@ using PdfSharp.Drawing;
 
 internal sealed class WatermarkPage : PlotSeriesBase
 {
+    public WatermarkPage(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
+    {
+    }
+
     protected override bool ShouldDeferLayout()
     {
         return GetBundle().HasSecondaryLegAnalyzer();
@@ -31,16 +35,16 @@ internal sealed class WatermarkPage : PlotSeriesBase
             DrawMarker(g);
         }
         // Points go down before the connecting lines, which draw over them.
-        DrawPoints(g, GetBundle().GetSecondaryLegAnalyzer().GetTrajectory().Value.GetPoints());
-        DrawConnectingLines(g, GetBundle().GetSecondaryLegAnalyzer().GetLinePoints());
+        DrawPoints(g, GetBundle().GetSecondaryLegAnalyzer().GetProfile().Value.GetValues());
+        DrawConnectingLines(g, GetBundle().GetSecondaryLegAnalyzer().GetItems());
     }
 
-    protected override void DrawTransformed(XGraphics g, XMatrix transform)
+    protected override void DrawOverlay(XGraphics g, XMatrix transform)
     {
         if (!GetBundle().HasSecondaryLegAnalyzer())
         {
             return;
         }
-        DrawCentroid(g, GetBundle().GetSecondaryLegAnalyzer().GetTrajectory().Value.GetPoints(), transform);
+        DrawCentroid(g, GetBundle().GetSecondaryLegAnalyzer().GetProfile().Value.GetValues(), transform);
     }
 }

@@ -45,8 +45,11 @@ public sealed class WindowService : IShowWindowService
             var nativeValueActive = GetActiveWindow();
 
             // Matches the native active window to one of this application's windows; when none
-            // matches, the main window becomes the owner.
-            var activeWindow = Application.Current.Windows.OfType<Window>().SingleOrDefault(w => new WindowInteropHelper(w).Handle == nativeValueActive);
+            // matches, the main window becomes the owner. With no active window (0), windows not
+            // shown yet also have handle 0, so nothing is matched.
+            var activeWindow = nativeValueActive == IntPtr.Zero
+                ? null
+                : Application.Current.Windows.OfType<Window>().SingleOrDefault(w => new WindowInteropHelper(w).Handle == nativeValueActive);
 
             return activeWindow == null ? Application.Current.MainWindow : activeWindow;
         }

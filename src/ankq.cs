@@ -415,7 +415,7 @@ public class ObservableObject : INotifyPropertyChanged
     /// before the event is raised, so handlers read the new value. Returns false, and raises no
     /// event, when the value is unchanged.
     /// </summary>
-    protected bool SetProperty<TObject>(TObject value, ref TObject fieldReference, string propertyName) { if (object.Equals(fieldReference, value)) { return false; } fieldReference = value; this.OnPropertyChanged(propertyName); return true; }
+    protected bool SetProperty<TObject>(TObject value, ref TObject fieldReference, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) { if (object.Equals(fieldReference, value)) { return false; } fieldReference = value; this.OnPropertyChanged(propertyName); return true; }
     #endregion
 }
 

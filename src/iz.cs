@@ -1,3 +1,4 @@
+using MigraDoc.DocumentObjectModel.Shapes;
 using MigraDoc.Rendering;
 using PdfSharp.Drawing;
 using Gallabex.BaseDataTypes;
@@ -24,7 +25,7 @@ internal static class RenderHelpers
     /// </summary>
     public static PostureFramePlayer CreateFrameSession(PostureViewScene scene, ExerciseRecord exercise, AssessmentSession session) 
     {
-        var range = session.GetDataSource().jog(exercise); //Get the frame range of the exercise
+        var range = session.GetDataSource().GetFrameRange(exercise); //Get the frame range of the exercise
 
         // Callers must handle null; an empty range yields no player and leaves the scene
         // untouched.
@@ -89,13 +90,9 @@ internal static class RenderHelpers
         // 300, 400); with scale 1 it is the full page.
         var target = new XRect(size.Width * (1.0 - scale) / 2.0, size.Height * (1.0 - scale) / 2.0, size.Width * scale, size.Height * scale);
 
-        using (var graphics = XGraphics.FromDrawingContext(context, size, XGraphicsUnit.Point, false))
-        { 
-            // A transparent fill still counts toward a WPF drawing's bounds, so the drawing spans
-            // the whole page size rather than only the fitted content.
-            graphics.DrawRectangle(XBrushes.Transparent, new XRect(new XPoint(), size));
-            layout.DrawFitted(graphics, target, true);
-        }
+        // PDFsharp 6 draws into PDF only, so the page is rasterized into the drawing; the
+        // image spans the whole page size rather than only the fitted content.
+        ImageWriter.DrawInto(context, size, graphics => layout.DrawFitted(graphics, target, true));
     }
 }
 
@@ -117,15 +114,15 @@ internal sealed class AngleMarkers : GraphicElement
     }
 
     /// <inheritdoc/>
-    protected override void SetupLabel()
+    protected override void ApplyLayout()
     {
-        kgx(StringTable.Resolve(1922765214));
+        LoadTemplate(StringTable.Resolve(1922765214));
     }
 
     /// <inheritdoc/>
-    protected override void Paint(XGraphics graphics, XMatrix transform)
+    protected override void DrawOverlay(XGraphics graphics, XMatrix transform)
     {
-        var anchor = transform.Transform(kgy(StringTable.Resolve(1922765203)));
+        var anchor = transform.Transform(GetAnchorPoint(StringTable.Resolve(1922765203)));
 
         // The reference line is drawn first so the measured dashed line paints over it where they
         // overlap.
@@ -194,10 +191,14 @@ internal sealed class EmbeddedStream
 /// </summary>
 internal sealed class ImagePainter : PlotSeriesBase
 {
+    public ImagePainter(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
+    {
+    }
+
 /// <inheritdoc/>
     protected override void DrawContent(XGraphics graphics)
     {
-        DrawPoints(graphics, GetBundle().GetPoseSettings().fjz().Value.hha());
+        DrawPoints(graphics, GetBundle().GetPoseSettings().GetLeftAnklePoint().Value.GetValues());
     }
 }
 
@@ -207,6 +208,10 @@ internal sealed class ImagePainter : PlotSeriesBase
 internal sealed class CustomShapeRenderInfo2 : ShapeRenderInfo
 {
     private ExtendedShapeFormat formatInfo;
+
+    public CustomShapeRenderInfo2(Shape shape) : base(shape)
+    {
+    }
 
     /// <inheritdoc/>
     public override FormatInfo FormatInfo
@@ -220,126 +225,6 @@ internal sealed class CustomShapeRenderInfo2 : ShapeRenderInfo
             }
 
             return formatInfo;
-        }
-    }
-}
-
-/// <summary>
-/// Represents the information of an assessment capture.
-/// </summary>
-internal sealed class CaptureMetadata 
-{
-    private DateTimeOffset capturedAt;
-    private string capturedBy;
-    private string language;
-    private ClientProfile person;
-    private DeviceInfo sensor;
-    private SceneSettings geometry;
-    private readonly Dictionary<string, ExerciseResult2> movements = new Dictionary<string, ExerciseResult2>();
-
-    public DateTimeOffset CapturedAt
-    {
-        get
-        {
-            return capturedAt;
-        }
-
-        set
-        {
-            capturedAt = value;
-        }
-    }
-
-    public DateTime CapturedAtUtc
-    {
-        get
-        {
-            // Converts through the stored offset: 10:00 at +02:00 gives 08:00 here, while
-            // CapturedAtOriginal keeps 10:00 with no offset attached.
-            return CapturedAt.UtcDateTime;        
-        }
-    }
-
-    public DateTime CapturedAtOriginal
-    {
-        get
-        {
-            return CapturedAt.DateTime;
-        }
-    }
-
-    public string CapturedBy
-    {
-        get
-        {
-            return capturedBy;
-        }
-
-        set
-        {
-            capturedBy = value;
-        }
-    }
-
-    public string Language
-    {
-        get
-        {
-            return language;
-        }
-
-        set
-        {
-            language = value;
-        }
-    }
-
-    public ClientProfile Person
-    {
-        get
-        {
-            return person;
-        }
-
-        set
-        {
-            person = value;
-        }
-    }
-
-    public DeviceInfo Sensor
-    {
-        get
-        {
-            return sensor;
-        }
-
-        set
-        {
-            sensor = value;
-        }
-    }
-
-    public SceneSettings Geometry
-    {
-        get
-        {
-            return geometry;
-        }
-
-        set
-        {
-            geometry = value;
-        }
-    }
-
-    public Dictionary<string, ExerciseResult2> Movements
-    {
-        get
-        {
-            // Only the reference is fixed; callers add and remove entries directly, and keys are
-            // unique per dictionary rules.
-            return movements;
         }
     }
 }
@@ -508,6 +393,11 @@ internal sealed class VisualizationSettings : OrgUnitSettingsCache
     private string settingDescription;
     private string identity;
 
+    public VisualizationSettings(SettingsStore store, Func<ISettingsClient> clientFactory)
+        : base(store, clientFactory)
+    {
+    }
+
     /// <inheritdoc/>
     protected override void OnKeyChanged()
     {
@@ -523,17 +413,17 @@ internal sealed class VisualizationSettings : OrgUnitSettingsCache
         }
 
         // A failed read always leaves the field null instead of whatever the out parameter held.
-        if (!GetStore().eya<string>(GetKey(), StringTable.Resolve(1922769426), out settingName))
+        if (!GetStore().TryGetSetting<string>(GetKey(), StringTable.Resolve(1922769426), out settingName))
         {
             settingName = null;
         }
 
-        if (!GetStore().eya<string>(GetKey(), StringTable.Resolve(1922769533), out settingDescription))
+        if (!GetStore().TryGetSetting<string>(GetKey(), StringTable.Resolve(1922769533), out settingDescription))
         {
             settingDescription = null;
         }
 
-        if (!GetStore().eya<string>(GetKey(), StringTable.Resolve(1922769510), out identity))
+        if (!GetStore().TryGetSetting<string>(GetKey(), StringTable.Resolve(1922769510), out identity))
         {
             identity = null;
         }   
@@ -557,7 +447,7 @@ internal sealed class VisualizationSettings : OrgUnitSettingsCache
         // The cached value always changes, but it is persisted only while a key is set.
         if (!string.IsNullOrEmpty(GetKey()))
         {
-            GetStore().eyc(GetKey(), StringTable.Resolve(1922769426), value);
+            GetStore().SetValue(GetKey(), StringTable.Resolve(1922769426), value);
         }
     }
 
@@ -578,7 +468,7 @@ internal sealed class VisualizationSettings : OrgUnitSettingsCache
 
         if (!string.IsNullOrEmpty(GetKey()))
         {
-            GetStore().eyc(GetKey(), StringTable.Resolve(1922769533), value);
+            GetStore().SetValue(GetKey(), StringTable.Resolve(1922769533), value);
         }
     }
 
@@ -607,7 +497,7 @@ internal sealed class VisualizationSettings : OrgUnitSettingsCache
 
         if (!string.IsNullOrEmpty(GetKey()))
         {
-            GetStore().eyc(GetKey(), StringTable.Resolve(1922769510), value);
+            GetStore().SetValue(GetKey(), StringTable.Resolve(1922769510), identity);
         }
     }
 
@@ -680,32 +570,56 @@ internal sealed class PostureReportBuilder3 : DrawableElement
         return new PostureReportBuilder3(bundle, culture, ReportKind2.Stillness);
     }
 
+    /// <summary>
+    /// A table with two rows each for the hips and the two shoulders, their angles and offsets
+    /// relative to the centre of mass; the right squat's rows are mirrored.
+    /// </summary>
+    public override void Draw(XGraphics graphics, DrawContext context)
+    {
+        var table = new Table(graphics, 0, 0, 7, 6)
+            .SetColumnWidths(new double[] { 20, 2, 10, 10, 10, 10, 10 })
+            .SetRowHeights(ReportStyle.SmallTextSize)
+            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+            .SetTextStyle(ReportStyle.NormalLabelStyle)
+            .SetAlignment(CellAlignment.Left)
+            .DrawCellText(0, 0, Localize(() => Gallabex.Reports.Properties.Resources.Hips), 1, 2)
+            .DrawCellText(0, 2, Localize(() => Gallabex.Reports.Properties.Resources.LeftShoulder), 1, 2)
+            .DrawCellText(0, 4, Localize(() => Gallabex.Reports.Properties.Resources.RightShoulder), 1, 2)
+            .SetAlignment(CellAlignment.Center);
+        var mirrored = kind == ReportKind2.Stillness;
+        FillAngleRows(table, analyzer.HipsToCenterAngle().Value, 0, mirrored);
+        FillAngleRows(table, analyzer.ShoulderLeftToCenterAngle().Value, 2, mirrored);
+        FillAngleRows(table, analyzer.ShoulderRightToCenterAngle().Value, 4, mirrored);
+        table.SetLineStyle(ReportStyle.GridLine)
+            .DrawHorizontalRulesInRange(0, 6, 0, 7);
+    }
+
     private void FillAngleRows(Table table, FigureSet figures, int row, bool mirrored)
     {
         var sign = mirrored ? -1 : 1;
 
-        var firstAngle = sign * ToDisplayAngle(figures.ngl, false);
-        var secondAngle = sign * ToDisplayAngle(figures.ngm, true);
+        var firstAngle = sign * ToDisplayAngle(figures.LeftAngle, false);
+        var secondAngle = sign * ToDisplayAngle(figures.RightAngle, true);
 
-        var maxSpan = Math.Max(Math.Abs(figures.ngn), Math.Abs(figures.ngo));
-        // |ngn| and |ngo| never exceed maxSpan, so balance stays within -200..200. When both are
-        // zero it is 0, not a division by zero. With ngn = 0.2 and ngo = -0.1: maxSpan 0.2, (-0.2
+        var maxSpan = Math.Max(Math.Abs(figures.LeftDistY), Math.Abs(figures.RightDistY));
+        // |LeftDistY| and |RightDistY| never exceed maxSpan, so balance stays within -200..200. When both are
+        // zero it is 0, not a division by zero. With LeftDistY = 0.2 and RightDistY = -0.1: maxSpan 0.2, (-0.2
         // + 0.1) * 100 / 0.2 = -50.
-        var balance = (int)Math.Round(maxSpan != 0.0 ? (-figures.ngn - figures.ngo) * 100.0 / maxSpan : 0.0);
+        var balance = (int)Math.Round(maxSpan != 0.0 ? (-figures.LeftDistY - figures.RightDistY) * 100.0 / maxSpan : 0.0);
 
         // firstAngle and secondAngle already carry sign, so multiplying their difference by sign
         // again cancels it and column 6 reads the same for mirrored and unmirrored rows. Columns
         // 2, 3 and 4 do flip with mirroring. Only the two cells drawn with 1, 2 get the larger
         // padding, which is then put back to BorderWidth, Tolerance for whatever is drawn next.
-        table.DrawCellText(5, row, firstAngle.ToString(mqt), 1, 1)
-         .DrawCellText(5, row + 1, (-secondAngle).ToString(mqt), 1, 1)
-         .DrawCellText(4, row, (sign * figures.ngp * 100.0).ToString(StringTable.Resolve(1922765301), mqt), 1, 1)
-         .DrawCellText(4, row + 1, (sign * figures.ngq * 100.0).ToString(StringTable.Resolve(1922765301), mqt), 1, 1)
-         .DrawCellText(2, row, (-figures.ngn * 100.0).ToString(StringTable.Resolve(1922765301), mqt), 1, 1)
-         .DrawCellText(2, row + 1, (figures.ngo * 100.0).ToString(StringTable.Resolve(1922765301), mqt), 1, 1)
+        table.DrawCellText(5, row, firstAngle.ToString(Culture), 1, 1)
+         .DrawCellText(5, row + 1, (-secondAngle).ToString(Culture), 1, 1)
+         .DrawCellText(4, row, (sign * figures.LeftDistX * 100.0).ToString(StringTable.Resolve(1922765301), Culture), 1, 1)
+         .DrawCellText(4, row + 1, (sign * figures.RightDistX * 100.0).ToString(StringTable.Resolve(1922765301), Culture), 1, 1)
+         .DrawCellText(2, row, (-figures.LeftDistY * 100.0).ToString(StringTable.Resolve(1922765301), Culture), 1, 1)
+         .DrawCellText(2, row + 1, (figures.RightDistY * 100.0).ToString(StringTable.Resolve(1922765301), Culture), 1, 1)
          .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance + ReportStyle.SmallTextSize / 2.0)
-         .DrawCellText(6, row, (sign * (firstAngle - secondAngle)).ToString(mqt), 1, 2)
-         .DrawCellText(3, row, NumberFormatting.FormatWhole(sign * balance, mqt), 1, 2)
+         .DrawCellText(6, row, (sign * (firstAngle - secondAngle)).ToString(Culture), 1, 2)
+         .DrawCellText(3, row, NumberFormatting.FormatWhole(sign * balance, Culture), 1, 2)
          .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance);
     }
 

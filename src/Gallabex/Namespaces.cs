@@ -44,6 +44,10 @@ namespace Gallabex.PostureAssessment.Evaluation.EvaluationData
 {
 }
 
+namespace Gallabex.Communication.Tools
+{
+}
+
 namespace Gallabex.MovementLab.Common
 {
 }

@@ -80,6 +80,14 @@ namespace Microsoft.Identity.Client
         }
 
         /// <summary>
+        /// Drops every cached result of the user.
+        /// </summary>
+        public void Remove(IUser user)
+        {
+            _userTokenCache.Remove(user);
+        }
+
+        /// <summary>
         /// An unsigned JWT issued by the authority for this client.
         /// </summary>
         private string WriteToken(string authority, IEnumerable<Claim> claims)

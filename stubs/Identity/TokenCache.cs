@@ -140,6 +140,22 @@ namespace Microsoft.Identity.Client
             OnAfterAccess();
         }
 
+        internal void Remove(IUser user)
+        {
+            OnBeforeAccess();
+
+            lock (_lock)
+            {
+                var name = ((LocalUser) user).Name;
+                if (_entries.RemoveAll(entry => ((LocalUser) entry.Result.User).Name == name) != 0)
+                {
+                    HasStateChanged = true;
+                }
+            }
+
+            OnAfterAccess();
+        }
+
         private void OnBeforeAccess()
         {
             _beforeAccess?.Invoke(new TokenCacheNotificationArgs());

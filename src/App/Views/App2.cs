@@ -88,7 +88,7 @@ namespace App.Views
             throw new ApplicationException(StringTable.Resolve(0x729bf083) + edition);
         }
 
-        private void Configure(ProductInfo productInfo, StartupOptions options)
+        private void Configure(ProductInfo productInfo, ScanInfo options)
         {
             object[] arguments = new object[3];
             arguments[0] = this;

@@ -10,8 +10,8 @@ namespace App.Views
 
     internal sealed class DetailsView : UserControl, IComponentConnector
     {
-        private PipelineEditor primaryEditor;
-        private PipelineEditor secondaryEditor;
+        private RenderUserControl primaryEditor;
+        private RenderUserControl secondaryEditor;
         private bool contentLoaded;
 
         public DetailsView()
@@ -53,11 +53,11 @@ namespace App.Views
                     break;
 
                 case 2:
-                    this.primaryEditor = (PipelineEditor) target;
+                    this.primaryEditor = (RenderUserControl) target;
                     break;
 
                 case 3:
-                    this.secondaryEditor = (PipelineEditor) target;
+                    this.secondaryEditor = (RenderUserControl) target;
                     break;
 
                 default:

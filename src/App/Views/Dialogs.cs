@@ -171,7 +171,7 @@ namespace App.Views
             // The line break inside the verbatim string puts the data-source text on its own line
             // under the label.
             ExtraText = @$"{Gallabex.Feedback.Properties.Resources.Difference}
-{session.GetDataSource().jnw()}";
+{session.GetDataSource().GetSideBendDifference()}";
         }
     }
 
@@ -196,7 +196,7 @@ namespace App.Views
         {
             // Any non-null DataContext of another type throws here. A null one is skipped.
             var viewModel = (CloseRequestViewModel)DataContext;
-            viewModel?.ons(new EventHandler(OnCloseRequested));
+            viewModel?.AddCloseRequestedHandler(new EventHandler(OnCloseRequested));
         }
 
         void OnCloseRequested(object sender, EventArgs e) { Close(); }

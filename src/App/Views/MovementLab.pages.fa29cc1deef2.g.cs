@@ -1,7 +1,7 @@
 namespace App.Views {
     
     
-    [ViewModel(typeof(ControlHost))]
+    [TypeReference(typeof(ControlHost))]
     public sealed partial class FirstPanel : System.Windows.Controls.UserControl {
         
         public FirstPanel() {

@@ -12,6 +12,20 @@ namespace App.Views
         private readonly ImageSource _otherImageSource;
         private readonly bool _otherIsEasyMode;
 
+        /// <summary>
+        /// The page view shows the view's second exercise, set up like the item's own scene.
+        /// </summary>
+        protected PageSlot(AssessmentSession session, IExerciseView view) : base(session, view)
+        {
+            ExerciseRecord exercise = session.GetRecord().FindExercise(view.GetExerciseId2());
+            _otherIsEasyMode = exercise.GetExerciseMode() == Gallabex.BaseDataTypes.ExerciseMode.Easy;
+            _pageView = new PostureViewScene();
+            _pageView.ApplySettings(session.GetStorage());
+            _pageView.LoadRecord(session.GetRecord());
+            _framePlayer = RenderHelpers.CreateFrameSession(_pageView, exercise, session);
+            _otherImageSource = RenderHelpers.CreateDrawingImage(dc => view.GetDrawAction2()(session.GetDataSource(), dc));
+        }
+
         protected PostureViewScene GetPageView()
         {
             return _pageView;

@@ -7,7 +7,7 @@ namespace App.Views
 	/// <summary>
 	/// Interaction logic for ServiceReportWorkspaceToolContent.xaml
 	/// </summary>
-	[ViewModel(typeof(TabbedWindow))]
+	[TypeReference(typeof(TabbedWindow))]
 	public sealed partial class PersistentWindow : Window
 	{
 		public PersistentWindow()

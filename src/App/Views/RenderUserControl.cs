@@ -56,7 +56,7 @@ namespace App.Views
 			// When the front buffer is unavailable, nothing is drawn.
 			if (d3dImage.IsFrontBufferAvailable)
 			{
-				x.DrawImage(d3dImage, new(new Point(), RenderSize));
+				x.DrawImage(d3dImage, new(new System.Windows.Point(), RenderSize));
 			}
 		}
 

@@ -80,7 +80,7 @@ namespace App.Views
             return null;
         }
     }
-    [ViewModel(typeof(MoveScanDialog))]
+    [TypeReference(typeof(MoveScanDialog))]
     internal sealed partial class OrgUnitNameDialog : System.Windows.Window
     {
         public OrgUnitNameDialog()
@@ -151,6 +151,11 @@ namespace App.Views
 
     public sealed class YesNoSettingViewModel : SettingViewModel
     {
+        public YesNoSettingViewModel(SettingDefinition definition, bool isEditable)
+            : base(definition, isEditable)
+        {
+        }
+
         public bool Yes
         {
             // Reads false when Value is null or not a bool, so Yes and No can both be false.

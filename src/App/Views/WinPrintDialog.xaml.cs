@@ -34,6 +34,9 @@ namespace App.Views
 
             InitializeComponent();
 
+            ZoomViewer.AddIsZoomInEnabledChanged(ZoomViewer_IsZoomInEnabledChanged);
+            ZoomViewer.AddIsZoomOutEnabledChanged(ZoomViewer_IsZoomOutEnabledChanged);
+
             // Build up the combined user visual
 
             _sketchDrawing = new DrawingGroup();

@@ -8,7 +8,7 @@ namespace App.Views
 	/// <summary>
 	/// Window that steps through the pages of a page navigator.
 	/// </summary>
-	[ViewModel(typeof(PageNavigator))]
+	[TypeReference(typeof(PageNavigator))]
 	sealed partial class WizardWindow : Window
 	{
 		/// <summary>

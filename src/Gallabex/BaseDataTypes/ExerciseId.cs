@@ -6,7 +6,6 @@ namespace Gallabex.BaseDataTypes
     public enum ExerciseId
     {
         Unknown,
-        Any,
         StandStillFaceView,
         StandStillSideView,
         SideBend,

@@ -29,14 +29,17 @@ namespace Gallabex.Installation
 
         public bool TrySave(InstallationInfo installationInfo)
         {
-            var isSaved =
-                SecureStorage.Store(GetKey(FieldNames.Id), installationInfo.Id) &&
-                SecureStorage.Store(GetKey(FieldNames.Name), installationInfo.Name) &&
-                SecureStorage.Store(GetKey(FieldNames.OrgUnitParentIds), installationInfo.OrgUnit?.ToString()) &&
-                SecureStorage.Store(GetKey(FieldNames.OrgUnitDisplayName), installationInfo.OrgUnitDisplayName) &&
-                SecureStorage.Store(GetKey(FieldNames.OrgUnitKind), (Enum)installationInfo.OrgUnitKind);
+            lock (SecureStorage.Lock)
+            {
+                var isSaved =
+                    SecureStorage.Store(GetKey(FieldNames.Id), installationInfo.Id) &&
+                    SecureStorage.Store(GetKey(FieldNames.Name), installationInfo.Name) &&
+                    SecureStorage.Store(GetKey(FieldNames.OrgUnitParentIds), installationInfo.OrgUnit?.ToString()) &&
+                    SecureStorage.Store(GetKey(FieldNames.OrgUnitDisplayName), installationInfo.OrgUnitDisplayName) &&
+                    SecureStorage.Store(GetKey(FieldNames.OrgUnitKind), (Enum)installationInfo.OrgUnitKind);
 
-            return isSaved;
+                return isSaved;
+            }
         }
 
         public bool TryClear()

@@ -202,7 +202,7 @@ namespace Gallabex.PostureAssessment
             {
                 foreach (var analyzation in movement.GetRecords())
                 {
-                    analyzation.InvalidateCache();
+                    analyzation.Reset();
                 }
             }
         }

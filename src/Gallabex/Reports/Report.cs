@@ -37,9 +37,9 @@ namespace Gallabex.Reports {
 
 		IEnumerator<IPageSource> IEnumerable<IPageSource>.GetEnumerator() => pages.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => pages.GetEnumerator();
-		public CultureInfo Culture => pageCulture;
+		public CultureInfo Culture => base.Culture;
 
-		public void Write(Stream stream) {
+		public void WriteTo(Stream stream) {
 		  using var document = documentSource.CreateDocument();
 			string
 				author = Localize(() => Resources.PdfAuthor);
@@ -57,7 +57,7 @@ namespace Gallabex.Reports {
 			  // Size and orientation are set first so the graphics are created for the page's
 			  // final dimensions; drawing units are millimeters.
 			  using var pdfPageGraphics = XGraphics.FromPdfPage(pdfPage, XGraphicsPdfPageOptions.Replace, XGraphicsUnit.Millimeter);
-			  page.RenderCentered(pdfPageGraphics, DrawContext.Pdf);
+			  page.Draw(pdfPageGraphics, DrawContext.Pdf);
 		  }
 		  // Passing false leaves the caller's stream open.
 		  document.Save(stream, false);

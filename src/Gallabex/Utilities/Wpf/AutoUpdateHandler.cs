@@ -45,7 +45,7 @@ namespace Gallabex.Utilities.Wpf
 			// so a forced check always contacts the server. CanExecute tests only the version URI,
 			// but Execute does nothing unless the download URI is set too.
 			this.checkForUpdate = new RelayCommand(
-			                                               	delegate
+			                                               	delegate ()
 		                                                      {
 		                                                      	if (versionManager.GetVersionUri() == null ||
 		                                                      	    versionManager.GetDownloadUri() == null)

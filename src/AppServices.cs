@@ -1,0 +1,458 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using App.Views;
+using Gallabex;
+using Gallabex.Authentication;
+using Gallabex.BaseDataTypes;
+using Gallabex.CapturedData;
+using Gallabex.Lab.Properties;
+using Gallabex.Utilities.Wpf;
+using Microsoft.Win32;
+using PdfSharp.Drawing;
+
+/// <summary>
+/// The main window's model: sign-in, the scan that is open, the toolbar commands that open the
+/// program's windows, and the dialogs, messages and busy indication the view models ask for.
+/// </summary>
+internal sealed class AppServices : IUserInteractionService
+{
+    private static readonly Logger Log = new Logger(nameof(AppServices));
+
+    /// <summary>
+    /// The program's own preferences in the registry.
+    /// </summary>
+    public static readonly RegistrySettingsStore SettingsStore = new RegistrySettingsStore(nameof(AppServices), true);
+
+    private readonly IServiceProvider services;
+    private readonly AutoUpdateHandler updateHandler;
+    private readonly ScanInfo options;
+    private readonly UserStatusModel userStatus;
+
+    private Record record;
+    private ScanIdentity scanIdentity;
+    private OrgUnitCode scanOrgUnit;
+    private ReportFactory reportFactory;
+
+    public AppServices(IServiceProvider services, AuthenticationContext authenticationContext, App.Views.ProductInfo productInfo, AutoUpdateHandler updateHandler, ScanInfo options)
+    {
+        this.services = services;
+        this.updateHandler = updateHandler;
+        this.options = options;
+        userStatus = new UserStatusModel(authenticationContext, () => services.ResolveRequiredService<IServiceLocator>().GetUserService(), this);
+
+        // RenamePersonDialog has no view of its own; it shares the scan confirmation window.
+        ElementResolver.RegisterFactory(model => model is RenamePersonDialog ? new ScanAccessibilityWindow() : null);
+
+        OpenRecordCommand = new RelayCommand(OpenRecord, () => userStatus.IsAuthenticated);
+        ShowSettingsCommand = new RelayCommand(ShowSettings, () => userStatus.IsAuthenticated);
+        ShowAboutCommand = new RelayCommand(() => GetWindowService().ShowModalFor(productInfo), null);
+        ShowLogCommand = new RelayCommand(() => ShowLogRequested?.Invoke(this, EventArgs.Empty), null);
+        CloseRecordCommand = new RelayCommand(CloseRecord, HasRecord);
+        ShowSummaryReportCommand = new RelayCommand(() => ShowReport(ReportKind.Summary), HasRecord);
+        ShowBiomechReportCommand = new RelayCommand(() => ShowReport(ReportKind.Biomech), HasRecord);
+        ShowFeedbackCommand = new RelayCommand(ShowFeedback, HasRecord);
+        ShowScoreCommand = new RelayCommand(ShowScore, HasRecord);
+        DeleteScanCommand = new RelayCommand(DeleteScan, HasRecord);
+        MoveScanCommand = new RelayCommand(MoveScan, HasRecord);
+        RenamePersonCommand = new RelayCommand(RenamePerson, HasRecord);
+        userStatus.AddAuthenticationChangedHandler((sender, e) =>
+        {
+            OpenRecordCommand.RaiseCanExecuteChanged();
+            ShowSettingsCommand.RaiseCanExecuteChanged();
+        });
+    }
+
+    /// <summary>
+    /// Raised when the user asks for the trace log; the main window shows it.
+    /// </summary>
+    public event EventHandler ShowLogRequested;
+
+    /// <summary>
+    /// The signed-in user, with the sign-out command.
+    /// </summary>
+    public UserStatusModel UserStatus => userStatus;
+
+    public RelayCommand OpenRecordCommand { get; }
+    public RelayCommand ShowSettingsCommand { get; }
+    public RelayCommand ShowAboutCommand { get; }
+    public RelayCommand ShowLogCommand { get; }
+    public RelayCommand CloseRecordCommand { get; }
+    public RelayCommand ShowSummaryReportCommand { get; }
+    public RelayCommand ShowBiomechReportCommand { get; }
+    public RelayCommand ShowFeedbackCommand { get; }
+    public RelayCommand ShowScoreCommand { get; }
+    public RelayCommand DeleteScanCommand { get; }
+    public RelayCommand MoveScanCommand { get; }
+    public RelayCommand RenamePersonCommand { get; }
+    public ICommand CheckForUpdateCommand => updateHandler.CheckForUpdateCommand;
+    public ICommand ConfirmUpdateInstallationCommand => updateHandler.ConfirmUpdateInstallationCommand;
+
+    /// <summary>
+    /// True for a command-line argument that names an existing scan file to open at start.
+    /// </summary>
+    public static bool IsScanCheckToken(string argument)
+    {
+        return argument != null && !argument.StartsWith("-", StringComparison.Ordinal) && File.Exists(argument);
+    }
+
+    /// <summary>
+    /// Signs the user in, starts the update check and opens the scan named on the command line.
+    /// False when sign-in failed or was cancelled; the main window then closes.
+    /// </summary>
+    public async Task<bool> InitializeAsync()
+    {
+        if (!await userStatus.TrySignInAsync(false))
+        {
+            return false;
+        }
+        updateHandler.OnAppStarted();
+        if (options.GetSource() != null)
+        {
+            await OpenRecordFileAsync(options.GetSource());
+        }
+        else if (options.GetIdentity() != null)
+        {
+            await OpenScanAsync(options.GetIdentity());
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Called when the main window is about to close.
+    /// </summary>
+    public void CloseRequested()
+    {
+        updateHandler.OnAppExiting();
+    }
+
+    /// <summary>
+    /// An error the user can act on (an ApplicationException, or a failed or refused server call)
+    /// is shown as a message and the crash is cancelled; anything else goes on to the crash report.
+    /// </summary>
+    public void HandleCrash(ThreadCancelEventArgs e)
+    {
+        Exception exception = (e.ExceptionObject as Exception).UnwrapException();
+        if (exception is ApplicationException || exception is AbortException)
+        {
+            this.ShowUserError(exception);
+            e.Cancel = true;
+        }
+    }
+
+    private IShowWindowService GetWindowService()
+    {
+        return services.ResolveRequiredService<IShowWindowService>();
+    }
+
+    private bool HasRecord()
+    {
+        return record != null;
+    }
+
+    private void OpenRecord()
+    {
+        var browser = new ScanRecordBrowserViewModel(services, userStatus.UsableOrgUnitsFilter, identity => OpenScanAsync(identity), path => OpenRecordFileAsync(path));
+        GetWindowService().ShowModalFor(browser);
+    }
+
+    /// <summary>
+    /// Opens a scan downloaded from the server into the local store.
+    /// </summary>
+    private async Task OpenScanAsync(ScanIdentity identity)
+    {
+        Record loaded;
+        OrgUnitCode orgUnit;
+        try
+        {
+            IScanServiceClient client = services.ResolveRequiredService<IScanServiceClient>();
+            var stored = await client.GetScanMetadataAsync(identity, CancellationToken.None);
+            orgUnit = stored.Item1?.GetOrgUnitCode();
+            using (Stream stream = await client.OpenScanStream(identity))
+            {
+                if (stream == null)
+                {
+                    throw new ApplicationException(Resources.ReadRecordFailed);
+                }
+                loaded = new BinaryReader(stream).ReadRecord(null);
+            }
+        }
+        catch (Exception e)
+        {
+            Log.Warning(e, "Opening scan " + identity + " failed");
+            ShowErrorMessage(Resources.OpenRecordIdentityFailed);
+            return;
+        }
+        SetScan(loaded, identity, orgUnit);
+    }
+
+    private async Task OpenRecordFileAsync(string path)
+    {
+        Record loaded;
+        try
+        {
+            using (var reader = new BinaryReader(File.OpenRead(path)))
+            {
+                loaded = await Task.Run(() => reader.ReadRecord(null));
+            }
+        }
+        catch (Exception e)
+        {
+            Log.Warning(e, "Opening file " + path + " failed");
+            ShowErrorMessage(Resources.OpenRecordFailed);
+            return;
+        }
+        SetScan(loaded, new ScanIdentity(loaded.GetSubject()?.GetIdentity() ?? PersonIdentity.Unknown, loaded.GetCapturedAt()), null);
+    }
+
+    /// <summary>
+    /// Analyses the record; the reports and the feedback are made from that analysis.
+    /// </summary>
+    private void SetScan(Record loaded, ScanIdentity identity, OrgUnitCode orgUnit)
+    {
+        ReportFactory factory = null;
+        try
+        {
+            DoLongBackgroundAction(() => factory = new ReportFactory(loaded, null, null), Resources.PreparingReport, false);
+        }
+        catch (Exception e)
+        {
+            Log.Warning(e, "Analysing scan " + identity + " failed");
+            ShowErrorMessage(Resources.ErrorAnalyzingScan);
+            return;
+        }
+        record = loaded;
+        scanIdentity = identity;
+        scanOrgUnit = orgUnit;
+        reportFactory = factory;
+        RefreshScanCommands();
+    }
+
+    private void CloseRecord()
+    {
+        record = null;
+        scanIdentity = null;
+        scanOrgUnit = null;
+        reportFactory = null;
+        RefreshScanCommands();
+    }
+
+    private void RefreshScanCommands()
+    {
+        foreach (RelayCommand command in new[] { CloseRecordCommand, ShowSummaryReportCommand, ShowBiomechReportCommand, ShowFeedbackCommand, ShowScoreCommand, DeleteScanCommand, MoveScanCommand, RenamePersonCommand })
+        {
+            command.RaiseCanExecuteChanged();
+        }
+    }
+
+    private void ShowReport(ReportKind kind)
+    {
+        IPageDocument document;
+        try
+        {
+            document = reportFactory.CreateReport(kind, record.GetLanguage() ?? CultureInfo.CurrentUICulture.ToLanguage());
+        }
+        catch (Exception e)
+        {
+            Log.Warning(e, "Creating report " + kind + " failed");
+            ShowErrorMessage(Resources.GenerateReportFailed);
+            return;
+        }
+        GetWindowService().ShowWindowFor(new ReportViewModel(document, kind, scanIdentity, services));
+    }
+
+    private async void ShowFeedback()
+    {
+        PageNavigator navigator;
+        try
+        {
+            navigator = new PageNavigator(services)
+            {
+                Record = record,
+                TrackingPointsCalc = reportFactory.Analysis().GetContext(),
+                AssessmentBundle = reportFactory.Bundle(),
+                FeedbackData = reportFactory.CreateSupplement(null),
+                VisualizationSettings = await services.ResolveRequiredService<VisualizationSettings>().LoadVisualizationAsync(),
+            };
+        }
+        catch (Exception e)
+        {
+            Log.Warning(e, "Creating feedback failed");
+            ShowErrorMessage(Resources.GenerateFeedbackFailed);
+            return;
+        }
+        GetWindowService().ShowModalFor(navigator);
+    }
+
+    private async void ShowScore()
+    {
+        MadrsScores scores;
+        try
+        {
+            scores = await services.ResolveRequiredService<IScanServiceClient>().GetMADRSDataAsync(scanIdentity);
+        }
+        catch (Exception e)
+        {
+            this.ShowUserError(e);
+            return;
+        }
+        if (scores == null || !scores.Total.HasValue)
+        {
+            ShowMessage(Resources.NoMadrsMessage, Resources.NoMadrsTitle, false);
+            return;
+        }
+        GetWindowService().ShowModalFor(new ScoreSummary(scores));
+    }
+
+    private void DeleteScan()
+    {
+        if (GetWindowService().ShowModalFor(new DeleteScanDialog(scanIdentity, services)) == true)
+        {
+            ShowMessage(Resources.ScanHasBeenDeleted, null, false);
+            CloseRecord();
+        }
+    }
+
+    private void MoveScan()
+    {
+        var dialog = new MoveScanDialog(scanIdentity, services, scanOrgUnit);
+        if (GetWindowService().ShowModalFor(dialog) == true)
+        {
+            scanOrgUnit = dialog.NewOrgUnitCode;
+            ShowMessage(Resources.ScanHasBeenMoved, null, false);
+        }
+    }
+
+    private void RenamePerson()
+    {
+        var dialog = new RenamePersonDialog(scanIdentity, services);
+        if (GetWindowService().ShowModalFor(dialog) == true)
+        {
+            scanIdentity = new ScanIdentity(dialog.NewPersonIdentity, scanIdentity.CapturedAt);
+            ShowMessage(Resources.ScanHasBeenRenamed, null, false);
+        }
+    }
+
+    private void ShowSettings()
+    {
+        var editor = new SettingsEditorViewModel(services.ResolveRequiredService<VisualizationSettings>(), this);
+        GetWindowService().ShowModalFor(editor);
+    }
+
+    private static Window GetOwnerWindow()
+    {
+        return Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) ?? Application.Current.MainWindow;
+    }
+
+    public string SelectFileToOpen(string title, string initialDirectory, string filter)
+    {
+        var dialog = new OpenFileDialog { Title = title, InitialDirectory = initialDirectory, Filter = filter };
+        return dialog.ShowDialog(GetOwnerWindow()) == true ? dialog.FileName : null;
+    }
+
+    public string SelectFileToSave(string title, string fileName, string initialDirectory, string filter)
+    {
+        var dialog = new SaveFileDialog { Title = title, FileName = fileName, InitialDirectory = initialDirectory, Filter = filter };
+        return dialog.ShowDialog(GetOwnerWindow()) == true ? dialog.FileName : null;
+    }
+
+    public void ShowErrorMessage(string message, string title = null)
+    {
+        MessageBox.Show(GetOwnerWindow(), message, title ?? string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
+    }
+
+    public void ShowMessage(string message, string title, bool isWarning)
+    {
+        MessageBox.Show(GetOwnerWindow(), message, title ?? string.Empty, MessageBoxButton.OK, isWarning ? MessageBoxImage.Warning : MessageBoxImage.Information);
+    }
+
+    public IDisposable PushWaitCursor()
+    {
+        Cursor previous = Mouse.OverrideCursor;
+        Mouse.OverrideCursor = Cursors.Wait;
+        return ThreadPoolExtensions.CreateDisposable(() => Mouse.OverrideCursor = previous);
+    }
+
+    public void DoLongBackgroundAction(Action action, string message, bool canCancel)
+    {
+        WaitWithBusyWindow(Task.Run(action), message, canCancel);
+    }
+
+    public void DoLongUIAction(Func<Task> action, string message, bool canCancel)
+    {
+        WaitWithBusyWindow(action(), message, canCancel);
+    }
+
+    /// <summary>
+    /// Shows the busy window modally until the task ends, then rethrows the task's exception.
+    /// The window cannot be closed while the task runs.
+    /// </summary>
+    private static void WaitWithBusyWindow(Task task, string message, bool canCancel)
+    {
+        if (!task.IsCompleted)
+        {
+            var busyWindow = new BusyWindow { ShowCancel = canCancel, Owner = GetOwnerWindow() };
+            if (message != null)
+            {
+                busyWindow.Message = message;
+            }
+            busyWindow.Closing += (sender, e) => e.Cancel = !task.IsCompleted;
+            task.ContinueWith(t => busyWindow.Close(), TaskScheduler.FromCurrentSynchronizationContext());
+            busyWindow.ShowDialog();
+        }
+        task.GetAwaiter().GetResult();
+    }
+
+    public void PrintReport(IPageDocument document, bool userPageRangeEnabled, bool currentPageEnabled, int currentPage)
+    {
+        var dialog = new PrintDialog
+        {
+            UserPageRangeEnabled = userPageRangeEnabled,
+            CurrentPageEnabled = currentPageEnabled,
+            MinPage = 1,
+            MaxPage = (uint)document.PageCount,
+            PageRange = new PageRange(1, document.PageCount),
+        };
+        if (dialog.ShowDialog() != true)
+        {
+            return;
+        }
+        int first = 0;
+        int last = document.PageCount - 1;
+        if (dialog.PageRangeSelection == PageRangeSelection.CurrentPage)
+        {
+            first = last = currentPage;
+        }
+        else if (dialog.PageRangeSelection == PageRangeSelection.UserPages)
+        {
+            first = dialog.PageRange.PageFrom - 1;
+            last = dialog.PageRange.PageTo - 1;
+        }
+        var pages = new FixedDocument();
+        for (int i = first; i <= last; i++)
+        {
+            IPageSource page = document[i];
+            XSize size = PageExtensions.GetDimensions(page, XGraphicsUnit.Presentation);
+            var drawing = new DrawingGroup();
+            using (DrawingContext context = drawing.Open())
+            {
+                ImageWriter.DrawRecursive(page, context, DrawContext.Print);
+            }
+            var fixedPage = new FixedPage { Width = size.Width, Height = size.Height };
+            fixedPage.Children.Add(new System.Windows.Controls.Image { Source = new DrawingImage(drawing), Width = size.Width, Height = size.Height });
+            var content = new PageContent();
+            ((IAddChild)content).AddChild(fixedPage);
+            pages.Pages.Add(content);
+        }
+        dialog.PrintDocument(pages.DocumentPaginator, document.Title);
+    }
+}

@@ -1,0 +1,6 @@
+internal enum CellAlignment
+{
+    Left,
+    Right,
+    Center
+}

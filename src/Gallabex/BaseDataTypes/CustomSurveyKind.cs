@@ -1,0 +1,7 @@
+namespace Gallabex.BaseDataTypes
+{
+    public enum CustomSurveyKind
+    {
+        Madrs,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Gallabex.BaseDataTypes
+{
+    public enum ReportFormat
+    {
+        PdfDocument,
+        CurrentPageAsPng,
+        ImageWithDrawings,
+        Html,
+    }
+}

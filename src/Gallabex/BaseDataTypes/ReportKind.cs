@@ -1,0 +1,8 @@
+namespace Gallabex.BaseDataTypes
+{
+    public enum ReportKind
+    {
+        Summary,
+        Biomech,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Gallabex.BaseDataTypes.Settings
+{
+    public enum SettingScope
+    {
+        Security,
+        Reporting,
+        Visualization3D,
+        QPostureScan,
+        QMovementLab,
+        LocalStorage,
+    }
+}

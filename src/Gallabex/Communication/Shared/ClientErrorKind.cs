@@ -1,0 +1,9 @@
+namespace Gallabex.Communication.Shared
+{
+    /// <summary>
+    /// The kind of a client error report. No caller names a member.
+    /// </summary>
+    public enum ClientErrorKind
+    {
+    }
+}

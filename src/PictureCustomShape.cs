@@ -1,0 +1,91 @@
+using MigraDoc.DocumentObjectModel;
+using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDoc.Rendering;
+
+/// <summary>
+/// A figure placed in a MigraDoc paragraph, drawn by <see cref="DrawingShapeRenderer"/> from its
+/// page layout.
+/// </summary>
+internal sealed class PictureCustomShape : CustomShape
+{
+    static PictureCustomShape()
+    {
+        CustomShapeRenderer.RegisterCustomRendererProvider((gfx, shape, renderInfo, fieldInfos) =>
+        {
+            var pictureShape = shape as PictureCustomShape;
+            if (pictureShape == null)
+                return null;
+            return renderInfo == null
+                ? new DrawingShapeRenderer(gfx, pictureShape, fieldInfos)
+                : new DrawingShapeRenderer(gfx, pictureShape, renderInfo, fieldInfos);
+        });
+    }
+
+    private readonly IPageLayout source;
+    private Unit? widthUnit;
+    private Unit? heightUnit;
+    private double? width;
+    private double? height;
+    private bool? lockAspectRatio;
+    private PictureFormat pictureFormat;
+
+    public PictureCustomShape(IPageLayout source)
+    {
+        this.source = source;
+    }
+
+    public IPageLayout GetSource()
+    {
+        return source;
+    }
+
+    /// <summary>
+    /// The widest the figure is drawn; a wider one is scaled down.
+    /// </summary>
+    public Unit? GetWidthUnit()
+    {
+        return widthUnit;
+    }
+
+    public void SetWidthUnit(Unit value)
+    {
+        widthUnit = value;
+    }
+
+    /// <summary>
+    /// The tallest the figure is drawn.
+    /// </summary>
+    public Unit? GetHeightUnit()
+    {
+        return heightUnit;
+    }
+
+    /// <summary>
+    /// The scale factors of the width and height.
+    /// </summary>
+    public double? GetWidth()
+    {
+        return width;
+    }
+
+    public double? GetHeight()
+    {
+        return height;
+    }
+
+    public bool? GetLockAspectRatio()
+    {
+        return lockAspectRatio;
+    }
+
+    public PictureFormat GetPictureFormat()
+    {
+        return pictureFormat;
+    }
+
+    public void SetPictureFormat(PictureFormat value)
+    {
+        SetParent(value);
+        pictureFormat = value;
+    }
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Globalization;
+using Gallabex.BaseDataTypes;
+using Gallabex.CapturedData;
+using Gallabex.PostureAssessment;
+
+/// <summary>
+/// The figures and texts of the feedback pages shown after an assessment, one figure per
+/// exercise view.
+/// </summary>
+public sealed class PostureReportBuilder
+{
+    private readonly AssessmentBundle bundle;
+    private readonly CultureInfo culture;
+    private readonly Gender gender;
+
+    public PostureReportBuilder(AssessmentBundle bundle, Record record, CultureInfo culture)
+    {
+        this.bundle = bundle;
+        this.culture = culture;
+        gender = record.GetSubject()?.GetGender() ?? Gender.Unknown;
+    }
+
+    /// <summary>
+    /// Standing, front view.
+    /// </summary>
+    public IPageLayout GetFlexionAnalyzer()
+    {
+        return new DimensionedFigure(bundle, gender, culture);
+    }
+
+    /// <summary>
+    /// Standing, side view.
+    /// </summary>
+    public IPageLayout GetAlignmentAnalyzer()
+    {
+        return new PostureDiagram(bundle, gender, culture);
+    }
+
+    /// <summary>
+    /// Balance on both legs.
+    /// </summary>
+    public IPageLayout GetAnkleAnalyzer()
+    {
+        return new AssessmentReportPage(bundle, culture);
+    }
+
+    /// <summary>
+    /// Balance on the left leg.
+    /// </summary>
+    public IPageLayout GetShoulderAnalyzer()
+    {
+        return new OverlayRenderer2(bundle, culture);
+    }
+
+    /// <summary>
+    /// Balance on the right leg.
+    /// </summary>
+    public IPageLayout GetPelvisAnalyzer()
+    {
+        return new WatermarkPage(bundle, culture);
+    }
+
+    /// <summary>
+    /// Side bend.
+    /// </summary>
+    public IPageLayout GetKneeAnalyzer()
+    {
+        return new AngleMarkerRenderer(bundle, gender, culture);
+    }
+
+    /// <summary>
+    /// Squat on both legs.
+    /// </summary>
+    public IPageLayout GetHipAnalyzer()
+    {
+        return new PostureDiagramRenderer(bundle, gender, culture);
+    }
+
+    /// <summary>
+    /// Squat on the left leg.
+    /// </summary>
+    public IPageLayout GetTrunkAnalyzer()
+    {
+        return new PostureOverlayView(bundle, gender, culture);
+    }
+
+    /// <summary>
+    /// Squat on the right leg.
+    /// </summary>
+    public IPageLayout GetFootAnalyzer()
+    {
+        return new ExerciseOverlayPage(bundle, gender, culture);
+    }
+
+    /// <summary>
+    /// The height loss, as the summary report writes it.
+    /// </summary>
+    public string GetDisplayName()
+    {
+        return NumberFormatting.FormatPercent(bundle.GetMotionTracker().GetStandingHeight().Value, 1, culture);
+    }
+
+    /// <summary>
+    /// The difference between the side bends to the left and to the right.
+    /// </summary>
+    public string GetSideBendDifference()
+    {
+        var exercise = bundle.GetPoseSettings();
+        return NumberFormatting.FormatPercent(Math.Abs(exercise.GetLeftShoulderAngle().Value - exercise.GetRightShoulderAngle().Value), 1, culture);
+    }
+
+    /// <summary>
+    /// The frames the analysis found for the exercise, from the first to the last; empty when it
+    /// found none.
+    /// </summary>
+    public FrameRange GetFrameRange(ExerciseRecord exercise)
+    {
+        var ranges = bundle.GetOrderedResults(exercise.GetExerciseId());
+        if (ranges.Count == 0)
+        {
+            return FrameRange.Empty;
+        }
+        var result = ranges[0];
+        for (var i = 1; i < ranges.Count; i++)
+        {
+            var range = ranges[i];
+            result = FrameRange.Union(ref result, ref range);
+        }
+        return result;
+    }
+}
