@@ -37,17 +37,19 @@ internal sealed class AppServices : IUserInteractionService
     private readonly AutoUpdateHandler updateHandler;
     private readonly ScanInfo options;
     private readonly UserStatusModel userStatus;
+    private readonly ScenePresenter scene;
 
     private Record record;
     private ScanIdentity scanIdentity;
     private OrgUnitCode scanOrgUnit;
     private ReportFactory reportFactory;
 
-    public AppServices(IServiceProvider services, AuthenticationContext authenticationContext, App.Views.ProductInfo productInfo, AutoUpdateHandler updateHandler, ScanInfo options)
+    public AppServices(IServiceProvider services, AuthenticationContext authenticationContext, App.Views.ProductInfo productInfo, AutoUpdateHandler updateHandler, ScanInfo options, ScenePresenter scene)
     {
         this.services = services;
         this.updateHandler = updateHandler;
         this.options = options;
+        this.scene = scene;
         userStatus = new UserStatusModel(authenticationContext, () => services.ResolveRequiredService<IServiceLocator>().GetUserService(), this);
 
         // RenamePersonDialog has no view of its own; it shares the scan confirmation window.
@@ -65,6 +67,7 @@ internal sealed class AppServices : IUserInteractionService
         DeleteScanCommand = new RelayCommand(DeleteScan, HasRecord);
         MoveScanCommand = new RelayCommand(MoveScan, HasRecord);
         RenamePersonCommand = new RelayCommand(RenamePerson, HasRecord);
+        ExportReportDataCommand = new RelayCommand(ExportReportData, HasRecord);
         userStatus.AddAuthenticationChangedHandler((sender, e) =>
         {
             OpenRecordCommand.RaiseCanExecuteChanged();
@@ -94,6 +97,7 @@ internal sealed class AppServices : IUserInteractionService
     public RelayCommand DeleteScanCommand { get; }
     public RelayCommand MoveScanCommand { get; }
     public RelayCommand RenamePersonCommand { get; }
+    public RelayCommand ExportReportDataCommand { get; }
     public ICommand CheckForUpdateCommand => updateHandler.CheckForUpdateCommand;
     public ICommand ConfirmUpdateInstallationCommand => updateHandler.ConfirmUpdateInstallationCommand;
 
@@ -202,7 +206,16 @@ internal sealed class AppServices : IUserInteractionService
         {
             using (var reader = new BinaryReader(File.OpenRead(path)))
             {
-                loaded = await Task.Run(() => reader.ReadRecord(null));
+                loaded = await Task.Run(() =>
+                {
+                    Record read = reader.ReadRecord(null);
+                    // Preparing the record gives its frames the working joint store that the
+                    // post-processed points stored beside the file are imported into; the
+                    // analysis assigns the exercises afterwards.
+                    new CaptureProcessor(read);
+                    SessionLoader.LoadSession(path, read, Log);
+                    return read;
+                });
             }
         }
         catch (Exception e)
@@ -234,6 +247,7 @@ internal sealed class AppServices : IUserInteractionService
         scanIdentity = identity;
         scanOrgUnit = orgUnit;
         reportFactory = factory;
+        scene.SetRecord(loaded);
         RefreshScanCommands();
     }
 
@@ -243,12 +257,13 @@ internal sealed class AppServices : IUserInteractionService
         scanIdentity = null;
         scanOrgUnit = null;
         reportFactory = null;
+        scene.SetRecord(null);
         RefreshScanCommands();
     }
 
     private void RefreshScanCommands()
     {
-        foreach (RelayCommand command in new[] { CloseRecordCommand, ShowSummaryReportCommand, ShowBiomechReportCommand, ShowFeedbackCommand, ShowScoreCommand, DeleteScanCommand, MoveScanCommand, RenamePersonCommand })
+        foreach (RelayCommand command in new[] { CloseRecordCommand, ShowSummaryReportCommand, ShowBiomechReportCommand, ShowFeedbackCommand, ShowScoreCommand, DeleteScanCommand, MoveScanCommand, RenamePersonCommand, ExportReportDataCommand })
         {
             command.RaiseCanExecuteChanged();
         }
@@ -339,6 +354,27 @@ internal sealed class AppServices : IUserInteractionService
         {
             scanIdentity = new ScanIdentity(dialog.NewPersonIdentity, scanIdentity.CapturedAt);
             ShowMessage(Resources.ScanHasBeenRenamed, null, false);
+        }
+    }
+
+    /// <summary>
+    /// Writes the open scan's assessment as tab-separated values, headed by the scan's org unit.
+    /// </summary>
+    private void ExportReportData()
+    {
+        string path = SelectFileToSave(Resources.ExportReportDataDialogTitle, null, null, Resources.ExportDataFilter);
+        if (path == null)
+        {
+            return;
+        }
+        try
+        {
+            new TableReportWriter(reportFactory.Record(), reportFactory.Bundle(), scanOrgUnit?.ToString()).WriteToFile(path);
+        }
+        catch (Exception e)
+        {
+            Log.Warning(e, "Exporting report data to " + path + " failed");
+            ShowErrorMessage(Resources.ExportDataErrorMessage, Resources.ExportDataErrorDialogCaption);
         }
     }
 

@@ -1,10 +1,12 @@
+using System.Collections.Generic;
+
 internal static class ArrayUtil
 {
     /// <summary>
     /// False for null as well as for an empty array.
     /// </summary>
-    public static bool IsNotEmpty<T>(T[] array)
+    public static bool IsNotEmpty<T>(ICollection<T> array)
     {
-        return array != null && array.Length != 0;
+        return array != null && array.Count != 0;
     }
 }

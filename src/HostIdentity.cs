@@ -51,15 +51,15 @@ public static class HostIdentity
 	}
 
 	/// <summary>
-	/// Characters below space become underscores, e.g. "a\tb" gives "a_b". Longer text is cut to
-	/// its first 63 characters plus a resolved suffix.
+	/// Characters below space become underscores, e.g. "a\tb" gives "a_b". Text longer than
+	/// maxLength is cut to its first maxLength characters plus a resolved suffix.
 	/// </summary>
 	private static string Sanitize(string value, int maxLength)
 	{
 		string text = new string(value.Select(c => c < ' ' ? '_' : c).ToArray());
 		if (text.Length > maxLength)
 		{
-			text = text.Substring(0, 63) + StringTable.Resolve(1922821865);
+			text = text.Substring(0, maxLength) + StringTable.Resolve(1922821865);
 		}
 
 		return text;

@@ -89,11 +89,11 @@ public sealed class LiteGroupQueue<T>
             var queue = connection.GetOrOpenCollection(_collection);
 
             // get first-in document
-            var minId = queue.Min(x => x.Id);
             // The oldest item has the smallest ObjectId, since an ObjectId begins with its
-            // creation timestamp. An empty collection yields no minimum, so this returns false.
-            var nextId = minId?.AsObjectId;
-            if (nextId == null) return false;
+            // creation timestamp. An empty collection yields no minimum, so this returns false
+            // (LiteDB 5's Min throws on an empty collection, so the query takes the first Id).
+            var minId = queue.Query().OrderBy(x => x.Id).Select(x => x.Id).FirstOrDefault();
+            if (minId == null) return false;
 
             // remove document from queue and return
             var doc = queue.FindById(minId);
@@ -134,7 +134,7 @@ public sealed class LiteGroupQueue<T>
             var col = db.GetOrOpenCollection(_collection);
 
             // Retrieve minimum id from collection
-            var min = col.Min(x => x.Id)?.AsObjectId;
+            var min = col.Query().OrderBy(x => x.Id).Select(x => x.Id).FirstOrDefault();
             if (min == null) return false;
 
             id = new EntryKey(min);

@@ -43,7 +43,7 @@ internal sealed class PostureSummaryPage: PlayerBinding {
     UpdateExerciseFloor();
     UpdateSessionFloor();
   }
-  protected override void OnRecordChanged() {
+  protected override void OnCompleted() {
     UpdateRecordFloor();
   }
   protected override void OnRefresh() {

@@ -389,9 +389,10 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 			}
 			catch (Exception ex)
 			{
+				// Logged only: this handler is async void, so a rethrow would end the process
+				// instead of letting the next tick retry.
 				Log.Warning(ex, StringTable.Resolve(1922816522));
 				drawingDirty = true;
-				throw;
 			}
 		}
 		finally

@@ -73,7 +73,7 @@ public class ExportTests
 	/// Assembly.GetEntryAssembly() gives a program as it does in the application; in the test
 	/// runner's own AppDomain it gives null.
 	/// </summary>
-	private static void RunAsProgram(string folder, CrossAppDomainDelegate action)
+	internal static void RunAsProgram(string folder, CrossAppDomainDelegate action)
 	{
 		AssemblyBuilder program = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Program"), AssemblyBuilderAccess.Save, folder);
 		TypeBuilder type = program.DefineDynamicModule("Program", "Program.exe").DefineType("Program");

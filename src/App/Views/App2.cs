@@ -12,6 +12,7 @@ namespace App.Views
     using System.Runtime.InteropServices;
     using System.Threading.Tasks;
     using System.Windows;
+    using System.Windows.Threading;
 
     /// <summary>
     /// Application entry point. It wires crash handling, starts the app, and builds the storage,
@@ -56,6 +57,35 @@ namespace App.Views
             arguments[0] = this;
             arguments[1] = e;
             ResourceLoader.GetSharedStore().Execute(ResourceLoader.GetManifestStream(), "d+=eYR[]\\4", arguments);
+
+            ScanInfo options = ScanInfo.Parse(e.Args);
+            // No command-line option names an edition, so the current one is used.
+            ProductInfo productInfo = this.GetProductInfo(null);
+            this.SetUpAutoUpdate(productInfo);
+            ShellWindow window = new ShellWindow();
+            InstallationRepository installationRepository = CreateInstallationRepository(productInfo);
+            AuthenticationContext authenticationContext = CreateAuthenticationContext(window, productInfo);
+            IServiceLocator serviceLocator = CreateServiceLocator(productInfo, authenticationContext, installationRepository, UpdateChecker.GetEntryAssemblyVersion());
+            VisualizationSettings settings = CreateVisualizationSettings(productInfo, serviceLocator);
+            IScansStorage storage = CreateScanStorage(productInfo);
+            Dictionary<Type, object> services = new Dictionary<Type, object>();
+            services.Add(typeof(Dispatcher), base.Dispatcher);
+            services.Add(typeof(IShowWindowService), new WindowService());
+            services.Add(typeof(IScanServiceClient), new ScanRepository(storage, serviceLocator, authenticationContext));
+            services.Add(typeof(IServiceLocator), serviceLocator);
+            services.Add(typeof(VisualizationSettings), settings);
+            ScenePresenter scene = new ScenePresenter(window.GetViewModel());
+            AppServices appServices = new AppServices(new ServiceLocator(services), authenticationContext, productInfo, this.autoUpdateHandler, options, scene);
+            // The view models' dialogs, messages and busy indication go through the main window's
+            // model, which is built over the services above.
+            services.Add(typeof(Gallabex.IUserInteractionService), appServices);
+            this.disposable = ThreadPoolExtensions.CreateDisposable(() => {
+                scene.Dispose();
+                settings.Dispose();
+            });
+            window.DataContext = appServices;
+            base.MainWindow = window;
+            window.Show();
         }
 
         /// <summary>

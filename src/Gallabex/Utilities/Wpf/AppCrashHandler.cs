@@ -305,14 +305,15 @@ namespace Gallabex.Utilities.Wpf
                     if (!string.IsNullOrWhiteSpace(logText))
                     {
                         // Reverse before Take, so the result holds at most count items, newest
-                        // first. A count of zero or less gives an empty array.
+                        // first. A count of zero or less gives an empty array. The file is split
+                        // on the divider line WriteReportToLogFile ends each entry with, so each
+                        // item keeps its own header line.
                         logItems = logText
-                            .Split(new[] { "----------------------------------------------------------------------" + Environment.NewLine + "-------------------------------------------" }, StringSplitOptions.RemoveEmptyEntries)
+                            .Split(new[] { new string('-', 70) + Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
                             .Select(item => item.StartsWith(Environment.NewLine) ? item : Environment.NewLine + item) // add Environment.NewLine at front so the item starts on its own line
                             .Where(item => !string.IsNullOrWhiteSpace(item))
                             .Reverse()
                             .Take(count)
-                            .Select(item => item[0] == '[' ? item : "-------------------------------------------" + item)
                             .ToArray();
                     }
                 }
@@ -494,7 +495,7 @@ namespace Gallabex.Utilities.Wpf
             report.AppendLine("Application information:");
             report.AppendFormat("Command line:\t{0}.", Environment.CommandLine);
             report.AppendLine();
-            report.AppendFormat("Running as 32Bit app:\t{0}.", Environment.Is64BitProcess);
+            report.AppendFormat("Running as 32Bit app:\t{0}.", !Environment.Is64BitProcess);
             report.AppendLine();
             report.AppendLine();
         }
@@ -561,7 +562,7 @@ namespace Gallabex.Utilities.Wpf
 
             // The mail body only asks the user to paste. The report itself reaches the mail
             // through the clipboard set above.
-            string mailToUri = string.Format("mailto:{0}?subject={1}&;body=--- Please paste your Clipboard below ---",
+            string mailToUri = string.Format("mailto:{0}?subject={1}&body=--- Please paste your Clipboard below ---",
                                              emailAddress, Uri.EscapeDataString("Application Crash Report"));
             // A mailto URI is passed to the shell, which opens the registered mail program.
             Process.Start(mailToUri);

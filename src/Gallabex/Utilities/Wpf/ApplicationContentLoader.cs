@@ -65,16 +65,18 @@ namespace Gallabex.Utilities.Wpf
                 culture = CultureInfo.CurrentUICulture;
 
             // Expects names of the form "xx-YY": "en-US" gives "en" and "US", so the candidates
-            // are Root\en\US\file, Root\en\file and Root\file.
-            var languageProvince = culture.Name.Substring(0, 2);
-            var country = culture.Name.Substring(3);
+            // are Root\en\US\file, Root\en\file and Root\file. A neutral culture ("en") has no
+            // country path, and the invariant culture ("") only Root\file.
+            var name = culture.Name;
+            if (name.Length > 3)
             {
                 // Paths are yielded lazily, so the callers stop building them at the first match.
-                var path = Path.Combine(RootFolder, languageProvince, country, fileName);
+                var path = Path.Combine(RootFolder, name.Substring(0, 2), name.Substring(3), fileName);
                 yield return path;
             }
+            if (name.Length >= 2)
             {
-                var path = Path.Combine(RootFolder, languageProvince, fileName);
+                var path = Path.Combine(RootFolder, name.Substring(0, 2), fileName);
                 yield return path;
             }
             {

@@ -127,7 +127,7 @@ namespace Gallabex.Utilities.Wpf
 		/// </summary>
 		public override void OnUIReady()
 		{
-			CheckAccess();
+			VerifyAccess();
 			if (IsInstallationRequested)
 			{
 				DownloadNewVersion();
@@ -149,7 +149,7 @@ namespace Gallabex.Utilities.Wpf
 		/// </summary>
 		public void OnAppStarted()
 		{
-			CheckAccess();
+			VerifyAccess();
 			if (versionManager.GetVersionUri() == null)
 			{
 				return;
@@ -173,7 +173,7 @@ namespace Gallabex.Utilities.Wpf
 		/// </summary>
 		public void OnAppExiting()
 		{
-			CheckAccess();
+			VerifyAccess();
 			// The user is prompted on exit when an installation was requested, or when an update
 			// is known that has not yet been announced. FoundUpdateServerVersion sets
 			// installerPreloading back to true.

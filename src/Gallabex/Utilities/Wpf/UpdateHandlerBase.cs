@@ -75,11 +75,11 @@ namespace Gallabex.Utilities.Wpf {
         private bool isInstallationRequested;
         public bool IsInstallationRequested {
             get {
-                this.CheckAccess();
+                this.VerifyAccess();
                 return this.isInstallationRequested;
             }
             protected set {
-                this.CheckAccess();
+                this.VerifyAccess();
                 this.isInstallationRequested = value;
                 this.UpdateInstallationCommands();
             }
