@@ -1,8 +1,9 @@
-using System.IO;
-
 // Stand-in for the obfuscator's virtual machine that runs the hidden method bodies. The bodies
 // are absent and are not rebuilt: the calls that return nothing do nothing, and the calls that
 // return a value return null. Callers keep their own handling of that.
+
+using System.IO;
+
 public class CryptoTransform
 {
 	public CryptoTransform(ResourcesManager store)
