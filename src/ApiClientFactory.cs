@@ -11,10 +11,7 @@ using System.Threading.Tasks;
 /// </summary>
 internal sealed class ApiClientFactory : IServiceLocator
 {
-    /// <summary>
-    /// The header that carries the installation id.
-    /// </summary>
-    public const string InstallationIdHeader = "Installation-Id";
+    private const string InstallationIdHeader = "Installation-Id";
 
     private readonly UserServiceClient userService;
 

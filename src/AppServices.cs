@@ -39,7 +39,6 @@ internal sealed class AppServices : IUserInteractionService
     private readonly UserStatusModel userStatus;
     private readonly ScenePresenter scene;
 
-    private Record record;
     private ScanIdentity scanIdentity;
     private OrgUnitCode scanOrgUnit;
     private ReportFactory reportFactory;
@@ -160,7 +159,7 @@ internal sealed class AppServices : IUserInteractionService
 
     private bool HasRecord()
     {
-        return record != null;
+        return reportFactory != null;
     }
 
     private void OpenRecord()
@@ -243,26 +242,24 @@ internal sealed class AppServices : IUserInteractionService
             ShowErrorMessage(Resources.ErrorAnalyzingScan);
             return;
         }
-        record = loaded;
-        scanIdentity = identity;
-        scanOrgUnit = orgUnit;
-        reportFactory = factory;
-        scene.SetRecord(loaded);
-        RefreshScanCommands();
+        ShowScan(factory, identity, orgUnit);
     }
 
     private void CloseRecord()
     {
-        record = null;
-        scanIdentity = null;
-        scanOrgUnit = null;
-        reportFactory = null;
-        scene.SetRecord(null);
-        RefreshScanCommands();
+        ShowScan(null, null, null);
     }
 
-    private void RefreshScanCommands()
+    /// <summary>
+    /// Makes the analysed scan the open one, or none for null, and refreshes the commands that
+    /// need one.
+    /// </summary>
+    private void ShowScan(ReportFactory factory, ScanIdentity identity, OrgUnitCode orgUnit)
     {
+        reportFactory = factory;
+        scanIdentity = identity;
+        scanOrgUnit = orgUnit;
+        scene.SetRecord(factory?.Record());
         foreach (RelayCommand command in new[] { CloseRecordCommand, ShowSummaryReportCommand, ShowBiomechReportCommand, ShowFeedbackCommand, ShowScoreCommand, DeleteScanCommand, MoveScanCommand, RenamePersonCommand, ExportReportDataCommand })
         {
             command.RaiseCanExecuteChanged();
@@ -274,7 +271,7 @@ internal sealed class AppServices : IUserInteractionService
         IPageDocument document;
         try
         {
-            document = reportFactory.CreateReport(kind, record.GetLanguage() ?? CultureInfo.CurrentUICulture.ToLanguage());
+            document = reportFactory.CreateReport(kind, reportFactory.Record().GetLanguage() ?? CultureInfo.CurrentUICulture.ToLanguage());
         }
         catch (Exception e)
         {
@@ -292,7 +289,7 @@ internal sealed class AppServices : IUserInteractionService
         {
             navigator = new PageNavigator(services)
             {
-                Record = record,
+                Record = reportFactory.Record(),
                 TrackingPointsCalc = reportFactory.Analysis().GetContext(),
                 AssessmentBundle = reportFactory.Bundle(),
                 FeedbackData = reportFactory.CreateSupplement(null),

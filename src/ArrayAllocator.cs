@@ -6,7 +6,7 @@ sealed class ArrayAllocator<T> : Buffer2<T>
 {
     public static readonly ArrayAllocator<T> Shared = new ArrayAllocator<T>();
 
-    public void Clear()
+    public void Release()
     {
     }
 

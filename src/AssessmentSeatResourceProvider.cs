@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// The scene's service registry: one service per type. GetService(Type) returns null for a type
-/// that is not registered, GetService&lt;T&gt; throws, and AddService throws when the type is
-/// already registered.
+/// The scene's service registry: one service per type.
 /// </summary>
 internal sealed class AssessmentSeatResourceProvider : SharpDX.IServiceRegistry
 {

@@ -129,28 +129,9 @@ public sealed partial class BalancePage : ReportPage
     /// </summary>
     private void DrawLegHeader(XGraphics g, double x, double y, string title, double sidewaysShare, double forwardShare, double envelopeArea)
     {
-        new Gallabex.Reports.Drawing.Table(g, x, y, 2, 4)
-            .SetColumnWidths(new double[] { 40, 20 })
-            .SetRowHeights(ReportStyle.SmallTextSize)
-            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
-            .SetAlignment(CellAlignment.Left)
-            .SetTextStyle(ReportStyle.InverseBoldStyle)
-            .SetBackground(ReportStyle.PrimaryColor)
-            .DrawCellText(0, 0, title, 2, 1)
-            .SetBackground(null)
-            .SetTextStyle(ReportStyle.NormalLabelStyle)
-            .DrawCellText(0, 1, Localize(() => Resources.Sideways), 1, 1)
-            .DrawCellText(0, 2, Localize(() => Resources.Forward), 1, 1)
-            .DrawCellText(0, 3, Localize(() => Resources.SwayEnvelope), 1, 1)
-            .SetAlignment(CellAlignment.Center)
-            .DrawCellText(1, 1, ((int)System.Math.Round(sidewaysShare)).ToString(this.Culture), 1, 1)
-            .DrawCellText(1, 2, ((int)System.Math.Round(forwardShare)).ToString(this.Culture), 1, 1)
-            .DrawCellText(1, 3, (envelopeArea * 10000.0).ToString("0.0", this.Culture), 1, 1)
-            .SetLineStyle(ReportStyle.GridLine)
-            .DrawHorizontalRulesInRange(0, 4, 0, 2)
-            .DrawVerticalRules(0, 0, 3)
-            .DrawVerticalRules(1, 1, 3)
-            .DrawVerticalRules(2, 0, 3);
+        DrawValueTable(g, x, y, new double[] { 40, 20 }, title,
+            new[] { Localize(() => Resources.Sideways), Localize(() => Resources.Forward), Localize(() => Resources.SwayEnvelope) },
+            new[] { ((int)System.Math.Round(sidewaysShare)).ToString(this.Culture), ((int)System.Math.Round(forwardShare)).ToString(this.Culture), (envelopeArea * 10000.0).ToString("0.0", this.Culture) });
     }
 
     private void DrawCenterOfMass(XGraphics g, double x, double y)

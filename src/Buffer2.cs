@@ -9,6 +9,4 @@ internal interface Buffer2<T> where T : struct
     T[] RentExact(int size);
 
     void Return(T[] array);
-
-    void Clear();
 }

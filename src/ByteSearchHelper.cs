@@ -15,70 +15,40 @@ internal static partial class ByteSearchHelper
     private const int HashLogChain = 15;
     private const int MaxChainAttempts = 256;
 
+    private unsafe delegate int PinnedBlock(byte* s, byte* d, int ic, int oc);
+
     public static unsafe int Compress(byte[] s, int i, int ic, byte[] d, int o, int oc)
     {
-        ValidateBuffers(s, i, ref ic, d, o, ref oc);
-        if (ic == 0) return 0;
-
-        fixed (byte* ps = s)
-        fixed (byte* pd = d)
-        {
-            var r = Compress(ps + i, pd + o, ic, oc);
-            return r > 0 ? r : -1;
-        }
+        return CompressPinned(s, i, ic, d, o, oc, Compress);
     }
 
     public static unsafe int Decompress(byte[] s, int i, int ic, byte[] d, int o, int oc, bool knownOutputLength)
     {
-        ValidateBuffers(s, i, ref ic, d, o, ref oc);
-        if (ic == 0) return 0;
-
-        fixed (byte* ps = s)
-        fixed (byte* pd = d)
-        {
-            return Decompress(ps + i, ic, pd + o, oc, knownOutputLength);
-        }
+        return RunPinned(s, i, ic, d, o, oc, (ps, pd, n, m) => Decompress(ps, n, pd, m, knownOutputLength));
     }
 
     public static unsafe int CompressWide(byte[] s, int i, int ic, byte[] d, int o, int oc)
     {
-        ValidateBuffers(s, i, ref ic, d, o, ref oc);
-        if (ic == 0) return 0;
-
-        fixed (byte* ps = s)
-        fixed (byte* pd = d)
-        {
-            var r = CompressWide(ps + i, pd + o, ic, oc);
-            return r > 0 ? r : -1;
-        }
+        return CompressPinned(s, i, ic, d, o, oc, CompressWide);
     }
 
     public static unsafe int DecompressUnchecked(byte[] s, int i, int ic, byte[] d, int o, int oc, bool knownOutputLength)
     {
-        ValidateBuffers(s, i, ref ic, d, o, ref oc);
-        if (ic == 0) return 0;
-
-        fixed (byte* ps = s)
-        fixed (byte* pd = d)
-        {
-            return DecompressUnchecked(ps + i, ic, pd + o, oc, knownOutputLength);
-        }
+        return RunPinned(s, i, ic, d, o, oc, (ps, pd, n, m) => DecompressUnchecked(ps, n, pd, m, knownOutputLength));
     }
 
     public static unsafe int CompressBytes(byte[] s, int i, int ic, byte[] d, int o, int oc)
     {
-        ValidateBuffers(s, i, ref ic, d, o, ref oc);
-        if (ic == 0) return 0;
-
-        fixed (byte* ps = s)
-        fixed (byte* pd = d)
-        {
-            var r = CompressBytes(ps + i, pd + o, ic, oc);
-            return r > 0 ? r : -1;
-        }
+        return CompressPinned(s, i, ic, d, o, oc, CompressBytes);
     }
 
     public static unsafe int CompressBytesWide(byte[] s, int i, int ic, byte[] d, int o, int oc)
+    {
+        return CompressPinned(s, i, ic, d, o, oc, CompressBytesWide);
+    }
+
+    /// <summary>Checks the ranges, pins both arrays and runs block on them; an empty input gives 0.</summary>
+    private static unsafe int RunPinned(byte[] s, int i, int ic, byte[] d, int o, int oc, PinnedBlock block)
     {
         ValidateBuffers(s, i, ref ic, d, o, ref oc);
         if (ic == 0) return 0;
@@ -86,9 +56,18 @@ internal static partial class ByteSearchHelper
         fixed (byte* ps = s)
         fixed (byte* pd = d)
         {
-            var r = CompressBytesWide(ps + i, pd + o, ic, oc);
-            return r > 0 ? r : -1;
+            return block(ps + i, pd + o, ic, oc);
         }
+    }
+
+    /// <summary>RunPinned for a compressor, which returns 0 when the output is full; that becomes -1.</summary>
+    private static unsafe int CompressPinned(byte[] s, int i, int ic, byte[] d, int o, int oc, PinnedBlock compress)
+    {
+        return RunPinned(s, i, ic, d, o, oc, (ps, pd, n, m) =>
+        {
+            var r = compress(ps, pd, n, m);
+            return r > 0 ? r : -1;
+        });
     }
 
     private static unsafe uint Hash(byte* p, int bits)
@@ -186,37 +165,15 @@ internal static partial class ByteSearchHelper
         return CompressSmall(t, i, o, ic, oc);
     }
 
+    /// <summary>
+    /// The same as CompressLargeWide: the table of 4096 pointers serves as a table of 4096 offsets
+    /// from i (a pointer is at least 4 bytes wide, and the table starts zeroed).
+    /// </summary>
     private static unsafe int CompressLarge(byte** t, byte* i, byte* o, int ic, int oc)
     {
-        byte* ip = i + 1;
-        byte* anchor = i;
-        byte* iend = i + ic;
-        byte* mflimit = iend - MatchFindLimit;
-        byte* matchlimit = iend - LastLiterals;
-        byte* oi = o;
-        byte* olim = o + oc;
-        int misses = 0;
-
-        while (ip < mflimit)
-        {
-            uint h = Hash(ip, HashLog);
-            byte* r = t[h] == null ? i : t[h]; // as CompressLargeWide, an empty entry means position 0
-            t[h] = ip;
-
-            if (ip - r > MaxDistance || *(uint*)r != *(uint*)ip)
-            {
-                ip += 1 + (misses++ >> 6);
-                continue;
-            }
-
-            misses = 0;
-            if (EncodeFoundMatch(ref ip, ref oi, ref anchor, r, i, matchlimit, olim) != 0) return 0;
-        }
-
-        return EncodeLastLiterals(anchor, iend, o, oi, olim);
+        return CompressLargeWide((uint*)t, i, o, ic, oc);
     }
 
-    /// <summary>Same output as CompressLarge; the table holds offsets from i instead of pointers.</summary>
     private static unsafe int CompressLargeWide(uint* t, byte* i, byte* o, int ic, int oc)
     {
         byte* ip = i + 1;

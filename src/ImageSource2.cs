@@ -4,7 +4,8 @@ using MigraDoc.DocumentObjectModel.Shapes;
 using MigraDoc.Rendering;
 
 /// <summary>
-/// A bitmap placed in a MigraDoc paragraph, drawn by <see cref="ImageShapeRenderer"/>.
+/// A bitmap placed in a MigraDoc paragraph, drawn by <see cref="ImageShapeRenderer"/>. Only its
+/// width limit is ever set; the renderer's other settings read as unset.
 /// </summary>
 internal sealed class ImageSource2 : CustomShape
 {
@@ -23,12 +24,6 @@ internal sealed class ImageSource2 : CustomShape
 
     private readonly BitmapSource bitmapSource;
     private Unit? constraintWidth;
-    private Unit? constraintHeight;
-    private double? resolution;
-    private double? scaleWidth;
-    private double? scaleHeight;
-    private bool? lockAspectRatio;
-    private PictureFormat pictureFormat;
 
     public ImageSource2(BitmapSource bitmapSource)
     {
@@ -55,7 +50,7 @@ internal sealed class ImageSource2 : CustomShape
 
     public Unit? GetConstraintHeight()
     {
-        return constraintHeight;
+        return null;
     }
 
     /// <summary>
@@ -63,26 +58,26 @@ internal sealed class ImageSource2 : CustomShape
     /// </summary>
     public double? GetResolution()
     {
-        return resolution;
+        return null;
     }
 
     public double? GetScaleWidth()
     {
-        return scaleWidth;
+        return null;
     }
 
     public double? GetScaleHeight()
     {
-        return scaleHeight;
+        return null;
     }
 
     public bool? GetLockAspectRatio()
     {
-        return lockAspectRatio;
+        return null;
     }
 
     public PictureFormat GetPictureFormat()
     {
-        return pictureFormat;
+        return null;
     }
 }

@@ -4,7 +4,8 @@ using MigraDoc.Rendering;
 
 /// <summary>
 /// A figure placed in a MigraDoc paragraph, drawn by <see cref="DrawingShapeRenderer"/> from its
-/// page layout.
+/// page layout. Only its width limit and crop are ever set; the renderer's other settings read as
+/// unset.
 /// </summary>
 internal sealed class PictureCustomShape : CustomShape
 {
@@ -23,10 +24,6 @@ internal sealed class PictureCustomShape : CustomShape
 
     private readonly IPageLayout source;
     private Unit? widthUnit;
-    private Unit? heightUnit;
-    private double? width;
-    private double? height;
-    private bool? lockAspectRatio;
     private PictureFormat pictureFormat;
 
     public PictureCustomShape(IPageLayout source)
@@ -57,7 +54,7 @@ internal sealed class PictureCustomShape : CustomShape
     /// </summary>
     public Unit? GetHeightUnit()
     {
-        return heightUnit;
+        return null;
     }
 
     /// <summary>
@@ -65,17 +62,17 @@ internal sealed class PictureCustomShape : CustomShape
     /// </summary>
     public double? GetWidth()
     {
-        return width;
+        return null;
     }
 
     public double? GetHeight()
     {
-        return height;
+        return null;
     }
 
     public bool? GetLockAspectRatio()
     {
-        return lockAspectRatio;
+        return null;
     }
 
     public PictureFormat GetPictureFormat()

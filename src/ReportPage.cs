@@ -76,4 +76,42 @@ public abstract class ReportPage : ChartBase, IPageSource, IPrintable
     {
         return ReportStyle.DefaultUnit;
     }
+
+    /// <summary>
+    /// A two-column table: a caption across both columns, one row per label with its value, then
+    /// the note across both columns when there is one. Returns its bounds.
+    /// </summary>
+    protected XRect DrawValueTable(XGraphics graphics, double x, double y, double[] columnWidths, string caption, string[] labels, string[] values, string note = null)
+    {
+        int last = labels.Length;
+        var table = new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, note == null ? last + 1 : last + 2)
+            .SetColumnWidths(columnWidths)
+            .SetRowHeights(ReportStyle.SmallTextSize)
+            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+            .SetAlignment(CellAlignment.Left)
+            .SetTextStyle(ReportStyle.InverseBoldStyle)
+            .SetBackground(ReportStyle.PrimaryColor)
+            .DrawCellText(0, 0, caption, 2, 1)
+            .SetBackground(null)
+            .SetTextStyle(ReportStyle.NormalLabelStyle);
+        for (int i = 0; i < labels.Length; i++)
+        {
+            table.DrawCellText(0, i + 1, labels[i], 1, 1);
+        }
+        if (note != null)
+        {
+            table.DrawCellText(0, last + 1, note, 2, 1);
+        }
+        table.SetAlignment(CellAlignment.Center);
+        for (int i = 0; i < values.Length; i++)
+        {
+            table.DrawCellText(1, i + 1, values[i], 1, 1);
+        }
+        return table.SetLineStyle(ReportStyle.GridLine)
+            .DrawHorizontalRulesInRange(0, last + 1, 0, 2)
+            .DrawVerticalRules(0, 0, last)
+            .DrawVerticalRules(1, 1, last)
+            .DrawVerticalRules(2, 0, last)
+            .GetTableBounds();
+    }
 }

@@ -98,25 +98,8 @@ public sealed class StandingBalanceBilateralPage2 : ReportPage
     {
         var faceView = Bundle.GetFaceTracker();
 
-        new Gallabex.Reports.Drawing.Table(gfx, 73, 141, 2, 3)
-            .SetColumnWidths(new double[] { 60, 20 })
-            .SetRowHeights(ReportStyle.SmallTextSize)
-            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
-            .SetAlignment(CellAlignment.Left)
-            .SetTextStyle(ReportStyle.InverseBoldStyle)
-            .SetBackground(ReportStyle.PrimaryColor)
-            .DrawCellText(0, 0, Localize(() => Resources.BilateralStance), 2, 1)
-            .SetBackground(null)
-            .SetTextStyle(ReportStyle.NormalLabelStyle)
-            .DrawCellText(0, 1, Localize(() => Resources.WeightDistribution), 1, 1)
-            .DrawCellText(0, 2, Localize(() => Resources.SwayEnvelope), 1, 1)
-            .SetAlignment(CellAlignment.Center)
-            .DrawCellText(1, 1, ((int)Math.Round(faceView.Score())).ToString(Culture), 1, 1)
-            .DrawCellText(1, 2, (faceView.GetTotalValue() * 10000.0).ToString("0.0", Culture), 1, 1)
-            .SetLineStyle(ReportStyle.GridLine)
-            .DrawHorizontalRulesInRange(0, 3, 0, 2)
-            .DrawVerticalRules(0, 0, 2)
-            .DrawVerticalRules(1, 1, 2)
-            .DrawVerticalRules(2, 0, 2);
+        DrawValueTable(gfx, 73, 141, new double[] { 60, 20 }, Localize(() => Resources.BilateralStance),
+            new[] { Localize(() => Resources.WeightDistribution), Localize(() => Resources.SwayEnvelope) },
+            new[] { ((int)Math.Round(faceView.Score())).ToString(Culture), (faceView.GetTotalValue() * 10000.0).ToString("0.0", Culture) });
     }
 }

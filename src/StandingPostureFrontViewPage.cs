@@ -99,32 +99,10 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
         int bodyMass = (int)System.Math.Round(analyzer.GetCenterOfMassValue().Value * 100.0);
         int pelvis = (int)System.Math.Round(analyzer.GetHipsMiddlePoint().Value * 100.0);
 
-        return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 6)
-            .SetColumnWidths(new double[] { 60, 8 })
-            .SetRowHeights(ReportStyle.SmallTextSize)
-            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
-            .SetAlignment(CellAlignment.Left)
-            .SetTextStyle(ReportStyle.InverseBoldStyle)
-            .SetBackground(ReportStyle.PrimaryColor)
-            .DrawCellText(0, 0, Localize(() => Resources.LateralDisplacementFromMidline), 2, 1)
-            .SetBackground(null)
-            .SetTextStyle(ReportStyle.NormalLabelStyle)
-            .DrawCellText(0, 1, Localize(() => Resources.CenterOfHead), 1, 1)
-            .DrawCellText(0, 2, Localize(() => Resources.CenterOfShoulders), 1, 1)
-            .DrawCellText(0, 3, Localize(() => Resources.CenterOfBodyMass), 1, 1)
-            .DrawCellText(0, 4, Localize(() => Resources.CenterOfPelvis), 1, 1)
-            .DrawCellText(0, 5, Localize(() => Resources.StandingPostureFrontViewPageNoteUnderTopTable), 2, 1)
-            .SetAlignment(CellAlignment.Center)
-            .DrawCellText(1, 1, head.ToString(Culture), 1, 1)
-            .DrawCellText(1, 2, shoulders.ToString(Culture), 1, 1)
-            .DrawCellText(1, 3, bodyMass.ToString(Culture), 1, 1)
-            .DrawCellText(1, 4, pelvis.ToString(Culture), 1, 1)
-            .SetLineStyle(ReportStyle.GridLine)
-            .DrawHorizontalRulesInRange(0, 5, 0, 2)
-            .DrawVerticalRules(0, 0, 4)
-            .DrawVerticalRules(1, 1, 4)
-            .DrawVerticalRules(2, 0, 4)
-            .GetTableBounds();
+        return DrawValueTable(graphics, x, y, new double[] { 60, 8 }, Localize(() => Resources.LateralDisplacementFromMidline),
+            new[] { Localize(() => Resources.CenterOfHead), Localize(() => Resources.CenterOfShoulders), Localize(() => Resources.CenterOfBodyMass), Localize(() => Resources.CenterOfPelvis) },
+            new[] { head.ToString(Culture), shoulders.ToString(Culture), bodyMass.ToString(Culture), pelvis.ToString(Culture) },
+            Localize(() => Resources.StandingPostureFrontViewPageNoteUnderTopTable));
     }
 
     /// <summary>
@@ -189,32 +167,8 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
     /// </summary>
     private XRect DrawAngleTable(XGraphics graphics, double x, double y, string caption, string[] labels, double[] angles)
     {
-        var table = new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, labels.Length + 1)
-            .SetColumnWidths(new double[] { 60, 8 })
-            .SetRowHeights(ReportStyle.SmallTextSize)
-            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
-            .SetAlignment(CellAlignment.Left)
-            .SetTextStyle(ReportStyle.InverseBoldStyle)
-            .SetBackground(ReportStyle.PrimaryColor)
-            .DrawCellText(0, 0, caption, 2, 1)
-            .SetBackground(null)
-            .SetTextStyle(ReportStyle.NormalLabelStyle);
-
-        for (int i = 0; i < labels.Length; i++)
-        {
-            int degrees = (int)System.Math.Round(AngleConverter.ToDegrees(angles[i]));
-            table.SetAlignment(CellAlignment.Left)
-                .DrawCellText(0, i + 1, labels[i], 1, 1)
-                .SetAlignment(CellAlignment.Center)
-                .DrawCellText(1, i + 1, degrees.ToString(Culture), 1, 1);
-        }
-
-        return table.SetLineStyle(ReportStyle.GridLine)
-            .DrawHorizontalRulesInRange(0, labels.Length + 1, 0, 2)
-            .DrawVerticalRules(0, 0, labels.Length)
-            .DrawVerticalRules(1, 1, labels.Length)
-            .DrawVerticalRules(2, 0, labels.Length)
-            .GetTableBounds();
+        return DrawValueTable(graphics, x, y, new double[] { 60, 8 }, caption, labels,
+            System.Array.ConvertAll(angles, angle => ((int)System.Math.Round(AngleConverter.ToDegrees(angle))).ToString(Culture)));
     }
 
     private string Degree(double value)

@@ -56,16 +56,16 @@ public sealed partial class StandingSideBendReport : ReportPage
 		DrawBendCharts(graphics);
 		// Left and right stats share the top coordinates of the left and right charts (90 and
 		// 145).
-		DrawStats(graphics, 198, 90, SideBendSide.Left, true);
-		DrawStats(graphics, 198, 145, SideBendSide.Right, true);
+		DrawStats(graphics, 198, 90, SideBendSide.Left);
+		DrawStats(graphics, 198, 145, SideBendSide.Right);
 	}
 
 	/// <summary>
 	/// A table right of a side's chart: the largest sideways shifts of hand, shoulder and hips in
 	/// whole centimetres, mirrored for the right side as in its chart, and the centre-of-mass
-	/// score at the side's limit frame. The caption row names the side when shown.
+	/// score at the side's limit frame, under a caption that names the side.
 	/// </summary>
-	private void DrawStats(XGraphics graphics, double x, double y, SideBendSide side, bool showCaption)
+	private void DrawStats(XGraphics graphics, double x, double y, SideBendSide side)
 	{
 		var exercise = Bundle.GetPoseSettings();
 		var left = side == SideBendSide.Left;
@@ -74,34 +74,20 @@ public sealed partial class StandingSideBendReport : ReportPage
 		var shoulder = left ? exercise.ComputeLeftShoulderExtent() : exercise.ComputeRightShoulderExtent();
 		var hips = left ? exercise.ComputeLeftHipExtent() : exercise.ComputeRightHipExtent();
 		var centerOfMass = left ? exercise.ComputeLeftAnkleScore() : exercise.ComputeRightAnkleScore();
-		var first = showCaption ? 1 : 0;
 
-		var table = new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, first + 4)
-			.SetColumnWidths(new double[] { 55, 20 })
-			.SetRowHeights(ReportStyle.SmallTextSize)
-			.SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
-			.SetAlignment(CellAlignment.Left);
-		if (showCaption) {
-			table.SetTextStyle(ReportStyle.InverseBoldStyle)
-				.SetBackground(ReportStyle.PrimaryColor)
-				.DrawCellText(0, 0, left ? Localize(() => Resources.Left) : Localize(() => Resources.Right), 2, 1)
-				.SetBackground(null);
-		}
-		table.SetTextStyle(ReportStyle.NormalLabelStyle)
-			.DrawCellText(0, first, left ? Localize(() => Resources.LeftHand) : Localize(() => Resources.RightHand), 1, 1)
-			.DrawCellText(0, first + 1, left ? Localize(() => Resources.LeftShoulder) : Localize(() => Resources.RightShoulder), 1, 1)
-			.DrawCellText(0, first + 2, Localize(() => Resources.Hips), 1, 1)
-			.DrawCellText(0, first + 3, Localize(() => Resources.CenterOfMass), 1, 1)
-			.SetAlignment(CellAlignment.Center)
-			.DrawCellText(1, first, ((int)Math.Round(sign * hand * 100)).ToString(Culture), 1, 1)
-			.DrawCellText(1, first + 1, ((int)Math.Round(sign * shoulder * 100)).ToString(Culture), 1, 1)
-			.DrawCellText(1, first + 2, ((int)Math.Round(sign * hips * 100)).ToString(Culture), 1, 1)
-			.DrawCellText(1, first + 3, ((int)Math.Round(centerOfMass)).ToString(Culture), 1, 1)
-			.SetLineStyle(ReportStyle.GridLine)
-			.DrawHorizontalRulesInRange(0, first + 4, 0, 2)
-			.DrawVerticalRules(0, 0, first + 3)
-			.DrawVerticalRules(1, first, first + 3)
-			.DrawVerticalRules(2, 0, first + 3);
+		DrawValueTable(graphics, x, y, new double[] { 55, 20 }, left ? Localize(() => Resources.Left) : Localize(() => Resources.Right),
+			new[] {
+				left ? Localize(() => Resources.LeftHand) : Localize(() => Resources.RightHand),
+				left ? Localize(() => Resources.LeftShoulder) : Localize(() => Resources.RightShoulder),
+				Localize(() => Resources.Hips),
+				Localize(() => Resources.CenterOfMass)
+			},
+			new[] {
+				((int)Math.Round(sign * hand * 100)).ToString(Culture),
+				((int)Math.Round(sign * shoulder * 100)).ToString(Culture),
+				((int)Math.Round(sign * hips * 100)).ToString(Culture),
+				((int)Math.Round(centerOfMass)).ToString(Culture)
+			});
 	}
 
 	private enum SideBendSide

@@ -225,8 +225,7 @@ public sealed partial class StandingSideViewPage : ReportPage
     }
 
     /// <summary>
-    /// Draws the angles between the trunk line and the neck and upper-leg lines in whole degrees,
-    /// in the layout of the neck table.
+    /// Draws the angles between the trunk line and the neck and upper-leg lines in whole degrees.
     /// </summary>
     XRect DrawMiddleTable(XGraphics graphics, double x, double y)
     {
@@ -234,28 +233,9 @@ public sealed partial class StandingSideViewPage : ReportPage
         int cervicothoracic = (int)Math.Round(AngleConverter.ToDegrees(analyzer.ComputeShoulderNeckOffset()));
         int lumbopelvic = (int)Math.Round(AngleConverter.ToDegrees(analyzer.ComputeHeadNeckOffset()));
 
-        return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 3)
-            .SetColumnWidths(new double[] {60, 8})
-            .SetRowHeights(ReportStyle.SmallTextSize)
-            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
-            .SetAlignment(CellAlignment.Left)
-            .SetTextStyle(ReportStyle.InverseBoldStyle)
-            .SetBackground(ReportStyle.PrimaryColor)
-            .DrawCellText(0, 0, Localize(() => Resources.CriticalAnglesForwardTableCaption), 2, 1)
-            .SetBackground(null)
-            .SetTextStyle(ReportStyle.NormalLabelStyle)
-            .DrawCellText(0, 1, Localize(() => Resources.CervicothoracicAngle), 1, 1)
-            .DrawCellText(0, 2, Localize(() => Resources.LumbopelvicAngle), 1, 1)
-            .SetAlignment(CellAlignment.Center)
-            .DrawCellText(1, 1, cervicothoracic.ToString(Culture), 1, 1)
-            .DrawCellText(1, 2, lumbopelvic.ToString(Culture), 1, 1)
-            .SetLineStyle(ReportStyle.GridLine)
-            .DrawHorizontalRulesInRange(0, 3, 0, 2)
-            .DrawVerticalRules(0, 0, 2)
-            .DrawVerticalRules(1, 1, 2)
-            .DrawVerticalRules(2, 0, 2)
-            .GetTableBounds()
-            ;
+        return DrawValueTable(graphics, x, y, new double[] {60, 8}, Localize(() => Resources.CriticalAnglesForwardTableCaption),
+            new[] { Localize(() => Resources.CervicothoracicAngle), Localize(() => Resources.LumbopelvicAngle) },
+            new[] { cervicothoracic.ToString(Culture), lumbopelvic.ToString(Culture) });
     }
 
     /// <summary>
@@ -267,27 +247,8 @@ public sealed partial class StandingSideViewPage : ReportPage
         int shoulders = (int)Math.Round(AngleConverter.ToDegrees(analyzer.GetShoulderStanceCheck().Value));
         int pelvis = (int)Math.Round(AngleConverter.ToDegrees(analyzer.GetLowerBodyStanceCheck().Value));
 
-        return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 3)
-            .SetColumnWidths(new double[] {60, 8})
-            .SetRowHeights(ReportStyle.SmallTextSize)
-            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
-            .SetAlignment(CellAlignment.Left)
-            .SetTextStyle(ReportStyle.InverseBoldStyle)
-            .SetBackground(ReportStyle.PrimaryColor)
-            .DrawCellText(0, 0, Localize(() => Resources.RotationTableCaption), 2, 1)
-            .SetBackground(null)
-            .SetTextStyle(ReportStyle.NormalLabelStyle)
-            .DrawCellText(0, 1, Localize(() => Resources.ShouldersAxialRotation), 1, 1)
-            .DrawCellText(0, 2, Localize(() => Resources.PelvicAxialRotation), 1, 1)
-            .SetAlignment(CellAlignment.Center)
-            .DrawCellText(1, 1, shoulders.ToString(Culture), 1, 1)
-            .DrawCellText(1, 2, pelvis.ToString(Culture), 1, 1)
-            .SetLineStyle(ReportStyle.GridLine)
-            .DrawHorizontalRulesInRange(0, 3, 0, 2)
-            .DrawVerticalRules(0, 0, 2)
-            .DrawVerticalRules(1, 1, 2)
-            .DrawVerticalRules(2, 0, 2)
-            .GetTableBounds()
-            ;
+        return DrawValueTable(graphics, x, y, new double[] {60, 8}, Localize(() => Resources.RotationTableCaption),
+            new[] { Localize(() => Resources.ShouldersAxialRotation), Localize(() => Resources.PelvicAxialRotation) },
+            new[] { shoulders.ToString(Culture), pelvis.ToString(Culture) });
     }
 }

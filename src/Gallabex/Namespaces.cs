@@ -36,19 +36,11 @@ namespace Gallabex.PostureAssessment.SupportClasses
 {
 }
 
-namespace Gallabex.PostureAssessment.Evaluation
-{
-}
-
 namespace Gallabex.PostureAssessment.Evaluation.EvaluationData
 {
 }
 
 namespace Gallabex.Communication.Tools
-{
-}
-
-namespace Gallabex.MovementLab.Common
 {
 }
 

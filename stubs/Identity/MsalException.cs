@@ -6,7 +6,7 @@ namespace Microsoft.Identity.Client
 {
     public class MsalException : Exception
     {
-        public MsalException(string errorCode, string errorMessage)
+        internal MsalException(string errorCode, string errorMessage)
             : base(errorMessage)
         {
             ErrorCode = errorCode;

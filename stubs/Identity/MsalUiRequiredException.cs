@@ -4,7 +4,7 @@ namespace Microsoft.Identity.Client
 {
     public class MsalUiRequiredException : MsalException
     {
-        public MsalUiRequiredException(string errorCode, string errorMessage)
+        internal MsalUiRequiredException(string errorCode, string errorMessage)
             : base(errorCode, errorMessage)
         {
         }

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
-using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
 
@@ -26,12 +25,6 @@ namespace Microsoft.Identity.Client
         /// </summary>
         public static string LocalUserName { get; set; }
 
-        /// <summary>
-        /// Further claims (type, value) written into the ID token of each interactive sign-in. The
-        /// claim names the callers read are hidden texts, so the stand-in cannot name them itself.
-        /// </summary>
-        public static IDictionary<string, string> LocalClaims { get; } = new Dictionary<string, string>();
-
         public IEnumerable<IUser> Users => _userTokenCache.GetUsers();
 
         /// <summary>
@@ -49,7 +42,6 @@ namespace Microsoft.Identity.Client
                 new Claim(JwtRegisteredClaimNames.Sub, user.Name),
                 new Claim(JwtRegisteredClaimNames.Name, user.Name)
             };
-            idClaims.AddRange(LocalClaims.Select(claim => new Claim(claim.Key, claim.Value)));
 
             var accessClaims = new List<Claim>(idClaims)
             {

@@ -2,9 +2,10 @@
 // HttpListener server on 127.0.0.1 for the tests. It serves each call as the clients compose it:
 // the verb, and the route and parameter names built with StringTable.Resolve from the same ids the
 // clients use (so the same opaque tokens), with the payloads as JSON under the property names of
-// the client's types. It keeps what it is sent in memory and answers from it. A scan is known by
-// its text as the client writes it (person, a space, capture time). It answers JSON whatever the
-// Accept header says; raw data and drawings go out as the media type the route serves.
+// the client's types. It keeps in memory what it is sent and is later asked for, and answers from
+// it. A scan is known by its text as the client writes it (person, a space, capture time). It
+// answers JSON whatever the Accept header says; raw data and drawings go out as the media type the
+// route serves.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -51,15 +52,13 @@ public sealed class BackendServer : IDisposable
 
     private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
 
-    private readonly List<JObject> installations = new List<JObject>();
-
     private readonly List<JObject> clientErrors = new List<JObject>();
 
     private readonly List<JObject> emails = new List<JObject>();
 
-    private readonly List<JObject> notifications = new List<JObject>();
-
     private readonly List<Request> requests = new List<Request>();
+
+    private long installationCount;
 
     public BackendServer(int port)
     {
@@ -78,13 +77,9 @@ public sealed class BackendServer : IDisposable
     /// </summary>
     public int? FailWithStatus { get; set; }
 
-    public IReadOnlyList<JObject> Installations => Snapshot(installations);
-
     public IReadOnlyList<JObject> ClientErrors => Snapshot(clientErrors);
 
     public IReadOnlyList<JObject> Emails => Snapshot(emails);
-
-    public IReadOnlyList<JObject> Notifications => Snapshot(notifications);
 
     public IReadOnlyList<Request> Requests => Snapshot(requests);
 
@@ -135,25 +130,6 @@ public sealed class BackendServer : IDisposable
         }
     }
 
-    /// <summary>
-    /// Sign-ins of the user before now no longer count.
-    /// </summary>
-    public void RequireNewSignIn(string login)
-    {
-        lock (sync)
-        {
-            users[login].SignInRequiredSince = DateTime.Now;
-        }
-    }
-
-    public void GrantRight(string login, string orgUnit, string right)
-    {
-        lock (sync)
-        {
-            users[login].Rights.Add(orgUnit + "/" + right);
-        }
-    }
-
     public void PutSetting(string orgUnit, string settingCode, string canonicalValue, bool canBeOverridden)
     {
         lock (sync)
@@ -161,14 +137,6 @@ public sealed class BackendServer : IDisposable
             Setting setting = GetSetting(orgUnit, settingCode);
             setting.Value = canonicalValue;
             setting.CanBeOverridden = canBeOverridden;
-        }
-    }
-
-    public void PutNote(string scan, string note)
-    {
-        lock (sync)
-        {
-            FindScan(scan).Note = note;
         }
     }
 
@@ -212,8 +180,8 @@ public sealed class BackendServer : IDisposable
 
         Map("POST", uploader, StringTable.Resolve(1922799554), UploadScanData);
         Map("POST", uploader, StringTable.Resolve(1922800045), UploadRawData);
-        Map("POST", uploader, StringTable.Resolve(1922799347), UploadReportFile);
-        Map("GET", uploader, StringTable.Resolve(1922799360), RequestReport);
+        Map("POST", uploader, StringTable.Resolve(1922799347), AcceptForVisibleScan);
+        Map("GET", uploader, StringTable.Resolve(1922799360), AcceptForVisibleScan);
         Map("POST", uploader, StringTable.Resolve(1922799197), SubmitSurvey);
         Map("GET", uploader, StringTable.Resolve(1922799654), HasPersonScans);
         Map("POST", uploader, StringTable.Resolve(1922799714), Notify);
@@ -330,7 +298,7 @@ public sealed class BackendServer : IDisposable
         lock (sync)
         {
             call.User = FindUser(request.Headers["Authorization"]);
-            requests.Add(new Request(route, request.Headers[InstallationIdHeader], request.UserAgent));
+            requests.Add(new Request(request.Headers[InstallationIdHeader], request.UserAgent));
             if (!openRoutes.Contains(key) && (call.User == null || call.User.AccessEnded))
             {
                 return new Reply(401, null, null);
@@ -435,15 +403,12 @@ public sealed class BackendServer : IDisposable
         return Json(known);
     }
 
+    /// <summary>
+    /// No call the clients make gives a scan a note, so there is none to send.
+    /// </summary>
     private Reply GetNote(Call call)
     {
-        Scan scan = FindVisible(call);
-        if (scan?.Note == null)
-        {
-            return new Reply(404, null, null);
-        }
-
-        return Json(scan.Note);
+        return new Reply(404, null, null);
     }
 
     /// <summary>
@@ -554,7 +519,7 @@ public sealed class BackendServer : IDisposable
         }
 
         scans.RemoveAll(scan => scan.Key == key);
-        scans.Add(new Scan(key, orgUnit) { Data = data });
+        scans.Add(new Scan(key, orgUnit));
         return Json(true);
     }
 
@@ -569,26 +534,13 @@ public sealed class BackendServer : IDisposable
         return Json(scan != null);
     }
 
-    private Reply UploadReportFile(Call call)
+    /// <summary>
+    /// Answers whether the call's scan is one the user sees. The report files and report requests
+    /// this answers are not kept: nothing reads them back.
+    /// </summary>
+    private Reply AcceptForVisibleScan(Call call)
     {
-        Scan scan = FindVisible(call);
-        if (scan != null)
-        {
-            scan.Reports[call.Get(1922799900)] = call.Body;
-        }
-
-        return Json(scan != null);
-    }
-
-    private Reply RequestReport(Call call)
-    {
-        Scan scan = FindVisible(call);
-        if (scan != null)
-        {
-            scan.ReportRequests.Add(call.Query);
-        }
-
-        return Json(scan != null);
+        return Json(FindVisible(call) != null);
     }
 
     private Reply SubmitSurvey(Call call)
@@ -605,30 +557,28 @@ public sealed class BackendServer : IDisposable
         return Json(VisibleScans(call.User).Any(scan => NoCase.Equals(scan.Person, person)));
     }
 
+    /// <summary>
+    /// Answers whether the notification's user is known; the notification is not kept, as nothing
+    /// reads it back.
+    /// </summary>
     private Reply Notify(Call call)
     {
         JObject notification = call.ReadJson();
-        bool known = users.ContainsKey((string)notification["UserLogin"] ?? string.Empty);
-        if (known)
-        {
-            notifications.Add(notification);
-        }
-
-        return Json(known);
+        return Json(users.ContainsKey((string)notification["UserLogin"] ?? string.Empty));
     }
 
     /// <summary>
-    /// The date of the last interactive sign-in, in the format the client writes it, is valid
-    /// unless the user has been asked to sign in again since.
+    /// The date of the last interactive sign-in, in the format the client writes it, is a valid
+    /// session: nothing here ends one (a user whose access ended is refused before any route).
     /// </summary>
     private Reply CheckSession(Call call)
     {
-        if (!DateTime.TryParseExact(call.Get(1922797897), StringTable.Resolve(1922800638), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime signedIn))
+        if (!DateTime.TryParseExact(call.Get(1922797897), StringTable.Resolve(1922800638), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime _))
         {
             return new Reply(400, null, null);
         }
 
-        return Json(call.User.SignInRequiredSince == null || signedIn >= call.User.SignInRequiredSince.Value);
+        return Json(true);
     }
 
     private Reply GetCurrentUser(Call call)
@@ -645,9 +595,12 @@ public sealed class BackendServer : IDisposable
         });
     }
 
+    /// <summary>
+    /// No call the clients make grants a right, so no user holds one.
+    /// </summary>
     private Reply HasRight(Call call)
     {
-        return Json(call.User.Rights.Contains(call.Get(1922797977) + "/" + call.Get(1922797963)));
+        return Json(false);
     }
 
     /// <summary>
@@ -656,13 +609,12 @@ public sealed class BackendServer : IDisposable
     private Reply RegisterInstallation(Call call)
     {
         JObject installation = call.ReadJson();
-        installation["Id"] = installations.Count + 1L;
+        installation["Id"] = ++installationCount;
         if (orgUnits.TryGetValue((string)installation["OrgUnit"] ?? string.Empty, out string name))
         {
             installation["OrgUnitDisplayName"] = name;
         }
 
-        installations.Add(installation);
         return Json(installation);
     }
 
@@ -791,18 +743,15 @@ public sealed class BackendServer : IDisposable
     }
 
     /// <summary>
-    /// A call the server received: its route, the installation id header and the User-Agent.
+    /// A call the server received: the installation id header and the User-Agent.
     /// </summary>
     public sealed class Request
     {
-        public Request(string route, string installationId, string userAgent)
+        public Request(string installationId, string userAgent)
         {
-            Route = route;
             InstallationId = installationId;
             UserAgent = userAgent;
         }
-
-        public string Route { get; }
 
         public string InstallationId { get; }
 
@@ -857,11 +806,7 @@ public sealed class BackendServer : IDisposable
 
         public List<string> OrgUnits;
 
-        public readonly HashSet<string> Rights = new HashSet<string>(NoCase);
-
         public bool AccessEnded;
-
-        public DateTime? SignInRequiredSince;
     }
 
     private enum ScanState
@@ -889,23 +834,15 @@ public sealed class BackendServer : IDisposable
 
         public ScanState State;
 
-        public JObject Data;
-
         public byte[] RawData;
 
         public byte[] Drawing;
 
-        public string Note;
-
         public readonly List<JObject> Surveys = new List<JObject>();
-
-        public readonly Dictionary<string, byte[]> Reports = new Dictionary<string, byte[]>();
-
-        public readonly List<Dictionary<string, string>> ReportRequests = new List<Dictionary<string, string>>();
 
         public Scan CopyAs(string key)
         {
-            var copy = new Scan(key, OrgUnit) { Data = Data, RawData = RawData, Drawing = Drawing, Note = Note };
+            var copy = new Scan(key, OrgUnit) { RawData = RawData, Drawing = Drawing };
             copy.Surveys.AddRange(Surveys);
             return copy;
         }

@@ -7,7 +7,7 @@ namespace SharpDX.Toolkit.Graphics
 {
     /// <summary>
     /// The built-in shapes, centred on the origin, with outward normals and triangles wound
-    /// counter-clockwise seen from outside (right-handed; <c>toLeftHanded</c> reverses them).
+    /// counter-clockwise seen from outside.
     /// </summary>
     public class GeometricPrimitive : GeometricPrimitive<VertexPositionNormalTexture>
     {

@@ -6,10 +6,10 @@ using SharpDX.Direct3D;
 namespace SharpDX.Toolkit.Graphics
 {
     /// <summary>
-    /// A graphics device with no GPU behind it. It keeps the state last set on it (render targets,
-    /// viewport, blend, depth-stencil and rasterizer states, bound buffers and layout, current
-    /// effect) and counts clears, draws and presents; the last draw's primitive type and count are
-    /// kept too.
+    /// A graphics device with no GPU behind it. It keeps the viewport, the bound vertex buffers and
+    /// the current effect, and counts draws; the last draw's primitive count is kept too. Clears and
+    /// the other state it is given (targets, blend, depth-stencil and rasterizer states, layout,
+    /// index buffer) are not kept: there are no pixels, and nothing reads them back.
     /// </summary>
     public class GraphicsDevice : Component
     {
@@ -20,7 +20,7 @@ namespace SharpDX.Toolkit.Graphics
             Adapter = adapter;
             BlendStates = new BlendStateCollection();
             DepthStencilStates = new DepthStencilStateCollection();
-            RasterizerStates = new RasterizerStateCollection(this);
+            RasterizerStates = new RasterizerStateCollection();
             SamplerStates = new SamplerStateCollection();
         }
 
@@ -67,20 +67,6 @@ namespace SharpDX.Toolkit.Graphics
 
         public ViewportF Viewport { get; private set; }
 
-        public IReadOnlyList<RenderTarget2D> RenderTargets { get; private set; }
-
-        public Texture2D DepthStencilTarget { get; private set; }
-
-        public BlendState BlendState { get; private set; }
-
-        public DepthStencilState DepthStencilState { get; private set; }
-
-        public int StencilReference { get; private set; }
-
-        public RasterizerState RasterizerState { get; private set; }
-
-        public VertexInputLayout VertexInputLayout { get; private set; }
-
         /// <summary>
         /// The bound vertex buffers by slot.
         /// </summary>
@@ -89,54 +75,27 @@ namespace SharpDX.Toolkit.Graphics
             get { return vertexBuffers; }
         }
 
-        public Buffer IndexBuffer { get; private set; }
-
-        public bool IndexBufferIs32Bit { get; private set; }
-
         /// <summary>
         /// The effect whose pass was applied last.
         /// </summary>
         public Effect CurrentEffect { get; internal set; }
 
-        /// <summary>
-        /// The colour of the last clear of the render target.
-        /// </summary>
-        public Color4 ClearColor { get; private set; }
-
-        public int ClearCount { get; private set; }
-
         public int DrawCount { get; private set; }
-
-        public PrimitiveType LastPrimitiveType { get; private set; }
 
         public int LastPrimitiveCount { get; private set; }
 
-        public int PresentCount { get; private set; }
-
         /// <summary>
-        /// Unbinds everything: render targets, viewport, states, buffers, layout and effect. The
-        /// counts stay.
+        /// Unbinds the viewport, the vertex buffers and the effect. The counts stay.
         /// </summary>
         public void ClearState()
         {
-            RenderTargets = null;
-            DepthStencilTarget = null;
             Viewport = default(ViewportF);
-            BlendState = null;
-            DepthStencilState = null;
-            StencilReference = 0;
-            RasterizerState = null;
-            VertexInputLayout = null;
             vertexBuffers.Clear();
-            IndexBuffer = null;
-            IndexBufferIs32Bit = false;
             CurrentEffect = null;
         }
 
         public void SetRenderTargets(Texture2D depthStencilBuffer, params RenderTarget2D[] renderTargets)
         {
-            DepthStencilTarget = depthStencilBuffer;
-            RenderTargets = renderTargets;
         }
 
         public void SetViewport(float x, float y, float width, float height)
@@ -146,38 +105,26 @@ namespace SharpDX.Toolkit.Graphics
 
         public void Clear(Color4 color)
         {
-            ClearColor = color;
-            ClearCount++;
         }
 
-        /// <summary>
-        /// Clears what <paramref name="options"/> names; <see cref="ClearOptions.DepthBuffer"/>,
-        /// the only option, leaves <see cref="ClearColor"/> as it was.
-        /// </summary>
         public void Clear(ClearOptions options, Color4 color, float depth, int stencil)
         {
-            ClearCount++;
         }
 
         public void SetBlendState(BlendState blendState)
         {
-            BlendState = blendState;
         }
 
         public void SetDepthStencilState(DepthStencilState depthStencilState, int stencilReference = 0)
         {
-            DepthStencilState = depthStencilState;
-            StencilReference = stencilReference;
         }
 
         public void SetRasterizerState(RasterizerState rasterizerState)
         {
-            RasterizerState = rasterizerState;
         }
 
         public void SetVertexInputLayout(VertexInputLayout inputLayout)
         {
-            VertexInputLayout = inputLayout;
         }
 
         public void SetVertexBuffer<T>(int slot, Buffer<T> vertexBuffer, int vertexIndex) where T : struct
@@ -187,8 +134,6 @@ namespace SharpDX.Toolkit.Graphics
 
         public void SetIndexBuffer(Buffer indexBuffer, bool is32Bit, int offset)
         {
-            IndexBuffer = indexBuffer;
-            IndexBufferIs32Bit = is32Bit;
         }
 
         public void Draw(PrimitiveType primitiveType, int vertexCount, int startVertexLocation)
@@ -206,7 +151,6 @@ namespace SharpDX.Toolkit.Graphics
         /// </summary>
         public void Present()
         {
-            PresentCount++;
             Presenter?.Present();
         }
 
@@ -236,7 +180,6 @@ namespace SharpDX.Toolkit.Graphics
         private void CountDraw(PrimitiveType primitiveType, int vertexCount)
         {
             DrawCount++;
-            LastPrimitiveType = primitiveType;
             switch (primitiveType)
             {
                 case PrimitiveType.LineList:

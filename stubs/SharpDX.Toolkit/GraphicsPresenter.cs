@@ -23,7 +23,7 @@ namespace SharpDX.Toolkit.Graphics
 
         public abstract RenderTarget2D BackBuffer { get; }
 
-        public Texture2D DepthStencilBuffer
+        internal Texture2D DepthStencilBuffer
         {
             get { return depthStencilBuffer; }
         }

@@ -36,29 +36,19 @@ namespace SharpDX.Toolkit.Graphics
     }
 
     /// <summary>
-    /// The named rasterizer states of one device, each culling as its name says.
+    /// The named rasterizer states of one device.
     /// </summary>
     public sealed class RasterizerStateCollection
     {
-        internal RasterizerStateCollection(GraphicsDevice device)
+        internal RasterizerStateCollection()
         {
-            CullNone = Culling(device, Direct3D11.CullMode.None);
-            CullFront = Culling(device, Direct3D11.CullMode.Front);
-            CullBack = Culling(device, Direct3D11.CullMode.Back);
         }
 
-        public RasterizerState CullNone { get; }
+        public RasterizerState CullNone { get; } = new RasterizerState();
 
-        public RasterizerState CullFront { get; }
+        public RasterizerState CullFront { get; } = new RasterizerState();
 
-        public RasterizerState CullBack { get; }
-
-        private static RasterizerState Culling(GraphicsDevice device, Direct3D11.CullMode cullMode)
-        {
-            Direct3D11.RasterizerStateDescription description = Direct3D11.RasterizerStateDescription.Default();
-            description.CullMode = cullMode;
-            return RasterizerState.New(device, description);
-        }
+        public RasterizerState CullBack { get; } = new RasterizerState();
     }
 
     /// <summary>

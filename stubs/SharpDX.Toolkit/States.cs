@@ -36,20 +36,18 @@ namespace SharpDX.Toolkit.Graphics
     }
 
     /// <summary>
-    /// Culling and fill settings, kept as the Direct3D description they were made from.
+    /// Culling and fill settings, known by which one it is (see
+    /// <see cref="GraphicsDevice.RasterizerStates"/>); the description it is made from is not kept.
     /// </summary>
     public class RasterizerState : Component
     {
-        private RasterizerState(Direct3D11.RasterizerStateDescription description)
+        internal RasterizerState()
         {
-            Description = description;
         }
-
-        public Direct3D11.RasterizerStateDescription Description { get; }
 
         public static RasterizerState New(GraphicsDevice device, Direct3D11.RasterizerStateDescription description)
         {
-            return new RasterizerState(description);
+            return new RasterizerState();
         }
     }
 }

@@ -5,16 +5,14 @@ using System;
 namespace SharpDX.Toolkit.Graphics
 {
     /// <summary>
-    /// Names the shader semantic (for example "SV_Position") a vertex struct field feeds.
+    /// Names the shader semantic (for example "SV_Position") a vertex struct field feeds; only a GPU
+    /// would read it, so it is not kept.
     /// </summary>
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class VertexElementAttribute : Attribute
     {
         public VertexElementAttribute(string semanticName)
         {
-            SemanticName = semanticName;
         }
-
-        public string SemanticName { get; }
     }
 }

@@ -8,9 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Gallabex;
-using Gallabex.Authentication;
 using Gallabex.BaseDataTypes;
-using Microsoft.Identity.Client;
 using Microsoft.Win32;
 using Xunit;
 using LabResources = Gallabex.Lab.Properties.Resources;
@@ -30,7 +28,7 @@ using LabResources = Gallabex.Lab.Properties.Resources;
 public class LeftoverTests : IDisposable
 {
 	private readonly BackendServer server = new BackendServer(FreePort());
-	private readonly SignIn signIn = new SignIn();
+	private readonly WebTests.LocalSignIn signIn = new WebTests.LocalSignIn();
 	private readonly ApiClientFactory services;
 	private readonly ScanStore store;
 	private readonly string folder = Path.Combine(Path.GetTempPath(), "LeftoverTests-" + Guid.NewGuid().ToString("N"));
@@ -51,7 +49,7 @@ public class LeftoverTests : IDisposable
 		Directory.Delete(folder, true);
 	}
 
-	private static int FreePort()
+	internal static int FreePort()
 	{
 		var probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
@@ -80,7 +78,7 @@ public class LeftoverTests : IDisposable
 			{ typeof(IScanServiceClient), new ScanRepository(store, services, signIn) },
 			{ typeof(IUserInteractionService), ui },
 		};
-		return new ScanRecordBrowserViewModel(new Provider(map), OrgUnitCodeFilter.All, scan => throw new NotSupportedException(), path => throw new NotSupportedException());
+		return new ScanRecordBrowserViewModel(new ShellTests.Provider(map), OrgUnitCodeFilter.All, scan => throw new NotSupportedException(), path => throw new NotSupportedException());
 	}
 
 	private ScanIdentity StoreScan(string person, int minute)
@@ -93,7 +91,7 @@ public class LeftoverTests : IDisposable
 	[Fact]
 	public async Task SearchingListsThePersonsScansNewestFirstAndAnEmptyResultSaysSo()
 	{
-		await signIn.SignInAsync();
+		await signIn.SignInAsync("ann");
 		ScanIdentity older = StoreScan("someone@example.org", 15);
 		ScanIdentity newer = StoreScan("someone@example.org", 40);
 		StoreScan("other@example.org", 20);
@@ -234,40 +232,6 @@ public class LeftoverTests : IDisposable
 				values.Add(value);
 			}
 		}
-	}
-
-	/// <summary>
-	/// Stands in for AuthenticationContext, whose AuthService cannot be built: it signs in through
-	/// the sign-in library stand-in.
-	/// </summary>
-	private sealed class SignIn : IAuthenticationContext
-	{
-		private string header;
-
-		public string UserLogin => "ann";
-
-		public string UserDisplayName => "Ann Lee";
-
-		public async Task SignInAsync()
-		{
-			PublicClientApplication.LocalUserName = "ann";
-			var app = new PublicClientApplication("client", "authority", new TokenCache());
-			header = (await app.AcquireTokenAsync(new[] { "scope" }, null, UIBehavior.ForceLogin, null, null, "authority", null)).CreateAuthorizationHeader();
-		}
-
-		public Task<string> GetAuthorizationHeaderAsync(CancellationToken cancellationToken = default(CancellationToken)) => Task.FromResult(header);
-	}
-
-	private sealed class Provider : IServiceProvider
-	{
-		private readonly Dictionary<Type, object> map;
-
-		public Provider(Dictionary<Type, object> map)
-		{
-			this.map = map;
-		}
-
-		public object GetService(Type serviceType) => map.TryGetValue(serviceType, out object service) ? service : null;
 	}
 
 	private sealed class Ui : IUserInteractionService

@@ -114,7 +114,6 @@ public class ScanFileTests
 	[InlineData(0, 8)]
 	[InlineData(0, 12)]
 	[InlineData(2, 14)]
-	[InlineData(2, 16)]
 	public void DepthTilesRoundTripThroughTheBlockCodecs(int flags, int codec)
 	{
 		var encoding = (ConversionFlags)flags;

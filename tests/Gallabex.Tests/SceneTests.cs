@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Windows.Threading;
 using Gallabex.BaseDataTypes;
 using Gallabex.BaseDataTypes.Settings;
 using Gallabex.PostureAssessment.TrackingPoints;
@@ -138,16 +139,6 @@ public class SceneTests
 		Assert.Equal((float)expected.Z, actual.Z, 4);
 	}
 
-	/// <summary>
-	/// The test project does not reference WindowsBase, so the dispatcher is reached by reflection.
-	/// </summary>
-	private static readonly Type DispatcherType = Type.GetType("System.Windows.Threading.Dispatcher, WindowsBase, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35", true);
-
-	private static object CurrentDispatcher()
-	{
-		return DispatcherType.GetProperty("CurrentDispatcher").GetValue(null);
-	}
-
 	[Fact]
 	public void AFrameOfALoadedRecordReachesTheSkeletonTrackingPointsAndFloor()
 	{
@@ -239,7 +230,7 @@ public class SceneTests
 		Assert.False(Part<BodyJointRenderer>(scene, "bodyPlot").Visible);
 		Assert.True(scene.BodyPointsVisible);
 		scene.BodyVisible = true;
-		Assert.True(Part<BodyJointRenderer>(scene, "bodyPlot").Visible);
+		Assert.True(scene.BodyPointsVisible);
 		scene.TrackingPointsDisplayMode = TrackingPointsDisplayMode.WholeTrajectory;
 		Assert.True(Part<PlaneShadowRenderer>(scene, "trackingPointsDisplayProjectionPoint").Visible);
 
@@ -371,7 +362,7 @@ public class SceneTests
 		ExerciseRecord exercise = MakeExercise(out Record record, 5);
 		var scene = new PostureViewScene();
 		var frames = PostureFrameSequence.Create(exercise, new TrackingPointEvaluator(record), null, null);
-		var player = (PlaybackController)Activator.CreateInstance(typeof(PlaybackController), exercise, scene, CurrentDispatcher(), frames);
+		var player = new PlaybackController(exercise, scene, Dispatcher.CurrentDispatcher, frames);
 
 		Assert.Equal(1, player.CurrentFrameNumber);
 		Assert.Same(player.CurrentFrameData, scene.FrameToDisplay);

@@ -184,7 +184,7 @@ public class ShellTests
 		public Task<string> UploadSetting(string orgUnit, SettingCode code, Stream content) => throw new NotSupportedException();
 	}
 
-	private sealed class Provider : IServiceProvider
+	internal sealed class Provider : IServiceProvider
 	{
 		private readonly Dictionary<Type, object> map;
 

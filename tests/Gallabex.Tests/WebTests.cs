@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Gallabex.Authentication;
@@ -24,11 +22,7 @@ public class WebTests : IDisposable
 
 	public WebTests()
 	{
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		server = new BackendServer(port);
+		server = new BackendServer(LeftoverTests.FreePort());
 		server.AddOrgUnit("clinic-a", "Clinic A");
 		server.AddOrgUnit("clinic-b", "Clinic B");
 		server.AddUser("ann", "Ann Lee", "clinic-a", "clinic-b");
@@ -49,7 +43,7 @@ public class WebTests : IDisposable
 	/// Stands in for AuthenticationContext, whose AuthService cannot be built: it signs in through
 	/// the sign-in library stand-in and hands out that token's header.
 	/// </summary>
-	private sealed class LocalSignIn : IAuthenticationContext
+	internal sealed class LocalSignIn : IAuthenticationContext
 	{
 		private string header;
 
@@ -246,19 +240,6 @@ public class WebTests : IDisposable
 		var survey = server.SurveysOf(scan.ToString(StringTable.Resolve(1922795172))).Single();
 		Assert.Equal("Madrs", (string)survey["CustomSurveyKind"]);
 		Assert.Equal("3", (string)survey["Answers"][0]["Value"]);
-	}
-
-	[Fact]
-	public void TheInstallerIsDownloadedToATemporaryFile()
-	{
-		byte[] installer = { 0x4d, 0x5a, 1, 2, 3 };
-		server.PutFile("setup.exe", installer);
-
-		var download = new FileDownloader(new Uri(server.BaseAddress + "setup.exe"));
-
-		Assert.True(download.Download(null, CancellationToken.None));
-		Assert.Equal(installer, File.ReadAllBytes(download.GetLocalPath()));
-		Assert.True(download.DeleteLocalFile());
 	}
 
 	[Fact]

@@ -10,8 +10,6 @@ namespace Gallabex.Visualization
     internal sealed class FloorGridOverlay : GridRenderer
     {
         private DepthCamera floorPlane;
-        private float distanceFromBody = 0.5f;
-        private Vector3 bodyPosition;
 
         public FloorGridOverlay(IServiceRegistry services) : base(services)
         {
@@ -20,11 +18,7 @@ namespace Gallabex.Visualization
             NumberOfCells = new Size2(40, 20);
         }
 
-        public float DistanceFromBody
-        {
-            get { return distanceFromBody; }
-            set { distanceFromBody = value; }
-        }
+        public float DistanceFromBody { get; set; } = 0.5f;
 
         /// <summary>
         /// Stored normalized, or invalid when the value is not a valid plane.
@@ -38,11 +32,7 @@ namespace Gallabex.Visualization
         /// <summary>
         /// The body's reference point (the pelvis).
         /// </summary>
-        public Vector3 BodyPosition
-        {
-            get { return bodyPosition; }
-            set { bodyPosition = value; }
-        }
+        public Vector3 BodyPosition { get; set; }
 
         public void DrawFloorGrid()
         {

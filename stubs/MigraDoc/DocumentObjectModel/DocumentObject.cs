@@ -6,12 +6,10 @@ using System.Reflection;
 namespace MigraDoc.DocumentObjectModel
 {
     /// <summary>
-    /// Base of every document object: parent link, "is this value set" query and deep copy.
+    /// Base of every document object: "is this value set" query and deep copy.
     /// </summary>
     public abstract class DocumentObject
     {
-        internal DocumentObject parent;
-
         /// <summary>
         /// True when the property with this name holds no value. A name that is not a property of
         /// this object counts as not set.
@@ -30,12 +28,10 @@ namespace MigraDoc.DocumentObjectModel
         }
 
         /// <summary>
-        /// Makes this object the parent of the given one.
+        /// Does nothing: the stand-in keeps no parent links, as nothing reads them.
         /// </summary>
         protected void SetParent(DocumentObject value)
         {
-            if (value != null)
-                value.parent = this;
         }
 
         /// <summary>
@@ -52,25 +48,18 @@ namespace MigraDoc.DocumentObjectModel
                     var value = field.GetValue(this);
                     if (value is DocumentObject child)
                     {
-                        field.SetValue(copy, copy.CopyChild(child));
+                        field.SetValue(copy, child.DeepCopy());
                     }
                     else if (value is IList list && !(value is System.Array))
                     {
                         var listCopy = (IList)System.Activator.CreateInstance(value.GetType());
                         foreach (var item in list)
-                            listCopy.Add(item is DocumentObject itemObject ? copy.CopyChild(itemObject) : item);
+                            listCopy.Add(item is DocumentObject itemObject ? itemObject.DeepCopy() : item);
                         field.SetValue(copy, listCopy);
                     }
                 }
             }
             return copy;
-        }
-
-        private DocumentObject CopyChild(DocumentObject child)
-        {
-            var result = child.DeepCopy();
-            result.parent = this;
-            return result;
         }
     }
 }

@@ -4,22 +4,18 @@ using System.Threading;
 namespace Gallabex.Utilities.Wpf
 {
     /// <summary>
-    /// An application crash: the exception object, the thread it was raised on, and Cancel to stop
-    /// the default crash handling.
+    /// An application crash: the exception object, and Cancel to stop the default crash handling.
     /// </summary>
     public sealed class ThreadCancelEventArgs : CancelEventArgs
     {
         public ThreadCancelEventArgs(object exceptionObject, Thread thread)
         {
             ExceptionObject = exceptionObject;
-            Thread = thread;
         }
 
         /// <summary>
         /// Usually an Exception, but any object can be thrown from other languages.
         /// </summary>
         public object ExceptionObject { get; }
-
-        public Thread Thread { get; }
     }
 }

@@ -11,9 +11,11 @@ namespace MigraDoc.DocumentObjectModel.Shapes
         {
         }
 
+        /// <summary>
+        /// The parent is not kept: nothing reads it.
+        /// </summary>
         public PictureFormat(DocumentObject parent)
         {
-            this.parent = parent;
         }
 
         public Unit CropLeft { get; set; }
