@@ -359,13 +359,14 @@ internal sealed class AppServices : IUserInteractionService
     /// </summary>
     private void ExportReportData()
     {
-        string path = SelectFileToSave(Resources.ExportReportDataDialogTitle, null, null, Resources.ExportDataFilter);
-        if (path == null)
-        {
-            return;
-        }
+        string path = null;
         try
         {
+            path = SelectFileToSave(Resources.ExportReportDataDialogTitle, null, null, Resources.ExportDataFilter);
+            if (path == null)
+            {
+                return;
+            }
             new TableReportWriter(reportFactory.Record(), reportFactory.Bundle(), scanOrgUnit?.ToString()).WriteToFile(path);
         }
         catch (Exception e)
