@@ -46,9 +46,9 @@ public abstract class ProductInfoBase
         protected set { _productName = value; }
     }
 
-    public string Version()
+    public string Version
     {
-        return _version;
+        get { return _version; }
     }
 
     protected void SetVersion(string value)

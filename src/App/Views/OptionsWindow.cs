@@ -1,6 +1,8 @@
 namespace App.Views
 {
 	using System.Windows;
+	using System.Windows.Controls;
+	using Gallabex.Utilities.Wpf;
 
 	/// <summary>
 	/// Options window.
@@ -13,6 +15,15 @@ namespace App.Views
 		public OptionsWindow()
 		{
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// The send command takes the recipient as its parameter; a .NET Framework button does not
+		/// ask the command again when only its parameter changes.
+		/// </summary>
+		private void OnRecipientChanged(object sender, TextChangedEventArgs e)
+		{
+			(((AppCrashHandler)DataContext).SendReportCommand as RelayCommand)?.RaiseCanExecuteChanged();
 		}
 	}
 }
