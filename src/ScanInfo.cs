@@ -71,7 +71,7 @@ internal sealed class ScanInfo
           }
           else if ((Arg != null) && Arg.StartsWith("-ScanId:", StringComparison.InvariantCultureIgnoreCase))
           {
-            Result.SetFullScanId(Arg.Substring(9).Trim());
+            Result.SetFullScanId(Arg.Substring(8).Trim());
           }
         }
       }

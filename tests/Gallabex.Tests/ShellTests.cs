@@ -168,6 +168,13 @@ public class ShellTests
 		}
 	}
 
+	[Fact]
+	public void TheCommandLineScanIdIsTheTextAfterItsPrefix()
+	{
+		Assert.Equal("abc123", ScanInfo.Parse(new[] { "-ScanId:abc123" }).GetOutput());
+		Assert.Equal(string.Empty, ScanInfo.Parse(new[] { "-ScanId:" }).GetOutput());
+	}
+
 	private static VisualizationSettings Settings(SettingsStore store)
 	{
 		var settings = new VisualizationSettings(store, () => new SettingsServer());
