@@ -69,6 +69,11 @@ internal sealed class AppServices : IUserInteractionService
         ExportReportDataCommand = new RelayCommand(ExportReportData, HasRecord);
         userStatus.AddAuthenticationChangedHandler((sender, e) =>
         {
+            // The settings are kept under the signed-in user's login and read for the user's org
+            // unit; signing out clears both.
+            VisualizationSettings settings = services.ResolveRequiredService<VisualizationSettings>();
+            settings.SetKey(userStatus.UserInfo?.Login);
+            settings.SetUserUnit(userStatus.UserInfo?.BelongsToOrgUnit?.Code);
             OpenRecordCommand.RaiseCanExecuteChanged();
             ShowSettingsCommand.RaiseCanExecuteChanged();
         });
@@ -259,6 +264,7 @@ internal sealed class AppServices : IUserInteractionService
         reportFactory = factory;
         scanIdentity = identity;
         scanOrgUnit = orgUnit;
+        services.ResolveRequiredService<VisualizationSettings>().SetScanUnit(orgUnit);
         scene.SetRecord(factory?.Record());
         foreach (RelayCommand command in new[] { CloseRecordCommand, ShowSummaryReportCommand, ShowBiomechReportCommand, ShowFeedbackCommand, ShowScoreCommand, DeleteScanCommand, MoveScanCommand, RenamePersonCommand, ExportReportDataCommand })
         {

@@ -181,8 +181,9 @@ public abstract class OrgUnitSettingsCache : IDisposable
             GetLogWriter().Warning(e, StringTable.Resolve(1922788084), new object[] { settingCode, unit });
             throw;
         }
-        // Returns the first value with this code, or null when the unit has none.
-        return values.FirstOrDefault(v => v.Setting == settingCode);
+        // Returns the first value with this code, or null when the unit has none or the server
+        // does not know the unit (it answers null).
+        return values?.FirstOrDefault(v => v.Setting == settingCode);
     }
 
     public async Task<IEnumerable<SettingCode>> GetOverridableSettings()

@@ -175,6 +175,40 @@ public class ShellTests
 		Assert.Equal(string.Empty, ScanInfo.Parse(new[] { "-ScanId:" }).GetOutput());
 	}
 
+	/// <summary>
+	/// The settings as App2 builds them, over the stand-in server; the user as the sign-in loads it
+	/// (AuthService itself cannot be built here) and handed to the settings as AppServices does.
+	/// </summary>
+	[Fact]
+	public async Task AfterSignInTheFeedbacksSettingsLoadForTheUsersUnitAndAnUnknownUnitFallsBackToTheLocalStore()
+	{
+		string file = Path.GetTempFileName();
+		using (var backend = new BackendServer(LeftoverTests.FreePort()))
+		{
+			backend.AddOrgUnit("clinic-a", "Clinic A");
+			backend.AddUser("ann", "Ann Lee", "clinic-a");
+			backend.PutSetting("clinic-a", "VisualizationFloorColor", "None", true);
+			var signIn = new WebTests.LocalSignIn();
+			var api = new ApiClientFactory(backend.BaseAddress, new AuthorizationHeaderSource(signIn, () => null, "Movement Lab", new Version(2, 5, 1, 7)));
+			await signIn.SignInAsync("ann");
+			UserInfo user = await api.GetUserService().GetCurrentUser(CancellationToken.None);
+			var settings = new VisualizationSettings(new SettingsStore(file), api.GetOrgService);
+			settings.SetKey(user.Login);
+			settings.SetUserUnit(user.BelongsToOrgUnit.Code);
+
+			VisualizationStyleSettings style = await settings.LoadVisualizationAsync();
+
+			Assert.Equal(VisualizationColor.None, style.GetSecondaryColor());
+			Assert.Equal(VisualizationColor.Blue, style.GetPrimaryColor());
+
+			// The server answers nothing (404) for a unit it does not give the user.
+			settings.WriteSetting(SettingCode.AutomaticallySendReportToAddressAfterScan, "reports@example.org", null);
+			settings.SetScanUnit(new OrgUnitCode("clinic-x"));
+			Assert.Equal("reports@example.org", await settings.GetValueAsync<object>(SettingCode.AutomaticallySendReportToAddressAfterScan));
+		}
+		File.Delete(file);
+	}
+
 	private static VisualizationSettings Settings(SettingsStore store)
 	{
 		var settings = new VisualizationSettings(store, () => new SettingsServer());
