@@ -239,7 +239,7 @@ internal sealed class AppServices : IUserInteractionService
         ReportFactory factory = null;
         try
         {
-            DoLongBackgroundAction(() => factory = new ReportFactory(loaded, null, null), Resources.PreparingReport, false);
+            DoLongBackgroundAction(() => factory = new ReportFactory(loaded, null, new PersonPhoto()), Resources.PreparingReport, false);
         }
         catch (Exception e)
         {
