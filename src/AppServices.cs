@@ -15,6 +15,7 @@ using Gallabex;
 using Gallabex.Authentication;
 using Gallabex.BaseDataTypes;
 using Gallabex.CapturedData;
+using Gallabex.Communication.Shared;
 using Gallabex.Lab.Properties;
 using Gallabex.Utilities.Wpf;
 using Microsoft.Win32;
@@ -184,6 +185,13 @@ internal sealed class AppServices : IUserInteractionService
         {
             IScanServiceClient client = services.ResolveRequiredService<IScanServiceClient>();
             var stored = await client.GetScanMetadataAsync(identity, CancellationToken.None);
+            if (stored == null)
+            {
+                // Not stored locally: downloaded first, as the scan browser does.
+                ScanDescriptor descriptor = (await client.GetScanList(identity.PersonIdentity, userStatus.UsableOrgUnitsFilter)).First(d => d.ScanIdentity == identity);
+                await client.DownloadScan(descriptor, CancellationToken.None, null);
+                stored = await client.GetScanMetadataAsync(identity, CancellationToken.None);
+            }
             orgUnit = stored.Item1?.GetOrgUnitCode();
             using (Stream stream = await client.OpenScanStream(identity))
             {
