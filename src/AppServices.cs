@@ -10,6 +10,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
+using System.Windows.Threading;
 using App.Views;
 using Gallabex;
 using Gallabex.Authentication;
@@ -17,6 +18,7 @@ using Gallabex.BaseDataTypes;
 using Gallabex.CapturedData;
 using Gallabex.Communication.Shared;
 using Gallabex.Lab.Properties;
+using Gallabex.PostureAssessment;
 using Gallabex.Utilities.Wpf;
 using Microsoft.Win32;
 using PdfSharp.Drawing;
@@ -25,7 +27,7 @@ using PdfSharp.Drawing;
 /// The main window's model: sign-in, the scan that is open, the toolbar commands that open the
 /// program's windows, and the dialogs, messages and busy indication the view models ask for.
 /// </summary>
-internal sealed class AppServices : IUserInteractionService
+internal sealed class AppServices : ObservableObject, IUserInteractionService
 {
     private static readonly Logger Log = new Logger(nameof(AppServices));
 
@@ -43,6 +45,7 @@ internal sealed class AppServices : IUserInteractionService
     private ScanIdentity scanIdentity;
     private OrgUnitCode scanOrgUnit;
     private ReportFactory reportFactory;
+    private PlaybackController player = PlaybackController.Instance;
 
     public AppServices(IServiceProvider services, AuthenticationContext authenticationContext, App.Views.ProductInfo productInfo, AutoUpdateHandler updateHandler, ScanInfo options, ScenePresenter scene)
     {
@@ -89,6 +92,20 @@ internal sealed class AppServices : IUserInteractionService
     /// The signed-in user, with the sign-out command.
     /// </summary>
     public UserStatusModel UserStatus => userStatus;
+
+    /// <summary>
+    /// The main window's 3D view, with its view commands.
+    /// </summary>
+    public ScenePresenter Scene => scene;
+
+    /// <summary>
+    /// Plays the open scan's exercise in the 3D view; the empty player while no scan is open.
+    /// </summary>
+    public PlaybackController Player
+    {
+        get { return player; }
+        private set { SetProperty(value, ref player); }
+    }
 
     public RelayCommand OpenRecordCommand { get; }
     public RelayCommand ShowSettingsCommand { get; }
@@ -240,14 +257,20 @@ internal sealed class AppServices : IUserInteractionService
     }
 
     /// <summary>
-    /// Analyses the record; the reports and the feedback are made from that analysis.
+    /// Analyses the record; the reports and the feedback are made from that analysis. The 3D view
+    /// gets the visualization settings' style.
     /// </summary>
     private void SetScan(Record loaded, ScanIdentity identity, OrgUnitCode orgUnit)
     {
         ReportFactory factory = null;
+        VisualizationStyleSettings style = null;
         try
         {
-            DoLongBackgroundAction(() => factory = new ReportFactory(loaded, null, new PersonPhoto()), Resources.PreparingReport, false);
+            DoLongBackgroundAction(() =>
+            {
+                factory = new ReportFactory(loaded, null, new PersonPhoto());
+                style = services.ResolveRequiredService<VisualizationSettings>().LoadVisualizationAsync().GetAwaiter().GetResult();
+            }, Resources.PreparingReport, false);
         }
         catch (Exception e)
         {
@@ -255,6 +278,7 @@ internal sealed class AppServices : IUserInteractionService
             ShowErrorMessage(Resources.ErrorAnalyzingScan);
             return;
         }
+        scene.ApplyFrame(style);
         ShowScan(factory, identity, orgUnit);
     }
 
@@ -265,7 +289,8 @@ internal sealed class AppServices : IUserInteractionService
 
     /// <summary>
     /// Makes the analysed scan the open one, or none for null, and refreshes the commands that
-    /// need one.
+    /// need one. The 3D view shows the scan's first exercise that has frames, with a player over
+    /// it; the previous player is disposed.
     /// </summary>
     private void ShowScan(ReportFactory factory, ScanIdentity identity, OrgUnitCode orgUnit)
     {
@@ -273,7 +298,20 @@ internal sealed class AppServices : IUserInteractionService
         scanIdentity = identity;
         scanOrgUnit = orgUnit;
         services.ResolveRequiredService<VisualizationSettings>().SetScanUnit(orgUnit);
+        Player.Dispose();
         scene.SetRecord(factory?.Record());
+        ExerciseRecord exercise = factory?.Record().Exercises.FirstOrDefault(e => e.GetSetCount() > 0);
+        scene.SetSource(exercise);
+        if (exercise == null)
+        {
+            Player = PlaybackController.Instance;
+        }
+        else
+        {
+            AssessmentBundle bundle = factory.Bundle();
+            PostureFrameSequence frames = PostureFrameSequence.Create(exercise, factory.Analysis().GetContext(), bundle.GetTrackedPoints(exercise.GetExerciseId()), bundle.GetOrderedResults(exercise.GetExerciseId()));
+            Player = new PlaybackController(exercise, scene.Scene, services.ResolveService<Dispatcher>(), frames);
+        }
         foreach (RelayCommand command in new[] { CloseRecordCommand, ShowSummaryReportCommand, ShowBiomechReportCommand, ShowFeedbackCommand, ShowScoreCommand, DeleteScanCommand, MoveScanCommand, RenamePersonCommand, ExportReportDataCommand })
         {
             command.RaiseCanExecuteChanged();

@@ -4,12 +4,16 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 using Gallabex;
 using Gallabex.BaseDataTypes;
 using Gallabex.BaseDataTypes.Settings;
 using Gallabex.Communication.Shared;
+using Gallabex.PostureAssessment;
+using Gallabex.Visualization;
 using Xunit;
 using LabResources = Gallabex.Lab.Properties.Resources;
+using Record = Gallabex.CapturedData.Record;
 
 public class ShellTests
 {
@@ -168,11 +172,41 @@ public class ShellTests
 		}
 	}
 
+	/// <summary>
+	/// AppServices itself cannot be built here (its UserStatusModel reads AuthService, whose type
+	/// initializer parses a hidden address), nor its ScenePresenter (the scene's Initialize needs
+	/// the WPF surface), and a scan file with frames neither writes nor reads (its depth tiles go
+	/// through WPF's PNG codec). So the analysed scan is joined to a scene and a player as
+	/// AppServices.SetScan and ShowScan join them, short of the WPF view.
+	/// </summary>
 	[Fact]
-	public void TheCommandLineScanIdIsTheTextAfterItsPrefix()
+	public void AnAnalysedScansFirstExerciseWithFramesStepsThroughTheSceneShortOfTheWpfView()
 	{
-		Assert.Equal("abc123", ScanInfo.Parse(new[] { "-ScanId:abc123" }).GetOutput());
-		Assert.Equal(string.Empty, ScanInfo.Parse(new[] { "-ScanId:" }).GetOutput());
+		Record record = SyntheticCapture.Full().Record;
+		var factory = new ReportFactory(record, null, null);
+		ExerciseRecord exercise = record.Exercises.FirstOrDefault(e => e.GetSetCount() > 0);
+		var scene = new PostureViewScene();
+		scene.LoadRecord(record);
+		scene.LoadSession(exercise);
+		AssessmentBundle bundle = factory.Bundle();
+		PostureFrameSequence frames = PostureFrameSequence.Create(exercise, factory.Analysis().GetContext(), bundle.GetTrackedPoints(exercise.GetExerciseId()), bundle.GetOrderedResults(exercise.GetExerciseId()));
+
+		using (var player = new PlaybackController(exercise, scene, Dispatcher.CurrentDispatcher, frames))
+		{
+			Assert.Equal(ExerciseId.StandStillFaceView, exercise.GetExerciseId());
+			Assert.Equal(90, player.FrameCount);
+			Assert.Same(exercise.GetSets()[0], scene.FrameToDisplay.GetItem());
+			Assert.False(player.PreviousFrameCommand.CanExecute(null));
+
+			player.NextFrameCommand.Execute(null);
+			Assert.Same(exercise.GetSets()[1], scene.FrameToDisplay.GetItem());
+			Assert.Same(player.CurrentFrameData, scene.FrameToDisplay);
+			Assert.Equal(exercise.GetSets()[1].GetElapsed(), player.CurrentFrameTime);
+
+			player.LastFrameCommand.Execute(null);
+			Assert.Same(exercise.GetSets()[89], scene.FrameToDisplay.GetItem());
+			Assert.False(player.NextFrameCommand.CanExecute(null));
+		}
 	}
 
 	/// <summary>
@@ -207,6 +241,13 @@ public class ShellTests
 			Assert.Equal("reports@example.org", await settings.GetValueAsync<object>(SettingCode.AutomaticallySendReportToAddressAfterScan));
 		}
 		File.Delete(file);
+	}
+
+	[Fact]
+	public void TheCommandLineScanIdIsTheTextAfterItsPrefix()
+	{
+		Assert.Equal("abc123", ScanInfo.Parse(new[] { "-ScanId:abc123" }).GetOutput());
+		Assert.Equal(string.Empty, ScanInfo.Parse(new[] { "-ScanId:" }).GetOutput());
 	}
 
 	private static VisualizationSettings Settings(SettingsStore store)
