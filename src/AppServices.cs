@@ -71,6 +71,8 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
         MoveScanCommand = new RelayCommand(MoveScan, HasRecord);
         RenamePersonCommand = new RelayCommand(RenamePerson, HasRecord);
         ExportReportDataCommand = new RelayCommand(ExportReportData, HasRecord);
+        SaveRecordAsCommand = new RelayCommand(SaveRecordAs, HasRecord);
+        ExportTrackingPointsDataCommand = new RelayCommand(ExportTrackingPointsData, HasRecord);
         userStatus.AddAuthenticationChangedHandler((sender, e) =>
         {
             // The settings are kept under the signed-in user's login and read for the user's org
@@ -120,6 +122,8 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
     public RelayCommand MoveScanCommand { get; }
     public RelayCommand RenamePersonCommand { get; }
     public RelayCommand ExportReportDataCommand { get; }
+    public RelayCommand SaveRecordAsCommand { get; }
+    public RelayCommand ExportTrackingPointsDataCommand { get; }
     public ICommand CheckForUpdateCommand => updateHandler.CheckForUpdateCommand;
     public ICommand ConfirmUpdateInstallationCommand => updateHandler.ConfirmUpdateInstallationCommand;
 
@@ -312,7 +316,7 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
             PostureFrameSequence frames = PostureFrameSequence.Create(exercise, factory.Analysis().GetContext(), bundle.GetTrackedPoints(exercise.GetExerciseId()), bundle.GetOrderedResults(exercise.GetExerciseId()));
             Player = new PlaybackController(exercise, scene.Scene, services.ResolveService<Dispatcher>(), frames);
         }
-        foreach (RelayCommand command in new[] { CloseRecordCommand, ShowSummaryReportCommand, ShowBiomechReportCommand, ShowFeedbackCommand, ShowScoreCommand, DeleteScanCommand, MoveScanCommand, RenamePersonCommand, ExportReportDataCommand })
+        foreach (RelayCommand command in new[] { CloseRecordCommand, ShowSummaryReportCommand, ShowBiomechReportCommand, ShowFeedbackCommand, ShowScoreCommand, DeleteScanCommand, MoveScanCommand, RenamePersonCommand, ExportReportDataCommand, SaveRecordAsCommand, ExportTrackingPointsDataCommand })
         {
             command.RaiseCanExecuteChanged();
         }
@@ -424,6 +428,53 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
         catch (Exception e)
         {
             Log.Warning(e, "Exporting report data to " + path + " failed");
+            ShowErrorMessage(Resources.ExportDataErrorMessage, Resources.ExportDataErrorDialogCaption);
+        }
+    }
+
+    /// <summary>
+    /// Writes the open record to a scan file.
+    /// </summary>
+    private void SaveRecordAs()
+    {
+        string path = null;
+        try
+        {
+            path = SelectFileToSave(Resources.RecordSaveAsDescription, null, null, Resources.RecordsFileFilter);
+            if (path == null)
+            {
+                return;
+            }
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.WriteRecord(reportFactory.Record(), null);
+            }
+        }
+        catch (Exception e)
+        {
+            Log.Warning(e, "Saving the record to " + path + " failed");
+            ShowErrorMessage(Resources.ExportDataErrorMessage, Resources.ExportDataErrorDialogCaption);
+        }
+    }
+
+    /// <summary>
+    /// Writes the open scan's tracking points as tab-separated values.
+    /// </summary>
+    private void ExportTrackingPointsData()
+    {
+        string path = null;
+        try
+        {
+            path = SelectFileToSave(Resources.ExportTrackingPointsDataDialogTitle, null, null, Resources.ExportDataFilter);
+            if (path == null)
+            {
+                return;
+            }
+            reportFactory.Bundle().ExportToFile(path);
+        }
+        catch (Exception e)
+        {
+            Log.Warning(e, "Exporting tracking points data to " + path + " failed");
             ShowErrorMessage(Resources.ExportDataErrorMessage, Resources.ExportDataErrorDialogCaption);
         }
     }
