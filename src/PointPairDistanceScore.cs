@@ -4,9 +4,9 @@ using Gallabex.BaseDataTypes;
 using Gallabex.PostureAssessment.TrackingPoints;
 
 /// <summary>
-/// The distance between two tracked points, measured in the plane that the axis leaves out (as
-/// StressTransforms.SelectComponentPair does), between the centroids of their tracked samples over
-/// all the given frame ranges.
+/// The distance between two tracked points, measured in the plane that
+/// StressTransforms.SelectComponentPair gives for the axis, between the centroids of their tracked
+/// samples over all the given frame ranges.
 /// </summary>
 public sealed class PointPairDistanceScore : ExerciseSource<double>
 {

@@ -4,7 +4,7 @@ using Gallabex.PostureAssessment.TrackingPoints;
 
 /// <summary>
 /// The knee's path relative to the technical ankle point of the same leg, frame by frame over the
-/// exercise range, as (depth, height) pairs keyed by seconds from the range start. Frames where
+/// exercise range, as (sideways, height) pairs keyed by seconds from the range start. Frames where
 /// either point is not tracked are left out.
 /// </summary>
 public sealed class TechnicalKneeCheck : TrackedExercise<DataSeries<Point2D>>, IPageRepository

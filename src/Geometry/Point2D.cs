@@ -37,9 +37,13 @@ public struct Point2D
         return Math.Sqrt(DistanceSquared(a, b));
     }
 
+    /// <summary>
+    /// The angle in radians, from 0 to π/2, between the lines along a and b, whichever way each of
+    /// them points. StressTransforms.ComputeShearComponent gives it its sign.
+    /// </summary>
     public static double Distance(ref Point2D a, ref Point2D b)
     {
-        return Math.Sqrt(DistanceSquared(a, b));
+        return Math.Atan2(Math.Abs(a.X * b.Y - a.Y * b.X), Math.Abs(a.X * b.X + a.Y * b.Y));
     }
 
     public static double DistanceSquared(Point2D a, Point2D b)

@@ -238,20 +238,29 @@ public class AnalysisTests
 		};
 		Assert.All(configs, config => Assert.True(HandlerRegistry<double>.Handlers.ContainsKey(config.pointSource), config.GetType().Name));
 
+		// The pelvis is tilted by 7.8 degrees: the left hip (joint 12), 0.2 m from the right one, is
+		// the higher.
+		double tilt = 7.8 * Math.PI / 180;
 		var capture = new SyntheticCapture(SyntheticCapture.Floor);
-		capture.Add(ExerciseId.StandStillFaceView, 30, t => SyntheticCapture.Pose());
+		capture.Add(ExerciseId.StandStillFaceView, 30, t =>
+		{
+			Vector32[] joints = SyntheticCapture.Pose();
+			joints[12].Y += 0.2 * Math.Tan(tilt);
+			return joints;
+		});
 		var processor = new CaptureProcessor(capture.Record);
-		// The hip line against the parallel ankle line changes by nothing, while the hip line has
-		// an angle of its own in the same axis pair.
+		// Seen from above, the hip line turns by nothing against the parallel ankle line; seen from
+		// the front, it reads the tilt in radians. On a level floor the frames are only moved, so
+		// the angle is exact to rounding.
 		var change = new ExerciseSource<double>("change", configs[9]);
-		var angle = new ExerciseSource<double>("angle", PostureConfig.CreateForwardPair(TrackingPointType.HipRightJoint, TrackingPointType.HipLeftJoint));
+		var angle = new ExerciseSource<double>("angle", PostureConfig.CreateBackwardPair(TrackingPointType.HipRightJoint, TrackingPointType.HipLeftJoint));
 		var cache = new ExerciseDataCache();
 		cache.AddItems(new ExerciseBase[] { change, angle });
 		cache.SetExerciseWindow(ExerciseId.StandStillFaceView, new FrameRange(0, 30, 30));
 		cache.ApplyRecord(capture.Record, processor.GetContext());
 
 		Assert.Equal(0, change.Value, 9);
-		Assert.NotEqual(0, angle.Value, 3);
+		Assert.Equal(tilt, angle.Value, 9);
 	}
 
 	[Fact]
