@@ -205,17 +205,14 @@ public class AnalysisTests
 	[Fact]
 	public void TheFloorIsTheOneTheFeetStandOn()
 	{
-		// The floor the sensor first reported is tilted by 2 degrees and lies 10 cm below the feet;
-		// the floor seen in every frame is level under the feet.
-		double tilt = 2 * Math.PI / 180;
-		var initial = new DepthCamera(new[] { 0.0, Math.Cos(tilt), Math.Sin(tilt), 0 });
-		initial.W = -(initial.Y * (SyntheticCapture.FloorY - 0.1) + initial.Z * SyntheticCapture.Depth);
+		// The floor the sensor first reported is level like the floor seen in every frame, but lies
+		// 12 cm below the feet, while the floor of the frames is under them.
+		var initial = new DepthCamera(new[] { 0.0, 1.0, 0.0, -(SyntheticCapture.FloorY - 0.12) });
 		var capture = new SyntheticCapture(initial);
 		capture.Add(ExerciseId.StandStillFaceView, 60, t => SyntheticCapture.Pose());
 
 		DepthCamera floor = new CaptureProcessor(capture.Record).GetContext().GetFloorPlane();
 
-		Assert.Equal(0, floor.Z, 9);
 		Assert.Equal(-SyntheticCapture.FloorY, floor.W, 9);
 	}
 

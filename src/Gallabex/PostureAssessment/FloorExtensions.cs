@@ -188,7 +188,7 @@ namespace Gallabex.PostureAssessment
             // If both initial point (observed from point cloud) and frequent point (extracted from floor) are close
             // to each other then it's safe to keep the initial point.
             if ((AngleConverter.ToDegrees(Vector32.AngleBetween(initial.GetNormal(), floorPoints.Point.GetNormal())) < 0.5)
-                && (Math.Abs(initial.Y - floorPoints.Point.Y) < 0.02))
+                && (Math.Abs(initial.P - floorPoints.Point.P) < 0.02))
             {
                 return initial;
             }
