@@ -83,9 +83,9 @@ internal static class SerializationExtensions
         {
             var size = state.GetFormat()?.Primary;
             // A missing sensor-model record means the model is inferred: a null format or a
-            // 512×424 primary frame gives Bit24, and any other size, such as 1920×1080, gives
-            // Bgr32.
-            state.SetModel(size == null || size?.GetWidth() == 512 && size?.Height == 424 ? SensorModel.Bit24 : SensorModel.Bgr32);
+            // 512×424 primary frame gives Kinect2, and any other size, such as 1920×1080, gives
+            // AzureKinect.
+            state.SetModel(size == null || size?.GetWidth() == 512 && size?.Height == 424 ? SensorModel.Kinect2 : SensorModel.AzureKinect);
         }
 
         return state;

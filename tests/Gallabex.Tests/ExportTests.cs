@@ -106,6 +106,7 @@ public class ExportTests
 
 		JObject result = JObject.Parse(File.ReadAllText(Path.Combine(folder, ResultExporter.BundleFileName)));
 		Assert.Equal("de", (string)result["language"]);
+		Assert.Equal("Kinect2", (string)result["sensor"]["model"]);
 		Assert.Equal(new[] { "stand_still_face_view", "side_bend", "squat", "squat_left", "squat_right", "balance_left_leg", "balance_right_leg" },
 			((JObject)result["movements"]).Properties().Select(p => p.Name));
 		Assert.Equal(64 * 48 * 8, new FileInfo(Path.Combine(folder, "reprojection_table_bin", ResultExporter.BinaryFileName)).Length);
