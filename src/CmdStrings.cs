@@ -1,6 +1,6 @@
 /// <summary>
-/// Section and field labels of the tab-separated export (ReportWriterBase). The texts are the
-/// names the members carry; the shipped labels are not in the sources.
+/// Section and field labels of the tab-separated export (ReportWriterBase). Each text names the
+/// value that ReportWriterBase writes under it; the shipped labels are not in the sources.
 /// </summary>
 internal static class CmdStrings
 {
@@ -18,19 +18,19 @@ internal static class CmdStrings
 
     public static string CsvHeaderDataVersion => "Data version";
 
-    public static string CsvHeaderRecordGUID => "Record GUID";
+    public static string CsvHeaderRecordGUID => "Testperson id";
 
-    public static string CsvHeaderUsername => "Username";
+    public static string CsvHeaderUsername => "Gender";
 
-    public static string CsvHeaderPseudonym => "Pseudonym";
+    public static string CsvHeaderPseudonym => "Age";
 
-    public static string CsvHeaderGuid => "Guid";
+    public static string CsvHeaderGuid => "Height";
 
-    public static string CsvHeaderTestpersonId => "Testperson id";
+    public static string CsvHeaderTestpersonId => "Language";
 
     public static string CsvHeaderTestpersonWeight => "Testperson weight";
 
-    public static string CsvHeaderLanguageId => "Language id";
+    public static string CsvHeaderLanguageId => "Languages";
 
-    public static string CsvHeaderApplicationLanguages => "Application languages";
+    public static string CsvHeaderApplicationLanguages => "Evaluated height";
 }

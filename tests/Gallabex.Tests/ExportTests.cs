@@ -134,6 +134,9 @@ public class ExportTests
 
 		string[] lines = File.ReadAllLines(Path.Combine(folder, "export.csv"));
 		Assert.Equal(File.ReadAllLines(Path.Combine(folder, "sections.txt")), lines.Where(l => l.StartsWith("[")));
+		// The person's age and height, under the labels that name them.
+		Assert.Contains("Age:\t57", lines);
+		Assert.Contains("Height:\t1.7", lines);
 		// A report's second block holds its lists and series: shorter ones are padded, so every row
 		// has as many cells as the header.
 		var valueBlocks = string.Join("\n", lines).TrimEnd('\n').Split(new[] { "\n\n" }, StringSplitOptions.None)
