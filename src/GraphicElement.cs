@@ -151,22 +151,29 @@ internal class GraphicElement : IPageLayout
     public void DrawLayout(XGraphics graphics, XRect pageRect, XRect contentRect)
     {
         var box = GetViewBox();
+        GetMargins(out var width, out var height);
         var transform = XMatrix.Identity;
         transform.TranslateAppend(-box.X, -box.Y);
-        transform.ScaleAppend(pageRect.Width / box.Width, pageRect.Height / box.Height);
+        transform.ScaleAppend(width.Point / box.Width, height.Point / box.Height);
         transform.TranslateAppend(-pageRect.X, -pageRect.Y);
         transform.ScaleAppend(contentRect.Width / pageRect.Width, contentRect.Height / pageRect.Height);
         transform.TranslateAppend(contentRect.X, contentRect.Y);
 
         var state = graphics.Save();
-        graphics.MultiplyTransform(transform);
-        SvgPdfExtensions2.DrawDocument(graphics, document);
-        DrawContent(graphics);
-        if (message != null)
+        try
         {
-            GraphicsExtensions.DrawAlignedText(graphics, ReportStyles.CreateGridStyle(1.0), box.Center.X, box.Center.Y, message, XStringAlignment.Center, XLineAlignment.Center);
+            graphics.MultiplyTransform(transform);
+            SvgPdfExtensions2.DrawDocument(graphics, document);
+            DrawContent(graphics);
+            if (message != null)
+            {
+                GraphicsExtensions.DrawAlignedText(graphics, ReportStyles.CreateGridStyle(1.0), box.Center.X, box.Center.Y, message, XStringAlignment.Center, XLineAlignment.Center);
+            }
         }
-        graphics.Restore(state);
+        finally
+        {
+            graphics.Restore(state);
+        }
 
         DrawOverlay(graphics, transform);
     }
