@@ -120,12 +120,13 @@ internal sealed class SvgPdfRenderer
         XPen pen = SvgPdfExtensions.CreatePen(e);
         XBrush brs = SvgPdfExtensions.GetBrush(e);
 
-        // The overload is chosen by whether a stroke pen, a fill brush, or both are present.
-        if (pen == null)
+        // The overload is chosen by whether a stroke pen, a fill brush, or both are present; with
+        // neither, nothing is drawn.
+        if (pen == null && brs != null)
         {
             this.cont.DrawEllipse(brs, x, y, width, height);
         }
-        else
+        else if (pen != null)
         {
             if (brs == null)
             {
@@ -157,11 +158,11 @@ internal sealed class SvgPdfRenderer
         XPen pen = SvgPdfExtensions.CreatePen(e);
         XBrush brs = SvgPdfExtensions.GetBrush(e);
 
-        if (pen == null)
+        if (pen == null && brs != null)
         {
             this.cont.DrawEllipse(brs, x, y, width, height);
         }
-        else
+        else if (pen != null)
         {
             if (brs == null)
             {
@@ -190,11 +191,11 @@ internal sealed class SvgPdfRenderer
         XPen pen = SvgPdfExtensions.CreatePen(e);
         XBrush brs = SvgPdfExtensions.GetBrush(e);
 
-        if (pen == null)
+        if (pen == null && brs != null)
         {
             this.cont.DrawRectangle(brs, rect);
         }
-        else
+        else if (pen != null)
         {
             if (brs == null)
             {
@@ -223,11 +224,11 @@ internal sealed class SvgPdfRenderer
         XPen pen = SvgPdfExtensions.CreatePen(e);
         XBrush brs = SvgPdfExtensions.GetBrush(e);
 
-        if (pen == null)
+        if (pen == null && brs != null)
         {
             this.cont.DrawPath(brs, pat);
         }
-        else
+        else if (pen != null)
         {
             if (brs == null)
             {

@@ -44,9 +44,11 @@ public class ReportTests
 			"<g transform='translate(100,0)'><circle cx='20' cy='50' r='10' fill='none' stroke='#0000ff' stroke-width='2'/></g>" +
 			"<path d='M 10 90 Q 50 60 90 90 A 20 10 0 0 1 130 90 Z' fill='#00ff00'/>" +
 			"<rect x='0' y='0' width='5' height='5' fill='#ffff00' display='none'/>" +
+			"<rect x='150' y='10' width='20' height='20' fill='none'/>" +
 			"</svg>");
 
-		string content = PageContent(DrawOnPage(graphics => SvgPdfExtensions2.DrawDocument(graphics, svg)));
+		// The last rectangle has neither fill nor stroke, and is passed over without error.
+		string content = PageContent(DrawOnPage(graphics => new SvgPdfRenderer(graphics).RenderChildren(svg)));
 
 		Assert.Contains("1 0 0 rg", content);
 		Assert.Contains("0 0 1 RG", content);
