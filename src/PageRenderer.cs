@@ -5,7 +5,8 @@ using PdfSharp.Drawing;
 
 /// <summary>
 /// One page of a MigraDoc document, drawn in points on a portrait A4 page. The previews draw it
-/// from the document without footer, every other context from the one with footer.
+/// from the document without footer, every other context from the one with footer; the user's
+/// drawing (the page preview) goes over it, as on a ReportPage.
 /// </summary>
 internal sealed class PageRenderer : IPageSource
 {
@@ -30,6 +31,7 @@ internal sealed class PageRenderer : IPageSource
     {
         var renderer = context == DrawContext.Preview || context == DrawContext.PreviewFullPage ? mainRenderer : footeredRenderer;
         renderer.RenderPage(graphics, pageIndex + 1);
+        PageExtensions.DrawImage(this, graphics);
     }
 
     public PageSize GetPageSize()
