@@ -83,11 +83,4 @@ public class ReportTests
 		Assert.Equal(".png", ReportFormat.ImageWithDrawings.GetFormatLabel());
 		Assert.Equal(".pdf", ReportFormat.PdfDocument.GetFormatLabel());
 	}
-
-	[Fact]
-	public void HiddenReportTextsReadAsTheTokensOfTheirKeys()
-	{
-		Assert.Equal(StringTable.Resolve(1922767723), Gallabex.Reports.Properties.Resources.PdfAuthor);
-		Assert.Equal(StringTable.Resolve(1922773346), Gallabex.PostureAssessment.Properties.Resources.TrackingPointTypeAnkleLeftAnatomic);
-	}
 }

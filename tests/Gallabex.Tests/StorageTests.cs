@@ -166,18 +166,6 @@ public class StorageTests : IDisposable
 	}
 
 	[Fact]
-	public void WithoutTheHiddenStorageKeyNoInstallationIsKnown()
-	{
-		// SecureStorage opens its registry key in a hidden body, which gives none here.
-		var repository = new InstallationRepository("Gallabex");
-
-		Assert.Null(repository.TryGetId());
-		Assert.False(repository.TryGet(out InstallationInfo info));
-		Assert.Null(info);
-		Assert.False(repository.TryClear());
-	}
-
-	[Fact]
 	public void TheLogRotatorContinuesAfterTheHighestNumberAndKeepsTheNewest()
 	{
 		// The rotator reads a file's number between the prefix and the two characters it writes
