@@ -415,21 +415,7 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
     /// </summary>
     private void ExportReportData()
     {
-        string path = null;
-        try
-        {
-            path = SelectFileToSave(Resources.ExportReportDataDialogTitle, null, null, Resources.ExportDataFilter);
-            if (path == null)
-            {
-                return;
-            }
-            new TableReportWriter(reportFactory.Record(), reportFactory.Bundle(), scanOrgUnit?.ToString()).WriteToFile(path);
-        }
-        catch (Exception e)
-        {
-            Log.Warning(e, "Exporting report data to " + path + " failed");
-            ShowErrorMessage(Resources.ExportDataErrorMessage, Resources.ExportDataErrorDialogCaption);
-        }
+        SaveToFile(Resources.ExportReportDataDialogTitle, Resources.ExportDataFilter, path => new TableReportWriter(reportFactory.Record(), reportFactory.Bundle(), scanOrgUnit?.ToString()).WriteToFile(path));
     }
 
     /// <summary>
@@ -437,24 +423,13 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
     /// </summary>
     private void SaveRecordAs()
     {
-        string path = null;
-        try
+        SaveToFile(Resources.RecordSaveAsDescription, Resources.RecordsFileFilter, path =>
         {
-            path = SelectFileToSave(Resources.RecordSaveAsDescription, null, null, Resources.RecordsFileFilter);
-            if (path == null)
-            {
-                return;
-            }
             using (var writer = new BinaryWriter(File.Create(path)))
             {
                 writer.WriteRecord(reportFactory.Record(), null);
             }
-        }
-        catch (Exception e)
-        {
-            Log.Warning(e, "Saving the record to " + path + " failed");
-            ShowErrorMessage(Resources.ExportDataErrorMessage, Resources.ExportDataErrorDialogCaption);
-        }
+        });
     }
 
     /// <summary>
@@ -462,19 +437,27 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
     /// </summary>
     private void ExportTrackingPointsData()
     {
+        SaveToFile(Resources.ExportTrackingPointsDataDialogTitle, Resources.ExportDataFilter, path => reportFactory.Bundle().ExportToFile(path));
+    }
+
+    /// <summary>
+    /// Asks for the file to write, then writes it; a failure is logged and shown.
+    /// </summary>
+    private void SaveToFile(string title, string filter, Action<string> write)
+    {
         string path = null;
         try
         {
-            path = SelectFileToSave(Resources.ExportTrackingPointsDataDialogTitle, null, null, Resources.ExportDataFilter);
+            path = SelectFileToSave(title, null, null, filter);
             if (path == null)
             {
                 return;
             }
-            reportFactory.Bundle().ExportToFile(path);
+            write(path);
         }
         catch (Exception e)
         {
-            Log.Warning(e, "Exporting tracking points data to " + path + " failed");
+            Log.Warning(e, "Writing " + path + " failed");
             ShowErrorMessage(Resources.ExportDataErrorMessage, Resources.ExportDataErrorDialogCaption);
         }
     }
