@@ -300,6 +300,56 @@ public class AnalysisTests
 		Assert.Equal(ExerciseFailureReason.SquatNotDeepEnough, check.GetDefaultBrush().GetFailureReason());
 	}
 
+	/// <summary>
+	/// A live frame whose legs the sensor sees upright: the left leg's image line at x 37, the right
+	/// leg's at x 23, hips at y 10, knees 25, ankles 40 and feet 42. depth gives the depth tile's
+	/// column values in mm from x 20 to 40, over rows 5 to 45 (0 where nothing is seen).
+	/// </summary>
+	private static TrackingSession LegFrame(SyntheticCapture capture, int lift, Func<int, ushort> depth)
+	{
+		TrackingSession session = LiveFrame(capture, SyntheticCapture.Pose(lift: lift));
+		Point2D[] image = session.GetPrimaryStore().GetElements();
+		for (int joint = 12; joint < 20; joint++)
+			image[joint] = new Point2D(joint < 16 ? 37 : 23, new[] { 10, 25, 40, 42 }[joint % 4]);
+		var values = new ushort[64 * 48];
+		var labels = new byte[64 * 48];
+		for (int y = 5; y <= 45; y++)
+		{
+			for (int x = 20; x <= 40; x++)
+			{
+				values[y * 64 + x] = depth(x);
+				labels[y * 64 + x] = 1;
+			}
+		}
+		session.GetMetricsTracker().Rebuild(values, labels, 1, false);
+		return session;
+	}
+
+	[Fact]
+	public void ALegThatCoversTheOtherFailsFromTheThirdFrame()
+	{
+		var capture = new SyntheticCapture(SyntheticCapture.Floor);
+		List<ExerciseResult> Run(int lift, Func<int, ushort> depth)
+		{
+			IRenderContext check = new LegPositionValidator(LegPositionValidator.LegViewMode.LeftOrRight);
+			check.Begin(Placement.Identity);
+			return Enumerable.Range(0, 4).Select(i => check.GetBrush(LegFrame(capture, lift, depth))).ToList();
+		}
+		// The nearer leg, at 2.3 m, covers the image past the other leg's line, and the farther leg
+		// shows beyond it at 2.4 m.
+		Func<int, ushort> rightCovers = x => (ushort)(x < 35 ? 2300 : 2400);
+		Func<int, ushort> leftCovers = x => (ushort)(x > 25 ? 2300 : 2400);
+
+		// The right foot forward is the classifier's Left.
+		List<ExerciseResult> results = Run(1, rightCovers);
+		Assert.All(results.Take(2), r => Assert.True(r.IsSuccess()));
+		Assert.All(results.Skip(2), r => Assert.Equal(ExerciseFailureReason.RightLegHidesLeftLeg, r.GetFailureReason()));
+		Assert.Equal(ExerciseFailureReason.LeftLegHidesRightLeg, Run(-1, leftCovers)[2].GetFailureReason());
+		// A gap between the legs passes, and so do feet side by side (Both), which are not checked.
+		Assert.All(Run(1, x => (ushort)(x < 30 ? 2300 : x < 32 ? 0 : 2400)), r => Assert.True(r.IsSuccess()));
+		Assert.All(Run(0, rightCovers), r => Assert.True(r.IsSuccess()));
+	}
+
 	[Fact]
 	public void ArmsThatAreNotCrossedFailAfterFifteenFrames()
 	{
