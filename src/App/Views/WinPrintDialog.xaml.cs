@@ -149,9 +149,8 @@ namespace App.Views
                     {
                         if (this.ViewModel.UserDrawingNowAllowed)
                         {
-                            // The image is placed using the page's own unit, while the background
-                            // uses presentation units.
-                            Rect rect = GetPageInPoints(this.ViewModel.CurrentPage.GetUnit());
+                            // The image is placed using presentation units, like the background.
+                            Rect rect = GetPageInPoints(XGraphicsUnit.Presentation);
                             context.DrawImage(_userImage, rect);
                         }
                     }
@@ -248,6 +247,10 @@ namespace App.Views
 
             Rect imageBounds = GetPageInPoints(XGraphicsUnit.Presentation);
             DrawingVisual visual = new DrawingVisual();
+            // The user drawing may be hidden with an opacity of zero, so it is rendered at
+            // full opacity and the old value is restored afterwards.
+            double opacity = _userDrawing.Opacity;
+            _userDrawing.Opacity = 1.0;
             using (DrawingContext context = visual.RenderOpen())
             {
                 if (_userImage != null)
@@ -255,14 +258,7 @@ namespace App.Views
                 else
                     context.DrawRectangle(Brushes.Transparent, null, imageBounds);
 
-                // The user drawing may be hidden with an opacity of zero, so it is rendered at
-                // full opacity and the old value is restored afterwards.
-                double opacity = _userDrawing.Opacity;
-                _userDrawing.Opacity = 1.0;
-
                 context.DrawDrawing(_userDrawing);
-
-                _userDrawing.Opacity = opacity;
             }
 
             // 3.125 is 300/96, which turns presentation units into pixels at 300 DPI; a page 794
@@ -270,6 +266,7 @@ namespace App.Views
             const double scale = 3.125;
             RenderTargetBitmap target = new RenderTargetBitmap((int)(imageBounds.Width * scale), (int)(imageBounds.Height * scale), 300.0, 300.0, PixelFormats.Pbgra32);
             target.Render(visual);
+            _userDrawing.Opacity = opacity;
             target.Freeze();
             return target;
         }
