@@ -209,7 +209,13 @@ public sealed partial class AuthService
             {
                 // GetAccountId holds the policy the session was acquired with, so renewal uses the
                 // same policy.
-                var authenticationInfo = await AcquireTokenAsync(GetAuthenticationInfo().GetAccountId(), SignInAuthenticationType.ReUsingExistingAccountSilent, null).ConfigureAwait(false);
+                var currentInfo = GetAuthenticationInfo();
+                if (currentInfo == null)
+                {
+                    return null;
+                }
+
+                var authenticationInfo = await AcquireTokenAsync(currentInfo.GetAccountId(), SignInAuthenticationType.ReUsingExistingAccountSilent, null).ConfigureAwait(false);
 
                 // A failed renewal, or one that yields a different user, returns null rather than
                 // a stale or foreign header.
@@ -224,7 +230,7 @@ public sealed partial class AuthService
             }
         }
 
-        return GetAuthenticationInfo().GetAuthorizationHeader();
+        return GetAuthenticationInfo()?.GetAuthorizationHeader();
     }
 
     private bool TryUpdateAuthenticationInfo(AuthSession authenticationInfo)
