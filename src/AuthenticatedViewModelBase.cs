@@ -193,7 +193,14 @@ public abstract class AuthenticatedViewModelBase : ObservableObject
         if (!IsAuthenticated) return;
 
         UserInfo = null;
-        await GetAuthService().SignOutAsync(default(CancellationToken));
+        try
+        {
+            await GetAuthService().SignOutAsync(default(CancellationToken));
+        }
+        catch (Exception exception)
+        {
+            GetUserInteractionService()?.ShowErrorMessage(exception.Message);
+        }
         OnAuthenticationChanged();
     }
 
