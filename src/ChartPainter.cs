@@ -195,7 +195,8 @@ internal sealed class ChartPainter : ChartBase
 			var points = a.Zip(v, (px, py) => new XVector(px, py))
 				.Select(Convert)
 				.ToArray();
-			Graphics.DrawLines(GraphicsExtensions.CreatePen(pen), points);
+			if (points.Length > 1)
+				Graphics.DrawLines(GraphicsExtensions.CreatePen(pen), points);
 			if (!string.IsNullOrWhiteSpace(t))
 				return DrawLeaderLabel(pen, t, x, y);
 		}
