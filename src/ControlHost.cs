@@ -125,7 +125,9 @@ public class ControlHost : ObservableObject, IDisposable
 			set
 			{
 				min = value;
-				OnPropertyChanged(nameof(Value));
+				OnPropertyChanged(nameof(MinValue));
+				OnPropertyChanged(nameof(LargeChange));
+				OnPropertyChanged(nameof(TickFrequency));
 			}
 		}
 
@@ -135,7 +137,9 @@ public class ControlHost : ObservableObject, IDisposable
 			set
 			{
 				max = value;
-				OnPropertyChanged(nameof(Value));
+				OnPropertyChanged(nameof(MaxValue));
+				OnPropertyChanged(nameof(LargeChange));
+				OnPropertyChanged(nameof(TickFrequency));
 			}
 		}
 
