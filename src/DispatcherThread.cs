@@ -53,37 +53,43 @@ public sealed class DispatcherThread : IDisposable
     private ManualResetEvent FirerResetEvents = new ManualResetEvent(false);
     public void Dispose()
     {
+        Dispatcher oldDispatcher;
+        Thread oldThread;
         lock (syncObject)
         {
             this.threadDebugger.Info(GetType().Name + " - Dispose");
             // Clearing the field under the lock makes later invoke calls throw
             // ObjectDisposedException and IsStopped return true. A second Dispose finds nothing
             // left to do.
-            if (dispatcher != null)
-            {
-                this.threadDebugger.Info(GetType().Name + " - Dispose - InvokeShutdown");
-                this.dispatcher.InvokeShutdown();
-                this.dispatcher = null;
-                this.threadDebugger.Info(GetType().Name + " - Dispose - InvokeShutdown - complete");
-            }
-
-            // Wait for the dispatcher thread to be shut down
-            if (this.dispatcherThread != null)
-            {
-                // Joining an unstarted thread throws. Join waits until Dispatcher.Run returns
-                // after the shutdown. Dispose must not run on the dispatcher thread, since Join
-                // would then wait on the calling thread itself.
-                if(this.dispatcherThread.ThreadState != ThreadState.Unstarted)
-                {
-                    this.threadDebugger.Info(GetType().Name + " - Dispose - join thread");
-                    this.dispatcherThread.Join();
-                    this.threadDebugger.Info(GetType().Name + " - Dispose - join thread - complete");
-                }
-                this.dispatcherThread = null;
-            }
-
-            this.threadDebugger.Info(GetType().Name + " - Dispose done");
+            oldDispatcher = this.dispatcher;
+            this.dispatcher = null;
+            oldThread = this.dispatcherThread;
+            this.dispatcherThread = null;
         }
+
+        // Shutdown and join run outside the lock, so a running action that takes the lock can finish.
+        if (oldDispatcher != null)
+        {
+            this.threadDebugger.Info(GetType().Name + " - Dispose - InvokeShutdown");
+            oldDispatcher.InvokeShutdown();
+            this.threadDebugger.Info(GetType().Name + " - Dispose - InvokeShutdown - complete");
+        }
+
+        // Wait for the dispatcher thread to be shut down
+        if (oldThread != null)
+        {
+            // Joining an unstarted thread throws. Join waits until Dispatcher.Run returns
+            // after the shutdown. Dispose must not run on the dispatcher thread, since Join
+            // would then wait on the calling thread itself.
+            if(oldThread.ThreadState != ThreadState.Unstarted)
+            {
+                this.threadDebugger.Info(GetType().Name + " - Dispose - join thread");
+                oldThread.Join();
+                this.threadDebugger.Info(GetType().Name + " - Dispose - join thread - complete");
+            }
+        }
+
+        this.threadDebugger.Info(GetType().Name + " - Dispose done");
     }
 
     public string Name
