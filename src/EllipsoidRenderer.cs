@@ -48,7 +48,7 @@ internal sealed class EllipsoidRenderer : RenderComponent
 		if (_ellipsoidsToDraw != null)
 		{
 			GetGraphicsDevice().SetDepthStencilState(GetGraphicsDevice().DepthStencilStates.Default, 0);
-			GetGraphicsDevice().SetBlendState(GetGraphicsDevice().BlendStates.Opaque);
+			GetGraphicsDevice().SetBlendState(GetGraphicsDevice().BlendStates.AlphaBlend);
 
 			EffectHelpers.UseCullFront(GetGraphicsDevice(), _camera.Mirror);
 
@@ -68,6 +68,7 @@ internal sealed class EllipsoidRenderer : RenderComponent
 
 			_effect.DiffuseColor = color.ToVector4();
 			_effect.SpecularColor = color.ToVector3();
+			_effect.Alpha = color.A / 255f;
 			_effect.World = BuildWorldMatrix(ref ellipsoid.Source);
 
 			_shape.Draw(_effect);
