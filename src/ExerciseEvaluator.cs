@@ -174,7 +174,7 @@ internal static partial class ExerciseEvaluator
                 break;
         }
 
-        result.SquatPassed = isLateralSwapped;
+        result.SquatPassed = lateralOutcome == (SideOutcome.FirstLeft | SideOutcome.SecondRight) || lateralOutcome == (SideOutcome.FirstRight | SideOutcome.SecondLeft);
 
         // Relabelling changes the ExerciseRecord objects inside the caller's record. A record is
         // null when its lookup failed, so only found records are renamed.
@@ -277,7 +277,7 @@ internal static partial class ExerciseEvaluator
                 break;
         }
 
-        result.BalancePassed = isBalanceSwapped;
+        result.BalancePassed = balanceOutcome == (SideOutcome.FirstLeft | SideOutcome.SecondRight) || balanceOutcome == (SideOutcome.FirstRight | SideOutcome.SecondLeft);
 
         // The same in-place relabelling and post-swap message ids as for the lateral squats.
         if (isBalanceSwapped)
@@ -472,9 +472,9 @@ internal static partial class ExerciseEvaluator
 
     public static bool TryGetSideBendOffset(ExerciseRecord exercise, ref Placement placement, out FrameRange minimumRange, out FrameRange maximumRange, out int minimumIndex, out int maximumIndex, FrameRange offset)
     {
-        // Reads every frame of the exercise; offset only shifts the results into another frame
-        // numbering.
-        Dictionary<int, Vector32>[] frames = GetFrameLandmarks(exercise, SideBendJointIds);
+        // Reads only frames from offset.StartFrame up to, not including, offset.EndFrame; the
+        // results are then shifted back into the exercise's frame numbering.
+        Dictionary<int, Vector32>[] frames = GetFrameLandmarks(exercise, SideBendJointIds, offset.StartFrame, offset.EndFrame);
         // Falls back to Weight when ComputeRate has no value. Every duration check below divides
         // by this rate.
         double frameRate = exercise.ComputeRate().HasValue ? exercise.ComputeRate().Value : exercise.Weight;
