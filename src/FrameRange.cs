@@ -26,7 +26,7 @@ public struct FrameRange(int rangeInclBegin, int rangeMaxEx, double framePerSeco
     }
 
     [Pure]
-    public bool Contains(int index) => this.StartFrame <= index && index < this.EndFrame;
+    public bool Contains(int index) => !IsEmpty() && this.StartFrame <= index && index < this.EndFrame;
 
     public override string ToString() => ToStringWith(System.Globalization.CultureInfo.CurrentCulture);
 

@@ -139,6 +139,6 @@ internal sealed class PostureSequenceBuilder : JsonExportBase
    private static bool CoversFrame(int frameIndex, ExerciseReportBase report)
    {
       // EndFrame is exclusive: a range 10 to 20 covers frames 10 through 19.
-      return report.GetTypedRecords().Any(range => range.Value.StartFrame <= frameIndex && frameIndex < range.Value.EndFrame);
+      return report.GetTypedRecords().Any(range => range.Value.Contains(frameIndex));
    }
 }
