@@ -331,11 +331,11 @@ namespace Gallabex.PostureAssessment
                 return false;
             }
 
-            // floor.Y is added to the floor normal's dot with the projected hip point b, giving
+            // floor.P is added to the floor normal's dot with the projected hip point b, giving
             // b's signed distance from the floor. Dividing by cosAlfa measures that distance along
             // this plane's normal instead. Example: a distance of 0.10 with planes 60° apart
             // (cosAlfa 0.5) gives 0.20.
-            NormalDistance = -(floor.Y + Vector32.Dot(ref bb, ref b)) / cosAlfa;
+            NormalDistance = -(floor.P + Vector32.Dot(ref bb, ref b)) / cosAlfa;
             // Rounding can push |cosAlfa| slightly past 1, where Math.Acos returns NaN, so such
             // values count as parallel.
             Angle = Math.Abs(cosAlfa) >= 1.0 ? 0.0 : Math.Acos(cosAlfa);
