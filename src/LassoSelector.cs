@@ -531,6 +531,7 @@ internal sealed class LassoSelector
 				pathFigure = item;
 				lassoPath.EndFigure(pathFigure);
 			}
+			activepPathFiguresByTouchId.Clear();
 
 			// Clears the whole path, including figures drawn with mouse or stylus.
 			lassoPath.Clear();
