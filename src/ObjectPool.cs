@@ -51,7 +51,12 @@ internal sealed class ObjectPool<T>
       }
       // create a new _resPool element for balancing purposes
       var resPoolEntry = new PoolNode();
-      resPoolEntry.Item = _itemCreator.CreateItem();
+      try {
+        resPoolEntry.Item = _itemCreator.CreateItem();
+      } catch {
+        Monitor.Exit(_lockTakeResource);
+        throw;
+      }
       var newItemNode = _resPool.AddFirst(resPoolEntry);
       return new RecentItemLease(newItemNode, _resPool, _lockResPool, _lockTakeResource);
     }
