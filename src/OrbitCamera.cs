@@ -378,7 +378,7 @@ internal sealed class OrbitCamera : RenderComponent, ICameraView
             float f = Math.Min(threshold, Math.Abs(angle)) / Math.Abs(angle);
             Quaternion q = VectorExtensions.RotationBetween(this.rotationViewStart, axis, Vector3.UnitY);
             Quaternion r = Quaternion.Slerp(Quaternion.Identity, q, f);
-            Matrix transform = Matrix.Translation(-this.rotationPosStart) * Matrix.RotationQuaternion(r) * Matrix.Translation(this.rotationPosStart);
+            Matrix transform = Matrix.RotationQuaternion(r);
             this.rotationViewStart = Vector3.TransformCoordinate(this.rotationViewStart, transform);
         }
     }
