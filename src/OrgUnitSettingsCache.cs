@@ -97,7 +97,7 @@ public abstract class OrgUnitSettingsCache : IDisposable
     }
     public void InvalidateUnits(IEnumerable<OrgUnitCode> units)
     {
-        // A null list is ignored. Units already cached keep their existing entries.
+        // A null list is ignored. Entries for the listed units are replaced and fetched again.
         if (units == null)
         {
             return;
@@ -212,17 +212,24 @@ public abstract class OrgUnitSettingsCache : IDisposable
     {
         AsyncEnumerableExtensions.ForEachPrevious(units, delegate(OrgUnitCode unit)
         {
-            OrgUnitCacheEntry entry = this.GetEntry(unit);
+            lock (this.entries)
+            {
+                this.entries.Remove(unit);
+                OrgUnitCacheEntry entry = this.GetEntry(unit);
+            }
         });
     }
     private OrgUnitCacheEntry GetEntry(OrgUnitCode unit)
     {
-        if (!entries.TryGetValue(unit, out OrgUnitCacheEntry entry))
+        lock (entries)
         {
-            entry = new OrgUnitCacheEntry(unit, clientFactory);
-            entries.Add(unit, entry);
+            if (!entries.TryGetValue(unit, out OrgUnitCacheEntry entry))
+            {
+                entry = new OrgUnitCacheEntry(unit, clientFactory);
+                entries.Add(unit, entry);
+            }
+            return entry;
         }
-        return entry;
     }
     private OrgUnitCode ResolveUnit(OrgUnitSource source, bool throwIfMissing)
     {
@@ -336,8 +343,8 @@ public abstract class OrgUnitSettingsCache : IDisposable
         {
             this.unit = unit;
             // Starts the server fetch as soon as the entry exists, so creating an entry
-            // prefetches. The entry is never replaced, so a faulted fetch stays cached and every
-            // later read for this unit rethrows it.
+            // prefetches. A faulted fetch stays cached and every later read for this unit
+            // rethrows it until the unit is invalidated.
             valuesTask = Task.Run(() => LoadValuesAsync(clientFactory));
         }
 
@@ -354,12 +361,15 @@ public abstract class OrgUnitSettingsCache : IDisposable
         {
             // Caches the download task per setting, so concurrent and repeated reads share one
             // request, including a failed one.
-            if (!binaryTasks.TryGetValue(settingCode, out Task<byte[]> task))
+            lock (binaryTasks)
             {
-                task = Task.Run(() => DownloadBinaryAsync(settingCode, clientFactory));
-                binaryTasks.Add(settingCode, task);
+                if (!binaryTasks.TryGetValue(settingCode, out Task<byte[]> task))
+                {
+                    task = Task.Run(() => DownloadBinaryAsync(settingCode, clientFactory));
+                    binaryTasks.Add(settingCode, task);
+                }
+                return task;
             }
-            return task;
         }
         private async Task<OrgUnitSettingValue[]> LoadValuesAsync(Func<ISettingsClient> clientFactory)
         {
