@@ -31,7 +31,7 @@ internal static class PathHelper
 	/// </summary>
 	public static string GetAssemblyDirectory(Assembly assembly, bool stepOut)
 	{
-		var path = Path.GetDirectoryName(stepOut ? Path.GetDirectoryName(assembly.Location) : new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+		var path = Path.GetDirectoryName(stepOut ? Path.GetDirectoryName(assembly.Location) : new Uri(assembly.CodeBase).LocalPath);
 
 		return path;
 	}
