@@ -23,7 +23,7 @@ public class PeriodicTicker : IDisposable
         // A negative startIndex means the first index when running forward, and the last when the
         // frequency is negative.
         this.startIndex = startIndex >= 0 ? startIndex : frequencyHz > 0 ? firstIndex : lastIndex;
-        currentIndex = startIndex;
+        currentIndex = this.startIndex;
         // There are 10^7 ticks per second, so 25 Hz gives 400000 ticks, or 40 ms. A negative
         // frequency only reverses the direction.
         TimeSpan interval = new TimeSpan( (long)( 1.0e7 / Math.Abs( frequencyHz ) ) );
