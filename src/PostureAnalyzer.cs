@@ -407,9 +407,6 @@ internal static class PostureAnalyzer
 			return;
 		}
 
-		leftShoulder = shouldersMiddle;
-		rightShoulder = shouldersMiddle;
-
 		Vector32 upperAxis = leftShoulder.Value - hipsMiddle.Value;
 		Vector32 lowerAxis = rightShoulder.Value - hipsMiddle.Value;
 		if (upperAxis.Length() < 0.1 || lowerAxis.Length() < 0.1)
@@ -773,7 +770,7 @@ internal static class PostureAnalyzer
 		ForEachValidCell(cells, sourceSize, (x, y) =>
 		{
 			AccumulateDistance(x, y, valid, primaryAnchor, primaryDistances);
-			AccumulateDistance(x, y, valid, secondaryAnchor, secondaryDistances);
+			AccumulateDistance(x, y, lowerValid, secondaryAnchor, secondaryDistances);
 		});
 
 		GridPoint[] primaryPixels;
