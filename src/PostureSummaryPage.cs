@@ -123,7 +123,8 @@ internal sealed class PostureSummaryPage: PlayerBinding {
       }
       if (session.GetSecondLayer().IsValid) {
         text.AppendFormat(StringTable.Resolve(1922825461), session.GetSecondLayer());
-        if (FloorExtensions.IsUsableFloor(recordFloor) && FloorExtensions.TryMeasureFromFrame(player.GetSettings().GetSource().GetFilter(), session.GetSecondLayer(), session, out distance, out angle)) {
+        ExerciseRecord exercise = player.GetSettings();
+        if (exercise != null && FloorExtensions.IsUsableFloor(exercise.GetSource().GetFilter()) && FloorExtensions.TryMeasureFromFrame(exercise.GetSource().GetFilter(), session.GetSecondLayer(), session, out distance, out angle)) {
           text.AppendFormat(StringTable.Resolve(1922825434));
           text.AppendFormat(StringTable.Resolve(1922825632), distance*100d, AngleConverter.ToDegrees(angle));
         }
