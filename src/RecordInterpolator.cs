@@ -98,6 +98,10 @@ internal static class RecordInterpolator
                         }
                         lastTracked[joint] = i;
                     }
+                    else
+                    {
+                        pending[joint] = true;
+                    }
                 }
 
                 if (gapOpen)
