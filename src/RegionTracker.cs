@@ -112,6 +112,7 @@ internal sealed partial class RegionTracker
     public void Reset()
     {
         _lastFrames = null;
+        _frameCount = 0;
         _lastAnalysis = TrackState2.Unknown;
         Threshold = ThresholdDefault();
         lock (LastFrameAnalysisLock)
@@ -122,6 +123,7 @@ internal sealed partial class RegionTracker
     public void ClearState()
     {
         _lastFrames = null;
+        _frameCount = 0;
         _lastAnalysis = TrackState2.Unknown;
         Threshold = ThresholdDefault();
         lock (LastFrameAnalysisLock)
