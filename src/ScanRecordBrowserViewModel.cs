@@ -109,7 +109,11 @@ internal sealed class ScanRecordBrowserViewModel : ObservableObject
     public bool IsDownloading
     {
         get { return isDownloading; }
-        private set { base.SetProperty<Boolean>(value, ref isDownloading, "IsDownloading"); }
+        private set
+        {
+            if (base.SetProperty<Boolean>(value, ref isDownloading, "IsDownloading"))
+                accept.RaiseCanExecuteChanged();
+        }
     }
 
     public Double DownloadProgress
@@ -147,6 +151,10 @@ internal sealed class ScanRecordBrowserViewModel : ObservableObject
         {
             Log.Info("Canceled");
             return;
+        }
+        catch (Exception)
+        {
+            downloaded = false;
         }
 #pragma warning restore CA1031 // Do not catch general exception types
         finally
@@ -241,6 +249,12 @@ internal sealed class ScanRecordBrowserViewModel : ObservableObject
             // Newest scans come first.
             FoundRecords = results.OrderByDescending(a => a.ScanIdentity.CapturedAt).Select(a => new ScanRecord(a));
         }
+#pragma warning disable CA1031 // Do not catch general exception types
+        catch (Exception)
+        {
+            uiService?.ShowErrorMessage(Gallabex.Lab.Properties.Resources.ServerError, null);
+        }
+#pragma warning restore CA1031 // Do not catch general exception types
         finally
         {
             // This resets even when the query throws, which re-enables both commands.
@@ -250,7 +264,7 @@ internal sealed class ScanRecordBrowserViewModel : ObservableObject
 
     private bool CanAccept()
     {
-        return (SelectedRecord != null) && !IsFindingRecords;
+        return (SelectedRecord != null) && !IsFindingRecords && !IsDownloading;
     }
 
     private bool CanFind()

@@ -74,7 +74,7 @@ namespace App.Views
 
             // A double-click accepts only the row that is already the selected record;
             // double-clicking any other row does nothing.
-            if (this.GetViewModel() != null && this.GetViewModel().SelectedRecord == item.DataContext)
+            if (this.GetViewModel() != null && this.GetViewModel().SelectedRecord == item.DataContext && !this.GetViewModel().IsDownloading)
                 this.GetViewModel().AcceptSelectedAsync();
         }
     }
