@@ -49,9 +49,9 @@ internal sealed class ScanSnapshotComparer : IEqualityComparer<StateSnapshot>
       int num1 = hashCode1 ^ ((IEnumerable<TrackingState>) array1).Sum<TrackingState>((System.Func<TrackingState, int>) (state => (int) state));
       JointState[] array2 = snapshot.GetProgresses();
       int num2 = num1 ^ ((IEnumerable<JointState>) array2).Sum<JointState>((System.Func<JointState, int>) (progress => (int) progress));
-      int num3 = snapshot.GetElements().Sum<Point2D>((System.Func<Point2D, int>) (point => this.pointComparer.GetHashCode(point))),
-        num4 = snapshot.GetBlocks().Sum<Vector32>(new System.Func<Vector32, int>(this.HashBlock)),
-        num5 = snapshot.GetParameters().Sum<Vector42>(new System.Func<Vector42, int>(this.HashParameter));
+      int num3 = snapshot.GetElements().Aggregate<Point2D, int>(0, (acc, point) => unchecked(acc + this.pointComparer.GetHashCode(point))),
+        num4 = snapshot.GetBlocks().Aggregate<Vector32, int>(0, (acc, block) => unchecked(acc + this.HashBlock(block))),
+        num5 = snapshot.GetParameters().Aggregate<Vector42, int>(0, (acc, parameter) => unchecked(acc + this.HashParameter(parameter)));
       // Extras are compared in Equals but are not hashed, which only widens collisions.
       return num2 ^ num3 ^ num4 ^ num5;
     }
