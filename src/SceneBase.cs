@@ -196,7 +196,10 @@ public abstract class SceneBase : SharpDX.Component
         // Updates run before drawing, so the frame shows the current state. Drawing is bracketed
         // by the frame begin and present calls.
         UpdateChildren();
-        deviceManager.TryBeginFrame();
+        if (!deviceManager.TryBeginFrame())
+        {
+            return;
+        }
         DrawChildren();
         deviceManager.PresentFrame();
 
