@@ -187,7 +187,7 @@ public sealed class SideBendExercise : ExerciseReportBase
                 GetRightHipRange(),
                 new ComputedValue<double>(StringTable.Resolve(1922776353), ComputeRightHipExtent, GetRightHipRange()),
                 new ComputedValue<double>(StringTable.Resolve(1922776438), ComputeLeftAnkleScore, GetLeftAnklePoint(), _leftDefinition),
-                new ComputedValue<double>(StringTable.Resolve(1922776394), ComputeRightAnkleScore, GetRightAnklePoint(), _leftDefinition)
+                new ComputedValue<double>(StringTable.Resolve(1922776394), ComputeRightAnkleScore, GetRightAnklePoint(), _rightDefinition)
             });
 
         // The measured frame range is the union of both calibration ranges. It is added between
