@@ -91,6 +91,8 @@ public sealed class SvgShapeRenderer : CustomShapeRenderer
                 // content area's top-left. The scale maps viewBox units to points: a 200-unit clip
                 // drawn 100 pt wide gives 0.5.
                 var gstate = gfx.Save();
+                try
+                {
 
                 //Translate to position on page.
                 gfx.TranslateTransform(dstRect.Left, dstRect.Top);
@@ -103,8 +105,11 @@ public sealed class SvgShapeRenderer : CustomShapeRenderer
 
                 //Draw.
                 SvgPdfExtensions2.DrawDocument(gfx, _svgDocument);
-
-                gfx.Restore(gstate);
+                }
+                finally
+                {
+                    gfx.Restore(gstate);
+                }
             }
             catch (Exception ex)
             {
