@@ -35,7 +35,7 @@ public sealed partial class TileView : ICloneable
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     public bool HasCells()
     {
-        return cellGrid.IsEmpty();
+        return !cellGrid.IsEmpty();
     }
 
     public int Left
