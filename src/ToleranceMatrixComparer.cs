@@ -24,7 +24,9 @@ internal sealed class ToleranceMatrixComparer : IEqualityComparer<Matrix2>
 
     public bool ElementsEqual(ref Matrix2 matX, ref Matrix2 matY)
     {
-        // Row and column counts come from matX only, and the first differing cell ends the loop.
+        // Row and column counts must match, and the first differing cell ends the loop.
+        if (matX.GetRows() != matY.GetRows() || matX.GetColumns() != matY.GetColumns())
+            return false;
         for (var i = 0; i < matX.GetRows(); i++)
         {
             for (var j = 0; j < matX.GetColumns(); j++)
