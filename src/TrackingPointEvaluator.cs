@@ -290,6 +290,12 @@ public sealed partial class TrackingPointEvaluator
 	{
 		// Materialized into a list so the adjuster can rewrite entries in place.
 		var series = exercise.GetSets().Skip(skip).Take(take).Select(session => Evaluate(point, session, raw)).ToList();
+
+		if (GetCapturedRecord() == null)
+		{
+			return series;
+		}
+
 		var rule = mRules[point];
 
 		if (rule.HasAdjust())
