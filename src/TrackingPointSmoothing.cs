@@ -125,9 +125,9 @@ internal static class TrackingPointSmoothing
                 {
                     values[k - range.StartFrame] = series[k - range.StartFrame];
                 }
-                // Smoothing width is 10 when the raw point is TechnicalHipsMiddleAnatomic,
+                // Smoothing width is 10 when the smoothed point is TechnicalHipsMiddleAnatomic,
                 // otherwise 4.
-                int num = (setting.RawPoint == TrackingPointType.TechnicalHipsMiddleAnatomic) ? 10 : 4;
+                int num = (setting.SmoothedPoint == TrackingPointType.TechnicalHipsMiddleAnatomic) ? 10 : 4;
                 KernelSmoother.SmoothWithRobustFit(values, num, 1.0, setting.Factor, 2, 6, 0.25);
                 for (int l = range.StartFrame; l < range.EndFrame; l++)
                 {
