@@ -120,5 +120,6 @@ public sealed class TrackingSession : ObjectStore, ICloneable
             target.SetPrimaryStore(primaryStore.CopyState());
         target.SetElapsed(GetElapsed());
         target.SetFirstLayer(GetFirstLayer());
+        target.SetSecondLayer(GetSecondLayer());
     }
 }
