@@ -57,7 +57,7 @@ internal sealed class Triangle
         if (IsDegenerate() || triangle.IsDegenerate()) return 0f;
 
         // Returns radians in 0..π. Degenerate triangles give 0.
-        return (float)Math.Acos(Vector32.Dot(Normal, triangle.Normal));
+        return (float)Math.Acos(Math.Max(-1d, Math.Min(1d, (double)Vector32.Dot(Normal, triangle.Normal))));
     }
 
     public double SignedDistance(Vector32 point)
