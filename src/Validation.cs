@@ -154,7 +154,7 @@ internal static class EmailAddressHelper
  
     public static bool IsValidLocalAndDomain(string user, string host)
     {
-        return EmailAddressHelper.VALID_EMAIL.IsMatch(user) && EmailAddressHelper.VALID_HOSTNAME.IsMatch(host);
+        return EmailAddressHelper.VALID_EMAIL.IsMatch($"{user}@{host}") && EmailAddressHelper.VALID_HOSTNAME.IsMatch(host);
     }
  
     public static bool IsValidAddress(string mailpart)
