@@ -210,6 +210,10 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
                         // If exactly 100 entries were left, the event stays set; the next pass
                         // dequeues none and then resets it.
                         notificationDelayChangedEvent.Reset();
+                        if (!soundQueue.IsEmpty)
+                        {
+                            notificationDelayChangedEvent.Set();
+                        }
                     }
                     break;
             }
