@@ -329,10 +329,10 @@ public abstract class SettingRule
                 {
                     string[] textLines = value.Replace(StringTable.Resolve(1922795957), StringTable.Resolve(1922795948)).Split(new char[] { '\n' });
                     // Pieces are counted after splitting on '\n'. If the last piece is empty, the
-                    // count is the number of pieces; otherwise it is one more. So 2 pieces ending
-                    // in a non-empty one count as 3, and 3 pieces ending in an empty one also
-                    // count as 3.
-                    int lineCount = string.IsNullOrEmpty(textLines.Last()) ? textLines.Length : (textLines.Length + 1);
+                    // count is one less than the number of pieces; otherwise it is the number of
+                    // pieces. So 2 pieces ending in a non-empty one count as 2, and 3 pieces ending
+                    // in an empty one also count as 2.
+                    int lineCount = string.IsNullOrEmpty(textLines.Last()) ? (textLines.Length - 1) : textLines.Length;
                     // The limit is inclusive: with a limit of 3, a count of 3 passes and 4 fails.
                     if (lineCount > limit.Value)
                     {
@@ -371,7 +371,7 @@ public abstract class SettingRule
 
         public override string FormatValue(object rawValue) => rawValue?.ToString();
 
-        public override object ParseValue(string stringValue) => !string.IsNullOrEmpty(stringValue) ? Enum.Parse(this.GetEnumType(), stringValue) : null;
+        public override object ParseValue(string stringValue) => !string.IsNullOrEmpty(stringValue) ? Enum.Parse(this.GetEnumType(), stringValue, true) : null;
 
         /// <summary>
         /// Only declared member names pass, compared without regard to case. A numeric value such
