@@ -148,6 +148,10 @@ public class AnalysisTests
 	public void ACaptureIsPreparedAndItsExercisesClassified()
 	{
 		var capture = SyntheticCapture.Full();
+		// The left knee of one standing frame is not tracked.
+		StateSnapshot gapFrame = capture.Record.Exercises[0].GetSets()[45].GetSecondaryStore();
+		gapFrame.GetTrackStates()[13] = TrackingState.NotTracked;
+		gapFrame.GetBlocks()[13] = new Vector32(0, 0, 0);
 
 		var processor = new CaptureProcessor(capture.Record);
 		processor.EnsureExercisesAssigned();
@@ -164,6 +168,20 @@ public class AnalysisTests
 		// Preparing filled the working stores and replaced the arms of the squat variants.
 		StateSnapshot squatFrame = capture.Record.Exercises.Single(e => e.GetExerciseId() == ExerciseId.Squat).GetSets()[0].GetPrimaryStore();
 		Assert.Equal(TrackingState.Inferred, squatFrame.GetTrackStates()[7]);
+		// The untracked knee is filled in from the frames beside it.
+		IReadOnlyList<TrackingSession> standing = capture.Record.Exercises[0].GetSets();
+		Assert.Equal(TrackingState.Inferred, standing[45].GetPrimaryStore().GetTrackStates()[13]);
+		Assert.Equal(standing[44].GetPrimaryStore().GetBlocks()[13], standing[45].GetPrimaryStore().GetBlocks()[13]);
+
+		// Joint states stored from set 15 of the side bend on narrow its window, and the side bends
+		// found in it keep the exercise's own frame numbers.
+		var stored = SyntheticCapture.Full();
+		ExerciseRecord sideBend = stored.Record.Exercises.Single(e => e.GetExerciseId() == ExerciseId.SideBend);
+		stored.Record.SetJointStates(sideBend.GetSets().Skip(15).ToDictionary(set => set, set => new Dictionary<TrackingPointType, TrackedValue>()));
+		var narrowed = new CaptureProcessor(stored.Record);
+		narrowed.EnsureExercisesAssigned();
+		Assert.Equal(ranges.SideBendLeft, narrowed.GetResults().SideBendLeft);
+		Assert.Equal(ranges.SideBendRight, narrowed.GetResults().SideBendRight);
 	}
 
 	[Theory]
@@ -214,6 +232,10 @@ public class AnalysisTests
 		DepthCamera floor = new CaptureProcessor(capture.Record).GetContext().GetFloorPlane();
 
 		Assert.Equal(-SyntheticCapture.FloorY, floor.W, 9);
+		// At the hips, the first reported floor lies 12 cm below the floor of the frames.
+		Assert.True(floor.TryMeasureFromExercise(initial, capture.Record.Exercises[0], out double distance, out double angle));
+		Assert.Equal(-0.12, distance, 9);
+		Assert.Equal(0, angle, 9);
 	}
 
 	[Fact]

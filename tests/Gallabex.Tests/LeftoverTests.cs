@@ -116,6 +116,14 @@ public class LeftoverTests : IDisposable
 		Assert.Empty(browser.FoundRecords);
 		Assert.Equal(new[] { LabResources.NoRecordsFound }, ui.Messages);
 		Assert.Equal(0, ui.OpenCursors);
+
+		// A server that cannot be reached is reported, and the search can be run again.
+		server.Dispose();
+		browser.FindRecordsCommand.Execute(null);
+		await Until(() => !browser.IsFindingRecords);
+
+		Assert.Equal(new[] { LabResources.ServerError }, ui.Errors);
+		Assert.True(browser.FindRecordsCommand.CanExecute(null));
 	}
 
 	/// <summary>
@@ -237,9 +245,10 @@ public class LeftoverTests : IDisposable
 	private sealed class Ui : IUserInteractionService
 	{
 		public readonly List<string> Messages = new List<string>();
+		public readonly List<string> Errors = new List<string>();
 		public int OpenCursors;
 
-		public void ShowErrorMessage(string message, string title = null) => throw new NotSupportedException();
+		public void ShowErrorMessage(string message, string title = null) => Errors.Add(message);
 		public void ShowMessage(string message, string title, bool isWarning) => Messages.Add(message);
 
 		public IDisposable PushWaitCursor()

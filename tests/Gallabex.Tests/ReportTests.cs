@@ -71,7 +71,8 @@ public class ReportTests
 			new ChartPainter(graphics, 10, 10, 100, 50, System.Globalization.CultureInfo.InvariantCulture)
 				.WithAxisPen(new DashedStroke { Color = XColors.Gray, Width = 0.1 })
 				.WithTextBrush(label)
-				.DrawXAxis(4, "start", "end")));
+				.DrawXAxis(4, "start", "end")
+				.DrawPolyline(new DashedStroke { Color = XColors.Black, Width = 0.1 }, new[] { 1.0 }, new[] { 2.0 }, "one sample", 20, 20)));
 
 		Assert.Contains("Tj", content);
 	}

@@ -165,6 +165,13 @@ public class ShellTests
 			again.RemoveLocalValueCommand.Execute(null);
 			again.Commit(settings);
 			Assert.False(Settings(store).GetResultAsync<object>(SettingCode.AutomaticallySendReportToAddressAfterScan).Result.IsOverridden);
+
+			// The provider description takes up to five lines.
+			var description = new App.Views.MultilineTextSettingItem(SettingDefinition.Find(SettingCode.SummaryReportProviderDescription), true);
+			description.Value = "1\n2\n3\n4\n5";
+			Assert.Null(description.Error);
+			description.Value = "1\n2\n3\n4\n5\n6";
+			Assert.NotNull(description.Error);
 		}
 		finally
 		{

@@ -135,6 +135,10 @@ public class StorageTests : IDisposable
 		Assert.True(result.IsOverridden);
 		Assert.Equal(VisualizationColor.Gray, result.Value);
 		Assert.Equal(Clinic, result.Unit);
+
+		// A stored name in another letter case names the same colour.
+		settings.WriteSetting(SettingCode.VisualizationWallColor, "gray", null);
+		Assert.Equal(VisualizationColor.Gray, (await settings.GetResultAsync<VisualizationColor>(SettingCode.VisualizationWallColor)).Value);
 	}
 
 	[Fact]
