@@ -7,23 +7,6 @@ using System.Linq;
 using Gallabex.Visualization.Scene3D;
 using Properties = Gallabex.BaseDataTypes.Properties;
 
-internal static class MouseServiceExtensions
-{
-    #region Methods
-
-    public static bool IsAnyButtonDown(this IMouseService mouse) => mouse.IsLeftButtonDown
-        || mouse.IsRightButtonDown
-        || mouse.IsMiddleButtonDown;
-
-    /// <summary>
-    /// Both bounds are inclusive, so a position exactly on an edge counts as inside.
-    /// </summary>
-    public static bool IsPositionInUnitRange(this IMouseService mouse)
-        => 0f <= mouse.Position.X && mouse.Position.X <= 1f && 0f <= mouse.Position.Y && mouse.Position.Y <= 1f;
-
-    #endregion
-}
-
 public abstract class SettingRule
 {
     public abstract string FormatValue(object rawValue);
@@ -393,72 +376,4 @@ public abstract class SettingRule
     }
 
     #endregion
-}
-
-public class ObservableObject : INotifyPropertyChanged
-{
-    #region Events
-
-    public event PropertyChangedEventHandler PropertyChanged;
-
-    #endregion
-
-    #region Methods
-
-    protected virtual void OnPropertyChanged(string change)
-    {
-        ThreadPoolExtensions.RaiseEvent(this.PropertyChanged, this, change);
-    }
-
-    /// <summary>
-    /// object.Equals is used so that null and boxed values compare correctly. The field is assigned
-    /// before the event is raised, so handlers read the new value. Returns false, and raises no
-    /// event, when the value is unchanged.
-    /// </summary>
-    protected bool SetProperty<TObject>(TObject value, ref TObject fieldReference, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) { if (object.Equals(fieldReference, value)) { return false; } fieldReference = value; this.OnPropertyChanged(propertyName); return true; }
-    #endregion
-}
-
-public sealed class BooleanSetting : ValueBinding<bool>
-{
-    private bool defaultValue;
-    /// <summary>
-    /// Volatile, so a value written on one thread is visible to reads on other threads.
-    /// </summary>
-    private volatile bool value;
-
-    #region Constructors
-
-    public BooleanSetting(RegistrySettingsStore scope, string descriptiveName, bool defaultValue, string unit = null)
-    : base(scope, descriptiveName, unit)
-    {
-        this.defaultValue = defaultValue;
-        // The default is passed to the load together with the setting's name.
-        this.value = this.GetResolver().LoadValue(defaultValue, this.GetName());
-    }
-
-    #endregion
-
-    #region Properties
-
-    public override bool Value
-    {
-        get { return this.value; }
-        // Every assignment is written to the store, even when the value does not change.
-        set
-        {
-            this.value = value;
-            this.GetResolver().SaveValue(value, this.GetName());
-        }
-    }
-
-    #endregion
-
-    /// <summary>
-    /// Assigning through Value also writes the default back to the store.
-    /// </summary>
-    public override void Refresh()
-    {
-        this.Value = this.defaultValue;
-    }
 }

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace App.Views
+{
+    sealed class DifferenceTextViewModel : ExerciseItem2
+    {
+        public DifferenceTextViewModel(AssessmentSession session, IExerciseInfo exercise) : base(session, exercise)
+        {
+            // The line break inside the verbatim string puts the data-source text on its own line
+            // under the label.
+            ExtraText = @$"{Gallabex.Feedback.Properties.Resources.Difference}
+{session.GetDataSource().GetSideBendDifference()}";
+        }
+    }
+}

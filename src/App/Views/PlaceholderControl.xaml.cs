@@ -1,0 +1,13 @@
+using System;
+using System.Windows.Data;
+
+namespace App.Views
+{
+    public sealed partial class PlaceholderControl : System.Windows.Controls.UserControl
+    {
+        public PlaceholderControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

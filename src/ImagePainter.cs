@@ -1,0 +1,32 @@
+using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDoc.Rendering;
+using PdfSharp.Drawing;
+using Gallabex.BaseDataTypes;
+using Gallabex.BaseDataTypes.Settings;
+using Gallabex.PostureAssessment;
+using Gallabex.Reports.Drawing;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+
+/// <summary>
+/// Plots the points of the pose settings.
+/// </summary>
+internal sealed class ImagePainter : PlotSeriesBase
+{
+    public ImagePainter(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
+    {
+    }
+
+/// <inheritdoc/>
+    protected override void DrawContent(XGraphics graphics)
+    {
+        DrawPoints(graphics, GetBundle().GetPoseSettings().GetLeftAnklePoint().Value.GetValues());
+    }
+}

@@ -1,0 +1,136 @@
+using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDoc.Rendering;
+using PdfSharp.Drawing;
+using Gallabex.BaseDataTypes;
+using Gallabex.BaseDataTypes.Settings;
+using Gallabex.PostureAssessment;
+using Gallabex.Reports.Drawing;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+
+/// <summary>
+/// Generates a section of a posture report.
+/// </summary>
+internal sealed class PostureReportBuilder3 : DrawableElement 
+{
+    private readonly PostureExerciseBase analyzer;
+    private ReportKind2 kind;
+
+    private PostureReportBuilder3(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture, ReportKind2 reportKind) : base(culture) 
+    {
+        kind = reportKind;
+
+        // Any kind outside these three leaves analyzer null.
+        switch (reportKind)
+        {
+            case ReportKind2.Body:
+                analyzer = bundle.GetBodyAnalyzer();
+                break;
+            case ReportKind2.Trunk:
+                analyzer = bundle.GetTrunkAnalyzer();
+                break;
+            case ReportKind2.Stillness:
+                analyzer = bundle.GetStillnessAnalyzer();
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Prepares a new report based on the body analysis.
+    /// </summary>
+    public static PostureReportBuilder3 CreateSummary(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
+    {
+        return new PostureReportBuilder3(bundle, culture, ReportKind2.Body);
+    }
+
+    /// <summary>
+    /// Prepares a new report based on the trunk analysis.
+    /// </summary>
+    public static PostureReportBuilder3 CreateDetails(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
+    {
+        return new PostureReportBuilder3(bundle, culture, ReportKind2.Trunk);
+    }
+
+    /// <summary>
+    /// Prepares a new report based on the stillness analysis.
+    /// </summary>
+    public static PostureReportBuilder3 CreateRisk(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
+    {
+        return new PostureReportBuilder3(bundle, culture, ReportKind2.Stillness);
+    }
+
+    /// <summary>
+    /// A table with two rows each for the hips and the two shoulders, their angles and offsets
+    /// relative to the centre of mass; the right squat's rows are mirrored.
+    /// </summary>
+    public override void Draw(XGraphics graphics, DrawContext context)
+    {
+        var table = new Table(graphics, 0, 0, 7, 6)
+            .SetColumnWidths(new double[] { 20, 2, 10, 10, 10, 10, 10 })
+            .SetRowHeights(ReportStyle.SmallTextSize)
+            .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance)
+            .SetTextStyle(ReportStyle.NormalLabelStyle)
+            .SetAlignment(CellAlignment.Left)
+            .DrawCellText(0, 0, Localize(() => Gallabex.Reports.Properties.Resources.Hips), 1, 2)
+            .DrawCellText(0, 2, Localize(() => Gallabex.Reports.Properties.Resources.LeftShoulder), 1, 2)
+            .DrawCellText(0, 4, Localize(() => Gallabex.Reports.Properties.Resources.RightShoulder), 1, 2)
+            .SetAlignment(CellAlignment.Center);
+        var mirrored = kind == ReportKind2.Stillness;
+        FillAngleRows(table, analyzer.HipsToCenterAngle().Value, 0, mirrored);
+        FillAngleRows(table, analyzer.ShoulderLeftToCenterAngle().Value, 2, mirrored);
+        FillAngleRows(table, analyzer.ShoulderRightToCenterAngle().Value, 4, mirrored);
+        table.SetLineStyle(ReportStyle.GridLine)
+            .DrawHorizontalRulesInRange(0, 6, 0, 7);
+    }
+
+    private void FillAngleRows(Table table, FigureSet figures, int row, bool mirrored)
+    {
+        var sign = mirrored ? -1 : 1;
+
+        var firstAngle = sign * ToDisplayAngle(figures.LeftAngle, false);
+        var secondAngle = sign * ToDisplayAngle(figures.RightAngle, true);
+
+        var maxSpan = Math.Max(Math.Abs(figures.LeftDistY), Math.Abs(figures.RightDistY));
+        // |LeftDistY| and |RightDistY| never exceed maxSpan, so balance stays within -200..200. When both are
+        // zero it is 0, not a division by zero. With LeftDistY = 0.2 and RightDistY = -0.1: maxSpan 0.2, (-0.2
+        // + 0.1) * 100 / 0.2 = -50.
+        var balance = (int)Math.Round(maxSpan != 0.0 ? (-figures.LeftDistY - figures.RightDistY) * 100.0 / maxSpan : 0.0);
+
+        // firstAngle and secondAngle already carry sign, so multiplying their difference by sign
+        // again cancels it and column 6 reads the same for mirrored and unmirrored rows. Columns
+        // 2, 3 and 4 do flip with mirroring. Only the two cells drawn with 1, 2 get the larger
+        // padding, which is then put back to BorderWidth, Tolerance for whatever is drawn next.
+        table.DrawCellText(5, row, firstAngle.ToString(Culture), 1, 1)
+         .DrawCellText(5, row + 1, (-secondAngle).ToString(Culture), 1, 1)
+         .DrawCellText(4, row, (sign * figures.LeftDistX * 100.0).ToString(StringTable.Resolve(1922765301), Culture), 1, 1)
+         .DrawCellText(4, row + 1, (sign * figures.RightDistX * 100.0).ToString(StringTable.Resolve(1922765301), Culture), 1, 1)
+         .DrawCellText(2, row, (-figures.LeftDistY * 100.0).ToString(StringTable.Resolve(1922765301), Culture), 1, 1)
+         .DrawCellText(2, row + 1, (figures.RightDistY * 100.0).ToString(StringTable.Resolve(1922765301), Culture), 1, 1)
+         .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance + ReportStyle.SmallTextSize / 2.0)
+         .DrawCellText(6, row, (sign * (firstAngle - secondAngle)).ToString(Culture), 1, 2)
+         .DrawCellText(3, row, NumberFormatting.FormatWhole(sign * balance, Culture), 1, 2)
+         .SetCellPadding(ReportStyle.BorderWidth, ReportStyle.Tolerance);
+    }
+
+    private int ToDisplayAngle(double angle, bool upper)
+    {
+        var negated = -angle;
+        // The upper angle is only negated; the other is negated and shifted by pi before rounding.
+        // With angle 0, the upper one passes 0 and the other passes -pi.
+        return NumberFormatting.ToRoundedInt(upper ? negated : negated - Math.PI);
+    }
+
+    private enum ReportKind2 
+    { 
+        Body,
+        Trunk,
+        Stillness
+    }
+}
