@@ -224,7 +224,7 @@ public class ShellTests
 	public async Task AfterSignInTheFeedbacksSettingsLoadForTheUsersUnitAndAnUnknownUnitFallsBackToTheLocalStore()
 	{
 		string file = Path.GetTempFileName();
-		using (var backend = new BackendServer(LeftoverTests.FreePort()))
+		using (var backend = new BackendServer(SearchAndUpdateTests.FreePort()))
 		{
 			backend.AddOrgUnit("clinic-a", "Clinic A");
 			backend.AddUser("ann", "Ann Lee", "clinic-a");

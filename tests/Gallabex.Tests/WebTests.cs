@@ -22,7 +22,7 @@ public class WebTests : IDisposable
 
 	public WebTests()
 	{
-		server = new BackendServer(LeftoverTests.FreePort());
+		server = new BackendServer(SearchAndUpdateTests.FreePort());
 		server.AddOrgUnit("clinic-a", "Clinic A");
 		server.AddOrgUnit("clinic-b", "Clinic B");
 		server.AddUser("ann", "Ann Lee", "clinic-a", "clinic-b");

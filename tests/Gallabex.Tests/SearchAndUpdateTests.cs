@@ -25,15 +25,15 @@ using LabResources = Gallabex.Lab.Properties.Resources;
 /// DispatcherPriority), which Mono's WindowsBase does not implement (and the raw-data call asks for
 /// a hidden media type, which is no valid Accept value).
 /// </summary>
-public class LeftoverTests : IDisposable
+public class SearchAndUpdateTests : IDisposable
 {
 	private readonly BackendServer server = new BackendServer(FreePort());
 	private readonly WebTests.LocalSignIn signIn = new WebTests.LocalSignIn();
 	private readonly ApiClientFactory services;
 	private readonly ScanStore store;
-	private readonly string folder = Path.Combine(Path.GetTempPath(), "LeftoverTests-" + Guid.NewGuid().ToString("N"));
+	private readonly string folder = Path.Combine(Path.GetTempPath(), "SearchAndUpdateTests-" + Guid.NewGuid().ToString("N"));
 
-	public LeftoverTests()
+	public SearchAndUpdateTests()
 	{
 		Directory.CreateDirectory(folder);
 		store = new ScanStore(folder);
