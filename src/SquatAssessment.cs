@@ -55,9 +55,7 @@ public sealed class SquatAssessment : PostureExerciseBase
     
     public IPageRepository LeftKnee()
     {
-        var _this = this;
-        var _result = _this.leftKnee;
-        return _result;
+        return leftKnee;
     }
     
     private void SetLeftKnee(IPageRepository value)
@@ -67,9 +65,7 @@ public sealed class SquatAssessment : PostureExerciseBase
 
     public PostureAngleCalculator LeftKneeAngle()
     {
-        var _this = this;
-        var _result = _this.leftKneeAngle;
-        return _result;
+        return leftKneeAngle;
     }
     
     private void SetLeftKneeAngle(PostureAngleCalculator value)
@@ -79,9 +75,7 @@ public sealed class SquatAssessment : PostureExerciseBase
     
     public IPageRepository RightKnee()
     {
-        var _this = this;
-        var _result = _this.rightKnee;
-        return _result;
+        return rightKnee;
     }
     
     private void SetRightKnee(IPageRepository value)
@@ -91,9 +85,7 @@ public sealed class SquatAssessment : PostureExerciseBase
 
     public PostureAngleCalculator RightKneeAngle()
     {
-        var _this = this;
-        var _result = _this.rightKneeAngle;
-        return _result;
+        return rightKneeAngle;
     }
     
     private void SetRightKneeAngle(PostureAngleCalculator value)
@@ -103,9 +95,7 @@ public sealed class SquatAssessment : PostureExerciseBase
 
     public SampleSeries LeftKneeDistance()
     {
-        var _this = this;
-        var _result = _this.leftKneeDistance;
-        return _result;
+        return leftKneeDistance;
     }
     
     private void SetLeftKneeDistance(SampleSeries value)
@@ -115,9 +105,7 @@ public sealed class SquatAssessment : PostureExerciseBase
 
     public SampleSeries RightKneeDistance()
     {
-        var _this = this;
-        var _result = _this.rightKneeDistance;
-        return _result;
+        return rightKneeDistance;
     }
     
     private void SetRightKneeDistance(SampleSeries value)
@@ -127,30 +115,22 @@ public sealed class SquatAssessment : PostureExerciseBase
     
     public ExerciseSource<double> DepthSeries()
     {
-        var _this = this;
-        var _result = _this.depthSeries;
-        return _result;
+        return depthSeries;
     }
 
     public AngleTolerance LeftThreshold()
     {
-        var _this = this;
-        var _result = _this.leftThreshold;
-        return _result;
+        return leftThreshold;
     }
 
     public AngleTolerance RightThreshold()
     {
-        var _this = this;
-        var _result = _this.rightThreshold;
-        return _result;
+        return rightThreshold;
     }
     
     public TrackingPointAverage LeftAnkle()
     {
-        var _this = this;
-        var _result = _this.leftAnkle;
-        return _result;
+        return leftAnkle;
     }
     
     private void SetLeftAnkle(TrackingPointAverage value)
@@ -160,9 +140,7 @@ public sealed class SquatAssessment : PostureExerciseBase
 
     public TrackingPointAverage RightAnkle()
     {
-        var _this = this;
-        var _result = _this.rightAnkle;
-        return _result;
+        return rightAnkle;
     }
 
     private void SetRightAnkle(TrackingPointAverage value)
@@ -176,7 +154,6 @@ public sealed class SquatAssessment : PostureExerciseBase
     /// </summary>
     public static SquatAssessment Create(ref FrameRange frameRange, bool identicalTimeSeriesLengths)
     {
-        var _result = new SquatAssessment(ref frameRange, identicalTimeSeriesLengths);
-        return _result;
+        return new SquatAssessment(ref frameRange, identicalTimeSeriesLengths);
     }
 }
