@@ -5,7 +5,7 @@ using Gallabex.PostureAssessment.TrackingPoints;
 public abstract class ExerciseBase
 {
   private string _Title;
-  protected bool completed;
+  protected bool stale;
 
   public string Title
   {
@@ -28,14 +28,14 @@ public abstract class ExerciseBase
   public ExerciseBase(string title)
   {
     Title = title;
-    completed = false;
+    stale = false;
   }
 
   /// <summary>
-  /// In this class, completed is set false only by the constructor and true only here.
+  /// In this class, stale is set false only by the constructor and true only here.
   /// </summary>
   public virtual void Reset()
   {
-    completed = true;
+    stale = true;
   }
 }

@@ -28,12 +28,12 @@ public abstract class LazyValue<T0> : ExerciseBase
     /// </summary>
     public override void Load()
     {
-        // Value calls Load on every read; CreateValue runs only while completed is set, and
+        // Value calls Load on every read; CreateValue runs only while stale is set, and
         // clearing it makes later reads return cachedValue.
-        if (completed)
+        if (stale)
         {
             cachedValue = CreateValue();
-            completed = false;
+            stale = false;
         }
     }
 }
