@@ -104,15 +104,15 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
           XUnit contentWidth = width, contentHeight = height;
           double pixelWidth = image.PixelWidth, pixelHeight = image.PixelHeight;
           double horizontalResolution, verticalResolution;
-          // When GetRotation returns a value it replaces the image's own resolution on both axes.
-          bool resolutionSet = pictureShape.GetRotation() != null;
+          // When GetResolution returns a value it replaces the image's own resolution on both axes.
+          bool resolutionSet = pictureShape.GetResolution() != null;
 
           // get horizontal resolution
           if (!resolutionSet) {
             horizontalResolution = image.HorizontalResolution;
           }
           else {
-            horizontalResolution = (double) pictureShape.GetRotation();
+            horizontalResolution = (double) pictureShape.GetResolution();
           }
 
           // Pixels over dots per inch give inches, e.g. 300 px at 150 dpi is 2 in, or 144 pt.
@@ -123,7 +123,7 @@ public sealed class ImageShapeRenderer2: CustomShapeRenderer {
             verticalResolution = image.VerticalResolution;
           }
           else {
-            verticalResolution = (double) pictureShape.GetRotation();
+            verticalResolution = (double) pictureShape.GetResolution();
           }
 
           XUnit imageHeight = XUnit.FromInch(pixelHeight / verticalResolution);

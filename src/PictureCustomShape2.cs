@@ -41,7 +41,7 @@ internal sealed class PictureCustomShape2 : CustomShape
   private double? height;
   private bool? lockAspectRatio;
   private PictureFormat pictureFormat;
-  private double? rotation;
+  private double? resolution;
 
   #endregion
 
@@ -107,14 +107,14 @@ internal sealed class PictureCustomShape2 : CustomShape
     pictureFormat = value;
   }
 
-  public double? GetRotation()
+  public double? GetResolution()
   {
-    return rotation;
+    return resolution;
   }
 
-  public void SetRotation(double? value)
+  public void SetResolution(double? value)
   {
-    rotation = value;
+    resolution = value;
   }
 
   #endregion
