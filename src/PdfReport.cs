@@ -9,20 +9,19 @@ using Gallabex.Reports.Properties;
 public sealed class PdfReport : ChartBase, IPageDocument, IEnumerable<IPageSource>
 {
     readonly PostureReportBuilder2 view;
-    readonly string tittle; readonly int? count;
+    readonly string tittle; readonly int? mainPage;
 
     public PdfReport(string title, PostureReportBuilder2 source, CultureInfo culture)
         : base(culture ?? CultureInfo.CurrentUICulture)
     {
-        // The start page is read once here; GetPageCountOrNull returns this captured value, not
-        // PageCount.
-        tittle = title; view = source; count = source.GetStartPage();
+        // The start page is read once here; GetMainPageIndexOrNull returns this captured value.
+        tittle = title; view = source; mainPage = source.GetStartPage();
     }
 
     public string Title => tittle;
     public string GetTitleText() => ReportFormatting.ToSafeFileName(Title, null);
     public int PageCount => view.PageCount;
-    public int? GetPageCountOrNull() => count;
+    public int? GetMainPageIndexOrNull() => mainPage;
     public IPageSource this[int index] => view.GetPageRenderer(index);
 
     IEnumerator<IPageSource> IEnumerable<IPageSource>.GetEnumerator()

@@ -43,9 +43,8 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 		this.scanIdentity = scanIdentity;
 		this.services = services;
 		title = report.Title;
-		// GetPageCountOrNull is used as the main page's index. The view opens on that page, or on
-		// the first page (index 0) when it returns null.
-		currentPageIndex = report.GetPageCountOrNull().GetValueOrDefault();
+		// The view opens on the main page, or on the first page (index 0) when there is none.
+		currentPageIndex = report.GetMainPageIndexOrNull().GetValueOrDefault();
 		SaveReportAsCommand = new RelayCommand(SaveReportAs, null);
 		PrintReportCommand = new RelayCommand(PrintReport, null);
 		mailReportCommand = new RelayCommand(MailReport, null);
@@ -87,14 +86,14 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 
 	public bool HasMainPage
 	{
-		get { return report.GetPageCountOrNull().HasValue; }
+		get { return report.GetMainPageIndexOrNull().HasValue; }
 	}
 
 	public bool UserDrawingNowAllowed
 	{
 		// Drawing is allowed only on the main page. A null value never equals an int, so a report
 		// without a main page never allows drawing.
-		get { return report.GetPageCountOrNull() == currentPageIndex; }
+		get { return report.GetMainPageIndexOrNull() == currentPageIndex; }
 	}
 
 	public int CurrentPageNumber
@@ -295,7 +294,7 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 					break;
 				case ReportFormat.ImageWithDrawings:
 					// Uses the main page when there is one, otherwise the current page.
-					PageExtensions.WriteScaledImage(report[report.GetPageCountOrNull() ?? currentPageIndex], stream, 300);
+					PageExtensions.WriteScaledImage(report[report.GetMainPageIndexOrNull() ?? currentPageIndex], stream, 300);
 					break;
 				case ReportFormat.CurrentPageAsPng:
 					PageExtensions.WriteScaledImage(report[currentPageIndex], stream, 300);
@@ -380,7 +379,7 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 				drawingDirty = false;
 				// pngData stays null when the host has no preview, and that null is still
 				// uploaded.
-				bool saved = await Task.Run(() => client.UploadReport(scanIdentity, reportKind, report.GetPageCountOrNull().Value, pngData));
+				bool saved = await Task.Run(() => client.UploadReport(scanIdentity, reportKind, report.GetMainPageIndexOrNull().Value, pngData));
 				if (!saved)
 				{
 					// A rejected or failed upload is retried on a later tick.
@@ -415,7 +414,7 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 		isLoading = true;
 		try
 		{
-			BinaryPayload payload = await client.GetReport(scanIdentity, reportKind, report.GetPageCountOrNull().Value);
+			BinaryPayload payload = await client.GetReport(scanIdentity, reportKind, report.GetMainPageIndexOrNull().Value);
 			byte[] data = payload.GetPayloadBytes();
 			// The server copy is applied only if the host still has no drawing, so a local drawing
 			// is never replaced.
@@ -447,11 +446,11 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 	{
 		// Copies the drawing onto the main page for export or printing. Callers may get null,
 		// which a using block accepts.
-		int? mainPage = Report.GetPageCountOrNull();
+		int? mainPage = Report.GetMainPageIndexOrNull();
 		if (mainPage.HasValue)
 		{
 			BitmapSource drawing = UserDrawingHost != null ? UserDrawingHost.GetPreview() : null;
-			mainPage = Report.GetPageCountOrNull();
+			mainPage = Report.GetMainPageIndexOrNull();
 			Report[mainPage.Value].SetPagePreview(drawing);
 			if (drawing != null)
 			{

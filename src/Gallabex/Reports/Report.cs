@@ -32,7 +32,7 @@ namespace Gallabex.Reports {
 
 		public int PageCount => pages.Count;
 
-		public int? GetPageCountOrNull() => pageIndex;
+		public int? GetMainPageIndexOrNull() => pageIndex;
 		public IPageSource this[int index] => pages[index];
 
 		IEnumerator<IPageSource> IEnumerable<IPageSource>.GetEnumerator() => pages.GetEnumerator();
