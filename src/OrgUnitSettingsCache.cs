@@ -102,7 +102,7 @@ public abstract class OrgUnitSettingsCache : IDisposable
         {
             return;
         }
-        EnsureEntries(AsyncEnumerableExtensions.WhereHasValue(units));
+        ReplaceEntries(AsyncEnumerableExtensions.WhereHasValue(units));
     }
 
     public Task<TResult> GetSettingFromSource<TResult>(SettingCode settingCode)
@@ -208,14 +208,14 @@ public abstract class OrgUnitSettingsCache : IDisposable
         return result;
     }
 
-    private void EnsureEntries(IEnumerable<OrgUnitCode> units)
+    private void ReplaceEntries(IEnumerable<OrgUnitCode> units)
     {
         AsyncEnumerableExtensions.ForEachPrevious(units, delegate(OrgUnitCode unit)
         {
             lock (this.entries)
             {
                 this.entries.Remove(unit);
-                OrgUnitCacheEntry entry = this.GetEntry(unit);
+                this.GetEntry(unit);
             }
         });
     }
