@@ -14,29 +14,29 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
     /// Volatile so that a Dispose on one thread is seen by WriteTo on another.
     /// </summary>
     private volatile bool isDisposed;
-    private readonly IDocumentWriter soundPlayer;
-    private readonly Thread playSoundThread;
-    private TimeSpan notificationDelay;
+    private readonly IDocumentWriter innerWriter;
+    private readonly Thread writerThread;
+    private TimeSpan flushInterval;
 
-    private readonly ConcurrentQueue<string> soundQueue = new ConcurrentQueue<string>();
+    private readonly ConcurrentQueue<string> textQueue = new ConcurrentQueue<string>();
 
     private readonly ManualResetEvent quitEvent = new ManualResetEvent(false);
-    private readonly AutoResetEvent enqueueSoundFilenameEvent = new AutoResetEvent(false);
-    private readonly ManualResetEventSlim soundQueueClearedEvent = new ManualResetEventSlim(false);
-    private readonly ManualResetEvent notificationDelayChangedEvent = new ManualResetEvent(false);
+    private readonly AutoResetEvent flushRequestedEvent = new AutoResetEvent(false);
+    private readonly ManualResetEventSlim flushedEvent = new ManualResetEventSlim(false);
+    private readonly ManualResetEvent textEnqueuedEvent = new ManualResetEvent(false);
 
-    private LockedValue2<TimeSpan> notificationDelaySnapshot = new LockedValue2<TimeSpan>(TimeSpan.Zero);
+    private LockedValue2<TimeSpan> flushIntervalSnapshot = new LockedValue2<TimeSpan>(TimeSpan.Zero);
 
     /// <summary>
     /// Creates a non-blocking writer from an existing concrete writer.
     /// </summary>
-    /// <param name="soundPlayer">The concrete writer to use for the actual writing.</param>
-    public AsyncLogWriter(IDocumentWriter soundPlayer)
+    /// <param name="innerWriter">The concrete writer to use for the actual writing.</param>
+    public AsyncLogWriter(IDocumentWriter innerWriter)
     {
-        this.soundPlayer = soundPlayer;
+        this.innerWriter = innerWriter;
 
         // Don't start this thread until all members have been initialized.
-        playSoundThread = new Thread(_runSoundThread)
+        writerThread = new Thread(RunWriterThread)
         {
             Name = "Visualization sound playback thread",
             IsBackground = true,    // Don't let the app wait for this thread when exiting.
@@ -44,7 +44,7 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
         };
         // Started last, after every field above is assigned, because the thread reads them
         // straight away.
-        playSoundThread.Start();
+        writerThread.Start();
     }
 
     public void Dispose()
@@ -60,11 +60,11 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
         // Ensure the thread quits
         try
         {
-            if (playSoundThread.IsAlive)
+            if (writerThread.IsAlive)
             {
                 // Join has no timeout, so Dispose blocks until the thread finishes its current
                 // batch and sees the quit event.
-                playSoundThread.Join();
+                writerThread.Join();
             }
         }
         catch (ThreadStateException)
@@ -75,16 +75,16 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
         }
 
         // Cleanup members
-        soundPlayer.Dispose();
+        innerWriter.Dispose();
         quitEvent.Dispose();
-        enqueueSoundFilenameEvent.Dispose();
-        soundQueueClearedEvent.Dispose();
-        notificationDelayChangedEvent.Dispose();
+        flushRequestedEvent.Dispose();
+        flushedEvent.Dispose();
+        textEnqueuedEvent.Dispose();
 
         // Clear the queue so we don't try to write anything more.
         string _;
         // Runs only after the thread has stopped, so anything still queued is dropped unwritten.
-        while (soundQueue.TryDequeue(out _))
+        while (textQueue.TryDequeue(out _))
         {
         }
     }
@@ -94,7 +94,7 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
     /// </summary>
     public TimeSpan GetFlushInterval()
     {
-        return notificationDelay;
+        return flushInterval;
     }
 
     /// <summary>
@@ -104,7 +104,7 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
     {
         // The writer thread reads this at the top of each loop pass, so a new value takes effect
         // once the current wait ends, at most 5 seconds later.
-        notificationDelay = value;
+        flushInterval = value;
     }
 
     /// <summary>
@@ -115,18 +115,18 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
     public void Flush()
     {
         // Block until the queue has been written out
-        soundQueueClearedEvent.Reset();
+        flushedEvent.Reset();
         // The Reset above comes before this request so that a completion left set by an earlier
         // flush cannot end this wait early.
-        enqueueSoundFilenameEvent.Set();
+        flushRequestedEvent.Set();
 
         const int PollingInterval_MSec = 50;
         // Waiting in 50 ms steps lets the loop notice a dead writer thread.
-        while (!soundQueueClearedEvent.Wait(PollingInterval_MSec))
+        while (!flushedEvent.Wait(PollingInterval_MSec))
         {
-            // A dead writer thread never signals 'soundQueueClearedEvent';
+            // A dead writer thread never signals 'flushedEvent';
             // give up waiting rather than block forever.
-            if (!playSoundThread.IsAlive)
+            if (!writerThread.IsAlive)
             {
                 throw new InvalidOperationException("The writer thread is no longer running.");
             }
@@ -136,10 +136,10 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
     /// <summary>
     /// Writes in a non-blocking/asynchronous fashion.
     /// </summary>
-    /// <param name="filePath">Text handed to the inner writer</param>
+    /// <param name="text">Text handed to the inner writer</param>
     /// <exception cref="ObjectDisposedException">Thrown if called after object has been disposed.</exception>
     // May throw exceptions, but will never block the calling thread.
-    public void WriteTo(string filePath)
+    public void WriteTo(string text)
     {
         if (isDisposed)
         {
@@ -148,40 +148,40 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
         }
 
         // Only enqueues and signals; the writer thread does the actual write.
-        soundQueue.Enqueue(filePath);
-        notificationDelayChangedEvent.Set();
+        textQueue.Enqueue(text);
+        textEnqueuedEvent.Set();
     }
 
     /// <summary>
-    /// Writer thread that picks up text from the soundQueue and
+    /// Writer thread that picks up text from the textQueue and
     /// writes it sequentially (one after another).
     /// </summary>
-    private void _runSoundThread()
+    private void RunWriterThread()
     {
         // WaitAny reports the lowest signalled index, so quit wins over flush, and flush wins over
         // a batch write.
-        var waitHandles = new WaitHandle[] { quitEvent, enqueueSoundFilenameEvent, notificationDelayChangedEvent };
+        var waitHandles = new WaitHandle[] { quitEvent, flushRequestedEvent, textEnqueuedEvent };
         bool isQuitRequested = false;
-        DateTime lastPlayedTime = DateTime.UtcNow;
+        DateTime lastFlushTime = DateTime.UtcNow;
 
         while (!isQuitRequested)
         {
-            var notificationDelay = GetFlushInterval();
+            var flushInterval = GetFlushInterval();
 
             // Wait with time-out when the flush interval is set
             var waitInterval = TimeSpan.FromSeconds(5.0);
 
             // With no flush interval the thread still wakes every 5 seconds; a timeout matches no
             // case, so the loop simply re-evaluates.
-            if (NotificationDelayHasExpired(lastPlayedTime, notificationDelay))
+            if (FlushIntervalHasExpired(lastFlushTime, flushInterval))
             {
                 // The interval has passed: request a flush.
-                enqueueSoundFilenameEvent.Set();
+                flushRequestedEvent.Set();
             }
             else
             {
                 // The interval hasn't passed yet. Adjust the timeout, if necessary.
-                AdjustNotificationDelayTimeOut(lastPlayedTime, notificationDelay, ref waitInterval);
+                AdjustFlushTimeOut(lastFlushTime, flushInterval, ref waitInterval);
             }
 
             // The flush event is auto-reset and is cleared by this wait; the batch event is
@@ -194,25 +194,25 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
 
                 case 1:
                     // Write everything already queued up.
-                    PlayEnqueuedSounds(int.MaxValue);
+                    WriteEnqueuedTexts(int.MaxValue);
 
-                    soundPlayer.Flush();
+                    innerWriter.Flush();
                     // Set only after the inner writer has flushed, which is what Flush() waits
                     // for.
-                    soundQueueClearedEvent.Set();
-                    lastPlayedTime = DateTime.UtcNow;
+                    flushedEvent.Set();
+                    lastFlushTime = DateTime.UtcNow;
                     break;
 
                 case 2:
                     // Write a batch of queued text; stay signalled while more is left.
-                    if (PlayEnqueuedSounds(100))
+                    if (WriteEnqueuedTexts(100))
                     {
                         // If exactly 100 entries were left, the event stays set; the next pass
                         // dequeues none and then resets it.
-                        notificationDelayChangedEvent.Reset();
-                        if (!soundQueue.IsEmpty)
+                        textEnqueuedEvent.Reset();
+                        if (!textQueue.IsEmpty)
                         {
-                            notificationDelayChangedEvent.Set();
+                            textEnqueuedEvent.Set();
                         }
                     }
                     break;
@@ -220,44 +220,44 @@ internal sealed class AsyncLogWriter : IDocumentWriter, IDisposable
         }
 
         // Ensure we release all file resources.
-        soundPlayer.Dispose();
+        innerWriter.Dispose();
     }
 
     /// <summary>
     /// Write entries from the queue, up to the specified number. Returns true when the queue
     /// ran empty before the limit was reached.
     /// </summary>
-    private bool PlayEnqueuedSounds(int maxCharactersToPlay)
+    private bool WriteEnqueuedTexts(int maxEntries)
     {
         // Counts queue entries, not characters; int.MaxValue drains the whole queue.
-        int charactersPlayed = 0;
+        int entriesWritten = 0;
         for (;
-             charactersPlayed < maxCharactersToPlay && soundQueue.TryDequeue(out string filename);
-             ++charactersPlayed)
+             entriesWritten < maxEntries && textQueue.TryDequeue(out string text);
+             ++entriesWritten)
         {
-            soundPlayer.WriteTo(filename);
+            innerWriter.WriteTo(text);
         }
         // Example: with a limit of 100 and 30 entries queued, this writes 30 and returns true.
-        return charactersPlayed < maxCharactersToPlay;
+        return entriesWritten < maxEntries;
     }
 
-    private static bool NotificationDelayHasExpired(DateTime lastPlayedTime, TimeSpan notificationDelay)
+    private static bool FlushIntervalHasExpired(DateTime lastFlushTime, TimeSpan flushInterval)
     {
         // A zero or negative interval turns periodic flushing off.
-        if (notificationDelay <= TimeSpan.Zero) return false;
-        return DateTime.UtcNow > lastPlayedTime + notificationDelay;
+        if (flushInterval <= TimeSpan.Zero) return false;
+        return DateTime.UtcNow > lastFlushTime + flushInterval;
     }
 
-    private static void AdjustNotificationDelayTimeOut(DateTime lastPlayedTime, TimeSpan notificationDelay, ref TimeSpan waitInterval)
+    private static void AdjustFlushTimeOut(DateTime lastFlushTime, TimeSpan flushInterval, ref TimeSpan waitInterval)
     {
-        if (notificationDelay <= TimeSpan.Zero)
+        if (flushInterval <= TimeSpan.Zero)
         {
             return;
         }
         // Example: with a 2 s interval and the last flush 0.5 s ago, this gives 1.5 s, which is
         // below the 5 s default, so the wait shrinks to 1.5 s. With a 10 s interval the wait stays
         // at 5 s. A deadline that has already passed clamps to zero.
-        TimeSpan expiresIn = (lastPlayedTime + notificationDelay) - DateTime.UtcNow;
+        TimeSpan expiresIn = (lastFlushTime + flushInterval) - DateTime.UtcNow;
         if (expiresIn < waitInterval)
         {
             waitInterval = (expiresIn > TimeSpan.Zero) ? expiresIn : TimeSpan.Zero;
