@@ -45,7 +45,7 @@ namespace Gallabex.BaseDataTypes
             if (string.IsNullOrWhiteSpace(testeeIdHash)) return false;
             if (testeeIdHash.Length != 32) return false;
             byte[] bytes;
-            if (!HexConverter.TryDecode(testeeIdHash, out bytes)) return false;
+            if (!Base32Converter.TryDecode(testeeIdHash, out bytes)) return false;
             return bytes != null && bytes.Length == 20;
         }
 
@@ -264,7 +264,7 @@ namespace Gallabex.BaseDataTypes
         [Pure]
         public PersonIdentity Anonymize()
         {
-            string anonymized = HexConverter.Encode(CryptoUtils.ComputeSha256(value));
+            string anonymized = Base32Converter.Encode(CryptoUtils.ComputeSha256(value));
             // The result is "anon--" plus 10 chars of the hash, 16 chars in all, which is within
             // MIN_LENGTH..MAX_LENGTH. The same value always gives the same anonymized id.
             anonymized = ANONYMIZED_PREFIX + anonymized.Substring(0, ANONYMIZED_HASH_LENGTH);

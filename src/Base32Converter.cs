@@ -5,7 +5,7 @@ using System.Text;
 /// Text form of hashes for person ids: five bits a character from A-Z and 2-7, so a 20-byte hash
 /// takes the 32 characters that PersonIdentity.IsValidTesteeIdHash checks for.
 /// </summary>
-internal static class HexConverter
+internal static class Base32Converter
 {
     private const string Alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
 
