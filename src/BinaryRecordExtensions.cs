@@ -37,7 +37,7 @@ internal static class BinaryRecordExtensions
   }
 
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  public static TimeSlice WriteCompressedRecord(this BinaryWriter writer, short id, IDataCodec compression, Action<BinaryWriter> contentWriter)
+  public static TimeSlice WriteCompressedRecord(this BinaryWriter writer, short id, IBlockCompressor compression, Action<BinaryWriter> contentWriter)
   {
     var rh = writer.WriteRecordHeader(id, null);
     using (var ms = new MemoryStream()) {
@@ -46,9 +46,9 @@ internal static class BinaryRecordExtensions
       }
       var buffer = ms.GetBuffer();
       var srcLen = (int)ms.Length;
-      var compressedMaxLen = compression.TransformValue(srcLen);
-      var dstBuffer = compression.IsValid() && compressedMaxLen <= srcLen ? buffer : new byte[compressedMaxLen];
-      var dstLen = compression.ProcessBlock(buffer, dstBuffer, 0, srcLen, 0);
+      var compressedMaxLen = compression.GetMaxCompressedLength(srcLen);
+      var dstBuffer = compression.CanCompressInPlace() && compressedMaxLen <= srcLen ? buffer : new byte[compressedMaxLen];
+      var dstLen = compression.Compress(buffer, dstBuffer, 0, srcLen, 0);
       writer.Write(srcLen);
       writer.Write(dstBuffer, 0, dstLen);
     }
@@ -138,7 +138,7 @@ internal static class BinaryRecordExtensions
   public static TimeSlice TryReadRecord(this BinaryReader reader, short id) =>
     reader.TryReadRecord(id, null);
 
-  public static TimeSlice ReadCompressedRecord(this BinaryReader reader, short id, IChecksumProvider compression, Action<BinaryReader> contentReader)
+  public static TimeSlice ReadCompressedRecord(this BinaryReader reader, short id, IBlockDecompressor compression, Action<BinaryReader> contentReader)
   {
     var rh = reader.ReadHeader();
     if (rh.Index != id) {
@@ -150,8 +150,8 @@ internal static class BinaryRecordExtensions
     if (dstLen < 0) // indicates corruption
       throw new InvalidDataException(string.Format("invalid uncompressed length for record ({0}): {1}", id, dstLen));
     var src = reader.ReadBytes(rh.Length - 4);
-    var uncompressed = compression.IsSupported() && dstLen <= src.Length ? src : new byte[dstLen];
-    compression.VerifyChecksum(src, uncompressed);
+    var uncompressed = compression.CanDecompressInPlace() && dstLen <= src.Length ? src : new byte[dstLen];
+    compression.DecompressExact(src, uncompressed);
 
     using (var ms = new MemoryStream(uncompressed, 0, dstLen, false)) {
       using (var cr = new BinaryReader(ms, Encoding.UTF8, true)) {

@@ -78,7 +78,7 @@ internal static class XdfHelper
     if (!string.IsNullOrEmpty(RecordText))
     {
       // Only a non-empty text leads to reading record 132 as compressed.
-      IChecksumProvider ChecksumProvider = new ExpressionFactory().Create(RecordText, true);
+      IBlockDecompressor ChecksumProvider = new DecompressorFactory().Create(RecordText, true);
       BinaryRecordExtensions.ReadCompressedRecord(BinaryReader, 132, ChecksumProvider, Reader =>
       {
         BinaryRecordExtensions.ReadItems(Reader, 120, RecordCount, (ItemReader, Index) =>

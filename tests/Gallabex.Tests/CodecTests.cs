@@ -10,10 +10,10 @@ public class CodecTests
 	public void DeflateCodecCompressesABlockThatInflatesBack()
 	{
 		byte[] input = Enumerable.Range(0, 1000).Select(i => (byte)(i % 7)).ToArray();
-		IDataCodec codec = new DeflateCodec();
-		var output = new byte[codec.TransformValue(input.Length)];
+		IBlockCompressor codec = new DeflateCodec();
+		var output = new byte[codec.GetMaxCompressedLength(input.Length)];
 
-		int length = codec.ProcessBlock(input, output, 0, input.Length, 0);
+		int length = codec.Compress(input, output, 0, input.Length, 0);
 
 		Assert.InRange(length, 1, input.Length - 1);
 		using (var inflate = new DeflateStream(new MemoryStream(output, 0, length), CompressionMode.Decompress))

@@ -4,7 +4,7 @@
 /// little-endian offset back into the output. The last 5 bytes of a block are always literals
 /// and the last match starts at least 12 bytes before the end.
 /// </summary>
-internal static partial class ByteSearchHelper
+internal static partial class Lz4Codec
 {
     private const int MinMatch = 4;
     private const int LastLiterals = 5;
@@ -32,19 +32,19 @@ internal static partial class ByteSearchHelper
         return CompressPinned(s, i, ic, d, o, oc, CompressWide);
     }
 
-    public static unsafe int DecompressUnchecked(byte[] s, int i, int ic, byte[] d, int o, int oc, bool knownOutputLength)
+    public static unsafe int DecompressWide(byte[] s, int i, int ic, byte[] d, int o, int oc, bool knownOutputLength)
     {
-        return RunPinned(s, i, ic, d, o, oc, (ps, pd, n, m) => DecompressUnchecked(ps, n, pd, m, knownOutputLength));
+        return RunPinned(s, i, ic, d, o, oc, (ps, pd, n, m) => DecompressWide(ps, n, pd, m, knownOutputLength));
     }
 
-    public static unsafe int CompressBytes(byte[] s, int i, int ic, byte[] d, int o, int oc)
+    public static unsafe int CompressHC(byte[] s, int i, int ic, byte[] d, int o, int oc)
     {
-        return CompressPinned(s, i, ic, d, o, oc, CompressBytes);
+        return CompressPinned(s, i, ic, d, o, oc, CompressHC);
     }
 
-    public static unsafe int CompressBytesWide(byte[] s, int i, int ic, byte[] d, int o, int oc)
+    public static unsafe int CompressHCWide(byte[] s, int i, int ic, byte[] d, int o, int oc)
     {
-        return CompressPinned(s, i, ic, d, o, oc, CompressBytesWide);
+        return CompressPinned(s, i, ic, d, o, oc, CompressHCWide);
     }
 
     /// <summary>Checks the ranges, pins both arrays and runs block on them; an empty input gives 0.</summary>

@@ -1,23 +1,23 @@
 using System;
 
-internal sealed class ByteSequenceMatcher : IDataCodec
+internal sealed class Lz4Compressor : IBlockCompressor
 {
     public string Name
     {
         get { return StringTable.Resolve(1922791274); }
     }
 
-    public bool IsValid()
+    public bool CanCompressInPlace()
     {
         return false;
     }
 
-    public int TransformValue(int length)
+    public int GetMaxCompressedLength(int length)
     {
-        return ByteSearchHelper.GetMaxCompressedLength(length);
+        return Lz4Codec.GetMaxCompressedLength(length);
     }
 
-    public int ProcessBlock(byte[] source, byte[] target, int offset = 0, int count = int.MaxValue, int targetOffset = 0)
+    public int Compress(byte[] source, byte[] target, int offset = 0, int count = int.MaxValue, int targetOffset = 0)
     {
         // Clamp to bytes after offset: length 10, offset 4 allows 6; offset past the end returns
         // 0.
@@ -29,8 +29,8 @@ internal sealed class ByteSequenceMatcher : IDataCodec
 
         // 32-bit processes use Compress, 64-bit ones CompressWide.
         int written = IntPtr.Size == 4
-            ? ByteSearchHelper.Compress(source, offset, count, target, targetOffset, target.Length - targetOffset)
-            : ByteSearchHelper.CompressWide(source, offset, count, target, targetOffset, target.Length - targetOffset);
+            ? Lz4Codec.Compress(source, offset, count, target, targetOffset, target.Length - targetOffset)
+            : Lz4Codec.CompressWide(source, offset, count, target, targetOffset, target.Length - targetOffset);
         // A negative count becomes an exception.
         if (written < 0)
         {

@@ -1,4 +1,4 @@
-internal static partial class ByteSearchHelper
+internal static partial class Lz4Codec
 {
     private static readonly int[] LookupTableA;
     private static readonly int[] LookupTableB;
@@ -190,7 +190,7 @@ internal static partial class ByteSearchHelper
         return r;
     }
 
-    public static unsafe int DecompressUnchecked(
+    public static unsafe int DecompressWide(
         byte* i, int ic,
         byte* o, int oc, bool thrw)
     {
@@ -208,7 +208,7 @@ internal static partial class ByteSearchHelper
         }
     }
 
-    public static byte[] DecompressUnchecked(byte[] s, int i, int l, int uncompresesdSize)
+    public static byte[] DecompressWide(byte[] s, int i, int l, int uncompresesdSize)
     {
         if (l < 0) l = s.Length - i;
         if (s == null) throw new System.ArgumentNullException(StringTable.Resolve(1922803844));
@@ -216,7 +216,7 @@ internal static partial class ByteSearchHelper
 
         var res = new byte[uncompresesdSize];
 
-        if (DecompressUnchecked(s, i, l, res, 0, uncompresesdSize, true) != uncompresesdSize)
+        if (DecompressWide(s, i, l, res, 0, uncompresesdSize, true) != uncompresesdSize)
         {
             throw new System.ArgumentException(StringTable.Resolve(1922803887));
         }
@@ -224,7 +224,7 @@ internal static partial class ByteSearchHelper
         return res;
     }
 
-    static unsafe int CompressBytes(byte* i, byte* o, int ic, int oc)
+    static unsafe int CompressHC(byte* i, byte* o, int ic, int oc)
     {
         var ip = i;
         var iu = CreateHashState(ip);
@@ -232,7 +232,7 @@ internal static partial class ByteSearchHelper
         return CompressWithHashState(iu, i, o, ic, oc);
     }
 
-    public static byte[] CompressBytes(byte[] i, int p, int l)
+    public static byte[] CompressHC(byte[] i, int p, int l)
     {
         if (l == 0) return new byte[0];
 
@@ -240,7 +240,7 @@ internal static partial class ByteSearchHelper
         var ip = new byte[mx];
 
 
-        var ol = CompressBytes(i, p, l, ip, 0, mx);
+        var ol = CompressHC(i, p, l, ip, 0, mx);
 
         if (ol < 0) throw new System.ArgumentException(StringTable.Resolve(1922803961));
 
@@ -254,7 +254,7 @@ internal static partial class ByteSearchHelper
         return ip;
     }
 
-    static unsafe int CompressBytesWide(byte* i, byte* o, int ic, int oc)
+    static unsafe int CompressHCWide(byte* i, byte* o, int ic, int oc)
     {
         var ip = i;
         var iu = CreateHashState(ip);
@@ -262,7 +262,7 @@ internal static partial class ByteSearchHelper
         return CompressWithHashStateWide(iu, i, o, ic, oc);
     }
 
-    public static byte[] CompressBytesWide(byte[] i, int p, int l)
+    public static byte[] CompressHCWide(byte[] i, int p, int l)
     {
         if (l == 0) return new byte[0];
 
@@ -270,7 +270,7 @@ internal static partial class ByteSearchHelper
         var ip = new byte[mx];
 
 
-        var ol = CompressBytesWide(i, p, l, ip, 0, mx);
+        var ol = CompressHCWide(i, p, l, ip, 0, mx);
 
         if (ol < 0) throw new System.ArgumentException(StringTable.Resolve(1922803961));
 

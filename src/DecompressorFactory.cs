@@ -1,16 +1,16 @@
 using System;
 
 /// <summary>
-/// The reading counterpart of AnswerFactory: returns a new IChecksumProvider whose Name is the
+/// The reading counterpart of CompressorFactory: returns a new IBlockDecompressor whose Name is the
 /// codec name stored in a file. An unknown name throws, unless throwIfUnknown is false, in which
 /// case it returns null.
 /// </summary>
-internal sealed class ExpressionFactory
+internal sealed class DecompressorFactory
 {
-    public IChecksumProvider Create(string name, bool throwIfUnknown)
+    public IBlockDecompressor Create(string name, bool throwIfUnknown)
     {
-        IChecksumProvider[] providers = { new PassThroughChecksumProvider(), new BinaryPatternSearch2() };
-        foreach (IChecksumProvider provider in providers)
+        IBlockDecompressor[] providers = { new PassThroughDecompressor(), new Lz4Decompressor() };
+        foreach (IBlockDecompressor provider in providers)
         {
             if (provider.Name == name)
             {

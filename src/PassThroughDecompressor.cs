@@ -1,14 +1,14 @@
 using System;
 
-sealed class PassThroughChecksumProvider
-  : IChecksumProvider
+sealed class PassThroughDecompressor
+  : IBlockDecompressor
 {
     public string Name => StringTable.Resolve(1922791285);
     #region Methods
 
-    public bool IsSupported() => true;
+    public bool CanDecompressInPlace() => true;
 
-    public int ComputeChecksum(byte[] source, byte[] target, int sourceOffset = 0, int count = int.MaxValue,
+    public int Decompress(byte[] source, byte[] target, int sourceOffset = 0, int count = int.MaxValue,
       int targetOffset = 0)
     {
         // Clamps count to the bytes left after sourceOffset. For example, length 10 and offset 4
@@ -30,7 +30,7 @@ sealed class PassThroughChecksumProvider
         return count;
     }
 
-    public void VerifyChecksum(byte[] source, byte[] target)
+    public void DecompressExact(byte[] source, byte[] target)
     {
         if (target.Length != source.Length)
         {

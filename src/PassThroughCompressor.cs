@@ -2,9 +2,9 @@ using System;
 
 /// <summary>
 /// The pass-through codec: it stores the bytes as they are. The writing counterpart of
-/// PassThroughChecksumProvider, which reads under the same name.
+/// PassThroughDecompressor, which reads under the same name.
 /// </summary>
-internal sealed class ChoiceAnswer : IDataCodec
+internal sealed class PassThroughCompressor : IBlockCompressor
 {
     public string Name => StringTable.Resolve(1922791285);
 
@@ -12,11 +12,11 @@ internal sealed class ChoiceAnswer : IDataCodec
     /// True: copying a block onto itself leaves it in place, so the caller may pass one buffer as
     /// source and target.
     /// </summary>
-    public bool IsValid() => true;
+    public bool CanCompressInPlace() => true;
 
-    public int TransformValue(int length) => length;
+    public int GetMaxCompressedLength(int length) => length;
 
-    public int ProcessBlock(byte[] source, byte[] target, int offset = 0, int count = int.MaxValue, int targetOffset = 0)
+    public int Compress(byte[] source, byte[] target, int offset = 0, int count = int.MaxValue, int targetOffset = 0)
     {
         count = Math.Min(count, Math.Max(0, source.Length - offset));
         if (source != target || offset != targetOffset)

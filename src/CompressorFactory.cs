@@ -1,28 +1,28 @@
 using System;
 
-sealed class AnswerFactory : IResolverSource
+sealed class CompressorFactory : ICompressorFactory
 {
     /// <summary>
     /// Returns a new instance for each known key. A null or unknown key throws, unless
     /// throwIfUnknown is false, in which case it returns null.
     /// </summary>
-    public IDataCodec ResolveFont(string name, bool throwIfUnknown = true)
+    public IBlockCompressor Create(string name, bool throwIfUnknown = true)
     {
         if (name != null)
         {
             if (name == StringTable.Resolve(1922791285))
             {
-                return new ChoiceAnswer();
+                return new PassThroughCompressor();
             }
 
             if (name == StringTable.Resolve(1922791274))
             {
-                return new ByteSequenceMatcher();
+                return new Lz4Compressor();
             }
 
             if (name == StringTable.Resolve(1922791264))
             {
-                return new BinaryPatternSearch();
+                return new Lz4HcCompressor();
             }
 
             if (name == StringTable.Resolve(1922791252))

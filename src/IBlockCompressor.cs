@@ -1,13 +1,13 @@
 /// <summary>
-/// TransformValue is marked Pure, so calling it must not change visible state.
+/// GetMaxCompressedLength is marked Pure, so calling it must not change visible state.
 /// </summary>
-internal interface IDataCodec
+internal interface IBlockCompressor
 {
     System.String Name { get; }
-    System.Boolean IsValid();
+    System.Boolean CanCompressInPlace();
     [System.Diagnostics.Contracts.Pure]
-    System.Int32 TransformValue(System.Int32 value);
-    System.Int32 ProcessBlock(
+    System.Int32 GetMaxCompressedLength(System.Int32 value);
+    System.Int32 Compress(
         System.Byte[] input,
         System.Byte[] output,
         System.Int32 offset,
