@@ -18,7 +18,7 @@ internal sealed class AngleMarkerRenderer : ReportOverlayBase
 
     protected override void DrawContent(PdfSharp.Drawing.XGraphics gfx)
     {
-        var exercise = GetBundle().GetPoseSettings();
+        var exercise = GetBundle().GetSideBend();
         var topLeft = GetAnchorPoint(StringTable.Resolve(1922785922));
         var topRight = GetAnchorPoint(StringTable.Resolve(1922786030));
         var bottomLeft = GetAnchorPoint(StringTable.Resolve(1922786009));
@@ -29,7 +29,7 @@ internal sealed class AngleMarkerRenderer : ReportOverlayBase
         // Page length per unit of angle. The origin-to-map distance stands for the reference
         // maximum. For example, a distance of 200 with a maximum of 100 gives 2 per unit, so an
         // angle of 45 is drawn 90 long.
-        var diagonalLength = (map - origin).Length / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value;
+        var diagonalLength = (map - origin).Length / GetBundle().GetStandStill().GetHipsMiddleValue().Value;
         // Shoulder pointers pivot at the top corner's X on the origin's Y line.
         var leftPivot = new PdfSharp.Drawing.XPoint(topLeft.X, origin.Y);
         PdfSharp.Drawing.XPoint leftShoulderEnd = DiagramPainter.DrawAxisPointer(gfx, thickness, leftPivot, exercise.GetLeftShoulderAngle().Value * diagonalLength);
@@ -46,8 +46,8 @@ internal sealed class AngleMarkerRenderer : ReportOverlayBase
         // Labels need the end points returned by the drawing calls, so they must come after them.
         // The percentage is 100 * angle / maximum, so an angle of 45 against a maximum of 90
         // prints 50.
-        DiagramPainter.DrawDetailedLabel(gfx, thickness, leftPivot, leftShoulderEnd, DiagramPainter.Side.Left, exercise.GetLeftShoulderAngle().Value, 100d * exercise.GetLeftShoulderAngle().Value / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value, GetCulture());
-        DiagramPainter.DrawDetailedLabel(gfx, thickness, rightPivot, rightShoulderEnd, DiagramPainter.Side.Right, exercise.GetRightShoulderAngle().Value, 100d * exercise.GetRightShoulderAngle().Value / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value, GetCulture());
+        DiagramPainter.DrawDetailedLabel(gfx, thickness, leftPivot, leftShoulderEnd, DiagramPainter.Side.Left, exercise.GetLeftShoulderAngle().Value, 100d * exercise.GetLeftShoulderAngle().Value / GetBundle().GetStandStill().GetHipsMiddleValue().Value, GetCulture());
+        DiagramPainter.DrawDetailedLabel(gfx, thickness, rightPivot, rightShoulderEnd, DiagramPainter.Side.Right, exercise.GetRightShoulderAngle().Value, 100d * exercise.GetRightShoulderAngle().Value / GetBundle().GetStandStill().GetHipsMiddleValue().Value, GetCulture());
         DiagramPainter.DrawMidpointLabel(gfx, thickness, bottomLeft, leftHipEnd, DiagramPainter.Side.Left, exercise.GetLeftHipAngle().Value, GetCulture());
         DiagramPainter.DrawMidpointLabel(gfx, thickness, bottomRight, rightHipEnd, DiagramPainter.Side.Right, exercise.GetRightHipAngle().Value, GetCulture());
     }

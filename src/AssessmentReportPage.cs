@@ -31,7 +31,7 @@ internal sealed class AssessmentReportPage : PlotSeriesBase
         float shift;
 
         double graphicScale = GetUnitScale();
-        double width = GetBundle().GetFaceTracker().ScoreSignal().Value * graphicScale;
+        double width = GetBundle().GetStandStillFaceView().ScoreSignal().Value * graphicScale;
         double height = GetAnchorValue("fillbar-height");
 
         double partMaxWidth = GetAnchorValue("fillbar-max-width");
@@ -63,7 +63,7 @@ internal sealed class AssessmentReportPage : PlotSeriesBase
 
     protected override void DrawContent(XGraphics gfx)
     {
-        StandStillFaceView2 tracker = GetBundle().GetFaceTracker();
+        StandStillFaceView2 tracker = GetBundle().GetStandStillFaceView();
 
         this.DrawPoints(gfx, tracker.GetProfile().Value.GetValues());
 
@@ -95,6 +95,6 @@ internal sealed class AssessmentReportPage : PlotSeriesBase
 
     protected override void DrawOverlay(XGraphics gfx, XMatrix globalTransformation)
     {
-        this.DrawCentroid(gfx, GetBundle().GetFaceTracker().GetProfile().Value.GetValues(), globalTransformation);
+        this.DrawCentroid(gfx, GetBundle().GetStandStillFaceView().GetProfile().Value.GetValues(), globalTransformation);
     }
 }

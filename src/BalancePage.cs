@@ -58,8 +58,8 @@ public sealed partial class BalancePage : ReportPage
 
         GraphicsExtensions.DrawParagraph(gfx, ReportStyle.NormalLabelStyle, new XRect(75, 30, 105, 40), Localize(() => Resources.StandingBalanceUnilateralPageTopTextFormat), XParagraphAlignment.Left);
 
-        var assessment2dLeft = this.Bundle.HasPrimaryLegAnalyzer() ? this.Bundle.GetPrimaryLegAnalyzer() : null;
-        var assessment2dRight = this.Bundle.HasSecondaryLegAnalyzer() ? this.Bundle.GetSecondaryLegAnalyzer() : null;
+        var assessment2dLeft = this.Bundle.HasBalanceLeft() ? this.Bundle.GetBalanceLeft() : null;
+        var assessment2dRight = this.Bundle.HasBalanceRight() ? this.Bundle.GetBalanceRight() : null;
 
         // Both charts share one arrowOffset, the largest magnitude over both legs, so they are
         // drawn to the same scale. It stays 0 when neither analyzer exists.

@@ -17,7 +17,7 @@ internal sealed class DimensionedFigure : ReportOverlayBase
     /// </summary>
     protected override void DrawContent(XGraphics graphics)
     {
-        PostureAnalyzer2 analyzer = GetBundle().GetMotionTracker();
+        PostureAnalyzer2 analyzer = GetBundle().GetStandStill();
 
         XPoint leftFoot = GetAnchorPoint(StringTable.Resolve(1922786853));
         XPoint footCenter = GetAnchorPoint(StringTable.Resolve(1922786837));

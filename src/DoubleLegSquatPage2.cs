@@ -47,9 +47,9 @@ public sealed class DoubleLegSquatPage2 : ReportPage
       XParagraphAlignment.Left);
 
     var squatAngleDiagramModel = new PostureChart(
-      Bundle, Culture, string.Empty, Bundle.GetBodyAnalyzer().LeftKneeDistance().Value, Bundle.GetBodyAnalyzer().RightKneeDistance().Value.Map(x => -x),
-      Bundle.GetBodyAnalyzer().ShoulderLeftMeasure().Value, Bundle.GetBodyAnalyzer().ShoulderRightMeasure().Value.Map(x => -x),
-      Bundle.GetBodyAnalyzer().HipsMeasure().Value, 81, 60, Array.Empty<DataSeries<double>>());
+      Bundle, Culture, string.Empty, Bundle.GetSquat().LeftKneeDistance().Value, Bundle.GetSquat().RightKneeDistance().Value.Map(x => -x),
+      Bundle.GetSquat().ShoulderLeftMeasure().Value, Bundle.GetSquat().ShoulderRightMeasure().Value.Map(x => -x),
+      Bundle.GetSquat().HipsMeasure().Value, 81, 60, Array.Empty<DataSeries<double>>());
     squatAngleDiagramModel.SetFlipped(true);
 
     GraphicsExtensions.WithTranslation(gfx, new XPoint(135.5, 117), g => squatAngleDiagramModel.Draw(g, pageLayout));

@@ -17,11 +17,11 @@ internal sealed class ExerciseOverlayPage : ReportOverlayBase
 
     private bool HasStillnessData()
     {
-        return GetBundle().HasStillnessAnalyzer();
+        return GetBundle().HasSquatRight();
     }
 
     /// <summary>
-    /// True when squat failures are reportable, or when no stillness analyzer is present.
+    /// True when squat failures are reportable, or when there is no right-leg squat.
     /// </summary>
     private bool HasFailedExercises()
     {
@@ -29,7 +29,7 @@ internal sealed class ExerciseOverlayPage : ReportOverlayBase
         {
             return true;
         }
-        return !GetBundle().HasStillnessAnalyzer();
+        return !GetBundle().HasSquatRight();
     }
 
     /// <summary>
@@ -53,7 +53,7 @@ internal sealed class ExerciseOverlayPage : ReportOverlayBase
             DrawFailedExercisesOverlay(graphics, scale);
         }
 
-        SquatRightKneeAssessment analyzer = GetBundle().GetStillnessAnalyzer();
+        SquatRightKneeAssessment analyzer = GetBundle().GetSquatRight();
         XPoint shoulderLeft = GetAnchorPoint(StringTable.Resolve(1922786009));
         XPoint shoulderRight = GetAnchorPoint(StringTable.Resolve(1922786623));
         XPoint knee = GetAnchorPoint(StringTable.Resolve(1922787269));
@@ -62,7 +62,7 @@ internal sealed class ExerciseOverlayPage : ReportOverlayBase
         // Converts units to pixels through the hips-to-reference distance. At 200 px over a
         // reference length of 0.5, that is 400 px per unit.
         XVector referenceDistance = hips - reference;
-        double pixelsPerUnit = referenceDistance.Length / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value;
+        double pixelsPerUnit = referenceDistance.Length / GetBundle().GetStandStill().GetHipsMiddleValue().Value;
 
         // The bounds are measured before anything is drawn and are passed to each matching
         // callout.

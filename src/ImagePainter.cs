@@ -16,7 +16,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
 /// <summary>
-/// Plots the points of the pose settings.
+/// Plots the points of the side bend.
 /// </summary>
 internal sealed class ImagePainter : PlotSeriesBase
 {
@@ -27,6 +27,6 @@ internal sealed class ImagePainter : PlotSeriesBase
 /// <inheritdoc/>
     protected override void DrawContent(XGraphics graphics)
     {
-        DrawPoints(graphics, GetBundle().GetPoseSettings().GetLeftAnklePoint().Value.GetValues());
+        DrawPoints(graphics, GetBundle().GetSideBend().GetLeftAnklePoint().Value.GetValues());
     }
 }

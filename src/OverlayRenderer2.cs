@@ -7,7 +7,7 @@ internal sealed class OverlayRenderer2: PlotSeriesBase
     {
     }
 
-    protected override bool ShouldDeferLayout() => GetBundle().HasPrimaryLegAnalyzer();
+    protected override bool ShouldDeferLayout() => GetBundle().HasBalanceLeft();
 
 
     bool ShouldDrawMarker()
@@ -15,7 +15,7 @@ internal sealed class OverlayRenderer2: PlotSeriesBase
         if (ReportOverlayBase.HasReportableFailures(GetBundle().GetBalanceLeftFailures()))
             return true;
 
-        return !GetBundle().HasPrimaryLegAnalyzer();
+        return !GetBundle().HasBalanceLeft();
     }
 
 
@@ -35,17 +35,17 @@ internal sealed class OverlayRenderer2: PlotSeriesBase
             DrawMarker(gx);
         }
 
-        DrawPoints(gx, GetBundle().GetPrimaryLegAnalyzer().GetProfile().Value.GetValues());
-        DrawConnectingLines(gx, GetBundle().GetPrimaryLegAnalyzer().GetItems());
+        DrawPoints(gx, GetBundle().GetBalanceLeft().GetProfile().Value.GetValues());
+        DrawConnectingLines(gx, GetBundle().GetBalanceLeft().GetItems());
     }
 
 
     protected override void DrawOverlay(PdfSharp.Drawing.XGraphics gx, PdfSharp.Drawing.XMatrix m)
     {
         // GetResult is only read once availability is confirmed.
-        if (!GetBundle().HasPrimaryLegAnalyzer())
+        if (!GetBundle().HasBalanceLeft())
             return;
 
-        DrawCentroid(gx, GetBundle().GetPrimaryLegAnalyzer().GetProfile().Value.GetValues(), m);
+        DrawCentroid(gx, GetBundle().GetBalanceLeft().GetProfile().Value.GetValues(), m);
     }
 }

@@ -92,7 +92,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 SubCaption = Resources.FrontViewSubCaption
             };
             f.SetExerciseId(ExerciseId.StandStillFaceView);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetFlexionAnalyzer(), 1d));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetStandingFrontFigure(), 1d));
             f.SetStyle(WeightedOffset.NegX);
             f.SetLabel(StringTable.Resolve(1922820035));
 
@@ -107,7 +107,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 SubCaption = Resources.SideViewSubCaption
             };
             f.SetExerciseId(ExerciseId.StandStillFaceView);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetAlignmentAnalyzer(), 1d));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetStandingSideFigure(), 1d));
             f.SetStyle(WeightedOffset.PosY);
             f.SetLabel(StringTable.Resolve(1922819615));
 
@@ -122,7 +122,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 SubCaption = Resources.FrontViewSubCaption
             };
             f.SetExerciseId(ExerciseId.StandStillFaceView);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetAnkleAnalyzer(), 0.7));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetBalanceBothLegsFigure(), 0.7));
             f.SetStyle(WeightedOffset.NegXTilt);
             f.SetLabel(StringTable.Resolve(1922819707));
 
@@ -137,7 +137,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 SubCaption = Resources.FrontViewSubCaption
             };
             f.SetExerciseId(ExerciseId.BalanceLeftLeg);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetShoulderAnalyzer(), 0.7));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetBalanceLeftFigure(), 0.7));
             f.SetStyle(WeightedOffset.NegXTilt);
             f.SetLabel(StringTable.Resolve(1922819676));
 
@@ -152,7 +152,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 SubCaption = Resources.FrontViewSubCaption
             };
             f.SetExerciseId(ExerciseId.BalanceRightLeg);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetPelvisAnalyzer(), 0.7));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetBalanceRightFigure(), 0.7));
             f.SetStyle(WeightedOffset.NegXTilt);
             f.SetLabel(StringTable.Resolve(1922819774));
 
@@ -171,8 +171,8 @@ public sealed class PageNavigator : ObservableObject, IDisposable
             // the single-exercise pages.
             f.SetExerciseId(ExerciseId.BalanceRightLeg);
             f.SetExercise(ExerciseId.BalanceLeftLeg);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetPelvisAnalyzer(), 0.8));
-            f.SetRenderer((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetShoulderAnalyzer(), 0.8));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetBalanceRightFigure(), 0.8));
+            f.SetRenderer((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetBalanceLeftFigure(), 0.8));
             f.SetStyle(WeightedOffset.NegXTilt);
             f.SetLabel(StringTable.Resolve(1922819739));
 
@@ -187,7 +187,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 SubCaption = Resources.FrontViewSubCaption
             };
             f.SetExerciseId(ExerciseId.SideBend);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetKneeAnalyzer(), 1d));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetSideBendFigure(), 1d));
             f.SetStyle(WeightedOffset.NegX);
             f.SetLabel(StringTable.Resolve(1922819834));
 
@@ -201,7 +201,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 Caption = Resources.SquatTwoLegsCaption
             };
             f.SetExerciseId(ExerciseId.Squat);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetHipAnalyzer(), 1d));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetSquatFigure(), 1d));
             f.SetStyle(WeightedOffset.NegX);
             f.SetLabel(StringTable.Resolve(1922819807));
 
@@ -216,7 +216,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 SubCaption = Resources.FrontViewSubCaption
             };
             f.SetExerciseId(ExerciseId.SquatLeft);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetTrunkAnalyzer(), 1d));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetSquatLeftFigure(), 1d));
             f.SetStyle(WeightedOffset.NegX);
             f.SetLabel(StringTable.Resolve(1922820415));
 
@@ -231,7 +231,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
                 SubCaption = Resources.FrontViewSubCaption
             };
             f.SetExerciseId(ExerciseId.SquatRight);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetFootAnalyzer(), 1d));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetSquatRightFigure(), 1d));
             f.SetStyle(WeightedOffset.NegX);
             f.SetLabel(StringTable.Resolve(1922820385));
 
@@ -248,8 +248,8 @@ public sealed class PageNavigator : ObservableObject, IDisposable
             };
             f.SetExerciseId(ExerciseId.SquatRight);
             f.SetExercise(ExerciseId.SquatLeft);
-            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetFootAnalyzer(), 1d));
-            f.SetRenderer((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetTrunkAnalyzer(), 1d));
+            f.SetDrawAction((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetSquatRightFigure(), 1d));
+            f.SetRenderer((r, s) => RenderHelpers.DrawScaledRectangle(s, r.GetSquatLeftFigure(), 1d));
             f.SetStyle(WeightedOffset.NegX);
             f.SetLabel(StringTable.Resolve(1922820361));
 

@@ -262,7 +262,7 @@ internal abstract class PlotSeriesBase : ReportOverlayBase {
             throw new ApplicationException(StringTable.Resolve(1922786283));
         }
         double currentSize =
-            GetBundle().GetMotionTracker().GetHeadTopValue().Value / 6.5D;
+            GetBundle().GetStandStill().GetHeadTopValue().Value / 6.5D;
         double scale =
             this.spacing / currentSize;
         return

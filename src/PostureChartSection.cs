@@ -16,7 +16,7 @@ internal sealed class PostureChartSection: DrawableElement {
     bundle = a;
   }
   public override void Draw(PdfSharp.Drawing.XGraphics ra, DrawContext s) {
-    PostureAnalyzer2 analyzer = bundle.GetMotionTracker();
+    PostureAnalyzer2 analyzer = bundle.GetStandStill();
     XGraphicsExtensions.DrawCentered(new AngleMarkers(analyzer.GetLowerBodyStanceCheck().Value, analyzer.GetShoulderStanceCheck().Value), ra, new PdfSharp.Drawing.XPoint(0d, 0d), new PdfSharp.Drawing.XSize(ReportStyle.LeftMargin, ReportStyle.LeftMargin), true);
     // The legend is drawn after the markers, so it paints over them where they overlap.
     DrawLegend(ra);

@@ -8,7 +8,7 @@ internal sealed class PostureDiagramRenderer : ReportOverlayBase
 
     protected override void DrawContent(Draw.XGraphics graphics)
     {
-        SquatAssessment assessment = GetBundle().GetBodyAnalyzer();
+        SquatAssessment assessment = GetBundle().GetSquat();
         Draw.XPoint shoulderLeftPoint = GetAnchorPoint(StringTable.Resolve(1922786009));
         Draw.XPoint shoulderRightPoint = GetAnchorPoint(StringTable.Resolve(1922786623));
         Draw.XPoint leftKneePoint = GetAnchorPoint(StringTable.Resolve(1922787285));
@@ -18,7 +18,7 @@ internal sealed class PostureDiagramRenderer : ReportOverlayBase
         double centerX = GetAnchorValue(StringTable.Resolve(1922786294));
         // Diagram units per measured unit: for example, 120 between the hips and reference anchors
         // over a scale of 0.6 gives 200.
-        double scale = (hipsPoint - referencePoint).Length / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value;
+        double scale = (hipsPoint - referencePoint).Length / GetBundle().GetStandStill().GetHipsMiddleValue().Value;
         // All label bounds are measured before anything is drawn, so each callout can be placed
         // using its marker's rect.
         Draw.XRect hipsRect = DiagramPainter.MeasurePointBounds(graphics, centerX, hipsPoint, assessment.HipsMiddle(), scale, true);

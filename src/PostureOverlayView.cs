@@ -14,12 +14,12 @@ internal sealed class PostureOverlayView : ReportOverlayBase
 	}
 	private bool doRenderCameraView()
 	{
-		return GetBundle().HasTrunkAnalyzer();
+		return GetBundle().HasSquatLeft();
 	}
 	private bool allRefIsEnabled()
 	{
 		if(ReportOverlayBase.HasReportableFailures(GetBundle().GetSquatLeftFailures())) return true;
-		return !GetBundle().HasTrunkAnalyzer();
+		return !GetBundle().HasSquatLeft();
 	}
 	protected override void DrawContent(XGraphics graphics)
 	{
@@ -34,7 +34,7 @@ internal sealed class PostureOverlayView : ReportOverlayBase
 		// The failure overlay is drawn first, so the dots and callouts below are painted over it.
 		if(hasFailures) DrawFailedExercisesOverlay(graphics, scale);
 
-		SquatLeftAssessment assessment = GetBundle().GetTrunkAnalyzer();
+		SquatLeftAssessment assessment = GetBundle().GetSquatLeft();
 		XPoint shoulderLeft  = GetAnchorPoint(StringTable.Resolve(1922786009));
 		XPoint shoulderRight = GetAnchorPoint(StringTable.Resolve(1922786623));
 		XPoint knee          = GetAnchorPoint(StringTable.Resolve(1922787285));
@@ -43,7 +43,7 @@ internal sealed class PostureOverlayView : ReportOverlayBase
 
 		// Distance from hips to reference relative to the hip height. For example, a distance of 120
 		// and a hip height of 0.9 give about 133 per unit.
-		double ratio = diff.Length / GetBundle().GetMotionTracker().GetHipsMiddleValue().Value;
+		double ratio = diff.Length / GetBundle().GetStandStill().GetHipsMiddleValue().Value;
 		// All callout bounds are measured before anything is drawn, because each DrawEndCallout
 		// call needs its own rectangle.
 		XRect hipsView          = DiagramPainter.MeasurePointBounds(graphics, scale,          hips, assessment.HipsMiddle(),     ratio, true);

@@ -24,7 +24,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Standing, front view.
     /// </summary>
-    public IPageLayout GetFlexionAnalyzer()
+    public IPageLayout GetStandingFrontFigure()
     {
         return new DimensionedFigure(bundle, gender, culture);
     }
@@ -32,7 +32,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Standing, side view.
     /// </summary>
-    public IPageLayout GetAlignmentAnalyzer()
+    public IPageLayout GetStandingSideFigure()
     {
         return new PostureDiagram(bundle, gender, culture);
     }
@@ -40,7 +40,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Balance on both legs.
     /// </summary>
-    public IPageLayout GetAnkleAnalyzer()
+    public IPageLayout GetBalanceBothLegsFigure()
     {
         return new AssessmentReportPage(bundle, culture);
     }
@@ -48,7 +48,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Balance on the left leg.
     /// </summary>
-    public IPageLayout GetShoulderAnalyzer()
+    public IPageLayout GetBalanceLeftFigure()
     {
         return new OverlayRenderer2(bundle, culture);
     }
@@ -56,7 +56,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Balance on the right leg.
     /// </summary>
-    public IPageLayout GetPelvisAnalyzer()
+    public IPageLayout GetBalanceRightFigure()
     {
         return new WatermarkPage(bundle, culture);
     }
@@ -64,7 +64,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Side bend.
     /// </summary>
-    public IPageLayout GetKneeAnalyzer()
+    public IPageLayout GetSideBendFigure()
     {
         return new AngleMarkerRenderer(bundle, gender, culture);
     }
@@ -72,7 +72,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Squat on both legs.
     /// </summary>
-    public IPageLayout GetHipAnalyzer()
+    public IPageLayout GetSquatFigure()
     {
         return new PostureDiagramRenderer(bundle, gender, culture);
     }
@@ -80,7 +80,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Squat on the left leg.
     /// </summary>
-    public IPageLayout GetTrunkAnalyzer()
+    public IPageLayout GetSquatLeftFigure()
     {
         return new PostureOverlayView(bundle, gender, culture);
     }
@@ -88,7 +88,7 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// Squat on the right leg.
     /// </summary>
-    public IPageLayout GetFootAnalyzer()
+    public IPageLayout GetSquatRightFigure()
     {
         return new ExerciseOverlayPage(bundle, gender, culture);
     }
@@ -96,9 +96,9 @@ public sealed class PostureReportBuilder
     /// <summary>
     /// The height loss, as the summary report writes it.
     /// </summary>
-    public string GetDisplayName()
+    public string GetHeightLoss()
     {
-        return NumberFormatting.FormatPercent(bundle.GetMotionTracker().GetStandingHeight().Value, 1, culture);
+        return NumberFormatting.FormatPercent(bundle.GetStandStill().GetStandingHeight().Value, 1, culture);
     }
 
     /// <summary>
@@ -106,7 +106,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public string GetSideBendDifference()
     {
-        var exercise = bundle.GetPoseSettings();
+        var exercise = bundle.GetSideBend();
         return NumberFormatting.FormatPercent(Math.Abs(exercise.GetLeftShoulderAngle().Value - exercise.GetRightShoulderAngle().Value), 1, culture);
     }
 

@@ -592,7 +592,7 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         var heightLoss = this.Localize(() => Resources.HeightLoss);
         // The height loss goes under the middle figure, formatted as a percent with one decimal in
         // the report culture.
-        var value = NumberFormatting.FormatPercent(this.m_bundle.GetMotionTracker().GetStandingHeight().Value, 1, this.Culture);
+        var value = NumberFormatting.FormatPercent(this.m_bundle.GetStandStill().GetStandingHeight().Value, 1, this.Culture);
         paragraphSpacingAboveLine.AddText(string.Format(StringTable.Resolve(1922802939), heightLoss, value));
         paragraphSpacingAboveLine.Style = this.m_Style_PatientName;
         row.Height = heightLine;
@@ -772,7 +772,7 @@ public sealed partial class PostureReportBuilder2 : ChartBase
             paragraph2.Add(shape2);
             var paragraphSpacingAboveLine = table.Rows[r1].Cells[1].AddParagraph();
             var heightLoss = this.Localize(() => Resources.HeightLoss);
-            var value = NumberFormatting.FormatPercent(this.m_bundle.GetMotionTracker().GetStandingHeight().Value, 1, this.Culture);
+            var value = NumberFormatting.FormatPercent(this.m_bundle.GetStandStill().GetStandingHeight().Value, 1, this.Culture);
             paragraphSpacingAboveLine.AddText(string.Format(StringTable.Resolve(1922802939), heightLoss, value));
             paragraphSpacingAboveLine.Style = this.m_Style_PatientName;
         }

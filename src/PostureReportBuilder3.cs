@@ -31,13 +31,13 @@ internal sealed class PostureReportBuilder3 : DrawableElement
         switch (reportKind)
         {
             case ReportKind2.Body:
-                analyzer = bundle.GetBodyAnalyzer();
+                analyzer = bundle.GetSquat();
                 break;
             case ReportKind2.Trunk:
-                analyzer = bundle.GetTrunkAnalyzer();
+                analyzer = bundle.GetSquatLeft();
                 break;
             case ReportKind2.Stillness:
-                analyzer = bundle.GetStillnessAnalyzer();
+                analyzer = bundle.GetSquatRight();
                 break;
         }
     }

@@ -9,7 +9,7 @@ internal sealed class PostureSummaryRenderer : PlotSeriesBase
     /// <inheritdoc/>
     protected override void DrawContent(XGraphics gfx)
     {
-        // Plots only the fixed body points from the bundle's pose settings.
-        this.DrawPoints(gfx, this.GetBundle().GetPoseSettings().GetRightAnklePoint().Value.GetValues());
+        // Plots only the fixed body points from the bundle's side bend.
+        this.DrawPoints(gfx, this.GetBundle().GetSideBend().GetRightAnklePoint().Value.GetValues());
     }
 }

@@ -60,19 +60,19 @@ public sealed class SquatPage : ReportPage
     GraphicsExtensions.DrawParagraph(pGraphics, ReportStyle.NormalLabelStyle, new XRect(65, 30, 200, 30), Localize(() => Resources.DoubleLegSquatPageTopText), XParagraphAlignment.Left);
     GraphicsExtensions.DrawParagraph(pGraphics, ReportStyle.NormalLabelStyle, new XRect(65, 60, 200, 30), Localize(() => Resources.SingleLegSquatPageMiddleText), XParagraphAlignment.Left);
     
-    // The left series are all null when the bundle has no trunk analyzer. Only leftKneeAngle
+    // The left series are all null when the bundle has no left-leg squat. Only leftKneeAngle
     // decides whether the left chart or the "not estimated" note is drawn.
-    DataSeries<double> leftKneeAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().GetAlignmentCheck().Value : null;
-    DataSeries<double> leftFliAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().ShoulderLeftMeasure().Value : null;
-    DataSeries<double> leftRlAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().ShoulderRightMeasure().Value : null;
-    DataSeries<double> leftHipAngle = Bundle.HasTrunkAnalyzer() ? Bundle.GetTrunkAnalyzer().HipsMeasure().Value : null;
+    DataSeries<double> leftKneeAngle = Bundle.HasSquatLeft() ? Bundle.GetSquatLeft().GetAlignmentCheck().Value : null;
+    DataSeries<double> leftFliAngle = Bundle.HasSquatLeft() ? Bundle.GetSquatLeft().ShoulderLeftMeasure().Value : null;
+    DataSeries<double> leftRlAngle = Bundle.HasSquatLeft() ? Bundle.GetSquatLeft().ShoulderRightMeasure().Value : null;
+    DataSeries<double> leftHipAngle = Bundle.HasSquatLeft() ? Bundle.GetSquatLeft().HipsMeasure().Value : null;
 
     // Right-side series are sign-flipped before plotting, so a right value of 12 is charted as
-    // -12. Each is null when the bundle has no stillness analyzer.
-    DataSeries<double> rightKneeAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().AlignmentChecker().Value.Map(v => -v) : null;
-    DataSeries<double> rightFliAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().ShoulderLeftMeasure().Value.Map(v => -v) : null;
-    DataSeries<double> rightRlAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().ShoulderRightMeasure().Value.Map(v => -v) : null;
-    DataSeries<double> rightHipAngle = Bundle.HasStillnessAnalyzer() ? Bundle.GetStillnessAnalyzer().HipsMeasure().Value.Map(v => -v) : null;
+    // -12. Each is null when the bundle has no right-leg squat.
+    DataSeries<double> rightKneeAngle = Bundle.HasSquatRight() ? Bundle.GetSquatRight().AlignmentChecker().Value.Map(v => -v) : null;
+    DataSeries<double> rightFliAngle = Bundle.HasSquatRight() ? Bundle.GetSquatRight().ShoulderLeftMeasure().Value.Map(v => -v) : null;
+    DataSeries<double> rightRlAngle = Bundle.HasSquatRight() ? Bundle.GetSquatRight().ShoulderRightMeasure().Value.Map(v => -v) : null;
+    DataSeries<double> rightHipAngle = Bundle.HasSquatRight() ? Bundle.GetSquatRight().HipsMeasure().Value.Map(v => -v) : null;
 
     if (leftKneeAngle != null)
     {  

@@ -47,7 +47,7 @@ public sealed class StandingBalanceBilateralPage2 : ReportPage
         XGraphicsExtensions.DrawFitted(new GraphicElement(ReportStyles.GenderLabelFor(this.gender)), gfx,
             new XRect(imageLeft, imageTop, abovePlatformWidth, ReportStyle.ChartHeight), true);
 
-        double resultHeight = Bundle.GetFaceTracker().PoseSignal().Value.DurationSeconds();
+        double resultHeight = Bundle.GetStandStillFaceView().PoseSignal().Value.DurationSeconds();
         // Rounded to whole seconds. Math.Round rounds halves to even, so 28.5 gives 28 and 29.5
         // gives 30.
         string resultValueLabelLeft = String.Format(Localize(() => Resources.StandingBalanceBilateralPageTopTextFormat), (int)Math.Round(resultHeight));
@@ -55,7 +55,7 @@ public sealed class StandingBalanceBilateralPage2 : ReportPage
         GraphicsExtensions.DrawParagraph(gfx, ReportStyle.NormalLabelStyle, new XRect(73, 30, 130, 10), resultValueLabelLeft,
              XParagraphAlignment.Left);
 
-        var faceView = Bundle.GetFaceTracker();
+        var faceView = Bundle.GetStandStillFaceView();
         // One magnitude covers both the Y and X series, so both axes share a scale.
         double maxMagnitude = PostureChartDrawable.MaxMagnitude(
             faceView.GetProfile().Value.GetValues().Select(point => point.Y),
@@ -96,7 +96,7 @@ public sealed class StandingBalanceBilateralPage2 : ReportPage
     /// </summary>
     private void DrawCommonContent(XGraphics gfx)
     {
-        var faceView = Bundle.GetFaceTracker();
+        var faceView = Bundle.GetStandStillFaceView();
 
         DrawValueTable(gfx, 73, 141, new double[] { 60, 20 }, Localize(() => Resources.BilateralStance),
             new[] { Localize(() => Resources.WeightDistribution), Localize(() => Resources.SwayEnvelope) },

@@ -93,7 +93,7 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
     /// </summary>
     private XRect DrawLateralDisplacementTable(XGraphics graphics, double x, double y)
     {
-        var analyzer = Bundle.GetMotionTracker();
+        var analyzer = Bundle.GetStandStill();
         int head = (int)System.Math.Round(analyzer.GetHeadTopPoint().Value * 100.0);
         int shoulders = (int)System.Math.Round(analyzer.GetShouldersMiddleValue().Value * 100.0);
         int bodyMass = (int)System.Math.Round(analyzer.GetCenterOfMassValue().Value * 100.0);
@@ -110,7 +110,7 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
     /// </summary>
     private XRect DrawHorizontalTiltTable(XGraphics graphics, double x, double y)
     {
-        var analyzer = Bundle.GetMotionTracker();
+        var analyzer = Bundle.GetStandStill();
 
         return DrawAngleTable(graphics, x, y, Localize(() => Resources.RelativeToHorizontal),
             new[] { Localize(() => Resources.ShoulderAngleOfTilt), Localize(() => Resources.PelvicAngleOfTilt) },
@@ -124,7 +124,7 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
     {
         return DrawAngleTable(graphics, x, y, Localize(() => Resources.RelativeToVertical),
             new[] { Localize(() => Resources.NeckAngleOfTilt) },
-            new[] { Bundle.GetMotionTracker().GetNeckAlignmentCheck().Value });
+            new[] { Bundle.GetStandStill().GetNeckAlignmentCheck().Value });
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
     /// </summary>
     private XRect DrawCriticalAnglesTable(XGraphics graphics, double x, double y)
     {
-        var analyzer = Bundle.GetMotionTracker();
+        var analyzer = Bundle.GetStandStill();
 
         return DrawAngleTable(graphics, x, y, Localize(() => Resources.CriticalAnglesSideTableCaption),
             new[] { Localize(() => Resources.BetweenTrunkAndNeckLine), Localize(() => Resources.BetweenTrunkAndHipLine) },
@@ -155,7 +155,7 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
             .SetBackground(null)
             .SetTextStyle(ReportStyle.NormalLabelStyle)
             .SetAlignment(CellAlignment.Center)
-            .DrawCellText(1, 0, NumberFormatting.FormatPercent(Bundle.GetMotionTracker().GetStandingHeight().Value, 1, Culture), 1, 1)
+            .DrawCellText(1, 0, NumberFormatting.FormatPercent(Bundle.GetStandStill().GetStandingHeight().Value, 1, Culture), 1, 1)
             .SetLineStyle(ReportStyle.GridLine)
             .DrawHorizontalRulesInRange(0, 1, 0, 2)
             .DrawVerticalRulesInRange(0, 2, 0, 0)

@@ -48,7 +48,7 @@ public sealed partial class StandingSideBendReport : ReportPage
 		XGraphicsExtensions.DrawCentered(new PostureSummaryRenderer(Bundle, Culture), graphics, new XPoint(40, 165), new XSize(ReportStyle.LeftMargin, ReportStyle.LeftMargin), true);
 
 		var text = Localize(() => Resources.StandingSideBendPageTopText);
-		var range = Bundle.GetFaceTracker().PoseSignal().Value;
+		var range = Bundle.GetStandStillFaceView().PoseSignal().Value;
 		// Duration is rounded to whole seconds before formatting, e.g. 12.6 s prints as 13.
 		var formattedText = string.Format(text, (int)Math.Round(range.DurationSeconds()));
 
@@ -67,7 +67,7 @@ public sealed partial class StandingSideBendReport : ReportPage
 	/// </summary>
 	private void DrawStats(XGraphics graphics, double x, double y, SideBendSide side)
 	{
-		var exercise = Bundle.GetPoseSettings();
+		var exercise = Bundle.GetSideBend();
 		var left = side == SideBendSide.Left;
 		var sign = left ? 1.0 : -1.0;
 		var hand = left ? exercise.ComputeLeftHandExtent() : exercise.ComputeRightHandExtent();
@@ -105,15 +105,15 @@ public sealed partial class StandingSideBendReport : ReportPage
 	{
 		// Values are scaled by 100. Right-side values are also negated to mirror them against the
 		// left, and the right chart swaps its Left/Right axis labels to match.
-		var middle = Bundle.GetPoseSettings().GetLeftAnkleRange().Value.Map(v => v * 100);
-		var leftHand = Bundle.GetPoseSettings().GetLeftHandRange().Value.Map(v => v * 100);
-		var leftShoulder = Bundle.GetPoseSettings().GetLeftShoulderRange().Value.Map(v => v * 100);
-		var hips = Bundle.GetPoseSettings().GetLeftHipRange().Value.Map(v => v * 100);
+		var middle = Bundle.GetSideBend().GetLeftAnkleRange().Value.Map(v => v * 100);
+		var leftHand = Bundle.GetSideBend().GetLeftHandRange().Value.Map(v => v * 100);
+		var leftShoulder = Bundle.GetSideBend().GetLeftShoulderRange().Value.Map(v => v * 100);
+		var hips = Bundle.GetSideBend().GetLeftHipRange().Value.Map(v => v * 100);
 
-		var middleRight = Bundle.GetPoseSettings().GetRightAnkleRange().Value.Map(v => -v * 100);
-		var rightHand = Bundle.GetPoseSettings().GetRightHandRange().Value.Map(v => -v * 100);
-		var rightShoulder = Bundle.GetPoseSettings().GetRightShoulderRange().Value.Map(v => -v * 100);
-		var hipsRight = Bundle.GetPoseSettings().GetRightHipRange().Value.Map(v => -v * 100);
+		var middleRight = Bundle.GetSideBend().GetRightAnkleRange().Value.Map(v => -v * 100);
+		var rightHand = Bundle.GetSideBend().GetRightHandRange().Value.Map(v => -v * 100);
+		var rightShoulder = Bundle.GetSideBend().GetRightShoulderRange().Value.Map(v => -v * 100);
+		var hipsRight = Bundle.GetSideBend().GetRightHipRange().Value.Map(v => -v * 100);
 
 		var leftChart = new ChartPainter(graphics, 73, 90, 110, 40, Culture);
 		leftChart.SetShowYLabels(true);

@@ -82,7 +82,7 @@ public sealed partial class StandingSideViewPage : ReportPage
     {
         // Math.Round rounds midpoints to even, so 12.5 degrees shows as 12 and 13.5 degrees as 14.
         int neckAngle = (int)Math.Round(
-            AngleConverter.ToDegrees(Bundle.GetMotionTracker().GetNeckSpanAngle().Value));
+            AngleConverter.ToDegrees(Bundle.GetStandStill().GetNeckSpanAngle().Value));
 
         // The table keeps style settings between calls. The background is cleared after the
         // caption so only the header row is filled, and alignment goes back to Left before the
@@ -117,8 +117,8 @@ public sealed partial class StandingSideViewPage : ReportPage
     /// </summary>
     XRect DrawThighAngleTable(XGraphics graphics, double x, double y)
     {
-        int leftThighAngle = (int)Math.Round(AngleConverter.ToDegrees(Bundle.GetMotionTracker().GetLeftThighAngle().Value));
-        int rightThighAngle = (int)Math.Round(AngleConverter.ToDegrees(Bundle.GetMotionTracker().GetRightThighAngle().Value));
+        int leftThighAngle = (int)Math.Round(AngleConverter.ToDegrees(Bundle.GetStandStill().GetLeftThighAngle().Value));
+        int rightThighAngle = (int)Math.Round(AngleConverter.ToDegrees(Bundle.GetStandStill().GetRightThighAngle().Value));
 
         return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 4)
             .SetColumnWidths(new double[] {72, 8})
@@ -154,10 +154,10 @@ public sealed partial class StandingSideViewPage : ReportPage
     {
         // Each value is scaled by 100 and rounded to an integer, so 0.034 shows as 3 and 0.035
         // shows as 4.
-        int head = (int)Math.Round(Bundle.GetMotionTracker().GetHeadTopHeight().Value * 100d);
-        int shoulders = (int)Math.Round(Bundle.GetMotionTracker().GetShouldersMiddleHeight().Value * 100d);
-        int bodyMass = (int)Math.Round(Bundle.GetMotionTracker().GetCenterOfMassHeight().Value * 100d);
-        int pelvis = (int)Math.Round(Bundle.GetMotionTracker().GetHipsMiddleHeight().Value * 100d);
+        int head = (int)Math.Round(Bundle.GetStandStill().GetHeadTopHeight().Value * 100d);
+        int shoulders = (int)Math.Round(Bundle.GetStandStill().GetShouldersMiddleHeight().Value * 100d);
+        int bodyMass = (int)Math.Round(Bundle.GetStandStill().GetCenterOfMassHeight().Value * 100d);
+        int pelvis = (int)Math.Round(Bundle.GetStandStill().GetHipsMiddleHeight().Value * 100d);
 
         return new Gallabex.Reports.Drawing.Table(graphics, x, y, 2, 6)
             .SetColumnWidths(new double[] {60, 8})
@@ -195,7 +195,7 @@ public sealed partial class StandingSideViewPage : ReportPage
     XRect DrawKneeAngleTable(XGraphics graphics, double x, double y)
     {
         // The tracker is fetched once here and used for both knee values.
-        PostureAnalyzer2 analyzer = Bundle.GetMotionTracker();
+        PostureAnalyzer2 analyzer = Bundle.GetStandStill();
         int leftKnee = (int)Math.Round(AngleConverter.ToDegrees(analyzer.ComputeThighShinOffset()));
         int rightKnee = (int)Math.Round(AngleConverter.ToDegrees(analyzer.ComputeKneeAnkleOffset()));
 
@@ -229,7 +229,7 @@ public sealed partial class StandingSideViewPage : ReportPage
     /// </summary>
     XRect DrawMiddleTable(XGraphics graphics, double x, double y)
     {
-        PostureAnalyzer2 analyzer = Bundle.GetMotionTracker();
+        PostureAnalyzer2 analyzer = Bundle.GetStandStill();
         int cervicothoracic = (int)Math.Round(AngleConverter.ToDegrees(analyzer.ComputeShoulderNeckOffset()));
         int lumbopelvic = (int)Math.Round(AngleConverter.ToDegrees(analyzer.ComputeHeadNeckOffset()));
 
@@ -243,7 +243,7 @@ public sealed partial class StandingSideViewPage : ReportPage
     /// </summary>
     XRect DrawRightColumnTable(XGraphics graphics, double x, double y)
     {
-        PostureAnalyzer2 analyzer = Bundle.GetMotionTracker();
+        PostureAnalyzer2 analyzer = Bundle.GetStandStill();
         int shoulders = (int)Math.Round(AngleConverter.ToDegrees(analyzer.GetShoulderStanceCheck().Value));
         int pelvis = (int)Math.Round(AngleConverter.ToDegrees(analyzer.GetLowerBodyStanceCheck().Value));
 

@@ -112,7 +112,7 @@ public sealed partial class SummaryReportPage : ReportPage
 	private void __DrawExtraContent__(XGraphics xg)
 	{
 		var margins = ReportStyle.PagePadding;
-		var value = this.Bundle?.GetMotionTracker()?.GetStandingHeight()?.Value;
+		var value = this.Bundle?.GetStandStill()?.GetStandingHeight()?.Value;
 		new Table(xg, margins.Left + 20, margins.Top + 60 + 10 * ReportStyle.SmallTextSize + 8, 2, 1)
 			.SetColumnWidths(new double[] { 45, 60 })
 			.SetRowHeights(ReportStyle.SmallTextSize)
@@ -206,7 +206,7 @@ public sealed partial class SummaryReportPage : ReportPage
 
 	private string __GetApproximateHeightCmAsString__()
 	{
-		var value = this.Bundle?.GetMotionTracker()?.ComputeTotalDeviation();
+		var value = this.Bundle?.GetStandStill()?.ComputeTotalDeviation();
 		if (!value.HasValue)
 		{
 			return string.Empty;
@@ -219,7 +219,7 @@ public sealed partial class SummaryReportPage : ReportPage
 
 	private string __GetBodyMassIndexAsString__()
 	{
-		var value = this.Bundle?.GetMotionTracker()?.ComputeNormalizedDeviation();
+		var value = this.Bundle?.GetStandStill()?.ComputeNormalizedDeviation();
 		if (!value.HasValue)
 		{
 			return string.Empty;

@@ -8,7 +8,7 @@ internal sealed class WatermarkPage : PlotSeriesBase
 
     protected override bool ShouldDeferLayout()
     {
-        return GetBundle().HasSecondaryLegAnalyzer();
+        return GetBundle().HasBalanceRight();
     }
 
     private bool ShouldDrawMarker()
@@ -17,12 +17,12 @@ internal sealed class WatermarkPage : PlotSeriesBase
         {
             return true;
         }
-        return !GetBundle().HasSecondaryLegAnalyzer();
+        return !GetBundle().HasBalanceRight();
     }
 
     protected override void DrawContent(XGraphics g)
     {
-        // Without a secondary-leg analyzer only the circle is drawn.
+        // Without a right-leg balance only the circle is drawn.
         if (!ShouldDeferLayout())
         {
             DrawCircle(g);
@@ -35,16 +35,16 @@ internal sealed class WatermarkPage : PlotSeriesBase
             DrawMarker(g);
         }
         // Points go down before the connecting lines, which draw over them.
-        DrawPoints(g, GetBundle().GetSecondaryLegAnalyzer().GetProfile().Value.GetValues());
-        DrawConnectingLines(g, GetBundle().GetSecondaryLegAnalyzer().GetItems());
+        DrawPoints(g, GetBundle().GetBalanceRight().GetProfile().Value.GetValues());
+        DrawConnectingLines(g, GetBundle().GetBalanceRight().GetItems());
     }
 
     protected override void DrawOverlay(XGraphics g, XMatrix transform)
     {
-        if (!GetBundle().HasSecondaryLegAnalyzer())
+        if (!GetBundle().HasBalanceRight())
         {
             return;
         }
-        DrawCentroid(g, GetBundle().GetSecondaryLegAnalyzer().GetProfile().Value.GetValues(), transform);
+        DrawCentroid(g, GetBundle().GetBalanceRight().GetProfile().Value.GetValues(), transform);
     }
 }

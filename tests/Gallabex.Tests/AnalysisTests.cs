@@ -212,10 +212,10 @@ public class AnalysisTests
 		bundle.ExecuteAll();
 
 		// Heights above the floor the capture stands on, averaged over the standing frames.
-		PostureAnalyzer2 standing = bundle.GetMotionTracker();
+		PostureAnalyzer2 standing = bundle.GetStandStill();
 		Assert.Equal(SyntheticCapture.HeadHeight, standing.GetHeadTopValue().Value, 6);
 		Assert.Equal(SyntheticCapture.HipHeight, standing.GetHipsMiddleValue().Value, 6);
-		Assert.True(bundle.HasPrimaryLegAnalyzer() && bundle.HasSecondaryLegAnalyzer() && bundle.HasTrunkAnalyzer() && bundle.HasStillnessAnalyzer());
+		Assert.True(bundle.HasBalanceLeft() && bundle.HasBalanceRight() && bundle.HasSquatLeft() && bundle.HasSquatRight());
 		Assert.Equal(new[] { processor.GetResults().SideBendLeft, processor.GetResults().SideBendRight }, bundle.GetOrderedResults(ExerciseId.SideBend));
 		Assert.Null(bundle.GetBalanceLeftFailures());
 	}

@@ -6,7 +6,7 @@ namespace App.Views
 		{
 			// The caption joins the height-loss label, a resolved string and the data source's
 			// display name.
-			ExtraText = Gallabex.Feedback.Properties.Resources.HeightLoss + StringTable.Resolve(1922795957) + session.GetDataSource().GetDisplayName();
+			ExtraText = Gallabex.Feedback.Properties.Resources.HeightLoss + StringTable.Resolve(1922795957) + session.GetDataSource().GetHeightLoss();
 		}
 	}
 }

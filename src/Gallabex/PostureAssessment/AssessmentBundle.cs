@@ -207,27 +207,27 @@ namespace Gallabex.PostureAssessment
             }
         }
 
-        public PostureAnalyzer2 GetMotionTracker()
+        public PostureAnalyzer2 GetStandStill()
         {
             return standStillMovement;
         }
 
-        public SideBendExercise GetPoseSettings()
+        public SideBendExercise GetSideBend()
         {
             return sideBendMovement;
         }
 
-        public SquatAssessment GetBodyAnalyzer()
+        public SquatAssessment GetSquat()
         {
             return squatMovement;
         }
 
-        public SquatLeftAssessment GetTrunkAnalyzer()
+        public SquatLeftAssessment GetSquatLeft()
         {
             return squatLeftMovement;
         }
 
-        public bool HasTrunkAnalyzer()
+        public bool HasSquatLeft()
         {
             return squatLeftMovement != null;
         }
@@ -237,12 +237,12 @@ namespace Gallabex.PostureAssessment
             return GetFailureReasons(ExerciseId.SquatLeft);
         }
 
-        public SquatRightKneeAssessment GetStillnessAnalyzer()
+        public SquatRightKneeAssessment GetSquatRight()
         {
             return squatRightMovement;
         }
 
-        public bool HasStillnessAnalyzer()
+        public bool HasSquatRight()
         {
             return squatRightMovement != null;
         }
@@ -252,17 +252,17 @@ namespace Gallabex.PostureAssessment
             return GetFailureReasons(ExerciseId.SquatRight);
         }
 
-        public StandStillFaceView2 GetFaceTracker()
+        public StandStillFaceView2 GetStandStillFaceView()
         {
             return faceViewMovement;
         }
 
-        public BalanceExercise GetPrimaryLegAnalyzer()
+        public BalanceExercise GetBalanceLeft()
         {
             return legBalanceLeftMovement;
         }
 
-        public bool HasPrimaryLegAnalyzer()
+        public bool HasBalanceLeft()
         {
             return legBalanceLeftMovement != null;
         }
@@ -272,12 +272,12 @@ namespace Gallabex.PostureAssessment
             return GetFailureReasons(ExerciseId.BalanceLeftLeg);
         }
 
-        public BalanceExercise GetSecondaryLegAnalyzer()
+        public BalanceExercise GetBalanceRight()
         {
             return legBalanceRightMovement;
         }
 
-        public bool HasSecondaryLegAnalyzer()
+        public bool HasBalanceRight()
         {
             return legBalanceRightMovement != null;
         }
