@@ -52,7 +52,7 @@ internal sealed class BodyJointRenderer : RenderComponent
         EffectHelpers.ApplyCamera(_effect, _camera);
 
         // Positions are refreshed only when the state has extras and a depth map is set. Otherwise
-        // they are cleared below, so Draw2 draws nothing instead of stale joints.
+        // they are cleared below, so Draw draws nothing instead of stale joints.
         if (BodyState != null && BodyState.GetExtras().Length != 0 && BodyDepthMap != null)
         {
             // The array is reallocated only when the point count changes and is reused every other
@@ -75,7 +75,7 @@ internal sealed class BodyJointRenderer : RenderComponent
         _jointPositions = null;
     }
 
-    public override void Draw2()
+    public override void Draw()
     {
         if (_jointPositions != null)
         {

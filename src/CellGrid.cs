@@ -48,13 +48,13 @@ internal sealed class CellGrid : GridRenderer
 
         return matrix;
     }
-    public override void Draw2()
+    public override void Draw()
     {
         // Nothing is drawn until a valid plane is set.
         if (!this.Plane.IsValid)
         {
             return;
         }
-        base.Draw2();
+        base.Draw();
     }
 }

@@ -80,7 +80,7 @@ internal sealed class CrosshairRenderer : RenderComponent
         EffectHelpers.ApplyCamera(ringEffect, cameraView);
 
         PostureSnapshot frameAnalysis = FrameAnalysis;
-        // Without a tracked tertiary status the position is null, and Draw2 then draws nothing.
+        // Without a tracked tertiary status the position is null, and Draw then draws nothing.
         bool isTracked = frameAnalysis != null && frameAnalysis.GetTertiaryStatus().IsTracked();
         crosshairPosition = isTracked
             ? VectorExtensions.ToVector3(FrameAnalysis.GetTertiaryStatus().Value)
@@ -108,7 +108,7 @@ internal sealed class CrosshairRenderer : RenderComponent
     /// <summary>
     /// Draws the ring and the direction line at the crosshair position.
     /// </summary>
-    public override void Draw2()
+    public override void Draw()
     {
         if (HasCrosshairPosition())
         {

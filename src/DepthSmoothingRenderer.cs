@@ -12,7 +12,7 @@ using SharpDX.Toolkit.Graphics;
 internal sealed class DepthSmoothingRenderer : RenderComponent
 {
     /// <summary>
-    /// Number of triangles in the current mesh. Zero means no frame is selected, and Draw2 then
+    /// Number of triangles in the current mesh. Zero means no frame is selected, and Draw then
     /// draws nothing. Each triangle uses three entries of the index buffer.
     /// </summary>
     private int polygonCount;
@@ -141,7 +141,7 @@ internal sealed class DepthSmoothingRenderer : RenderComponent
 
         basicEffect.VertexColorEnabled = false;
         basicEffect.PreferPerPixelLighting = true;
-        // Combined with the alpha blend set in Draw2, this leaves the surface slightly
+        // Combined with the alpha blend set in Draw, this leaves the surface slightly
         // translucent.
         basicEffect.Alpha = 0.9f;
 
@@ -161,7 +161,7 @@ internal sealed class DepthSmoothingRenderer : RenderComponent
         EffectHelpers.ApplyCamera(this.basicEffect, primitiveDrawPipe);
     }
 
-    public override void Draw2()
+    public override void Draw()
     {
         if (polygonCount > 0)
         {

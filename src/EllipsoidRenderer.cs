@@ -43,7 +43,7 @@ internal sealed class EllipsoidRenderer : RenderComponent
 		EffectHelpers.ApplyCamera(_effect, _camera);
 	}
 
-	public override void Draw2()
+	public override void Draw()
 	{
 		if (_ellipsoidsToDraw != null)
 		{

@@ -42,7 +42,7 @@ internal sealed class FootOverlayRenderer : RenderComponent
     {
         base.Initialize();
 
-        // Throws if no ICameraView is registered; Update and Draw2 rely on this and on the effect
+        // Throws if no ICameraView is registered; Update and Draw rely on this and on the effect
         // being created here.
         fCameraService = GetServices().ResolveRequiredService<ICameraView>();
 
@@ -59,7 +59,7 @@ internal sealed class FootOverlayRenderer : RenderComponent
         EffectHelpers.ApplyCamera(fEffect, fCameraService);
     }
 
-    public override void Draw2()
+    public override void Draw()
     {
         if (FrameAnalysis != null)
         {

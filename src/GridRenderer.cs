@@ -155,7 +155,7 @@ class GridRenderer : RenderComponent
     /// </summary>
     public override void Update()
     {
-        // Draw2 uses these matrices, so Update must run first.
+        // Draw uses these matrices, so Update must run first.
         effect.World = GetWorldMatrix();
         effect.View = camera.View;
         effect.Projection = camera.Projection;
@@ -170,7 +170,7 @@ class GridRenderer : RenderComponent
     /// <summary>
     /// Draws the component.
     /// </summary>
-    public override void Draw2()
+    public override void Draw()
     {
         // The plane is depth-tested but writes no depth, so it hides nothing drawn after it.
         GetGraphicsDevice().SetDepthStencilState(GetGraphicsDevice().DepthStencilStates.DepthRead, 0);

@@ -65,7 +65,7 @@ internal sealed class OverlayRenderer : RenderComponent
         EffectHelpers.ApplyCamera(_basicEffect, _parameters);
     }
 
-    public override void Draw2()
+    public override void Draw()
     {
         // Depth test on, opaque blending and the mirror-dependent cull side are set again on every
         // frame before any drawing.

@@ -63,7 +63,7 @@ internal sealed class PlaneShadowRenderer : RenderComponent
         this.placement = SharpDX.Matrix.RotationQuaternion(VectorExtensions.RotationBetween(SharpDX.Vector3.UnitY, this.FloorNormal, SharpDX.Vector3.UnitZ))
                    * SharpDX.Matrix.Translation(this.ProjectionPoint.Value.ToVector3());
     }
-    public override void Draw2()
+    public override void Draw()
     {
         // The placement is still computed while untracked, but nothing is drawn.
         if (!this.ProjectionPoint.IsTracked())

@@ -39,7 +39,7 @@ internal sealed class PointCloudRenderer : RenderComponent
     {
         if (frame == null)
         {
-            // A null frame leaves drawCount at zero, so Draw2 draws nothing.
+            // A null frame leaves drawCount at zero, so Draw draws nothing.
             this.pointCount = 0;
             if (this.points == null)
             {
@@ -97,7 +97,7 @@ internal sealed class PointCloudRenderer : RenderComponent
         this.camera = ServiceProviderExtensions.ResolveRequiredService<ICameraView>(this.GetServices());
         this.effect = base.ToDispose<SharpDX.Toolkit.Graphics.BasicEffect>(new SharpDX.Toolkit.Graphics.BasicEffect(this.GetGraphicsDevice()));
         // Lighting and vertex colour are off, so every point gets DiffuseColor at Alpha.
-        // AlphaBlend in Draw2 makes the alpha visible.
+        // AlphaBlend in Draw makes the alpha visible.
         this.effect.LightingEnabled = false;
         this.effect.DiffuseColor = this.color.ToVector4();
         this.effect.VertexColorEnabled = false;
@@ -111,7 +111,7 @@ internal sealed class PointCloudRenderer : RenderComponent
         EffectHelpers.ApplyCamera(this.effect, this.camera);
     }
 
-    public override void Draw2()
+    public override void Draw()
     {
         if (this.drawCount > 0)
         {

@@ -734,7 +734,7 @@ public sealed class PostureViewScene : SceneBase
             Visible = true;
         }
 
-        public override void Draw2()
+        public override void Draw()
         {
             this.backWall.DrawFloorGrid();
         }
@@ -749,7 +749,7 @@ public sealed class PostureViewScene : SceneBase
         {
         }
 
-        public override void Draw2()
+        public override void Draw()
         {
             // Depth is reset to 1 and stencil to 0; the colour argument has no effect because only
             // DepthBuffer is requested.

@@ -73,7 +73,7 @@ public class RenderComponent : SharpDX.Component
   public virtual void Update ()
     {
     }
-  public virtual void Draw2 ()
+  public virtual void Draw ()
     {
     }
   

@@ -245,6 +245,6 @@ public abstract class SceneBase : SharpDX.Component
             from component in m_Components
             where component.Visible == true
             orderby component.DrawOrder ascending
-            select component, x => x.Draw2());
+            select component, x => x.Draw());
     }
 }

@@ -39,7 +39,7 @@ internal sealed class SkeletonRenderer : RenderComponent
   public override void Initialize()
   {
     base.Initialize();
-    // Initialize fails if no ICameraView is registered, and Update and Draw2 depend on it.
+    // Initialize fails if no ICameraView is registered, and Update and Draw depend on it.
     this.cameraView = ServiceProviderExtensions.ResolveRequiredService<ICameraView>(this.GetServices());
     this.basicEffect = this.ToDispose(new BasicEffect(this.GetGraphicsDevice()));
     EffectHelpers.ApplyDefaultLighting(this.basicEffect);
@@ -56,7 +56,7 @@ internal sealed class SkeletonRenderer : RenderComponent
     EffectHelpers.ApplyCamera(this.basicEffect, this.cameraView);
   } // Update
 
-  public override void Draw2()
+  public override void Draw()
   {
     this.GetGraphicsDevice().SetDepthStencilState(this.GetGraphicsDevice().DepthStencilStates.Default);
     this.GetGraphicsDevice().SetBlendState(this.GetGraphicsDevice().BlendStates.Opaque);
@@ -70,7 +70,7 @@ internal sealed class SkeletonRenderer : RenderComponent
 
     this.DrawJoints();
     this.DrawBones();
-  } // Draw2
+  } // Draw
 
   private void DrawJoints()
   {

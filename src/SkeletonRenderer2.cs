@@ -4,7 +4,7 @@ using SharpDX.Toolkit.Graphics;
 
 /// <summary>
 /// Draws each body part as a box stretched from its distal joint to its proximal joint, using the
-/// snapshot in BodyState at the moment Draw2 runs.
+/// snapshot in BodyState at the moment Draw runs.
 /// </summary>
 internal sealed class SkeletonRenderer2 : RenderComponent
 {
@@ -41,7 +41,7 @@ internal sealed class SkeletonRenderer2 : RenderComponent
 		EffectHelpers.ApplyCamera( this.basicEffect, this.cameraView );
 	}
 
-	public override void Draw2()
+	public override void Draw()
 	{
 		var graphicsDevice = this.GetGraphicsDevice();
 

@@ -116,7 +116,7 @@ public class SceneTests
 	private static void Show(RenderComponent component)
 	{
 		component.Update();
-		component.Draw2();
+		component.Draw();
 	}
 
 	private static Matrix World(GraphicsDevice device)

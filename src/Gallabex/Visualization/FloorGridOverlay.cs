@@ -4,7 +4,7 @@ namespace Gallabex.Visualization
 {
     /// <summary>
     /// The back wall: a grid standing upright on the floor, facing the sensor, DistanceFromBody
-    /// behind the body. Draw2 draws the translucent wall; DrawFloorGrid draws its grid lines, so
+    /// behind the body. Draw draws the translucent wall; DrawFloorGrid draws its grid lines, so
     /// that they can be drawn before everything else. Nothing is drawn without a valid floor.
     /// </summary>
     internal sealed class FloorGridOverlay : GridRenderer
@@ -46,7 +46,7 @@ namespace Gallabex.Visualization
             DrawGridLines();
         }
 
-        public override void Draw2()
+        public override void Draw()
         {
             if (!FloorPlane.IsValid)
             {
