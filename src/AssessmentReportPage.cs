@@ -63,7 +63,7 @@ internal sealed class AssessmentReportPage : PlotSeriesBase
 
     protected override void DrawContent(XGraphics gfx)
     {
-        StandStillFaceView2 tracker = GetBundle().GetStandStillFaceView();
+        StandStillFaceView tracker = GetBundle().GetStandStillFaceView();
 
         this.DrawPoints(gfx, tracker.GetProfile().Value.GetValues());
 

@@ -30,7 +30,7 @@ static class ExerciseTrackingPoints // Utilities for exercise workouts
                 SquatLeftAssessment.Create(ref range, true),
                 SquatRightKneeAssessment.Create(ref range, true),
                 BalanceExercise.CreateLeftVariant(ref range),
-                StandStillFaceView2.Create(ref range),
+                StandStillFaceView.Create(ref range),
                 BalanceExercise.CreateRightVariant(ref range),
             };
 

@@ -11,7 +11,7 @@ internal sealed partial class RegionTracker
     private bool[] _mask;
     private long _frameIndex;
     private FrameState LastFrameAnalysis;
-    private TrackState2 _lastAnalysis;
+    private TrackState _lastAnalysis;
     private HashSet<RegionId> badTreeBranches;
     readonly object LastFrameAnalysisLock = new object();
     /// <summary>
@@ -113,7 +113,7 @@ internal sealed partial class RegionTracker
     {
         _lastFrames = null;
         _frameCount = 0;
-        _lastAnalysis = TrackState2.Unknown;
+        _lastAnalysis = TrackState.Unknown;
         Threshold = ThresholdDefault();
         lock (LastFrameAnalysisLock)
         {
@@ -124,7 +124,7 @@ internal sealed partial class RegionTracker
     {
         _lastFrames = null;
         _frameCount = 0;
-        _lastAnalysis = TrackState2.Unknown;
+        _lastAnalysis = TrackState.Unknown;
         Threshold = ThresholdDefault();
         lock (LastFrameAnalysisLock)
         {
@@ -873,9 +873,9 @@ internal sealed partial class RegionTracker
     /// latched state rather than this frame's verdict. Until the counter reaches either end, the
     /// previous latched state is returned; it starts as Unknown after Reset.
     /// </summary>
-    private TrackState2 DetectMotion(Region[] Regions, out double threshold, out HashSet<RegionId> lostIds)
+    private TrackState DetectMotion(Region[] Regions, out double threshold, out HashSet<RegionId> lostIds)
     {
-        var hasMotion = TrackState2.Accepted;
+        var hasMotion = TrackState.Accepted;
         var rejectedIds = new HashSet<RegionId>();
         var badFrames = 0;
 
@@ -883,31 +883,31 @@ internal sealed partial class RegionTracker
         // a rejected frame with the smaller step.
         if (Regions == null || Regions.Length == 0)
         {
-            hasMotion = TrackState2.Rejected;
+            hasMotion = TrackState.Rejected;
         }
         else
         {
-            hasMotion = TrackState2.Accepted;
+            hasMotion = TrackState.Accepted;
 
             foreach (var r in Regions)
             {
                 if (r.Level == RegionLevel.AllRejected)
                 {
-                    hasMotion = TrackState2.Rejected;
+                    hasMotion = TrackState.Rejected;
                     badFrames++;
                     rejectedIds.Add(r.Id);
                 }
             }
         }
 
-        if (hasMotion == TrackState2.Accepted)
+        if (hasMotion == TrackState.Accepted)
         {
             // Each accepted frame adds one. From the default of 8, the fourth accepted frame in a
             // row reaches 12, latches Accepted and clears the lost ids.
             if (Threshold + 1 >= ThresholdMax)
             {
                 Threshold = ThresholdMax;
-                _lastAnalysis = TrackState2.Accepted;
+                _lastAnalysis = TrackState.Accepted;
                 badTreeBranches = null;
             }
             else
@@ -924,7 +924,7 @@ internal sealed partial class RegionTracker
             if (Threshold - badFrameCount <= 0)
             {
                 Threshold = 0;
-                _lastAnalysis = TrackState2.Rejected;
+                _lastAnalysis = TrackState.Rejected;
                 badTreeBranches = rejectedIds;
             }
             else
@@ -1042,7 +1042,7 @@ internal sealed partial class RegionTracker
         public double[] Values;
         public bool[] Flags;
         public Region[] Regions;
-        public TrackState2 State;
+        public TrackState State;
         public double Confidence;
         public HashSet<RegionId> LostIds;
     }

@@ -138,7 +138,7 @@ public sealed class ReportFactory {
         var reporter3 = new StandingSideViewPage(_diagnoses, theCulture, title, patientGender);
         reporter3.SetPageNumber(3);
 
-        var reporter4 = new StandingBalanceBilateralPage2(_diagnoses, theCulture, title, patientGender);
+        var reporter4 = new StandingBalanceBilateralPage(_diagnoses, theCulture, title, patientGender);
         reporter4.SetPageNumber(4);
 
         var reporter5 = new BalancePage(_diagnoses, theCulture, title, patientGender);
@@ -147,7 +147,7 @@ public sealed class ReportFactory {
         var reporter6 = new StandingSideBendReport(_diagnoses, theCulture, title, patientGender);
         reporter6.SetPageNumber(6);
 
-        var reporter7 = new DoubleLegSquatPage2(_diagnoses, theCulture, title, patientGender);
+        var reporter7 = new DoubleLegSquatPage(_diagnoses, theCulture, title, patientGender);
         reporter7.SetPageNumber(7);
 
         var reporter8 = new SquatPage(_diagnoses, theCulture, title, patientGender);

@@ -29,7 +29,7 @@ namespace Gallabex.PostureAssessment
         private readonly SquatAssessment squatMovement;
         private readonly SquatLeftAssessment squatLeftMovement;
         private readonly SquatRightKneeAssessment squatRightMovement;
-        private readonly StandStillFaceView2 faceViewMovement;
+        private readonly StandStillFaceView faceViewMovement;
         private readonly BalanceExercise legBalanceLeftMovement;
         private readonly BalanceExercise legBalanceRightMovement;
 
@@ -66,7 +66,7 @@ namespace Gallabex.PostureAssessment
             squatLeftMovement = ranges.SquatLeft.IsEmpty() ? null : SquatLeftAssessment.Create(ref ranges.SquatLeft, isEasy);
             squatRightMovement = ranges.SquatRight.IsEmpty() ? null : SquatRightKneeAssessment.Create(ref ranges.SquatRight, isEasy);
             legBalanceLeftMovement = ranges.BalanceLeftLeg.IsEmpty() ? null : BalanceExercise.CreateLeftVariant(ref ranges.BalanceLeftLeg);
-            faceViewMovement = StandStillFaceView2.Create(ref ranges.StandStillFaceView);
+            faceViewMovement = StandStillFaceView.Create(ref ranges.StandStillFaceView);
             legBalanceRightMovement = ranges.BalanceRightLeg.IsEmpty() ? null : BalanceExercise.CreateRightVariant(ref ranges.BalanceRightLeg);
 
             // Array order sets the order of ApplySession calls and of GetComponents, and it breaks
@@ -252,7 +252,7 @@ namespace Gallabex.PostureAssessment
             return GetFailureReasons(ExerciseId.SquatRight);
         }
 
-        public StandStillFaceView2 GetStandStillFaceView()
+        public StandStillFaceView GetStandStillFaceView()
         {
             return faceViewMovement;
         }

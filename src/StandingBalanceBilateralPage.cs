@@ -9,7 +9,7 @@ using Gallabex.Reports.Properties;
 /// <summary>
 /// Report page for the two legged standing balance assessment
 /// </summary>
-public sealed class StandingBalanceBilateralPage2 : ReportPage
+public sealed class StandingBalanceBilateralPage : ReportPage
 {
     public const int PageNumber = 4;
 
@@ -18,7 +18,7 @@ public sealed class StandingBalanceBilateralPage2 : ReportPage
     /// <summary>
     /// gender selects the figure label drawn beside the platform image.
     /// </summary>
-    public StandingBalanceBilateralPage2(AssessmentBundle assessmentBundle, System.Globalization.CultureInfo language, string imagesFolder, Gender gender)
+    public StandingBalanceBilateralPage(AssessmentBundle assessmentBundle, System.Globalization.CultureInfo language, string imagesFolder, Gender gender)
         : base(assessmentBundle, language, imagesFolder)
     {
         this.gender = gender;

@@ -3,12 +3,12 @@ using System.Linq;
 using Gallabex.BaseDataTypes;
 using static System.Math;
 
-#region StandStillFaceView2
+#region StandStillFaceView
 
 /// <summary>
 /// Stand still (face view)
 /// </summary>
-public sealed class StandStillFaceView2 : ProfiledReport
+public sealed class StandStillFaceView : ProfiledReport
 {
     #region Fields
 
@@ -49,11 +49,11 @@ public sealed class StandStillFaceView2 : ProfiledReport
     #region Constructors and Cloning
 
     /// <summary>
-    /// Creates a new StandStillFaceView2 object.
+    /// Creates a new StandStillFaceView object.
     /// </summary>
     /// <param name="pRange">The frame range</param>
     /// <param name="pMovementAssessment">The name of the report</param>
-    private StandStillFaceView2(ref FrameRange pRange, string pMovementAssessment)
+    private StandStillFaceView(ref FrameRange pRange, string pMovementAssessment)
       : base(ExerciseId.StandStillFaceView, pMovementAssessment)
     {
         // The pose signal must be set first, because the profile below reads PoseSignal().
@@ -102,13 +102,13 @@ public sealed class StandStillFaceView2 : ProfiledReport
     }
 
     /// <summary>
-    /// Creates a new StandStillFaceView2 object.
+    /// Creates a new StandStillFaceView object.
     /// </summary>
     /// <param name="pRange">The frame range</param>
-    public static StandStillFaceView2 Create(ref FrameRange pRange)
+    public static StandStillFaceView Create(ref FrameRange pRange)
     {
         // The report name comes from the string table; callers only supply the range.
-        return new StandStillFaceView2(ref pRange, StringTable.Resolve(1922772254));
+        return new StandStillFaceView(ref pRange, StringTable.Resolve(1922772254));
     }
 
     #endregion Constructors and Cloning
@@ -201,4 +201,4 @@ public sealed class StandStillFaceView2 : ProfiledReport
     #endregion Results
 }
 
-#endregion StandStillFaceView2
+#endregion StandStillFaceView

@@ -1,4 +1,4 @@
-public enum TrackState2
+public enum TrackState
 {
     Unknown,
     Accepted,

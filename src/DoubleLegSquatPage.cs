@@ -8,13 +8,13 @@ using Gallabex.BaseDataTypes;
 using Gallabex.Reports.Properties;
 using Gallabex.PostureAssessment;
 
-public sealed class DoubleLegSquatPage2 : ReportPage
+public sealed class DoubleLegSquatPage : ReportPage
 {
   public const int PageNumber = 7;
 
   private readonly Gender _gender;
 
-  public DoubleLegSquatPage2(AssessmentBundle ass, System.Globalization.CultureInfo ci, string id, Gender gender)
+  public DoubleLegSquatPage(AssessmentBundle ass, System.Globalization.CultureInfo ci, string id, Gender gender)
     : base(ass, ci, id)
   {
     _gender = gender;
