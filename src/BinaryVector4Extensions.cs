@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 internal static class BinaryVector4Extensions
 {
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static void WriteVector4Double(this BinaryWriter writer, ref DepthCamera value)
+	public static void WriteVector4Double(this BinaryWriter writer, ref PlaneEquation value)
 	{
 		writer.Write(value.X);
 		writer.Write(value.Y);
@@ -13,13 +13,13 @@ internal static class BinaryVector4Extensions
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static void WriteVector4Double(this BinaryWriter writer, DepthCamera value)
+	public static void WriteVector4Double(this BinaryWriter writer, PlaneEquation value)
 	{
 		writer.WriteVector4Double(ref value);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static void ReadVector4Double(this BinaryReader reader, out DepthCamera value)
+	public static void ReadVector4Double(this BinaryReader reader, out PlaneEquation value)
 	{
 		// Fields must be read in the same X, Y, Z, W order the writer uses, or components
 		// silently swap. A stream with fewer than 32 bytes left throws EndOfStreamException.
@@ -30,15 +30,15 @@ internal static class BinaryVector4Extensions
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static DepthCamera ReadVector4Double(this BinaryReader reader)
+	public static PlaneEquation ReadVector4Double(this BinaryReader reader)
 	{
-		DepthCamera result;
+		PlaneEquation result;
 		reader.ReadVector4Double(out result);
 		return result;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static void WriteVector4Float(this BinaryWriter writer, ref DepthCamera value)
+	public static void WriteVector4Float(this BinaryWriter writer, ref PlaneEquation value)
 	{
 		// Narrowing to float loses precision, so a value read back may differ from the original
 		// double. This form takes 16 bytes instead of 32.
@@ -49,13 +49,13 @@ internal static class BinaryVector4Extensions
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static void WriteVector4Float(this BinaryWriter writer, DepthCamera value)
+	public static void WriteVector4Float(this BinaryWriter writer, PlaneEquation value)
 	{
 		writer.WriteVector4Float(ref value);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static void ReadVector4Float(this BinaryReader reader, out DepthCamera value)
+	public static void ReadVector4Float(this BinaryReader reader, out PlaneEquation value)
 	{
 		// Pair only with WriteVector4Float, since reading these values as doubles would misalign
 		// the stream.
@@ -66,9 +66,9 @@ internal static class BinaryVector4Extensions
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static DepthCamera ReadVector4Float(this BinaryReader reader)
+	public static PlaneEquation ReadVector4Float(this BinaryReader reader)
 	{
-		DepthCamera result;
+		PlaneEquation result;
 		reader.ReadVector4Float(out result);
 		return result;
 	}

@@ -118,7 +118,7 @@ internal sealed class CaptureExportBuilder : JsonExportBase
 	/// <summary>
 	/// The floor plane is exported in sensor coordinates.
 	/// </summary>
-	private static SceneSettings ConvertGeometry(DepthCamera floor)
+	private static SceneSettings ConvertGeometry(PlaneEquation floor)
 	{
 		return new SceneSettings
 		{

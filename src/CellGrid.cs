@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 internal sealed class CellGrid : GridRenderer
 {
-    private DepthCamera plane;
+    private PlaneEquation plane;
     public CellGrid(SharpDX.IServiceRegistry services) : base(services)
     {
         // 100 × 100 cells of 0.15 give a grid 15 units across.
@@ -17,7 +17,7 @@ internal sealed class CellGrid : GridRenderer
             return new SharpDX.Size2(100, 100);
         }
     }
-    public DepthCamera Plane
+    public PlaneEquation Plane
     {
         get
         {
@@ -26,7 +26,7 @@ internal sealed class CellGrid : GridRenderer
         set
         {
             // Every assigned value goes through Sanitize before it is stored.
-            this.plane = DepthCamera.Sanitize(value);
+            this.plane = PlaneEquation.Sanitize(value);
         }
     }
     protected override SharpDX.Matrix GetWorldMatrix()

@@ -9,7 +9,7 @@ internal sealed class FootOverlayRenderer : RenderComponent
     private BasicEffect fEffect;
     private GeometricPrimitive fAxis;
     private GeometricPrimitive fSphere;
-    private DepthCamera fPlane;
+    private PlaneEquation fPlane;
 
     #region Ctors
 
@@ -32,7 +32,7 @@ internal sealed class FootOverlayRenderer : RenderComponent
     /// The value is normalized on every assignment, so the getter always returns the normalized
     /// camera.
     /// </summary>
-    public DepthCamera Plane { get => fPlane; set => fPlane = DepthCamera.Normalize(value); }
+    public PlaneEquation Plane { get => fPlane; set => fPlane = PlaneEquation.Normalize(value); }
 
     #endregion Properties
 

@@ -55,7 +55,7 @@ internal sealed class FootTrackingProcessor
 	/// Result arrays are indexed from sr.StartFrame (EndFrame exclusive), while the joint arrays
 	/// use the absolute set index. Frames that are skipped or fail keep default entries.
 	/// </summary>
-	public void TrackFeet(ExerciseRecord rec, FrameRange sr, DepthCamera camera, Action<TrackedValue[], TrackingPointType> pointsReconstructedEvent)
+	public void TrackFeet(ExerciseRecord rec, FrameRange sr, PlaneEquation camera, Action<TrackedValue[], TrackingPointType> pointsReconstructedEvent)
 	{
 		var trackLeft = false;
 		var trackRight = false;
@@ -204,7 +204,7 @@ internal sealed class FootTrackingProcessor
 	private void CalculateVertices(
 		int frameIndex,
 		TrackingSession session,
-		DepthCamera camera,
+		PlaneEquation camera,
 		bool trackLeft,
 		bool trackRight,
 		out StatusPair? leftVertex,
@@ -325,7 +325,7 @@ internal sealed class FootTrackingProcessor
 	private static StatusPair? CalculateVertexBasedOnConditions(
 		int frameIndex,
 		List<Vector32> points,
-		ref DepthCamera camera,
+		ref PlaneEquation camera,
 		TrackingState state,
 		bool isLeft)
 	{
@@ -347,7 +347,7 @@ internal sealed class FootTrackingProcessor
 	/// <summary>
 	/// The result never rises above the joint's state. E.g. ratio 1.5 at tilt 20 gives Inferred.
 	/// </summary>
-	private static TrackingState RateCluster(ref FootClusterFactory.FootCluster cluster, ref DepthCamera camera, int pointCount, TrackingState state)
+	private static TrackingState RateCluster(ref FootClusterFactory.FootCluster cluster, ref PlaneEquation camera, int pointCount, TrackingState state)
 	{
 		var angle = Math.Abs(camera.GetTiltAngle(cluster.Direction));
 		// A zero MinorSpread yields ratio 0, which is rejected below.

@@ -149,7 +149,7 @@ abstract class JsonExportBase
     /// <summary>
     /// A, B and C keep 4 decimals and D keeps 3.
     /// </summary>
-    internal static FloorPlane ToQuad(DepthCamera src)
+    internal static FloorPlane ToQuad(PlaneEquation src)
     {
         FloorPlane result = new FloorPlane
         {

@@ -25,7 +25,7 @@ public struct Placement : IEquatable<Placement>
     /// <summary>
     /// Creates the inverse placement of a camera
     /// </summary>
-    public static Placement FromSource(DepthCamera camera)
+    public static Placement FromSource(PlaneEquation camera)
     {
         Placement placement = Create(camera);
         // The inverse of p -> R p + t is p -> R⁻¹ p - R⁻¹ t. The offset is therefore rotated by
@@ -37,7 +37,7 @@ public struct Placement : IEquatable<Placement>
         return placement;
     }
 
-    public static Placement Create(DepthCamera camera)
+    public static Placement Create(PlaneEquation camera)
     {
         // Apply on the result gives R(p - c), where c is camera.ToWorld(Vector32.Zero), so that
         // point maps to zero.
@@ -47,7 +47,7 @@ public struct Placement : IEquatable<Placement>
         // angle between ReferenceAxis and the aligned X axis.
         Vector42 alignment = Vector42.RotationBetween(camera.GetNormal(), up, null);
         Vector32 alignedAxis = Vector32.Rotate(Vector32.UnitX, alignment);
-        double angle = DepthCamera.AngleBetween(DepthCamera.ReferenceAxis, alignedAxis);
+        double angle = PlaneEquation.AngleBetween(PlaneEquation.ReferenceAxis, alignedAxis);
         Vector42 rotation = Vector42.Rotation(Vector32.UnitY, angle) * alignment;
         offset.Rotate(ref rotation);
         return new Placement(rotation, offset);

@@ -4,13 +4,13 @@ using static System.Math;
 
 internal struct PointSpread
 {
-	public DepthCamera Point;
+	public PlaneEquation Point;
 
 	public double VarianceX;
 
 	public double VarianceY;
 
-	public PointSpread(DepthCamera point, double varianceX, double varianceY)
+	public PointSpread(PlaneEquation point, double varianceX, double varianceY)
 	{
 		this.Point = point;
 		this.VarianceX = varianceX;
@@ -22,14 +22,14 @@ internal struct PointSpread
 	public double GetStdDevX() => Sqrt(this.VarianceX);
 	public double GetStdDevY() => Sqrt(this.VarianceY);
 
-	public static PointSpread FromPoints(System.Collections.Generic.IEnumerable<DepthCamera> points)
+	public static PointSpread FromPoints(System.Collections.Generic.IEnumerable<PlaneEquation> points)
 		=> FromPointsWithCount(points, out var __count);
 
-	public static PointSpread FromPointsWithCount(System.Collections.Generic.IEnumerable<DepthCamera> points, out int count)
+	public static PointSpread FromPointsWithCount(System.Collections.Generic.IEnumerable<PlaneEquation> points, out int count)
 	{
 		// Invalid planes are dropped, and each one is normalized first so that every plane weighs
 		// equally in the mean.
-		var validPoints = points.Where(p => p.IsValid).Select(p => DepthCamera.Normalize(p)).ToList();
+		var validPoints = points.Where(p => p.IsValid).Select(p => PlaneEquation.Normalize(p)).ToList();
 		count = validPoints.Count;
 		if (validPoints.Count == 0)
 		{
@@ -37,7 +37,7 @@ internal struct PointSpread
 			return default;
 		}
 
-		var mean = default(DepthCamera);
+		var mean = default(PlaneEquation);
 		mean.D = validPoints.Sum(p => p.D);
 		mean.X = validPoints.Sum(p => p.X);
 		mean.Y = validPoints.Sum(p => p.Y);

@@ -11,7 +11,7 @@ public sealed class PostureFrameSequence
     private readonly ExerciseRecord exercise;
     private readonly IReadOnlyList<FrameRange> postures;
     private readonly ITrackingPointSource trackedPoints;
-    private readonly DepthCamera basePlaneInWorld;
+    private readonly PlaneEquation basePlaneInWorld;
     private readonly double baseGroundPlaneHeightOffset;
 
     private IReadOnlyList<IReadOnlyDictionary<TrackingPointType, ThemeSet[]>>
@@ -20,7 +20,7 @@ public sealed class PostureFrameSequence
     private TrackedValue baseGroundPoint = TrackedValue.Untracked;
 
     private PostureFrameSequence(ExerciseRecord exercise, IReadOnlyCollection<FrameRange> postures,
-        ITrackingPointSource trackedPoints, DepthCamera basePlaneInWorld, double baseGroundPlaneHeightOffset)
+        ITrackingPointSource trackedPoints, PlaneEquation basePlaneInWorld, double baseGroundPlaneHeightOffset)
     {
         this.exercise = exercise;
         this.postures = postures.ToArray();

@@ -10,7 +10,7 @@ using Gallabex.PostureAssessment;
 internal sealed class PostureSummaryPage: PlayerBinding {
   private readonly ControlHost.ButtonControl applyButton;
   private readonly ControlHost.ButtonControl copyButton;
-  private DepthCamera recordFloor;
+  private PlaneEquation recordFloor;
   private readonly ControlHost.MultilineTextControl recordText = new ControlHost.MultilineTextControl(StringTable.Resolve(1922824766));
   private readonly ControlHost.MultilineTextControl exerciseText = new ControlHost.MultilineTextControl(StringTable.Resolve(1922824739));
   private readonly ControlHost.MultilineTextControl sessionText = new ControlHost.MultilineTextControl(StringTable.Resolve(1922824710));
@@ -56,7 +56,7 @@ internal sealed class PostureSummaryPage: PlayerBinding {
     StringBuilder text = new StringBuilder();
     Gallabex.CapturedData.Record record = player.GetRecord();
     // With no record, the default floor fills the editor and the editor stays disabled.
-    recordFloor = record == null ? default(DepthCamera) : FloorExtensions.GetRecordFloor(record);
+    recordFloor = record == null ? default(PlaneEquation) : FloorExtensions.GetRecordFloor(record);
     if (record != null) {
       text.AppendFormat(StringTable.Resolve(1922824938), recordFloor);
       foreach (ReportState part in record.GetScanParts()) {
@@ -114,7 +114,7 @@ internal sealed class PostureSummaryPage: PlayerBinding {
     StringBuilder text = new StringBuilder();
     TrackingSession session = player.GetPrimaryBuffer();
     if (session != null) {
-      DepthCamera firstLayer = session.GetFirstLayer();
+      PlaneEquation firstLayer = session.GetFirstLayer();
       text.AppendFormat(StringTable.Resolve(1922825283), firstLayer);
       double distance, angle;
       if (FloorExtensions.IsUsableFloor(recordFloor) && FloorExtensions.TryGetFrameOffsets(recordFloor, session, out distance, out angle)) {
@@ -141,7 +141,7 @@ internal sealed class PostureSummaryPage: PlayerBinding {
     if (record == null || record.GetScanPartCount() != 1) {
       throw new InvalidOperationException();
     }
-    record.GetFirstScanPart().SetFilter(new DepthCamera(floorValues));
+    record.GetFirstScanPart().SetFilter(new PlaneEquation(floorValues));
     player.Stop();
   }
   /// <summary>

@@ -237,7 +237,7 @@ public sealed class PostureViewScene : SceneBase
     /// <summary>
     /// The floor and orientation axes used to calibrate Floor space.
     /// </summary>
-    public DepthCamera Floor
+    public PlaneEquation Floor
     {
         get { return this.floor; }
         private set
@@ -580,7 +580,7 @@ public sealed class PostureViewScene : SceneBase
         base.UpdateChildren();
 
         // Show the floor opaque and first when the camera is above it, faded and last otherwise.
-        DepthCamera plane = this.floorPlane.Plane;
+        PlaneEquation plane = this.floorPlane.Plane;
         // Above means a positive signed distance from the floor plane.
         bool isCameraAbove = plane.GetSignedDistance(VectorExtensions.ToPoint3D(this.cameraSystem.Position)) > 0d;
         this.floorPlane.PlaneAlpha = isCameraAbove ? 1f : 0.3f;
@@ -610,7 +610,7 @@ public sealed class PostureViewScene : SceneBase
         this.floorPlane.Plane = this.Floor;
         this.backWallPlot.FloorPlane = this.Floor;
 
-        DepthCamera floorPlane = this.Floor;
+        PlaneEquation floorPlane = this.Floor;
         Vector3 floorPlaneNormal = VectorExtensions.ToVector3(floorPlane.GetNormal());
         this.trackingPointsDisplayProjectionPoint.FloorNormal = floorPlaneNormal;
         this.plumbline.FloorNormal = floorPlaneNormal;
@@ -624,14 +624,14 @@ public sealed class PostureViewScene : SceneBase
         this.NeedsRender = true;
     }
 
-    private DepthCamera floor;
+    private PlaneEquation floor;
     private bool alignToFloorPlane = true;
 
     public void ResetScene()
     {
         // Clearing the frame first blanks every per-frame renderer before the floor is reset.
         this.FrameToDisplay = null;
-        this.Floor = default(DepthCamera);
+        this.Floor = default(PlaneEquation);
         // Set before SetCameraLookAt, which reads it.
         this.DefaultCameraDirection = -Vector3.UnitZ;
         // 1.0471976 rad is 60 degrees, the field of view used until a record or session sets one

@@ -13,7 +13,7 @@ public sealed class ReportState : ICloneable
 	private string title;
 	private string label;
 	private PixelRayCache format;
-	private DepthCamera filter;
+	private PlaneEquation filter;
 	private ParticleFrame background;
 
 	public ReportState(BodyModelDescriptor a)
@@ -63,11 +63,11 @@ public sealed class ReportState : ICloneable
 		this.format = value;
 	}
 
-	public DepthCamera GetFilter()
+	public PlaneEquation GetFilter()
 	{
 		return this.filter;
 	}
-	public void SetFilter(DepthCamera value)
+	public void SetFilter(PlaneEquation value)
 	{
 		this.filter = value;
 	}

@@ -266,7 +266,7 @@ internal abstract class ReportWriterBase
         return String.Join(d, comp);
     }
 
-    protected string FormatVector4(DepthCamera v)
+    protected string FormatVector4(PlaneEquation v)
     {
         string d = new String(GetSeparator(), 1);
         String[] comp = new String[4];

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Text.RegularExpressions;
  
-internal sealed class SampleToleranceComparer : IEqualityComparer<DepthCamera>
+internal sealed class SampleToleranceComparer : IEqualityComparer<PlaneEquation>
 {
     private readonly DoubleTolerance doubleEqualityComparer;
  
@@ -18,7 +18,7 @@ internal sealed class SampleToleranceComparer : IEqualityComparer<DepthCamera>
         return this.doubleEqualityComparer.GetTolerance();
     }
  
-    public bool Equals(DepthCamera x, DepthCamera y)
+    public bool Equals(PlaneEquation x, PlaneEquation y)
     {
         if (this.doubleEqualityComparer.Equals(x.X, y.X)
             && this.doubleEqualityComparer.Equals(x.Y, y.Y)
@@ -30,7 +30,7 @@ internal sealed class SampleToleranceComparer : IEqualityComparer<DepthCamera>
         return false;
     }
  
-    public int GetHashCode(DepthCamera obj)
+    public int GetHashCode(PlaneEquation obj)
     {
         return this.doubleEqualityComparer.GetHashCode(obj.X)
                ^ this.doubleEqualityComparer.GetHashCode(obj.Y)

@@ -66,7 +66,7 @@ internal sealed class ScenePresenter:
     }
 
 
-    public DepthCamera Floor => scene.Floor;
+    public PlaneEquation Floor => scene.Floor;
 
     public bool SkeletonVisible
     {

@@ -43,7 +43,7 @@ internal static class SceneStateSerializer
             session.SetElapsed(BinaryExtensions3.ReadTimeSpan(r));
             session.SetFirstLayer(BinaryVector4Extensions.ReadVector4Float(r));
             session.SetSecondLayer(
-                r.BaseStream.Position < slice.GetEnd() ? BinaryVector4Extensions.ReadVector4Float(r) : default(DepthCamera));
+                r.BaseStream.Position < slice.GetEnd() ? BinaryVector4Extensions.ReadVector4Float(r) : default(PlaneEquation));
         });
         // Records must be read in the order they were written: header, snapshots, then nodes. The
         // session's existing objects are passed in as the targets.

@@ -138,7 +138,7 @@ internal static class StressTransforms
   /// Clears all components and sets the one of the given axis to 1.
   /// </summary>
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
-  public static void SetUnitComponent(this AxisChoice axis, ref DepthCamera unit)
+  public static void SetUnitComponent(this AxisChoice axis, ref PlaneEquation unit)
   {
     // W is cleared too, so no value from an earlier use of unit survives. On an invalid axis the
     // throw comes after clearing, which leaves unit all zero.
@@ -167,7 +167,7 @@ internal static class StressTransforms
   {
     // Only the component of the given axis is non-zero in unit. Unlike AbsoluteComponent, the sign
     // is kept.
-    DepthCamera unit = default(DepthCamera);
+    PlaneEquation unit = default(PlaneEquation);
     SetUnitComponent(axis, ref unit);
     return unit.Dot(vector);
   }

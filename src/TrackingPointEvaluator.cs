@@ -14,7 +14,7 @@ public sealed partial class TrackingPointEvaluator
 
 	private readonly Vector32 mReferenceOrigin;
 
-	private readonly DepthCamera mFloor;
+	private readonly PlaneEquation mFloor;
 
 	private double mScaleFactor;
 
@@ -81,7 +81,7 @@ public sealed partial class TrackingPointEvaluator
 	/// <summary>
 	/// Gets the floor of the recording.
 	/// </summary>
-	public DepthCamera GetFloorPlane()
+	public PlaneEquation GetFloorPlane()
 	{
 		return mFloor;
 	}

@@ -13,8 +13,8 @@ public sealed class TrackingSession : ObjectStore, ICloneable
     private readonly StateSnapshot secondaryStore;
     private readonly TileView metricsTracker;
     private TimeSpan elapsed;
-    private DepthCamera firstLayer;
-    private DepthCamera secondLayer;
+    private PlaneEquation firstLayer;
+    private PlaneEquation secondLayer;
 
     public TrackingSession(ReportState context)
     {
@@ -33,22 +33,22 @@ public sealed class TrackingSession : ObjectStore, ICloneable
         elapsed = value;
     }
 
-    public DepthCamera GetFirstLayer()
+    public PlaneEquation GetFirstLayer()
     {
         return firstLayer;
     }
 
-    public void SetFirstLayer(DepthCamera value)
+    public void SetFirstLayer(PlaneEquation value)
     {
         firstLayer = value;
     }
 
-    public DepthCamera GetSecondLayer()
+    public PlaneEquation GetSecondLayer()
     {
         return secondLayer;
     }
 
-    public void SetSecondLayer(DepthCamera value)
+    public void SetSecondLayer(PlaneEquation value)
     {
         secondLayer = value;
     }

@@ -35,7 +35,7 @@ public sealed class WeightedOffset
     /// </summary>
     public void ApplyDirectionalOffset(PostureViewScene scene, ExerciseRecord exercise)
     {
-        DepthCamera floor = scene.Floor;
+        PlaneEquation floor = scene.Floor;
         Vector32 target = GetTargetPoint(exercise);
         Vector32 floorNormal = scene.Floor.GetNormal();
         Vector32 acrossFloor = Vector32.Cross(floorNormal, Vector32.UnitX);

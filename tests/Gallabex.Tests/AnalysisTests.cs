@@ -25,7 +25,7 @@ internal sealed class SyntheticCapture
 	public readonly ReportState Part;
 	public readonly Record Record;
 
-	public SyntheticCapture(DepthCamera initialFloor)
+	public SyntheticCapture(PlaneEquation initialFloor)
 	{
 		Part = new ReportState(BodyModelDefinitions.Kinect2Descriptor);
 		Part.SetModel(SensorModel.Kinect2);
@@ -34,7 +34,7 @@ internal sealed class SyntheticCapture
 		Record = new Record(new PersonProfile(), Part);
 	}
 
-	public static DepthCamera Floor => new DepthCamera(new[] { 0.0, 1.0, 0.0, -FloorY });
+	public static PlaneEquation Floor => new PlaneEquation(new[] { 0.0, 1.0, 0.0, -FloorY });
 
 	/// <summary>
 	/// One frame of the body. squat runs from 0 (standing) to 1 (deep squat), lean shears the upper
@@ -225,11 +225,11 @@ public class AnalysisTests
 	{
 		// The floor the sensor first reported is level like the floor seen in every frame, but lies
 		// 12 cm below the feet, while the floor of the frames is under them.
-		var initial = new DepthCamera(new[] { 0.0, 1.0, 0.0, -(SyntheticCapture.FloorY - 0.12) });
+		var initial = new PlaneEquation(new[] { 0.0, 1.0, 0.0, -(SyntheticCapture.FloorY - 0.12) });
 		var capture = new SyntheticCapture(initial);
 		capture.Add(ExerciseId.StandStillFaceView, 60, t => SyntheticCapture.Pose());
 
-		DepthCamera floor = new CaptureProcessor(capture.Record).GetContext().GetFloorPlane();
+		PlaneEquation floor = new CaptureProcessor(capture.Record).GetContext().GetFloorPlane();
 
 		Assert.Equal(-SyntheticCapture.FloorY, floor.W, 9);
 		// At the hips, the first reported floor lies 12 cm below the floor of the frames.

@@ -22,7 +22,7 @@ public class ScanFileTests
 		part.SetTitle("front");
 		part.SetModel(SensorModel.AzureKinect);
 		part.SetFormat(new PixelRayCache(new Size3(64, 48), new Orientation(0.1, 0.2, 0.3), null));
-		part.SetFilter(new DepthCamera(new[] { 0.0, 1.0, 0.0, 0.9 }));
+		part.SetFilter(new PlaneEquation(new[] { 0.0, 1.0, 0.0, 0.9 }));
 
 		var record = new Record(profile, part);
 		record.SetLabel("memo");

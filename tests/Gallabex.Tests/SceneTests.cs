@@ -21,7 +21,7 @@ using Record = Gallabex.CapturedData.Record;
 /// </summary>
 public class SceneTests
 {
-	private static readonly DepthCamera Floor = new DepthCamera(new[] { 0.0, 1.0, 0.0, 0.9 });
+	private static readonly PlaneEquation Floor = new PlaneEquation(new[] { 0.0, 1.0, 0.0, 0.9 });
 
 	private sealed class DeviceService : IGraphicsDeviceService
 	{
@@ -202,7 +202,7 @@ public class SceneTests
 	public void TheSceneSetsItsCameraFromTheRecordAndFromLookAtPoints()
 	{
 		MakeExercise(out Record record, 1);
-		var tilted = new DepthCamera(new[] { 0.0, 0.8, 0.6, 0.9 });
+		var tilted = new PlaneEquation(new[] { 0.0, 0.8, 0.6, 0.9 });
 		record.GetFirstScanPart().SetFilter(tilted);
 		var scene = new PostureViewScene();
 		var camera = Part<OrbitCamera>(scene, "cameraSystem");

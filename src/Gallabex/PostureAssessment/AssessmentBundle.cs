@@ -38,7 +38,7 @@ namespace Gallabex.PostureAssessment
         private readonly Dictionary<ExerciseId, HashSet<ExerciseFailureReason>> allFailureReasons;
         private readonly Dictionary<ExerciseId, bool> isEasyMode;
 
-        private readonly DepthCamera sessionInfo;
+        private readonly PlaneEquation sessionInfo;
         private readonly Placement deviceInfo;
 
         public AssessmentBundle(Record record, TrackingPointEvaluator evaluator, ExerciseRanges ranges)
@@ -139,7 +139,7 @@ namespace Gallabex.PostureAssessment
             return r;
         }
 
-        public DepthCamera GetSessionInfo()
+        public PlaneEquation GetSessionInfo()
         {
             return sessionInfo;
         }

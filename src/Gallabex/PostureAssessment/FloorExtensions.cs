@@ -29,7 +29,7 @@ namespace Gallabex.PostureAssessment
         /// <summary>
         /// Check if point is valid floor point
         /// </summary>
-        public static bool IsUsableFloor(this DepthCamera a)
+        public static bool IsUsableFloor(this PlaneEquation a)
         {
             // Valid points with Y below 0.1 are not accepted as floor.
             return a.IsValid && a.Y >= 0.1;
@@ -55,7 +55,7 @@ namespace Gallabex.PostureAssessment
         /// <summary>
         /// Check how far away is this point from any existing tracking joint or inferred joint
         /// </summary>
-        public static double ComputeFloorError(this System.Collections.Generic.IEnumerable<TrackingSession> samples, DepthCamera point)
+        public static double ComputeFloorError(this System.Collections.Generic.IEnumerable<TrackingSession> samples, PlaneEquation point)
         {
             // Tracked samples of joints 15 and 19 are searched first. double.MaxValue means a
             // joint had no matching sample.
@@ -88,7 +88,7 @@ namespace Gallabex.PostureAssessment
         /// Returns double.MaxValue for an empty sequence or when no sample has the joint in the
         /// requested state.
         /// </summary>
-        static double GetMinimumEuclidianDistance(int jointId, TrackingState trackingStatus, System.Collections.Generic.IEnumerable<TrackingSession> samples, DepthCamera point)
+        static double GetMinimumEuclidianDistance(int jointId, TrackingState trackingStatus, System.Collections.Generic.IEnumerable<TrackingSession> samples, PlaneEquation point)
         {
             var priorBodyModel = default(StateSnapshot);
             var result = double.MaxValue;
@@ -113,7 +113,7 @@ namespace Gallabex.PostureAssessment
             return result;
         }
 
-        public static DepthCamera GetRecordFloor(this Gallabex.CapturedData.Record rr)
+        public static PlaneEquation GetRecordFloor(this Gallabex.CapturedData.Record rr)
         {
             // StandStillFaceView is preferred, otherwise the first exercise is used. With no
             // exercises, stand is null and the result is Invalid.
@@ -121,21 +121,21 @@ namespace Gallabex.PostureAssessment
             return TryGetPrimaryFloorPoint(stand);
         }
 
-        static DepthCamera TryGetPrimaryFloorPoint(this ExerciseRecord standStillFaceViewExercise)
+        static PlaneEquation TryGetPrimaryFloorPoint(this ExerciseRecord standStillFaceViewExercise)
         {
             if (standStillFaceViewExercise == null)
             {
-                return DepthCamera.Invalid;
+                return PlaneEquation.Invalid;
             }
 
             var lo = standStillFaceViewExercise.GetSource();
 
-            DepthCamera initial;
+            PlaneEquation initial;
 
-            var observedInitialFloor = lo != null ? lo.GetFilter() : default(DepthCamera);
+            var observedInitialFloor = lo != null ? lo.GetFilter() : default(PlaneEquation);
             if (!observedInitialFloor.IsValid)
             {
-                initial = default(DepthCamera);
+                initial = default(PlaneEquation);
             }
             else
             {
@@ -148,7 +148,7 @@ namespace Gallabex.PostureAssessment
             {
                 if (!floorPoints.IsValid)
                 {
-                    return DepthCamera.Invalid;
+                    return PlaneEquation.Invalid;
                 }
 
                 return floorPoints.Point;
@@ -220,7 +220,7 @@ namespace Gallabex.PostureAssessment
 
         }
 
-        public static bool TryGetFrameOffsets(this DepthCamera a, TrackingSession sample, out double NormalDistance, out double Angle)
+        public static bool TryGetFrameOffsets(this PlaneEquation a, TrackingSession sample, out double NormalDistance, out double Angle)
         {
             if (!sample.GetFirstLayer().IsUsableFloor())
             {
@@ -231,7 +231,7 @@ namespace Gallabex.PostureAssessment
             return TryMeasureBetweenFloors(a, sample.GetFirstLayer(), sample, out NormalDistance, out Angle);
         }
 
-        public static bool TryMeasureFromFrame(this DepthCamera a, DepthCamera floor, TrackingSession sample, out double NormalDistance, out double Angle)
+        public static bool TryMeasureFromFrame(this PlaneEquation a, PlaneEquation floor, TrackingSession sample, out double NormalDistance, out double Angle)
         {
             if (!floor.IsValid)
             {
@@ -242,7 +242,7 @@ namespace Gallabex.PostureAssessment
             return TryMeasureBetweenFloors(a, floor, sample, out NormalDistance, out Angle);
         }
 
-        public static bool TryMeasureBetweenFloors(this DepthCamera a, DepthCamera floor, TrackingSession sample, out double NormalDistance, out double Angle)
+        public static bool TryMeasureBetweenFloors(this PlaneEquation a, PlaneEquation floor, TrackingSession sample, out double NormalDistance, out double Angle)
         {
             var bodyModel = sample.GetPrimaryStore();
             if ( (!floor.IsUsableFloor()) || (!IsHipCenterPointTrackedOrInferred(bodyModel)))
@@ -256,7 +256,7 @@ namespace Gallabex.PostureAssessment
             return a.TryComputeTiltAndOffset(floor, hipCenter, out NormalDistance, out Angle);
         }
 
-        public static bool TryMeasureExercise(this DepthCamera a, ExerciseRecord exercise, out double NormalDistance, out double Angle)
+        public static bool TryMeasureExercise(this PlaneEquation a, ExerciseRecord exercise, out double NormalDistance, out double Angle)
         {
             var floor = exercise.EstimateFloor();
             if ((!floor.IsValid) || (!exercise.TryGetHipCenter(out var hipCenter)))
@@ -268,7 +268,7 @@ namespace Gallabex.PostureAssessment
             return a.TryComputeTiltAndOffset(floor.Point, hipCenter, out NormalDistance, out Angle);
         }
 
-        public static bool TryMeasureFromExercise(this DepthCamera a, DepthCamera b, ExerciseRecord exercise, out double NormalDistance, out double Angle)
+        public static bool TryMeasureFromExercise(this PlaneEquation a, PlaneEquation b, ExerciseRecord exercise, out double NormalDistance, out double Angle)
         {
             if (!b.IsValid || !exercise.TryGetHipCenter(out var hipCenter))
             {
@@ -307,7 +307,7 @@ namespace Gallabex.PostureAssessment
         /// <summary>
         /// Angle (radians) between the planes and distance (along this plane's normal) from point to floor.
         /// </summary>
-        public static bool TryComputeTiltAndOffset(this DepthCamera a, DepthCamera floor, Vector32 p, out double NormalDistance, out double Angle)
+        public static bool TryComputeTiltAndOffset(this PlaneEquation a, PlaneEquation floor, Vector32 p, out double NormalDistance, out double Angle)
         {
             if ((!a.IsValid) || (!floor.IsValid))
             {

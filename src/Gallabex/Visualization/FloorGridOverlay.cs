@@ -9,7 +9,7 @@ namespace Gallabex.Visualization
     /// </summary>
     internal sealed class FloorGridOverlay : GridRenderer
     {
-        private DepthCamera floorPlane;
+        private PlaneEquation floorPlane;
 
         public FloorGridOverlay(IServiceRegistry services) : base(services)
         {
@@ -23,10 +23,10 @@ namespace Gallabex.Visualization
         /// <summary>
         /// Stored normalized, or invalid when the value is not a valid plane.
         /// </summary>
-        public DepthCamera FloorPlane
+        public PlaneEquation FloorPlane
         {
             get { return floorPlane; }
-            set { floorPlane = DepthCamera.Sanitize(value); }
+            set { floorPlane = PlaneEquation.Sanitize(value); }
         }
 
         /// <summary>

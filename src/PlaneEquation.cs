@@ -4,7 +4,7 @@ using System;
 /// A plane X·x + Y·y + Z·z + W = 0: normal (X, Y, Z) and offset W, in camera space (the sensor's
 /// floor plane). The default value, with a zero normal, is not valid.
 /// </summary>
-public struct DepthCamera
+public struct PlaneEquation
 {
     public double X;
     public double Y;
@@ -14,7 +14,7 @@ public struct DepthCamera
     /// <summary>
     /// The four values X, Y, Z, W in that order.
     /// </summary>
-    public DepthCamera(double[] values)
+    public PlaneEquation(double[] values)
     {
         X = values[0];
         Y = values[1];
@@ -22,7 +22,7 @@ public struct DepthCamera
         W = values[3];
     }
 
-    public static readonly DepthCamera Invalid = default(DepthCamera);
+    public static readonly PlaneEquation Invalid = default(PlaneEquation);
 
     /// <summary>
     /// The plane-local direction that the camera's X axis, laid onto the plane, maps to (see
@@ -148,12 +148,12 @@ public struct DepthCamera
     /// <summary>
     /// The normalized plane, or Invalid when the plane is not valid.
     /// </summary>
-    public static DepthCamera Sanitize(DepthCamera plane)
+    public static PlaneEquation Sanitize(PlaneEquation plane)
     {
         return plane.IsValid ? Normalize(plane) : Invalid;
     }
 
-    public static DepthCamera Normalize(DepthCamera plane)
+    public static PlaneEquation Normalize(PlaneEquation plane)
     {
         plane.Normalize();
         return plane;
