@@ -19,7 +19,7 @@ internal sealed class ExerciseOverlay : ExerciseCaption, IExerciseView, IExercis
     /// <summary>
     /// Gets the exercise id.
     /// </summary>
-    public ExerciseId GetExerciseId2()
+    public ExerciseId GetSecondExerciseId()
     {
         return _exerciseId;
     }
@@ -35,7 +35,7 @@ internal sealed class ExerciseOverlay : ExerciseCaption, IExerciseView, IExercis
     /// <summary>
     /// Gets the drawing action.
     /// </summary>
-    public Action<PostureReportBuilder, DrawingContext> GetDrawAction2()
+    public Action<PostureReportBuilder, DrawingContext> GetSecondDrawAction()
     {
         return _drawAction;
     }

@@ -16,7 +16,7 @@ namespace App.Views
         FrontBackPageSlot(AssessmentSession session, IExerciseView view) : base(session, view)
         {
             this.primaryRecord = session.GetRecord().FindExercise(view.GetExerciseId());
-            this.secondaryRecord = session.GetRecord().FindExercise(view.GetExerciseId2());
+            this.secondaryRecord = session.GetRecord().FindExercise(view.GetSecondExerciseId());
             this.offset = view.GetExerciseStyle();
 
             // Assigned through the property so the front offsets are applied. The field starts

@@ -17,13 +17,13 @@ namespace App.Views
         /// </summary>
         protected PageSlot(AssessmentSession session, IExerciseView view) : base(session, view)
         {
-            ExerciseRecord exercise = session.GetRecord().FindExercise(view.GetExerciseId2());
+            ExerciseRecord exercise = session.GetRecord().FindExercise(view.GetSecondExerciseId());
             _otherIsEasyMode = exercise.GetExerciseMode() == Gallabex.BaseDataTypes.ExerciseMode.Easy;
             _pageView = new PostureViewScene();
             _pageView.ApplySettings(session.GetStorage());
             _pageView.LoadRecord(session.GetRecord());
             _framePlayer = RenderHelpers.CreateFrameSession(_pageView, exercise, session);
-            _otherImageSource = RenderHelpers.CreateDrawingImage(dc => view.GetDrawAction2()(session.GetDataSource(), dc));
+            _otherImageSource = RenderHelpers.CreateDrawingImage(dc => view.GetSecondDrawAction()(session.GetDataSource(), dc));
         }
 
         protected PostureViewScene GetPageView()
