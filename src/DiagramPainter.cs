@@ -399,7 +399,7 @@ internal sealed partial class DiagramPainter
 		XGraphics graphics,
 		double scale,
 		XPoint center,
-		[NotNull] IPageRepository page,
+		[NotNull] IPointSeriesSource page,
 		double diagonalUnit,
 		bool isMirrored )
 	{
@@ -536,7 +536,7 @@ internal sealed partial class DiagramPainter
 		XPoint center,
 		XRect boundingRectangle,
 		AnchorPosition pointType,
-		[NotNull] IPageRepository page,
+		[NotNull] IPointSeriesSource page,
 		[NotNull] PostureAngleCalculator angles,
 		bool isMirrored,
 		[NotNull]
@@ -649,7 +649,7 @@ internal sealed partial class DiagramPainter
 		XPoint center,
 		XRect boundingRectangle,
 		AnchorPosition pointType,
-		[NotNull] IPageRepository page,
+		[NotNull] IPointSeriesSource page,
 		[NotNull] PostureAngleCalculator angles,
 		bool isMirrored,
 		[NotNull]

@@ -6,14 +6,14 @@ using System.Linq;
 /// </summary>
 public sealed class PostureAngleCalculator : CompositeMeasure<FigureSet>
 {
-    protected IPageRepository PoseSource;
+    protected IPointSeriesSource PoseSource;
     protected LazyValue<int> StepIndex;
 
     public PostureAngleCalculator(
         string id,
-        IPageRepository poseSource,
+        IPointSeriesSource poseSource,
         LazyValue<int> stepIndex)
-        : base(id, poseSource.GetPagesAsync(), stepIndex)
+        : base(id, poseSource.GetLazySeries(), stepIndex)
     {
         PoseSource = poseSource;
         StepIndex = stepIndex;
@@ -24,7 +24,7 @@ public sealed class PostureAngleCalculator : CompositeMeasure<FigureSet>
         FigureSet result = new FigureSet();
 
         var points = PoseSource.GetSeries().GetValues();
-        FrameRange timePoints = PoseSource.GetPageSettings();
+        FrameRange timePoints = PoseSource.GetFrameRange();
         Int32 timeValue = StepIndex.Value;
         // Outside [StartFrame, EndFrame), or with no points, both sides take their fallback
         // values: left -PI, right 0.

@@ -2,9 +2,9 @@ using System.Linq;
 
 public sealed class SampleSeries : CompositeMeasure<DataSeries<double>>
 {
-    protected readonly IPageRepository Source;
+    protected readonly IPointSeriesSource Source;
 
-    public SampleSeries(string name, IPageRepository source) : base(name, (ExerciseBase)source.GetPagesAsync())
+    public SampleSeries(string name, IPointSeriesSource source) : base(name, (ExerciseBase)source.GetLazySeries())
     {
         Source = source;
     }

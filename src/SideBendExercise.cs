@@ -409,7 +409,7 @@ public sealed class SideBendExercise : ExerciseReportBase
             return 50d;
         }
 
-        FrameRange frameRange = point.GetPageSettings();
+        FrameRange frameRange = point.GetFrameRange();
         // This maps the frame linearly onto the sample list with integer division. For example,
         // range 100 to 200, 50 samples and frame 150 give 50 * 50 / 100 = 25. The frame must be at
         // least StartFrame and below EndFrame for the index to fall inside the list.

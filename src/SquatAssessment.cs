@@ -9,9 +9,9 @@ using Gallabex.PostureAssessment.TrackingPoints;
 /// </summary>
 public sealed class SquatAssessment : PostureExerciseBase
 {
-    private IPageRepository leftKnee;
+    private IPointSeriesSource leftKnee;
     private PostureAngleCalculator leftKneeAngle;
-    private IPageRepository rightKnee;
+    private IPointSeriesSource rightKnee;
     private PostureAngleCalculator rightKneeAngle;
     private SampleSeries leftKneeDistance;
     private SampleSeries rightKneeDistance;
@@ -49,16 +49,16 @@ public sealed class SquatAssessment : PostureExerciseBase
         SetRightAnkle(new TrackingPointAverage(StringTable.Resolve(1922776212), GetExerciseId(), TrackingPointType.AnkleRightAnatomic));
 
         // Records are added only after every field is set, so none of them is null.
-        this.AddRecords(new System.Collections.Generic.List<ExerciseBase> { LeftKnee().GetPagesAsync(), RightKnee().GetPagesAsync(), LeftKneeAngle(), RightKneeAngle(), LeftKneeDistance(), RightKneeDistance(), LeftAnkle(), RightAnkle() });
+        this.AddRecords(new System.Collections.Generic.List<ExerciseBase> { LeftKnee().GetLazySeries(), RightKnee().GetLazySeries(), LeftKneeAngle(), RightKneeAngle(), LeftKneeDistance(), RightKneeDistance(), LeftAnkle(), RightAnkle() });
         this.AddRecords(new System.Collections.Generic.List<ExerciseBase> { DepthSeries(), LeftThreshold(), RightThreshold() });
     }
     
-    public IPageRepository LeftKnee()
+    public IPointSeriesSource LeftKnee()
     {
         return leftKnee;
     }
     
-    private void SetLeftKnee(IPageRepository value)
+    private void SetLeftKnee(IPointSeriesSource value)
     {
         leftKnee = value;
     }
@@ -73,12 +73,12 @@ public sealed class SquatAssessment : PostureExerciseBase
         leftKneeAngle = value;
     }
     
-    public IPageRepository RightKnee()
+    public IPointSeriesSource RightKnee()
     {
         return rightKnee;
     }
     
-    private void SetRightKnee(IPageRepository value)
+    private void SetRightKnee(IPointSeriesSource value)
     {
         rightKnee = value;
     }

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public sealed class SquatLeftAssessment : PostureExerciseBase
 {
-    private IPageRepository _kneeCheck;
+    private IPointSeriesSource _kneeCheck;
     private PostureAngleCalculator _postureCheck;
     private SampleSeries _alignmentCheck;
     private TrackingPointAverage _ankleCheck;
@@ -56,7 +56,7 @@ public sealed class SquatLeftAssessment : PostureExerciseBase
         // check contributes its pages, not itself.
         AddRecords(new List<ExerciseBase>
         {
-            GetKneeCheck().GetPagesAsync(),
+            GetKneeCheck().GetLazySeries(),
             GetPostureCheck(),
             GetAlignmentCheck(),
             GetAnkleCheck(),
@@ -72,7 +72,7 @@ public sealed class SquatLeftAssessment : PostureExerciseBase
     /// <summary>
     /// Gets the knee check of the left leg.
     /// </summary>
-    public IPageRepository GetKneeCheck()
+    public IPointSeriesSource GetKneeCheck()
     {
         return _kneeCheck;
     }
@@ -81,7 +81,7 @@ public sealed class SquatLeftAssessment : PostureExerciseBase
     /// The setters are private and only the constructor calls them, so the checks never change
     /// after construction.
     /// </summary>
-    private void SetKneeCheck(IPageRepository kneeCheck)
+    private void SetKneeCheck(IPointSeriesSource kneeCheck)
     {
         _kneeCheck = kneeCheck;
     }

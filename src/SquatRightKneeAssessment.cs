@@ -4,7 +4,7 @@ using Gallabex.PostureAssessment.TrackingPoints;
 
 public sealed class SquatRightKneeAssessment : PostureExerciseBase
 {
-    private IPageRepository m_KneeTracker;
+    private IPointSeriesSource m_KneeTracker;
     private PostureAngleCalculator m_DepthAnalyzer;
     private SampleSeries m_AlignmentChecker;
     private TrackingPointAverage m_AnkleTracker;
@@ -35,7 +35,7 @@ public sealed class SquatRightKneeAssessment : PostureExerciseBase
         // others.
         AddRecords(new List<ExerciseBase>
         {
-            KneeTracker().GetPagesAsync(),
+            KneeTracker().GetLazySeries(),
             DepthAnalyzer(),
             AlignmentChecker(),
             AnkleTracker()
@@ -43,12 +43,12 @@ public sealed class SquatRightKneeAssessment : PostureExerciseBase
         AddRecords(new List<ExerciseBase> { ToleranceThreshold() });
     }
 
-    public IPageRepository KneeTracker()
+    public IPointSeriesSource KneeTracker()
     {
         return m_KneeTracker;
     }
 
-    private void SetKneeTracker(IPageRepository tracker)
+    private void SetKneeTracker(IPointSeriesSource tracker)
     {
         m_KneeTracker = tracker;
     }

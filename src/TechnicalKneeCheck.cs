@@ -7,7 +7,7 @@ using Gallabex.PostureAssessment.TrackingPoints;
 /// exercise range, as (sideways, height) pairs keyed by seconds from the range start. Frames where
 /// either point is not tracked are left out.
 /// </summary>
-public sealed class TechnicalKneeCheck : TrackedExercise<DataSeries<Point2D>>, IPageRepository
+public sealed class TechnicalKneeCheck : TrackedExercise<DataSeries<Point2D>>, IPointSeriesSource
 {
     private readonly TrackingPointType knee;
     private readonly TrackingPointType ankle;
@@ -21,7 +21,7 @@ public sealed class TechnicalKneeCheck : TrackedExercise<DataSeries<Point2D>>, I
         this.range = range;
     }
 
-    public LazyValue<DataSeries<Point2D>> GetPagesAsync()
+    public LazyValue<DataSeries<Point2D>> GetLazySeries()
     {
         return this;
     }
@@ -31,7 +31,7 @@ public sealed class TechnicalKneeCheck : TrackedExercise<DataSeries<Point2D>>, I
         return Value;
     }
 
-    public FrameRange GetPageSettings()
+    public FrameRange GetFrameRange()
     {
         return range.Value;
     }

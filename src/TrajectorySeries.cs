@@ -6,7 +6,7 @@ using Gallabex.PostureAssessment.TrackingPoints;
 /// <summary>
 /// Trajectory of a tracked point, resampled over the frame range of an exercise
 /// </summary>
-public sealed class TrajectorySeries : LazyValue<DataSeries<Point2D>>, IPageRepository
+public sealed class TrajectorySeries : LazyValue<DataSeries<Point2D>>, IPointSeriesSource
 {
     /// <summary>Samples per second of the resampled trajectory.</summary>
     private const double SamplesPerSecond = 15.0;
@@ -40,7 +40,7 @@ public sealed class TrajectorySeries : LazyValue<DataSeries<Point2D>>, IPageRepo
     #region Functions
 
     /// <inheritdoc/>
-    public LazyValue<DataSeries<Point2D>> GetPagesAsync()
+    public LazyValue<DataSeries<Point2D>> GetLazySeries()
     {
         return this;
     }
@@ -54,7 +54,7 @@ public sealed class TrajectorySeries : LazyValue<DataSeries<Point2D>>, IPageRepo
     }
 
     /// <inheritdoc/>
-    public FrameRange GetPageSettings()
+    public FrameRange GetFrameRange()
     {
         return this.mRange.Value;
     }
