@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Gallabex.BaseDataTypes;
 
-internal sealed partial class ArmsCrossedExercise : IRenderContext
+internal sealed partial class ArmsCrossedExercise : IFrameRule
 {
     /// <summary>
     /// After 15 consecutive frames without crossed arms, the check fails. Any passing frame resets
@@ -33,7 +33,7 @@ internal sealed partial class ArmsCrossedExercise : IRenderContext
         }
     }
 
-    void IRenderContext.Begin(Placement placement)
+    void IFrameRule.Begin(Placement placement)
     {
         lock (syncRoot)
         {
@@ -42,7 +42,7 @@ internal sealed partial class ArmsCrossedExercise : IRenderContext
         }
     }
 
-    ExerciseResult IRenderContext.GetBrush(TrackingSession session)
+    ExerciseResult IFrameRule.CheckFrame(TrackingSession session)
     {
         ArmsCrossedState state = EvaluatePose(session);
         bool passed = true;
@@ -234,7 +234,7 @@ internal sealed partial class ArmsCrossedExercise : IRenderContext
         return state;
     }
 
-    ExerciseResult IRenderContext.GetDefaultBrush()
+    ExerciseResult IFrameRule.GetFinalResult()
     {
         return ExerciseResult.Success;
     }

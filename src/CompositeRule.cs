@@ -5,7 +5,7 @@ using System.Linq;
 /// <summary>
 /// Combines several rules; the first failing rule decides the result.
 /// </summary>
-internal sealed class CompositeRule : IRenderContext
+internal sealed class CompositeRule : IFrameRule
 {
     /// <summary>
     /// Every pass over the rules works on a snapshot taken under the collection lock, so rules
@@ -17,7 +17,7 @@ internal sealed class CompositeRule : IRenderContext
     {
     }
 
-    public CompositeRule(IEnumerable<IRenderContext> items)
+    public CompositeRule(IEnumerable<IFrameRule> items)
     {
         foreach (var item in items)
             rules.Add(item);
@@ -27,7 +27,7 @@ internal sealed class CompositeRule : IRenderContext
     /// Returns the live collection. Additions and replacements go through RuleList, which rejects
     /// null.
     /// </summary>
-    public ICollection<IRenderContext> GetRules()
+    public ICollection<IFrameRule> GetRules()
     {
         return rules;
     }
@@ -42,31 +42,31 @@ internal sealed class CompositeRule : IRenderContext
     /// Order matters. Evaluation stops at the first failure, so later rules never see this session
     /// for that frame.
     /// </summary>
-    public ExerciseResult GetBrush(TrackingSession session)
+    public ExerciseResult CheckFrame(TrackingSession session)
     {
         foreach (var rule in rules.Snapshot())
         {
-            var result = rule.GetBrush(session);
+            var result = rule.CheckFrame(session);
             if (result.IsFailure())
                 return result;
         }
         return ExerciseResult.Success;
     }
 
-    public ExerciseResult GetDefaultBrush()
+    public ExerciseResult GetFinalResult()
     {
         foreach (var rule in rules.Snapshot())
         {
-            var result = rule.GetDefaultBrush();
+            var result = rule.GetFinalResult();
             if (result.IsFailure())
                 return result;
         }
         return ExerciseResult.Success;
     }
 
-    private sealed class RuleList : SynchronizedCollection<IRenderContext>
+    private sealed class RuleList : SynchronizedCollection<IFrameRule>
     {
-        public IRenderContext[] Snapshot()
+        public IFrameRule[] Snapshot()
         {
             lock (SyncRoot)
             {
@@ -74,14 +74,14 @@ internal sealed class CompositeRule : IRenderContext
             }
         }
 
-        protected override void InsertItem(int index, IRenderContext item)
+        protected override void InsertItem(int index, IFrameRule item)
         {
             if (item == null)
                 throw new ArgumentNullException(StringTable.Resolve(1922772834));
             base.InsertItem(index, item);
         }
 
-        protected override void SetItem(int index, IRenderContext item)
+        protected override void SetItem(int index, IFrameRule item)
         {
             if (item == null)
                 throw new ArgumentNullException(StringTable.Resolve(1922772823));

@@ -7,7 +7,7 @@ using Gallabex.BaseDataTypes;
 /// three failures in a row. GetState and Begin may be called from other threads, so the shared
 /// counters are read and written under padlock.
 /// </summary>
-sealed class LegPositionValidator : IRenderContext
+sealed class LegPositionValidator : IFrameRule
 {
     public enum LegViewMode
     {
@@ -58,7 +58,7 @@ sealed class LegPositionValidator : IRenderContext
     /// <summary>
     /// Starting a new placement clears the failure run and the state reported by GetState.
     /// </summary>
-    void IRenderContext.Begin(Placement p) {
+    void IFrameRule.Begin(Placement p) {
         lock (padlock) {
             lastPlacement = p;
             failures = 0;
@@ -67,7 +67,7 @@ sealed class LegPositionValidator : IRenderContext
         }
     }
 
-    ExerciseResult IRenderContext.GetBrush(TrackingSession session) {
+    ExerciseResult IFrameRule.CheckFrame(TrackingSession session) {
         bool result = VerifyOneFoot(session, ref lastPlacement, out ExerciseEvaluator.SideKind side, out double xFactor);
         bool thresholdOk = true;
 
@@ -597,7 +597,7 @@ sealed class LegPositionValidator : IRenderContext
         }
     }
 
-    ExerciseResult IRenderContext.GetDefaultBrush() {
+    ExerciseResult IFrameRule.GetFinalResult() {
         return ExerciseResult.Success;
     }
 }

@@ -5,7 +5,7 @@ using Gallabex.BaseDataTypes;
 /// <summary>
 /// Follows a squat frame by frame and reports the failures found.
 /// </summary>
-internal sealed partial class SquatTracker : IRenderContext
+internal sealed partial class SquatTracker : IFrameRule
 {
     private SquatSide side;
     private Placement placement;
@@ -92,7 +92,7 @@ internal sealed partial class SquatTracker : IRenderContext
         }
     }
 
-    public ExerciseResult GetBrush(TrackingSession session)
+    public ExerciseResult CheckFrame(TrackingSession session)
     {
         var progress = ComputeProgress(
             session, ref placement,
@@ -210,7 +210,7 @@ internal sealed partial class SquatTracker : IRenderContext
                     if (wrongPosition)
                         result = ExerciseResult.Failure(ExerciseFailureReason.LegsInWrongPosition);
                     // Full depth must hold on 10 frames in a row. If it never does,
-                    // GetDefaultBrush reports the squat as not deep enough.
+                    // GetFinalResult reports the squat as not deep enough.
                     if (progress >= 1d)
                     {
                         stableFrames++;
@@ -533,7 +533,7 @@ internal sealed partial class SquatTracker : IRenderContext
     /// <summary>
     /// Only a completed squat succeeds. Stopping before MoveUp means full depth was never held.
     /// </summary>
-    public ExerciseResult GetDefaultBrush()
+    public ExerciseResult GetFinalResult()
     {
         lock (sync)
         {
@@ -566,7 +566,7 @@ internal sealed partial class SquatTracker : IRenderContext
 
     /// <summary>
     /// Phases only move forward; only Begin returns to WaitInitialPosition. Complete has no case in
-    /// GetBrush, so later frames return success until Begin.
+    /// CheckFrame, so later frames return success until Begin.
     /// </summary>
     public enum SquatPhase
     {

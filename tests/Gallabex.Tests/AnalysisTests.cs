@@ -310,16 +310,16 @@ public class AnalysisTests
 	public void AShallowSquatIsNotDeepEnough()
 	{
 		var capture = new SyntheticCapture(SyntheticCapture.Floor);
-		IRenderContext check = new SquatTracker(SquatSide.Both);
+		IFrameRule check = new SquatTracker(SquatSide.Both);
 		check.Begin(Placement.Identity);
 
 		// A front view standing start is accepted without a failure.
 		for (int i = 0; i < 12; i++)
-			Assert.True(check.GetBrush(LiveFrame(capture, SyntheticCapture.Pose())).IsSuccess(), i.ToString());
+			Assert.True(check.CheckFrame(LiveFrame(capture, SyntheticCapture.Pose())).IsSuccess(), i.ToString());
 		for (int i = 0; i <= 40; i++)
-			check.GetBrush(LiveFrame(capture, SyntheticCapture.Pose(squat: 0.3 * Math.Min(1, i / 20.0))));
+			check.CheckFrame(LiveFrame(capture, SyntheticCapture.Pose(squat: 0.3 * Math.Min(1, i / 20.0))));
 
-		Assert.Equal(ExerciseFailureReason.SquatNotDeepEnough, check.GetDefaultBrush().GetFailureReason());
+		Assert.Equal(ExerciseFailureReason.SquatNotDeepEnough, check.GetFinalResult().GetFailureReason());
 	}
 
 	/// <summary>
@@ -353,9 +353,9 @@ public class AnalysisTests
 		var capture = new SyntheticCapture(SyntheticCapture.Floor);
 		List<ExerciseResult> Run(int lift, Func<int, ushort> depth)
 		{
-			IRenderContext check = new LegPositionValidator(LegPositionValidator.LegViewMode.LeftOrRight);
+			IFrameRule check = new LegPositionValidator(LegPositionValidator.LegViewMode.LeftOrRight);
 			check.Begin(Placement.Identity);
-			return Enumerable.Range(0, 4).Select(i => check.GetBrush(LegFrame(capture, lift, depth))).ToList();
+			return Enumerable.Range(0, 4).Select(i => check.CheckFrame(LegFrame(capture, lift, depth))).ToList();
 		}
 		// The nearer leg, at 2.3 m, covers the image past the other leg's line, and the farther leg
 		// shows beyond it at 2.4 m.
@@ -376,11 +376,11 @@ public class AnalysisTests
 	public void ArmsThatAreNotCrossedFailAfterFifteenFrames()
 	{
 		var capture = new SyntheticCapture(SyntheticCapture.Floor);
-		IRenderContext check = new ArmsCrossedExercise(false);
+		IFrameRule check = new ArmsCrossedExercise(false);
 		check.Begin(Placement.Identity);
 
-		Assert.True(check.GetBrush(LiveFrame(capture, SyntheticCapture.Pose(armsCrossed: true))).IsSuccess());
-		var results = Enumerable.Range(0, 15).Select(i => check.GetBrush(LiveFrame(capture, SyntheticCapture.Pose()))).ToList();
+		Assert.True(check.CheckFrame(LiveFrame(capture, SyntheticCapture.Pose(armsCrossed: true))).IsSuccess());
+		var results = Enumerable.Range(0, 15).Select(i => check.CheckFrame(LiveFrame(capture, SyntheticCapture.Pose()))).ToList();
 
 		Assert.All(results.Take(14), r => Assert.True(r.IsSuccess()));
 		Assert.Equal(ExerciseFailureReason.ArmsNotCrossed, results[14].GetFailureReason());
