@@ -38,7 +38,7 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
 
     private readonly IServiceProvider services;
     private readonly AutoUpdateHandler updateHandler;
-    private readonly ScanInfo options;
+    private readonly CommandLineOptions options;
     private readonly UserStatusModel userStatus;
     private readonly ScenePresenter scene;
 
@@ -47,7 +47,7 @@ internal sealed class AppServices : ObservableObject, IUserInteractionService
     private ReportFactory reportFactory;
     private PlaybackController player = PlaybackController.Instance;
 
-    public AppServices(IServiceProvider services, AuthenticationContext authenticationContext, App.Views.ProductInfo productInfo, AutoUpdateHandler updateHandler, ScanInfo options, ScenePresenter scene)
+    public AppServices(IServiceProvider services, AuthenticationContext authenticationContext, App.Views.ProductInfo productInfo, AutoUpdateHandler updateHandler, CommandLineOptions options, ScenePresenter scene)
     {
         this.services = services;
         this.updateHandler = updateHandler;

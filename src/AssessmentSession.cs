@@ -3,7 +3,7 @@ using Gallabex.CapturedData;
 using Gallabex.PostureAssessment;
 
 /// <summary>
-/// Holds the objects one assessment works with. Only the ExerciseContext made by the factory is
+/// Holds the objects one assessment works with. Only the ExplanationPlayer made by the factory is
 /// disposed here; the passed-in objects are left to their owners.
 /// </summary>
 sealed class AssessmentSession
@@ -19,7 +19,7 @@ sealed class AssessmentSession
 
     private readonly TrackingPointEvaluator processor;
 
-    private readonly ExerciseContext resource;
+    private readonly ExplanationPlayer resource;
 
     private readonly AssessmentBundle bundle;
 
@@ -35,7 +35,7 @@ sealed class AssessmentSession
 
     public AssessmentSession(Record reference, PostureReportBuilder source, IServiceProvider settings,
       VisualizationStyleSettings store, TrackingPointEvaluator evaluator, AssessmentBundle capture,
-      Func<ExerciseContext> factory = null)
+      Func<ExplanationPlayer> factory = null)
     {
         record = reference;
 
@@ -99,7 +99,7 @@ sealed class AssessmentSession
         return @this.bundle;
     }
 
-    public ExerciseContext GetResource()
+    public ExplanationPlayer GetResource()
     {
         var @this = this;
 

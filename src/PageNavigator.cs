@@ -23,7 +23,7 @@ using PageCreator = System.Func<AssessmentSession, ExerciseItem2>;
 public sealed class PageNavigator : ObservableObject, IDisposable
 {
     private readonly IServiceProvider serviceProvider;
-    private readonly Func<ExerciseContext> contextFactory;
+    private readonly Func<ExplanationPlayer> contextFactory;
     private bool canPassLastPage;
     private bool canPassFirstPage;
     private string reportTitle;
@@ -55,7 +55,7 @@ public sealed class PageNavigator : ObservableObject, IDisposable
     private readonly RelayCommand toggleSkeletonCommand;
     private readonly IReadOnlyList<ProgressItem> progressItems;
 
-    public PageNavigator(IServiceProvider serviceProvider, Func<ExerciseContext> contextFactory = null)
+    public PageNavigator(IServiceProvider serviceProvider, Func<ExplanationPlayer> contextFactory = null)
     {
         this.serviceProvider = serviceProvider;
         this.contextFactory = contextFactory;

@@ -8,13 +8,13 @@ using System.Windows.Input;
 /// </summary>
 internal sealed class PlaybackViewModel : ObservableObject, IDisposable
 {
-    private readonly ExerciseContext context;
+    private readonly ExplanationPlayer context;
     private readonly ICommand togglePlayingCommand;
     private bool isPlaying;
     private TimeSpan remainingTime;
     private double playbackProgress;
 
-    public PlaybackViewModel(ExerciseContext context)
+    public PlaybackViewModel(ExplanationPlayer context)
     {
         this.context = context;
         context.PropertyChanged += OnContextPropertyChanged;

@@ -272,7 +272,7 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 	{
 		using (ApplyUserDrawing())
 		{
-			CloseRequestViewModel mailViewModel = new CloseRequestViewModel(scanIdentity, services, GetAvailableFormats(), CreateAttachment);
+			EmailReportViewModel mailViewModel = new EmailReportViewModel(scanIdentity, services, GetAvailableFormats(), CreateAttachment);
 			PersonIdentity person = scanIdentity?.PersonIdentity;
 			mailViewModel.ToAddress = person != null ? (string)person : string.Empty;
 			mailViewModel.Subject = report.Title;

@@ -367,7 +367,7 @@ internal sealed class ScanRepository : IScanServiceClient
             // than saved.
             if (data != null)
             {
-                var revisionInfo = new RevisionInfo(revision, m_authentication.UserLogin, m_authentication.UserDisplayName, DateTimeOffset.Now);
+                var revisionInfo = new ReportPageComment(revision, m_authentication.UserLogin, m_authentication.UserDisplayName, DateTimeOffset.Now);
                 using (var stream = new MemoryStream(data))
                     m_localStorage.AddCommentAsync(identity, kind, revisionInfo, stream, true).Wait();
             }
@@ -390,7 +390,7 @@ internal sealed class ScanRepository : IScanServiceClient
             // Picks the latest timestamp among comments with this revision. Returns null when
             // there is none or when the read fails.
             var latest = m_localStorage.EnumerateCommentsForReport(identity, kind)
-                .Where(a => a.GetRevision() == revision)
+                .Where(a => a.GetPage() == revision)
                 .OrderByDescending(a => a.GetTimestamp())
                 .FirstOrDefault();
             if (latest == null)

@@ -381,7 +381,7 @@ public sealed class ScanStore : IScansStorage
         DeleteRawData(data);
     }
 
-    public IEnumerable<RevisionInfo> EnumerateCommentsForReport(ScanIdentity identity, ReportKind kind)
+    public IEnumerable<ReportPageComment> EnumerateCommentsForReport(ScanIdentity identity, ReportKind kind)
     {
         using (var db = CreateDb())
         using (var t = db.BeginTrans())
@@ -390,19 +390,19 @@ public sealed class ScanStore : IScansStorage
             var comments = db.FindScan(identity, ensureEntryExists: false)?.Comments;
             if (comments == null)
             {
-                return Enumerable.Empty<RevisionInfo>();
+                return Enumerable.Empty<ReportPageComment>();
             }
 
             // Null comment entries are skipped.
             return comments
                 .Where(c => c?.Report == kind)
-                .Select(c => new RevisionInfo(c.Page, c.AuthorLogin, c.AuthorName, c.CreatedAt));
+                .Select(c => new ReportPageComment(c.Page, c.AuthorLogin, c.AuthorName, c.CreatedAt));
         }
     }
 
-    public async Task AddCommentAsync(ScanIdentity identity, ReportKind kind, RevisionInfo comment, Stream drawing, bool deleteOlderCommentsOfThisAuthor = false)
+    public async Task AddCommentAsync(ScanIdentity identity, ReportKind kind, ReportPageComment comment, Stream drawing, bool deleteOlderCommentsOfThisAuthor = false)
     {
-        LogMe.Info(string.Format(StringTable.Resolve(1922788382), identity, kind, comment.GetRevision(), comment.GetLabel(), comment.GetTimestamp(), CurrentUser));
+        LogMe.Info(string.Format(StringTable.Resolve(1922788382), identity, kind, comment.GetPage(), comment.GetAuthorLogin(), comment.GetTimestamp(), CurrentUser));
         // Same write order as raw data: fresh file first, record switched in the transaction, old
         // drawings deleted only after commit.
         var tempFile = CreateTempFile();
@@ -422,8 +422,8 @@ public sealed class ScanStore : IScansStorage
                     c = new ReportComment
                     {
                         Report = kind,
-                        Page = comment.GetRevision(),
-                        AuthorLogin = comment.GetLabel(),
+                        Page = comment.GetPage(),
+                        AuthorLogin = comment.GetAuthorLogin(),
                         CreatedAt = comment.GetTimestamp()
                     };
                     entry.GetOrCreateComments().Add(c);
@@ -432,7 +432,7 @@ public sealed class ScanStore : IScansStorage
                 // This is null for a new comment, and DeleteRawData ignores null.
                 prevDrawings.Add(c.Drawing);
                 c.Drawing = tempFile;
-                c.AuthorName = comment.GetSource();
+                c.AuthorName = comment.GetAuthorName();
 
                 if (deleteOlderCommentsOfThisAuthor)
                 {
@@ -440,7 +440,7 @@ public sealed class ScanStore : IScansStorage
                     // stays.
                     var olderComments = entry
                         .Comments
-                        .Where(cmnt => cmnt.Report == kind && cmnt.Page == comment.GetRevision() && cmnt.AuthorLogin == comment.GetLabel() && cmnt.CreatedAt < comment.GetTimestamp())
+                        .Where(cmnt => cmnt.Report == kind && cmnt.Page == comment.GetPage() && cmnt.AuthorLogin == comment.GetAuthorLogin() && cmnt.CreatedAt < comment.GetTimestamp())
                         .ToList();
 
                     prevDrawings.AddRange(olderComments.Select(cmnt => cmnt.Drawing));
@@ -460,9 +460,9 @@ public sealed class ScanStore : IScansStorage
         prevDrawings.ForEach(DeleteRawData);
     }
 
-    public void DeleteComment(ScanIdentity identity, ReportKind kind, RevisionInfo comment)
+    public void DeleteComment(ScanIdentity identity, ReportKind kind, ReportPageComment comment)
     {
-        LogMe.Info(string.Format(StringTable.Resolve(1922789529), identity, kind, comment.GetRevision(), comment.GetLabel(), comment.GetTimestamp(), CurrentUser));
+        LogMe.Info(string.Format(StringTable.Resolve(1922789529), identity, kind, comment.GetPage(), comment.GetAuthorLogin(), comment.GetTimestamp(), CurrentUser));
         ReportComment c;
         StoredFile prevData;
         using (var db = CreateDb())
@@ -518,7 +518,7 @@ public sealed class ScanStore : IScansStorage
         deletedComments.ForEach(c => DeleteRawData(c.Drawing));
     }
 
-    public async Task<bool> ReadCommentDrawingAsync(ScanIdentity identity, ReportKind kind, RevisionInfo comment, Stream output)
+    public async Task<bool> ReadCommentDrawingAsync(ScanIdentity identity, ReportKind kind, ReportPageComment comment, Stream output)
     {
         StoredFile data;
         using (var db = CreateDb())
@@ -896,10 +896,10 @@ public sealed class ScanStore : IScansStorage
             return c;
         }
 
-        public ReportComment FindComment(ReportKind kind, RevisionInfo comment)
+        public ReportComment FindComment(ReportKind kind, ReportPageComment comment)
         {
             // SingleOrDefault throws if two comments match on all four keys.
-            return Comments?.SingleOrDefault(c => c.Report == kind && c.Page == comment.GetRevision() && c.AuthorLogin == comment.GetLabel() && c.CreatedAt == comment.GetTimestamp());
+            return Comments?.SingleOrDefault(c => c.Report == kind && c.Page == comment.GetPage() && c.AuthorLogin == comment.GetAuthorLogin() && c.CreatedAt == comment.GetTimestamp());
         }
 
         public List<SurveyRecord> Surveys { get; set; }

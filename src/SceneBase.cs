@@ -29,7 +29,7 @@ public abstract class SceneBase : SharpDX.Component
     {
         // The registry registers itself under both interfaces so that services can resolve it. The
         // content manager is created afterwards so it receives the complete registry.
-        m_Services = new AssessmentSeatResourceProvider();
+        m_Services = new SceneServiceRegistry();
         m_Services.AddService<IServiceProvider>(m_Services);
         m_Services.AddService<SharpDX.IServiceRegistry>(m_Services);
 

@@ -96,9 +96,9 @@ public class SceneTests
 		return tile;
 	}
 
-	private static AssessmentSeatResourceProvider Services(out GraphicsDevice device)
+	private static SceneServiceRegistry Services(out GraphicsDevice device)
 	{
-		var services = new AssessmentSeatResourceProvider();
+		var services = new SceneServiceRegistry();
 		device = GraphicsDevice.New(SharpDX.Direct3D11.DeviceCreationFlags.None);
 		device.SetViewport(0, 0, 640, 480);
 		services.AddService<IGraphicsDeviceService>(new DeviceService(device));
@@ -152,7 +152,7 @@ public class SceneTests
 		analysis.SetReadings(new Dictionary<TrackingPointType, SelectionState> { { TrackingPointType.ForeheadCenter, reading } });
 		var frame = new ChartItemInfo(exercise, 0, analysis);
 
-		AssessmentSeatResourceProvider services = Services(out GraphicsDevice device);
+		SceneServiceRegistry services = Services(out GraphicsDevice device);
 		var skeleton = Ready(new SkeletonRenderer(services));
 		var points = Ready(new OverlayRenderer(services) { DisplayMode = TrackingPointsDisplayMode.CurrentPosition });
 		var floor = Ready(new CellGrid(services));
@@ -176,7 +176,7 @@ public class SceneTests
 	[Fact]
 	public void TheCameraZoomsBetweenOneAndFourUnitsFromItsOriginAndMirrors()
 	{
-		var camera = new OrbitCamera(new AssessmentSeatResourceProvider());
+		var camera = new OrbitCamera(new SceneServiceRegistry());
 		camera.RotationOrigin = new Vector3(0, 0, -3);
 		camera.SetPose(Vector3.Zero, new Vector3(0, 0, -2));
 
@@ -312,7 +312,7 @@ public class SceneTests
 		Assert.Equal(Rays().GetRay(25, 14, 1.6).X, tile.GetCellAt(25, 14).Value.X, 9);
 		Assert.Null(tile.GetCellAt(19, 14));
 
-		AssessmentSeatResourceProvider services = Services(out GraphicsDevice device);
+		SceneServiceRegistry services = Services(out GraphicsDevice device);
 		var mesh = Ready(new DepthSmoothingRenderer(services));
 		mesh.SmoothingMode = DepthSmoothingMode.Gaussian5x5;
 		mesh.SetSampleWindow(exercise.GetSets(), 0);
@@ -338,7 +338,7 @@ public class SceneTests
 			body.GetExtras()[i] = new Point2D(21 + i, 12);
 		}
 		body.GetProgresses()[11] = JointState.Full;
-		AssessmentSeatResourceProvider services = Services(out GraphicsDevice device);
+		SceneServiceRegistry services = Services(out GraphicsDevice device);
 		var points = Ready(new BodyJointRenderer(services));
 		points.BodyState = body;
 		points.BodyDepthMap = tile;
@@ -421,7 +421,7 @@ public class SceneTests
 					writer.Write((byte)128);
 				}
 			}
-			var context = new ExerciseContext();
+			var context = new ExplanationPlayer();
 			context.SetExplanationFolderPath(folder);
 			var explanation = new PlaybackViewModel(context);
 			var changes = new List<string>();

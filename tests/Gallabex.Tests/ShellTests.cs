@@ -253,8 +253,8 @@ public class ShellTests
 	[Fact]
 	public void TheCommandLineScanIdIsTheTextAfterItsPrefix()
 	{
-		Assert.Equal("abc123", ScanInfo.Parse(new[] { "-ScanId:abc123" }).GetOutput());
-		Assert.Equal(string.Empty, ScanInfo.Parse(new[] { "-ScanId:" }).GetOutput());
+		Assert.Equal("abc123", CommandLineOptions.Parse(new[] { "-ScanId:abc123" }).GetOutput());
+		Assert.Equal(string.Empty, CommandLineOptions.Parse(new[] { "-ScanId:" }).GetOutput());
 	}
 
 	private static VisualizationSettings Settings(SettingsStore store)

@@ -18,7 +18,7 @@ public class StartTests
 	{
 		string file = Path.GetTempFileName();
 
-		ScanInfo options = ScanInfo.Parse(new[] { "-ScanIdentity", Scan.ToString("p"), file });
+		CommandLineOptions options = CommandLineOptions.Parse(new[] { "-ScanIdentity", Scan.ToString("p"), file });
 
 		Assert.Equal(Scan, options.GetIdentity());
 		Assert.Equal(file, options.GetSource());
@@ -32,7 +32,7 @@ public class StartTests
 
 		// The flag takes the next argument whatever it is, so the file is read as an identity and
 		// is not opened; an identity that does not parse is dropped, and a last flag gets nothing.
-		ScanInfo options = ScanInfo.Parse(new[] { "-ScanIdentity", file, missing, "-scanidentity", "someone@example.org", "-ScanIdentity" });
+		CommandLineOptions options = CommandLineOptions.Parse(new[] { "-ScanIdentity", file, missing, "-scanidentity", "someone@example.org", "-ScanIdentity" });
 
 		Assert.Null(options.GetIdentity());
 		Assert.Null(options.GetSource());

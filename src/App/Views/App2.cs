@@ -58,7 +58,7 @@ namespace App.Views
             arguments[1] = e;
             ResourceLoader.GetSharedStore().Execute(ResourceLoader.GetManifestStream(), "d+=eYR[]\\4", arguments);
 
-            ScanInfo options = ScanInfo.Parse(e.Args);
+            CommandLineOptions options = CommandLineOptions.Parse(e.Args);
             // No command-line option names an edition, so the current one is used.
             ProductInfo productInfo = this.GetProductInfo(null);
             this.SetUpAutoUpdate(productInfo);
@@ -118,7 +118,7 @@ namespace App.Views
             throw new ApplicationException(StringTable.Resolve(0x729bf083) + edition);
         }
 
-        private void Configure(ProductInfo productInfo, ScanInfo options)
+        private void Configure(ProductInfo productInfo, CommandLineOptions options)
         {
             object[] arguments = new object[3];
             arguments[0] = this;

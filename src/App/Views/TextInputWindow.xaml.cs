@@ -7,7 +7,7 @@ using System.Windows.Media;
 
 namespace App.Views
 {
-    [TypeReference(typeof(CloseRequestViewModel))]
+    [TypeReference(typeof(EmailReportViewModel))]
     sealed partial class TextInputWindow : Window
     {
         public TextInputWindow()
@@ -27,7 +27,7 @@ namespace App.Views
         void Grid_DataContextChanged(object sender, DependencyPropertyChangedEventArgs _)
         {
             // Any non-null DataContext of another type throws here. A null one is skipped.
-            var viewModel = (CloseRequestViewModel)DataContext;
+            var viewModel = (EmailReportViewModel)DataContext;
             viewModel?.AddCloseRequestedHandler(new EventHandler(OnCloseRequested));
         }
 

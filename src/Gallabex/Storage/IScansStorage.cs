@@ -29,13 +29,13 @@ namespace Gallabex.Storage
 
         Task<bool> ReadScanRawDataAsync(ScanIdentity identity, Stream output);
 
-        IEnumerable<RevisionInfo> EnumerateCommentsForReport(ScanIdentity identity, ReportKind kind);
+        IEnumerable<ReportPageComment> EnumerateCommentsForReport(ScanIdentity identity, ReportKind kind);
 
-        Task AddCommentAsync(ScanIdentity identity, ReportKind kind, RevisionInfo comment, Stream drawing, bool deleteOlderCommentsOfThisAuthor = false);
+        Task AddCommentAsync(ScanIdentity identity, ReportKind kind, ReportPageComment comment, Stream drawing, bool deleteOlderCommentsOfThisAuthor = false);
 
         void DeleteCommentsForPageByAuthor(ScanIdentity identity, ReportKind kind, int pageidx, string authorLogin);
 
-        Task<bool> ReadCommentDrawingAsync(ScanIdentity identity, ReportKind kind, RevisionInfo comment, Stream output);
+        Task<bool> ReadCommentDrawingAsync(ScanIdentity identity, ReportKind kind, ReportPageComment comment, Stream output);
 
         CustomSurveyData GetSurvey(ScanIdentity identity, CustomSurveyKind surveyKind);
 

@@ -10,7 +10,7 @@ using Gallabex.Lab.Properties;
 /// Mails a report of one scan: recipient, subject, message and the attachment format. The view
 /// closes when CloseRequested is raised, after a successful send or on cancel.
 /// </summary>
-internal sealed class CloseRequestViewModel : ObservableObject
+internal sealed class EmailReportViewModel : ObservableObject
 {
     private readonly ScanIdentity scan;
     private readonly IServiceProvider services;
@@ -24,7 +24,7 @@ internal sealed class CloseRequestViewModel : ObservableObject
     private ReportFormat selectedFormat;
     private EventHandler closeRequested;
 
-    public CloseRequestViewModel(ScanIdentity scan, IServiceProvider services, ReportFormat[] formats, Func<ReportFormat, NamedBlob> makeAttachment)
+    public EmailReportViewModel(ScanIdentity scan, IServiceProvider services, ReportFormat[] formats, Func<ReportFormat, NamedBlob> makeAttachment)
     {
         this.scan = scan;
         this.services = services;

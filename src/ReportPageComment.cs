@@ -4,14 +4,14 @@ using System;
 /// A comment drawn on a report page. A comment is identified by its page, author login and
 /// creation time.
 /// </summary>
-public sealed class RevisionInfo
+public sealed class ReportPageComment
 {
     private readonly int page;
     private readonly string authorLogin;
     private readonly string authorName;
     private readonly DateTimeOffset createdAt;
 
-    public RevisionInfo(int page, string authorLogin, string authorName, DateTimeOffset createdAt)
+    public ReportPageComment(int page, string authorLogin, string authorName, DateTimeOffset createdAt)
     {
         this.page = page;
         this.authorLogin = authorLogin;
@@ -22,7 +22,7 @@ public sealed class RevisionInfo
     /// <summary>
     /// The report page the comment belongs to.
     /// </summary>
-    public int GetRevision()
+    public int GetPage()
     {
         return page;
     }
@@ -30,7 +30,7 @@ public sealed class RevisionInfo
     /// <summary>
     /// The author's login.
     /// </summary>
-    public string GetLabel()
+    public string GetAuthorLogin()
     {
         return authorLogin;
     }
@@ -38,7 +38,7 @@ public sealed class RevisionInfo
     /// <summary>
     /// The author's display name.
     /// </summary>
-    public string GetSource()
+    public string GetAuthorName()
     {
         return authorName;
     }

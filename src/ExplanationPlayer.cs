@@ -10,7 +10,7 @@ using System.Threading;
 /// 100 ms on a timer thread, and playback ends by itself when it reaches zero. Stop and the end
 /// of playback set RemainingTime back to Duration.
 /// </summary>
-public sealed class ExerciseContext : ObservableObject, IDisposable
+public sealed class ExplanationPlayer : ObservableObject, IDisposable
 {
     private readonly SoundPlayer player = new SoundPlayer();
     private readonly object sync = new object();

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// The scene's service registry: one service per type.
 /// </summary>
-internal sealed class AssessmentSeatResourceProvider : SharpDX.IServiceRegistry
+internal sealed class SceneServiceRegistry : SharpDX.IServiceRegistry
 {
     private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
 

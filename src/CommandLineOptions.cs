@@ -7,7 +7,7 @@ using BaseDataTypes = Gallabex.BaseDataTypes;
 /// Options read from the command line. Flags that take a value consume the argument that follows
 /// them.
 /// </summary>
-internal sealed class ScanInfo
+internal sealed class CommandLineOptions
 {
 
   private string _ScanPassword;
@@ -23,9 +23,9 @@ internal sealed class ScanInfo
 
 
 
-  public static ScanInfo Parse(string[] Items)
+  public static CommandLineOptions Parse(string[] Items)
   {
-    var Result = new ScanInfo();
+    var Result = new CommandLineOptions();
 
     if ((Items != null) && (Items.Length != 0))
     {
