@@ -40,7 +40,7 @@ public sealed partial class BalancePage : ReportPage
             firstY += imageHeight;
             XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(this.Culture), gfx, new XPoint(footImageX, firstY - 0.5 * ReportStyle.TopMargin - imageHeight), new XSize(ReportStyle.RightMargin, ReportStyle.TickLength), true);
         }
-        var starsLeftImage = new OverlayRenderer2(this.Bundle, this.Culture);
+        var starsLeftImage = new BalanceLeftFigure(this.Bundle, this.Culture);
         starsLeftImage.SetCentroidVisible(true);
         XGraphicsExtensions.DrawCentered(starsLeftImage, gfx, new XPoint(footImageX, firstY), new XSize(ReportStyle.LeftMargin, ReportStyle.TopMargin), true);
         // The centre-of-mass legend stays at y 135 whether or not the left image was shifted.
@@ -52,7 +52,7 @@ public sealed partial class BalancePage : ReportPage
             secondY += imageHeight;
             XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(this.Culture), gfx, new XPoint(footImageX, secondY - 0.5 * ReportStyle.TopMargin - imageHeight), new XSize(ReportStyle.RightMargin, ReportStyle.TickLength), true);
         }
-        var starsRightImage = new WatermarkPage(this.Bundle, this.Culture);
+        var starsRightImage = new BalanceRightFigure(this.Bundle, this.Culture);
         starsRightImage.SetCentroidVisible(true);
         XGraphicsExtensions.DrawCentered(starsRightImage, gfx, new XPoint(footImageX, secondY), new XSize(ReportStyle.LeftMargin, ReportStyle.TopMargin), true);
 

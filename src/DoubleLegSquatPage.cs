@@ -33,7 +33,7 @@ public sealed class DoubleLegSquatPage : ReportPage
       XGraphicsExtensions.DrawCentered(new ExerciseLabelRenderer(Culture), gfx, new XPoint(left + 0.5 * width, topy - imgHeight), new XSize(ReportStyle.BottomMargin, ReportStyle.LabelOffset), true);
     }
 
-    XGraphicsExtensions.DrawFitted(new PostureDiagramRenderer(Bundle, _gender, Culture), gfx, new XRect(left, topy, width, ReportStyle.ChartWidth), true);
+    XGraphicsExtensions.DrawFitted(new SquatFigure(Bundle, _gender, Culture), gfx, new XRect(left, topy, width, ReportStyle.ChartWidth), true);
 
     GraphicsExtensions.DrawParagraph(gfx,
       ReportStyle.NormalLabelStyle,

@@ -26,7 +26,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetStandingFrontFigure()
     {
-        return new DimensionedFigure(bundle, gender, culture);
+        return new StandingFrontFigure(bundle, gender, culture);
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetStandingSideFigure()
     {
-        return new PostureDiagram(bundle, gender, culture);
+        return new StandingSideFigure(bundle, gender, culture);
     }
 
     /// <summary>
@@ -42,7 +42,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetBalanceBothLegsFigure()
     {
-        return new AssessmentReportPage(bundle, culture);
+        return new BalanceBothLegsFigure(bundle, culture);
     }
 
     /// <summary>
@@ -50,7 +50,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetBalanceLeftFigure()
     {
-        return new OverlayRenderer2(bundle, culture);
+        return new BalanceLeftFigure(bundle, culture);
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetBalanceRightFigure()
     {
-        return new WatermarkPage(bundle, culture);
+        return new BalanceRightFigure(bundle, culture);
     }
 
     /// <summary>
@@ -66,7 +66,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetSideBendFigure()
     {
-        return new AngleMarkerRenderer(bundle, gender, culture);
+        return new SideBendFigure(bundle, gender, culture);
     }
 
     /// <summary>
@@ -74,7 +74,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetSquatFigure()
     {
-        return new PostureDiagramRenderer(bundle, gender, culture);
+        return new SquatFigure(bundle, gender, culture);
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetSquatLeftFigure()
     {
-        return new PostureOverlayView(bundle, gender, culture);
+        return new SquatLeftFigure(bundle, gender, culture);
     }
 
     /// <summary>
@@ -90,7 +90,7 @@ public sealed class PostureReportBuilder
     /// </summary>
     public IPageLayout GetSquatRightFigure()
     {
-        return new ExerciseOverlayPage(bundle, gender, culture);
+        return new SquatRightFigure(bundle, gender, culture);
     }
 
     /// <summary>

@@ -566,21 +566,21 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         row.VerticalAlignment = VerticalAlignment.Bottom;
         row.Format.Alignment = ParagraphAlignment.Center;
         {
-            var largeShape = new PictureCustomShape(new DimensionedFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+            var largeShape = new PictureCustomShape(new StandingFrontFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             var cell = row.Cells[0].AddParagraph();
             cell.Format.Alignment = ParagraphAlignment.Center;
             cell.Add(largeShape);
         }
         {
-            var largeShape = new PictureCustomShape(new PostureDiagram(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+            var largeShape = new PictureCustomShape(new StandingSideFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             var cell = row.Cells[1].AddParagraph();
             cell.Format.Alignment = ParagraphAlignment.Center;
             cell.Add(largeShape);
         }
         {
-            var largeShape = new PictureCustomShape(new AngleMarkerRenderer(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+            var largeShape = new PictureCustomShape(new SideBendFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             var paragraph = row.Cells[2].AddParagraph();
             paragraph.Format.Alignment = ParagraphAlignment.Center;
@@ -621,17 +621,17 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         row.Height = heightFigureRow;
         row.VerticalAlignment = VerticalAlignment.Bottom;
         {
-            var largeShape = new PictureCustomShape(new ExerciseOverlayPage(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+            var largeShape = new PictureCustomShape(new SquatRightFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             SetupShapeInTableCell(row.Cells[0], largeShape);
         }
         {
-            var largeShape = new PictureCustomShape(new PostureDiagramRenderer(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+            var largeShape = new PictureCustomShape(new SquatFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             SetupShapeInTableCell(row.Cells[1], largeShape);
         }
         {
-            var largeShape = new PictureCustomShape(new PostureOverlayView(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+            var largeShape = new PictureCustomShape(new SquatLeftFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             largeShape.Height = heightTwoPictures;
             SetupShapeInTableCell(row.Cells[2], largeShape);
         }
@@ -662,15 +662,15 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         row = tablePage1.AddRow();
         row.Height = heightLastRow;
         row.VerticalAlignment = VerticalAlignment.Bottom;
-        var figure1 = new WatermarkPage(this.m_bundle, this.Culture);
+        var figure1 = new BalanceRightFigure(this.m_bundle, this.Culture);
         var largeShape1 = new PictureCustomShape(figure1);
         largeShape1.SetWidthUnit(m_widthSideFigures);
 
-        var figure2 = new AssessmentReportPage(this.m_bundle, this.Culture);
+        var figure2 = new BalanceBothLegsFigure(this.m_bundle, this.Culture);
         var largeShape2 = new PictureCustomShape(figure2);
         largeShape2.SetWidthUnit(m_widthCenterFigure);
 
-        var figure3 = new OverlayRenderer2(this.m_bundle, this.Culture);
+        var figure3 = new BalanceLeftFigure(this.m_bundle, this.Culture);
         var largeShape3 = new PictureCustomShape(figure3);
         largeShape3.SetWidthUnit(m_widthSideFigures);
 
@@ -760,12 +760,12 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         void CrateBigAlignmentRows(Table table, int r, int r1)
         {
             var row = table.Rows[r];
-            var shape1 = new PictureCustomShape(new DimensionedFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+            var shape1 = new PictureCustomShape(new StandingFrontFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             shape1.Height = m_heightOfTableShapes_1_3;
             var paragraph1 = row.Cells[0].AddParagraph();
             paragraph1.Format.Alignment = ParagraphAlignment.Center;
             paragraph1.Add(shape1);
-            var shape2 = new PictureCustomShape(new PostureDiagram(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+            var shape2 = new PictureCustomShape(new StandingSideFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
             shape2.Height = m_heightOfTableShapes_1_3;
             var paragraph2 = row.Cells[1].AddParagraph();
             paragraph2.Format.Alignment = ParagraphAlignment.Center;
@@ -789,7 +789,7 @@ public sealed partial class PostureReportBuilder2 : ChartBase
         void CreateBigAlignmentSideBendRows(Table table, int r, int r1)
         {
             var row = table.Rows[r];
-            var shape1X = new PictureCustomShape(new AngleMarkerRenderer(
+            var shape1X = new PictureCustomShape(new SideBendFigure(
                 this.m_bundle, this.m_Params.GenderValue, this.Culture));
             shape1X.Height = m_heightOfTableShapes_1_3;
             var paragraph = row.Cells[0].AddParagraph();
@@ -963,13 +963,13 @@ public sealed partial class PostureReportBuilder2 : ChartBase
     private void CreateBigSquatRows(Table table, int r, int r1)
     {
         var row = table.Rows[r];
-        var shape1X = new PictureCustomShape(new ExerciseOverlayPage(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+        var shape1X = new PictureCustomShape(new SquatRightFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
         shape1X.Height = m_heightOfTableShapes_1_3;
         SetupShapeInTableCell(row.Cells[0], shape1X);
-        var shape2X = new PictureCustomShape(new PostureDiagramRenderer(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+        var shape2X = new PictureCustomShape(new SquatFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
         shape2X.Height = m_heightOfTableShapes_1_3;
         SetupShapeInTableCell(row.Cells[1], shape2X);
-        var shape3X = new PictureCustomShape(new PostureOverlayView(this.m_bundle, this.m_Params.GenderValue, this.Culture));
+        var shape3X = new PictureCustomShape(new SquatLeftFigure(this.m_bundle, this.m_Params.GenderValue, this.Culture));
         shape3X.Height = m_heightOfTableShapes_1_3;
         SetupShapeInTableCell(row.Cells[2], shape3X);
     }
@@ -986,13 +986,13 @@ public sealed partial class PostureReportBuilder2 : ChartBase
 
     private void CreateBigBalanceRows(Table table, int r, int r1)
     {
-        var largeShape1 = new WatermarkPage(this.m_bundle, this.Culture);
+        var largeShape1 = new BalanceRightFigure(this.m_bundle, this.Culture);
         var largeShape1X = new PictureCustomShape(largeShape1);
         largeShape1X.SetWidthUnit(m_widthSideFigures);
-        var largeShape2 = new AssessmentReportPage(this.m_bundle, this.Culture);
+        var largeShape2 = new BalanceBothLegsFigure(this.m_bundle, this.Culture);
         var largeShape2X = new PictureCustomShape(largeShape2);
         largeShape2X.SetWidthUnit(m_widthCenterFigure);
-        var largeShape3 = new OverlayRenderer2(this.m_bundle, this.Culture);
+        var largeShape3 = new BalanceLeftFigure(this.m_bundle, this.Culture);
         var largeShape3X = new PictureCustomShape(largeShape3);
         largeShape3X.SetWidthUnit(m_widthSideFigures);
         // Runs after SetWidthUnit on all three shapes and before they are placed, since the crops

@@ -37,7 +37,7 @@ public sealed class SquatPage : ReportPage
                                        new XPoint(imageX, imageY - 0.5 * ReportStyle.ChartHeight - additionalImageHorizontalSpacing), 
                                        new XSize(ReportStyle.RightMargin, ReportStyle.TickLength),
                                        true);
-    XGraphicsExtensions.DrawCentered(new PostureOverlayView(Bundle, gender, Culture),
+    XGraphicsExtensions.DrawCentered(new SquatLeftFigure(Bundle, gender, Culture),
                                      pGraphics,
                                      new XPoint(imageX, imageY),
                                      new XSize(30, ReportStyle.ChartHeight),
@@ -51,7 +51,7 @@ public sealed class SquatPage : ReportPage
                                        new XPoint(imageX, secondImageY - 0.5 * ReportStyle.ChartHeight - additionalImageHorizontalSpacing),
                                        new XSize(ReportStyle.RightMargin, ReportStyle.TickLength),
                                        true);
-    XGraphicsExtensions.DrawCentered(new ExerciseOverlayPage(Bundle, gender, Culture),
+    XGraphicsExtensions.DrawCentered(new SquatRightFigure(Bundle, gender, Culture),
                                      pGraphics,
                                      new XPoint(imageX, secondImageY),
                                      new XSize(30, ReportStyle.ChartHeight),

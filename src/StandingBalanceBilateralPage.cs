@@ -76,7 +76,7 @@ public sealed class StandingBalanceBilateralPage : ReportPage
         GraphicsExtensions.DrawParagraph(gfx, ReportStyle.NormalLabelStyle, new XRect(73, 170, 130, 10), Localize(() => Resources.StandingBalanceBilateralPageBottomText),
             XParagraphAlignment.Left);
 
-        var comDirectionRender = new AssessmentReportPage(Bundle, Culture);
+        var comDirectionRender = new BalanceBothLegsFigure(Bundle, Culture);
         // Captions are off because the centre-of-mass caption is drawn separately at y 175.
         comDirectionRender.SetCaptionsEnabled(false);
         comDirectionRender.SetCentroidVisible(true);

@@ -56,7 +56,7 @@ public sealed partial class StandingPostureFrontViewPage : ReportPage // `PdfPag
             XGraphicsExtensions.DrawCentered(source, graphics, point1, size1, true);
         }
 
-        var source0 = new DimensionedFigure(Bundle, gender, Culture);
+        var source0 = new StandingFrontFigure(Bundle, gender, Culture);
 
         var rectangle1 = new XRect(x0, y0, width, ReportStyle.ChartWidth);
 

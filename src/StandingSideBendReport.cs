@@ -39,7 +39,7 @@ public sealed partial class StandingSideBendReport : ReportPage
 				new XSize(ReportStyle.RightMargin, ReportStyle.TickLength), true);
 		}
 
-		XGraphicsExtensions.DrawFitted(new AngleMarkerRenderer(Bundle, _gender, Culture), graphics, new XRect(imageX, imageY_bottom, imageWidth, ReportStyle.ChartHeight), true);
+		XGraphicsExtensions.DrawFitted(new SideBendFigure(Bundle, _gender, Culture), graphics, new XRect(imageX, imageY_bottom, imageWidth, ReportStyle.ChartHeight), true);
 		XGraphicsExtensions.DrawCentered(new ImagePainter(Bundle, Culture), graphics, new XPoint(40, 110),
 			new XSize(ReportStyle.LeftMargin, ReportStyle.LeftMargin), true);
 

@@ -48,7 +48,7 @@ public sealed partial class StandingSideViewPage : ReportPage
 
         // The diagram is fitted into a 45-wide box whose height is ReportStyle.ChartWidth. Its
         // left and top edges match the label anchor above.
-        XGraphicsExtensions.DrawFitted(new PostureDiagram(Bundle, gender, Culture), graphics, new XRect(left, top, width, ReportStyle.ChartWidth), true);
+        XGraphicsExtensions.DrawFitted(new StandingSideFigure(Bundle, gender, Culture), graphics, new XRect(left, top, width, ReportStyle.ChartWidth), true);
 
         #region Text at the top of the column with diagrams
         GraphicsExtensions.DrawParagraph(graphics, ReportStyle.NormalLabelStyle, new XRect(90, 30, 170, 10),

@@ -1,8 +1,8 @@
 using PdfSharp.Drawing;
 
-internal sealed class ExerciseOverlayPage : ReportOverlayBase
+internal sealed class SquatRightFigure : ReportOverlayBase
 {
-    public ExerciseOverlayPage(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
+    public SquatRightFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
     {
     }
 

@@ -1,8 +1,8 @@
 using PdfSharp.Drawing;
 
-internal sealed class DimensionedFigure : ReportOverlayBase
+internal sealed class StandingFrontFigure : ReportOverlayBase
 {
-    public DimensionedFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
+    public StandingFrontFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
     {
     }
 

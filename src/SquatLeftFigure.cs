@@ -1,8 +1,8 @@
 using PdfSharp.Drawing;
 
-internal sealed class PostureOverlayView : ReportOverlayBase
+internal sealed class SquatLeftFigure : ReportOverlayBase
 {
-	public PostureOverlayView(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
+	public SquatLeftFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
 	{
 	}
 

@@ -5,9 +5,9 @@ using Gallabex.PostureAssessment;
 /// <summary>
 /// The figure of the standing side view: the template of the subject's gender as it is.
 /// </summary>
-internal sealed class PostureDiagram : ReportOverlayBase
+internal sealed class StandingSideFigure : ReportOverlayBase
 {
-    public PostureDiagram(AssessmentBundle bundle, Gender gender, CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
+    public StandingSideFigure(AssessmentBundle bundle, Gender gender, CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
     {
     }
 }

@@ -10,9 +10,9 @@ using Gallabex.PostureStatisticsCalculation;
 using PdfSharp.Drawing;
 using Gallabex.Reports;
 
-internal sealed class AngleMarkerRenderer : ReportOverlayBase
+internal sealed class SideBendFigure : ReportOverlayBase
 {
-    public AngleMarkerRenderer(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
+    public SideBendFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
     {
     }
 

@@ -1,8 +1,8 @@
 using Draw = PdfSharp.Drawing;
 
-internal sealed class PostureDiagramRenderer : ReportOverlayBase
+internal sealed class SquatFigure : ReportOverlayBase
 {
-    public PostureDiagramRenderer(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
+    public SquatFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, Gallabex.BaseDataTypes.Gender gender, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.GenderLabelFor(gender))
     {
     }
 

@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Media;
 
-internal sealed class OverlayRenderer2: PlotSeriesBase
+internal sealed class BalanceLeftFigure: PlotSeriesBase
 {
-    public OverlayRenderer2(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
+    public BalanceLeftFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
     {
     }
 

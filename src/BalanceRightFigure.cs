@@ -1,8 +1,8 @@
 using PdfSharp.Drawing;
 
-internal sealed class WatermarkPage : PlotSeriesBase
+internal sealed class BalanceRightFigure : PlotSeriesBase
 {
-    public WatermarkPage(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
+    public BalanceRightFigure(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
     {
     }
 

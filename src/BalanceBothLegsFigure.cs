@@ -4,11 +4,11 @@ using System.Globalization;
 using PdfSharp.Drawing;
 using Svg;
 
-internal sealed class AssessmentReportPage : PlotSeriesBase
+internal sealed class BalanceBothLegsFigure : PlotSeriesBase
 {
     bool captionsEnabled;
 
-    public AssessmentReportPage(AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
+    public BalanceBothLegsFigure(AssessmentBundle bundle, System.Globalization.CultureInfo culture) : base(bundle, culture, ReportStyles.ReportHeader)
     {
         // Captions are shown unless turned off after construction.
         SetCaptionsEnabled(true);
