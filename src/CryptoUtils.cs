@@ -17,7 +17,7 @@ internal static class CryptoUtils
 		byte[] result = null;
 		// A null string throws ArgumentNullException.
 		byte[] bytes = new UTF8Encoding(false).GetBytes(o);
-		using (SHA256 hasher = SHA256.Create()) { byte[] temp = hasher.ComputeHash(bytes); result = temp; }
+		using (SHA256 hasher = SHA256.Create()) { result = hasher.ComputeHash(bytes); }
 		return result;
 	}
 
@@ -27,7 +27,7 @@ internal static class CryptoUtils
 
 		byte[] result = null;
 		byte[] bytes = new UTF8Encoding(false).GetBytes(o);
-		using (SHA1 hasher = SHA1.Create()) { byte[] temp = hasher.ComputeHash(bytes); result = temp; }
+		using (SHA1 hasher = SHA1.Create()) { result = hasher.ComputeHash(bytes); }
 		return result;
 	}
 

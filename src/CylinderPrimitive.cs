@@ -46,7 +46,7 @@ internal sealed class CylinderPrimitive : GeometricPrimitive<VertexPositionNorma
             float angle = (float)i * 6.2831855f / 32f;
             vertices[i] = new VertexPositionNormal
             {
-                Normal = new Vector3((float)Math.Cos((double)angle), 0f, (float)Math.Sin((double)angle))
+                Normal = new Vector3((float)Math.Cos(angle), 0f, (float)Math.Sin(angle))
             };
             vertices[i].Position = diameter / 2f * vertices[i].Normal;
         }

@@ -27,11 +27,7 @@ sealed class IdentityTransform :
     /// </summary>
     public int GetByteCount(int value)
     {
-        var _value = value;
-
-        var result = _value;
-
-        return result;
+        return value;
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ internal sealed class NamedBlob
     /// <summary>
     /// Keeps the given array itself, not a copy, so later changes to it show through.
     /// </summary>
-    public NamedBlob(string method, byte[] body) { SetBlobName((method)); SetBlobData((body)); }
+    public NamedBlob(string name, byte[] data) { SetBlobName(name); SetBlobData(data); }
     public string GetBlobName() { return blobName; }
     private void SetBlobName(string value) { blobName = value; }
     public byte[] GetBlobData() { return blobData; }

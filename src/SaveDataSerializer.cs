@@ -35,8 +35,7 @@ static class SaveDataSerializer
 		// sections fill them.
 		var snapshot = new StateSnapshot(source);
 		ReadSections(a,snapshot);
-		var result = snapshot;
-		return result;
+		return snapshot;
 	}
     
     private static void ReadSections(BinaryReader a, StateSnapshot s)

@@ -46,9 +46,9 @@ internal sealed class ScanSnapshotComparer : IEqualityComparer<StateSnapshot>
       TrackingState[] array1 = snapshot.GetTrackStates();
       // The state values are summed, so this hash ignores their order even though Equals does not.
       // That only adds collisions.
-      int num1 = hashCode1 ^ ((IEnumerable<TrackingState>) array1).Sum<TrackingState>((System.Func<TrackingState, int>) (state => (int) state));
+      int num1 = hashCode1 ^ array1.Sum(state => (int) state);
       JointState[] array2 = snapshot.GetProgresses();
-      int num2 = num1 ^ ((IEnumerable<JointState>) array2).Sum<JointState>((System.Func<JointState, int>) (progress => (int) progress));
+      int num2 = num1 ^ array2.Sum(progress => (int) progress);
       int num3 = snapshot.GetElements().Aggregate<Point2D, int>(0, (acc, point) => unchecked(acc + this.pointComparer.GetHashCode(point))),
         num4 = snapshot.GetBlocks().Aggregate<Vector32, int>(0, (acc, block) => unchecked(acc + this.HashBlock(block))),
         num5 = snapshot.GetParameters().Aggregate<Vector42, int>(0, (acc, parameter) => unchecked(acc + this.HashParameter(parameter)));

@@ -10,9 +10,7 @@ internal static class SqBinaryExtensions
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static void WriteShortCode(this BinaryWriter w, FixedValue s)
     {
-        FixedValue TEMP_s = s;
-
-        w.Write(TEMP_s.Thousandths);
+        w.Write(s.Thousandths);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -11,7 +11,6 @@ internal sealed class TrackingPointSelector : ExerciseTrackingBase
     /// </summary>
     public override IReadOnlyList<TrackingPointType> GetTrackingPointTypes()
     {
-        var res = this.TrackingPoints;
-        return res;
+        return this.TrackingPoints;
     }
 }

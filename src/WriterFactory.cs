@@ -19,11 +19,8 @@ static class WriterFactory
     /// </summary>
     public static void Unpack(BlockKind encoded, out int number, out ConversionFlags encoding)
     {
-        int number_ = (int)encoded % 100;
-        ConversionFlags encoding_ = (ConversionFlags)((int)encoded / 100);
-
-        number = number_;
-        encoding = encoding_;
+        number = (int)encoded % 100;
+        encoding = (ConversionFlags)((int)encoded / 100);
     }
 
     /// <summary>
