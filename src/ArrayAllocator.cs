@@ -1,7 +1,7 @@
 /// <summary>
 /// Rent and RentExact always return a fresh array, so nothing is pooled or reused.
 /// </summary>
-sealed class ArrayAllocator<T> : Buffer2<T>
+sealed class ArrayAllocator<T> : IArrayPool<T>
     where T : struct
 {
     public static readonly ArrayAllocator<T> Shared = new ArrayAllocator<T>();

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 /// the least recently used buffers.
 /// </summary>
 /// <typeparam name="T0">The array element type.</typeparam>
-internal sealed class ArrayPool<T0> : Buffer2<T0> where T0 : struct
+internal sealed class ArrayPool<T0> : IArrayPool<T0> where T0 : struct
 {
 	// Buckets have a 'time' value used by the LRU eviction policy. It is incremented each time a buffer is
 	// requested and the bucket's buffer is not a match.

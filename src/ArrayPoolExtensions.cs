@@ -1,5 +1,5 @@
 /// <summary>
-/// Extension methods for <see cref="Buffer2{T}"/>.
+/// Extension methods for <see cref="IArrayPool{T}"/>.
 /// </summary>
 internal static class ArrayPoolExtensions
 {
@@ -9,7 +9,7 @@ internal static class ArrayPoolExtensions
 	/// <typeparam name="T"></typeparam>
 	/// <param name="memory">The memory interface.</param>
 	/// <param name="ptr">[out] Pointer to clean.</param>
-	public static void ReturnArray<T>(this Buffer2<T> memory, ref T[] ptr)
+	public static void ReturnArray<T>(this IArrayPool<T> memory, ref T[] ptr)
 		where T : struct
 	{
 		if (ptr != null)
@@ -28,7 +28,7 @@ internal static class ArrayPoolExtensions
 	/// <param name="memory">The memory interface.</param>
 	/// <param name="ptr">[in,out] Pointer to re-allocate.</param>
 	/// <param name="size">Capacity needed.</param>
-	public static void ResizeArray<T>(this Buffer2<T> memory, ref T[] ptr, int size)
+	public static void ResizeArray<T>(this IArrayPool<T> memory, ref T[] ptr, int size)
 		where T : struct
 	{
 		if (ptr != null)
@@ -49,7 +49,7 @@ internal static class ArrayPoolExtensions
 	/// <param name="memory">The memory interface.</param>
 	/// <param name="ptr">[in,out] Pointer to resize.</param>
 	/// <param name="size">Capacity needed.</param>
-	public static void ResizeArrayAligned<T>(this Buffer2<T> memory, ref T[] ptr, int size)
+	public static void ResizeArrayAligned<T>(this IArrayPool<T> memory, ref T[] ptr, int size)
 		where T : struct
 	{
 		if (ptr != null)

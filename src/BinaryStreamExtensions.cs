@@ -2,7 +2,7 @@ using System.IO;
 
 internal static class BinaryStreamExtensions
 {
-    public static void Write(this BinaryWriter a, TileView x, Buffer2<byte> buffer) {
+    public static void Write(this BinaryWriter a, TileView x, IArrayPool<byte> buffer) {
         // The codec is created first because the header records its block kind.
         var codec = WriterFactory.CreateStreamWriter(x, buffer);
         BinaryRecordExtensions.WriteRecord(a, 181, b => {
@@ -20,7 +20,7 @@ internal static class BinaryStreamExtensions
         BinaryRecordExtensions.WriteRecord(a, 182, b => { codec.WriteBody(x.tiles, b); });
     }
 
-    public static void Read(this BinaryReader a, TileView x, Buffer2<byte> buffer) {
+    public static void Read(this BinaryReader a, TileView x, IArrayPool<byte> buffer) {
         // Headers that end before the block-kind field load as Legacy.
         BlockKind kind = BlockKind.Legacy;
         BinaryRecordExtensions.ReadRecord(a, 181, (b, bc) => {

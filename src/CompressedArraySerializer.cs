@@ -6,9 +6,9 @@ using System.IO;
 internal sealed class CompressedArraySerializer : ISerializableScan
 {
     private readonly CompressionTransform transform;
-    private readonly Buffer2<byte> bufferPool;
+    private readonly IArrayPool<byte> bufferPool;
 
-    public CompressedArraySerializer(CompressionTransform transform, Buffer2<byte> bufferPool)
+    public CompressedArraySerializer(CompressionTransform transform, IArrayPool<byte> bufferPool)
     {
         this.transform = transform;
         this.bufferPool = bufferPool;

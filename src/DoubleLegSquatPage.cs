@@ -54,7 +54,7 @@ public sealed class DoubleLegSquatPage : ReportPage
 
     GraphicsExtensions.WithTranslation(gfx, new XPoint(135.5, 117), g => squatAngleDiagramModel.Draw(g, pageLayout));
 
-    var diag = PostureReportBuilder3.CreateSummary(Bundle, Culture);
+    var diag = SquatAngleTable.ForSquat(Bundle, Culture);
     GraphicsExtensions.WithTranslation(gfx, new XPoint(185, 85), g => diag.Draw(g, pageLayout));
   }
 }

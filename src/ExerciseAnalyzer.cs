@@ -3572,7 +3572,7 @@ internal static class ExerciseAnalyzer
             syyz += yy * z;
         }
 
-        var matrix = new Matrix2(6, 6);
+        var matrix = new DenseMatrix(6, 6);
         // Centred X and Y sum to zero, so the first-order terms vanish in row and column 0.
         // Centred Z makes rightSide[0] zero.
         matrix[0, 0] = points.Length;

@@ -4,9 +4,9 @@ using System.IO.Compression;
 internal sealed class ExerciseCompressor : ISerializableScan
 {
     private readonly CompressionTransform transform;
-    private readonly Buffer2<byte> bufferPool;
+    private readonly IArrayPool<byte> bufferPool;
 
-    public ExerciseCompressor(CompressionTransform transform, Buffer2<byte> bufferPool)
+    public ExerciseCompressor(CompressionTransform transform, IArrayPool<byte> bufferPool)
     {
         this.transform = transform;
         this.bufferPool = bufferPool;

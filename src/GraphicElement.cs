@@ -62,8 +62,8 @@ internal class GraphicElement : IPageLayout
         {
             document = SvgDocument.Open<SvgDocument>(stream);
         }
-        viewBox = SvgPdfExtensions2.GetViewBoxRect(document);
-        unitsPerInch = SvgPdfExtensions2.GetSizeInPoints(document);
+        viewBox = SvgDocumentExtensions.GetViewBoxRect(document);
+        unitsPerInch = SvgDocumentExtensions.GetSizeInPoints(document);
         ApplyLayout();
     }
 
@@ -163,7 +163,7 @@ internal class GraphicElement : IPageLayout
         try
         {
             graphics.MultiplyTransform(transform);
-            SvgPdfExtensions2.DrawDocument(graphics, document);
+            SvgDocumentExtensions.DrawDocument(graphics, document);
             DrawContent(graphics);
             if (message != null)
             {

@@ -13,9 +13,9 @@ internal sealed class GrayscalePngCodec : ISerializableScan
 
 	private readonly CompressionTransform compression;
 
-	private readonly Buffer2<byte> bufferPool;
+	private readonly IArrayPool<byte> bufferPool;
 
-	public GrayscalePngCodec(Size3 size, CompressionTransform transform, Buffer2<byte> buffers)
+	public GrayscalePngCodec(Size3 size, CompressionTransform transform, IArrayPool<byte> buffers)
 	{
 		frameSize = size;
 		compression = transform;

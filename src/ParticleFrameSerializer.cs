@@ -6,14 +6,14 @@ using System.IO;
 /// </summary>
 internal static class ParticleFrameSerializer
 {
-    public static void Write(BinaryWriter writer, ParticleFrame frame, Buffer2<byte> buffer)
+    public static void Write(BinaryWriter writer, ParticleFrame frame, IArrayPool<byte> buffer)
     {
         var codec = WriterFactory.CreateStreamWriter(frame, buffer);
         BinaryExtensions3.WriteInt32Value<BlockKind>(writer, codec.GetBlockKind());
         BinaryRecordExtensions.WriteRecord(writer, 211, b => { codec.WriteBody(frame.values, b); });
     }
 
-    public static void ReadInto(BinaryReader reader, ParticleFrame frame, Buffer2<byte> buffer)
+    public static void ReadInto(BinaryReader reader, ParticleFrame frame, IArrayPool<byte> buffer)
     {
         BlockKind kind = BinaryExtensions3.ReadEnumInt32<BlockKind>(reader, false);
         var codec = WriterFactory.CreateWriter(frame, kind, buffer);

@@ -31,7 +31,7 @@ sealed class PostureReportLoader
     Record r;
     // The reader and file are closed before processing starts.
     using ( var br = new BinaryReader ( File.OpenRead ( a ) ) )
-      r = RecordSerializer2.ReadRecord ( br, null );
+      r = RecordSerializer.ReadRecord ( br, null );
 
     return r;
     }

@@ -82,7 +82,7 @@ public sealed class PostureViewScene : SceneBase
         this.GetChildren().Add(this.trackingPointsDisplayProjectionPoint);
 
         // Box-man
-        this.boxManSkeleton = new SkeletonRenderer2(this.GetServices());
+        this.boxManSkeleton = new BoneBoxRenderer(this.GetServices());
         this.GetChildren().Add(this.boxManSkeleton);
 
         // Body plot
@@ -707,7 +707,7 @@ public sealed class PostureViewScene : SceneBase
     private readonly SkeletonRenderer skeleton;
     private readonly OverlayRenderer trackingPointsDisplay;
     private readonly PlaneShadowRenderer trackingPointsDisplayProjectionPoint;
-    private readonly SkeletonRenderer2 boxManSkeleton;
+    private readonly BoneBoxRenderer boxManSkeleton;
     private readonly BodyJointRenderer bodyPlot;
     private readonly DepthSmoothingRenderer bodyDepthMap;
     private readonly CrosshairRenderer plumbline;

@@ -61,7 +61,7 @@ public abstract class ReportPage : ChartBase, IPageSource, IPrintable
     public void Draw(XGraphics g, DrawContext context)
     {
         // The frame is sized from this page's own dimensions in millimetres.
-        ReportPage2 page = new ReportPage2(Culture, PageExtensions.GetDimensions(this, XGraphicsUnit.Millimeter));
+        PageFrame page = new PageFrame(Culture, PageExtensions.GetDimensions(this, XGraphicsUnit.Millimeter));
         page.SetFooterText(HeaderText);
         page.SetHeaderText(Caption);
         // Passes null when no number was set.

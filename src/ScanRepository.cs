@@ -137,7 +137,7 @@ internal sealed class ScanRepository : IScanServiceClient
                         // leaveOpen is true so the reader does not close the stream that is
                         // written out below.
                         using (var reader = new BinaryReader(ms, Encoding.Default, true))
-                            RecordSerializer2.ReadRecordOptional(reader, null);
+                            RecordSerializer.ReadRecordOptional(reader, null);
                         m_localStorage.CreateScan(descriptor.ScanIdentity, descriptor.OwnerOrgUnit, false);
                     }
 

@@ -8,7 +8,7 @@ internal static class SceneStateSerializer
     private const short SnapshotItemId = 110;
     private const short NodeItemId = 180;
 
-    public static void WriteSceneState(this BinaryWriter writer, TrackingSession session, Buffer2<byte> blob)
+    public static void WriteSceneState(this BinaryWriter writer, TrackingSession session, IArrayPool<byte> blob)
     {
         BinaryRecordExtensions.WriteRecord(writer, SceneHeaderRecordId, w =>
         {
@@ -28,7 +28,7 @@ internal static class SceneStateSerializer
             BinaryRecordExtensions.WriteItems<TileView>(w, NodeItemId, new[] { session.GetMetricsTracker() },
                 (nodeWriter, node) => BinaryStreamExtensions.Write(nodeWriter, node, blob)));
     }
-    public static void ReadSceneState(this BinaryReader reader, TrackingSession session, Buffer2<byte> blob)
+    public static void ReadSceneState(this BinaryReader reader, TrackingSession session, IArrayPool<byte> blob)
     {
         BinaryRecordExtensions.ReadRecord(reader, SceneHeaderRecordId, (r, slice) =>
         {

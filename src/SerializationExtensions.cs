@@ -2,7 +2,7 @@ using System.IO;
 
 internal static class SerializationExtensions
 {
-    public static void WriteElementTree(this BinaryWriter writer, ReportState state, Buffer2<byte> buffer)
+    public static void WriteElementTree(this BinaryWriter writer, ReportState state, IArrayPool<byte> buffer)
     {
         HeaderCodec.WriteDescriptor(writer, state.GetProvider());
         BinaryExtensions3.WriteNullableString(writer, state.GetTitle());
@@ -34,7 +34,7 @@ internal static class SerializationExtensions
             });
     }
 
-    public static ReportState ReadElementTree(this BinaryReader reader, Buffer2<byte> buffer)
+    public static ReportState ReadElementTree(this BinaryReader reader, IArrayPool<byte> buffer)
     {
         BodyModelDescriptor descriptor = HeaderCodec.ReadDescriptor(reader, true);
         ReportState state = new ReportState(descriptor);

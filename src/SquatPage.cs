@@ -91,7 +91,7 @@ public sealed class SquatPage : ReportPage
                                          new XPoint(123, 102), 
                                          g => hip.Draw(g, pContext));
       // Details go beside the left chart. Risk notes go beside the right chart.
-      var details = PostureReportBuilder3.CreateDetails(Bundle, Culture);
+      var details = SquatAngleTable.ForSquatLeft(Bundle, Culture);
       GraphicsExtensions.WithTranslation(pGraphics,
                                          new XPoint(188, 77),
                                          g => details.Draw(g, pContext));
@@ -123,7 +123,7 @@ public sealed class SquatPage : ReportPage
       GraphicsExtensions.WithTranslation(pGraphics,
                                          new XPoint(123, 102 + nextScalableYStart),
                                          g => rightHip.Draw(g, pContext));
-      var risk = PostureReportBuilder3.CreateRisk(Bundle, Culture);
+      var risk = SquatAngleTable.ForSquatRight(Bundle, Culture);
       GraphicsExtensions.WithTranslation(pGraphics,
                                          new XPoint(188, 77 + nextScalableYStart),
                                          g => risk.Draw(g, pContext));

@@ -104,7 +104,7 @@ public sealed class SvgShapeRenderer : CustomShapeRenderer
                 gfx.TranslateTransform(-clipRect.Left, -clipRect.Top);
 
                 //Draw.
-                SvgPdfExtensions2.DrawDocument(gfx, _svgDocument);
+                SvgDocumentExtensions.DrawDocument(gfx, _svgDocument);
                 }
                 finally
                 {
@@ -138,8 +138,8 @@ public sealed class SvgShapeRenderer : CustomShapeRenderer
 
                 XUnit scaledHeight = shapeHeight, scaledWidth = shapeWidth;
 
-                var svgRect = SvgPdfExtensions2.GetViewBoxRect(_svgDocument);
-                var scaleFactor = SvgPdfExtensions2.GetSizeInPoints(_svgDocument);
+                var svgRect = SvgDocumentExtensions.GetViewBoxRect(_svgDocument);
+                var scaleFactor = SvgDocumentExtensions.GetSizeInPoints(_svgDocument);
 
                 // scaleFactor is used as viewBox units per inch, so the natural size in points
                 // follows. A 192-unit wide viewBox at 96 units per inch gives 2 inches, or 144 pt.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Treats matrices as equal when every cell is within the tolerance; the default is 1e-06.
 /// </summary>
-internal sealed class ToleranceMatrixComparer : IEqualityComparer<Matrix2>
+internal sealed class ToleranceMatrixComparer : IEqualityComparer<DenseMatrix>
 {
     private readonly DoubleTolerance _doubleEq;
 
@@ -17,12 +17,12 @@ internal sealed class ToleranceMatrixComparer : IEqualityComparer<Matrix2>
         return _doubleEq.GetTolerance();
     }
 
-    public bool Equals(Matrix2 x, Matrix2 y)
+    public bool Equals(DenseMatrix x, DenseMatrix y)
     {
         return ElementsEqual(ref x, ref y);
     }
 
-    public bool ElementsEqual(ref Matrix2 matX, ref Matrix2 matY)
+    public bool ElementsEqual(ref DenseMatrix matX, ref DenseMatrix matY)
     {
         // Row and column counts must match, and the first differing cell ends the loop.
         if (matX.GetRows() != matY.GetRows() || matX.GetColumns() != matY.GetColumns())
@@ -38,7 +38,7 @@ internal sealed class ToleranceMatrixComparer : IEqualityComparer<Matrix2>
         return true;
     }
 
-    public int GetHashCode(Matrix2 matrix)
+    public int GetHashCode(DenseMatrix matrix)
     {
         var hashCode = 0;
         for (var i = 0; i < matrix.GetRows(); i++)

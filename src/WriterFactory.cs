@@ -82,7 +82,7 @@ static class WriterFactory
     /// Interleaved needs a grid. Without one, or for any other encoding, NotSupportedException is
     /// thrown.
     /// </summary>
-    public static ISerializableScan CreateWriter(CompressionTransform codec, Buffer2<byte> buffer, ConversionFlags encoding, Size3? grid)
+    public static ISerializableScan CreateWriter(CompressionTransform codec, IArrayPool<byte> buffer, ConversionFlags encoding, Size3? grid)
     {
         ISerializableScan writer;
 
@@ -105,7 +105,7 @@ static class WriterFactory
         return writer;
     }
 
-    public static ISerializableScan CreateWriter(this TileView view, ConversionFlags encoding, int encoded, Buffer2<byte> buffer)
+    public static ISerializableScan CreateWriter(this TileView view, ConversionFlags encoding, int encoded, IArrayPool<byte> buffer)
     {
         ISerializableScan writer;
 
@@ -119,7 +119,7 @@ static class WriterFactory
     /// <summary>
     /// kind is expected to come from Pack. CreateCodec then checks the codec number.
     /// </summary>
-    public static ISerializableScan CreateWriter(this TileView view, BlockKind kind, Buffer2<byte> buffer)
+    public static ISerializableScan CreateWriter(this TileView view, BlockKind kind, IArrayPool<byte> buffer)
     {
         int number;
         ConversionFlags encoding;
@@ -131,12 +131,12 @@ static class WriterFactory
     /// <summary>
     /// Always uses Interleaved with codec 15, so the view must report a cell grid.
     /// </summary>
-    public static ISerializableScan CreateStreamWriter(this TileView view, Buffer2<byte> buffer)
+    public static ISerializableScan CreateStreamWriter(this TileView view, IArrayPool<byte> buffer)
     {
         return view.CreateWriter(ConversionFlags.Interleaved, 15, buffer);
     }
 
-    public static ISerializableScan CreateWriter(this ParticleFrame frame, ConversionFlags encoding, int encoded, Buffer2<byte> buffer)
+    public static ISerializableScan CreateWriter(this ParticleFrame frame, ConversionFlags encoding, int encoded, IArrayPool<byte> buffer)
     {
         ISerializableScan writer;
 
@@ -147,7 +147,7 @@ static class WriterFactory
         return writer;
     }
 
-    public static ISerializableScan CreateWriter(this ParticleFrame frame, BlockKind kind, Buffer2<byte> buffer)
+    public static ISerializableScan CreateWriter(this ParticleFrame frame, BlockKind kind, IArrayPool<byte> buffer)
     {
         int number;
         ConversionFlags encoding;
@@ -159,7 +159,7 @@ static class WriterFactory
     /// <summary>
     /// Makes the same fixed choice as the TileView overload, so the frame must report a cell grid.
     /// </summary>
-    public static ISerializableScan CreateStreamWriter(this ParticleFrame frame, Buffer2<byte> buffer)
+    public static ISerializableScan CreateStreamWriter(this ParticleFrame frame, IArrayPool<byte> buffer)
     {
         return frame.CreateWriter(ConversionFlags.Interleaved, 15, buffer);
     }

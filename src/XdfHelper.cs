@@ -11,7 +11,7 @@ internal static class XdfHelper
   /// Writes record 131 (header), then 132 (sets), then 133 (failure reasons). ReadExercises expects
   /// this order.
   /// </summary>
-  public static void WriteExercises(this BinaryWriter BinaryWriter, ExerciseRecord Exercise, Buffer2<byte> Buffer)
+  public static void WriteExercises(this BinaryWriter BinaryWriter, ExerciseRecord Exercise, IArrayPool<byte> Buffer)
   {
     BinaryRecordExtensions.WriteRecord(BinaryWriter, 131, Writer =>
     {
@@ -52,7 +52,7 @@ internal static class XdfHelper
   public static void ReadExercises(
     this BinaryReader BinaryReader
     , ExerciseRecord Exercise
-    , Buffer2<byte> Buffer
+    , IArrayPool<byte> Buffer
   )
   {
     var RecordCount = 0;

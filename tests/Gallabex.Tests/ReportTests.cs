@@ -56,7 +56,7 @@ public class ReportTests
 		Assert.DoesNotContain("1 1 0 rg", content);
 		Assert.Contains(" c\n", content);
 		// 20 mm over 200 view box units: 254 units to the inch.
-		XVector unitsPerInch = SvgPdfExtensions2.GetSizeInPoints(svg);
+		XVector unitsPerInch = SvgDocumentExtensions.GetSizeInPoints(svg);
 		Assert.Equal(254, unitsPerInch.X, 6);
 		Assert.Equal(254, unitsPerInch.Y, 6);
 	}

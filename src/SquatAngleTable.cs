@@ -16,54 +16,54 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
 /// <summary>
-/// Generates a section of a posture report.
+/// The angle table of a squat on both legs, on the left leg or on the right leg.
 /// </summary>
-internal sealed class PostureReportBuilder3 : DrawableElement 
+internal sealed class SquatAngleTable : DrawableElement 
 {
     private readonly PostureExerciseBase analyzer;
-    private ReportKind2 kind;
+    private SquatKind kind;
 
-    private PostureReportBuilder3(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture, ReportKind2 reportKind) : base(culture) 
+    private SquatAngleTable(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture, SquatKind reportKind) : base(culture) 
     {
         kind = reportKind;
 
         // Any kind outside these three leaves analyzer null.
         switch (reportKind)
         {
-            case ReportKind2.Body:
+            case SquatKind.Body:
                 analyzer = bundle.GetSquat();
                 break;
-            case ReportKind2.Trunk:
+            case SquatKind.Trunk:
                 analyzer = bundle.GetSquatLeft();
                 break;
-            case ReportKind2.Stillness:
+            case SquatKind.Stillness:
                 analyzer = bundle.GetSquatRight();
                 break;
         }
     }
 
     /// <summary>
-    /// Prepares a new report based on the body analysis.
+    /// The table of the squat on both legs.
     /// </summary>
-    public static PostureReportBuilder3 CreateSummary(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
+    public static SquatAngleTable ForSquat(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
     {
-        return new PostureReportBuilder3(bundle, culture, ReportKind2.Body);
+        return new SquatAngleTable(bundle, culture, SquatKind.Body);
     }
 
     /// <summary>
-    /// Prepares a new report based on the trunk analysis.
+    /// The table of the squat on the left leg.
     /// </summary>
-    public static PostureReportBuilder3 CreateDetails(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
+    public static SquatAngleTable ForSquatLeft(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
     {
-        return new PostureReportBuilder3(bundle, culture, ReportKind2.Trunk);
+        return new SquatAngleTable(bundle, culture, SquatKind.Trunk);
     }
 
     /// <summary>
-    /// Prepares a new report based on the stillness analysis.
+    /// The table of the squat on the right leg.
     /// </summary>
-    public static PostureReportBuilder3 CreateRisk(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
+    public static SquatAngleTable ForSquatRight(Gallabex.PostureAssessment.AssessmentBundle bundle, System.Globalization.CultureInfo culture)
     {
-        return new PostureReportBuilder3(bundle, culture, ReportKind2.Stillness);
+        return new SquatAngleTable(bundle, culture, SquatKind.Stillness);
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ internal sealed class PostureReportBuilder3 : DrawableElement
             .DrawCellText(0, 2, Localize(() => Gallabex.Reports.Properties.Resources.LeftShoulder), 1, 2)
             .DrawCellText(0, 4, Localize(() => Gallabex.Reports.Properties.Resources.RightShoulder), 1, 2)
             .SetAlignment(CellAlignment.Center);
-        var mirrored = kind == ReportKind2.Stillness;
+        var mirrored = kind == SquatKind.Stillness;
         FillAngleRows(table, analyzer.HipsToCenterAngle().Value, 0, mirrored);
         FillAngleRows(table, analyzer.ShoulderLeftToCenterAngle().Value, 2, mirrored);
         FillAngleRows(table, analyzer.ShoulderRightToCenterAngle().Value, 4, mirrored);
@@ -127,7 +127,7 @@ internal sealed class PostureReportBuilder3 : DrawableElement
         return NumberFormatting.ToRoundedInt(upper ? negated : negated - Math.PI);
     }
 
-    private enum ReportKind2 
+    private enum SquatKind 
     { 
         Body,
         Trunk,

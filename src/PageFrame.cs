@@ -2,14 +2,14 @@ using System.Globalization;
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
 
-internal sealed class ReportPage2 : DrawableElement
+internal sealed class PageFrame : DrawableElement
 {
   private readonly XSize pageSize;
   private string headerText;
   private string footerText;
   private int? pageNumber;
 
-  public ReportPage2(CultureInfo cultureInfo, XSize pageSize) : base(cultureInfo)
+  public PageFrame(CultureInfo cultureInfo, XSize pageSize) : base(cultureInfo)
   {
     this.pageSize = pageSize;
   }
@@ -138,4 +138,4 @@ internal sealed class ReportPage2 : DrawableElement
     // box.
     GraphicsExtensions.DrawAlignedText(graphics, ReportStyle.NoteStyle, centerX, centerY, pageNumberText, XStringAlignment.Far, XLineAlignment.BaseLine);
   } // RenderReportPageNumber
-} // ReportPage2
+} // PageFrame

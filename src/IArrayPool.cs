@@ -2,7 +2,7 @@
 /// A source of temporary arrays. Rent may return a longer array than asked for; RentExact returns
 /// one of exactly the given length.
 /// </summary>
-internal interface Buffer2<T> where T : struct
+internal interface IArrayPool<T> where T : struct
 {
     T[] Rent(int size);
 

@@ -2,7 +2,7 @@
 /// Dense row-major matrix: element (i, j) is stored at values[i * columns + j]. With 3 columns, (1,
 /// 2) sits at index 5.
 /// </summary>
-internal sealed class Matrix2
+internal sealed class DenseMatrix
 {
     private int rows;
     private int columns;
@@ -13,7 +13,7 @@ internal sealed class Matrix2
     /// </summary>
     /// <param name="rowCount"></param>
     /// <param name="columnCount"></param>
-    public Matrix2(int rowCount, int columnCount)
+    public DenseMatrix(int rowCount, int columnCount)
     {
         rows = rowCount;
         columns = columnCount;
@@ -25,7 +25,7 @@ internal sealed class Matrix2
     /// Create a copy of the given matrix
     /// </summary>
     /// <param name="matrix"></param>
-    public Matrix2(Matrix2 matrix)
+    public DenseMatrix(DenseMatrix matrix)
     {
         rows = matrix.rows;
         columns = matrix.columns;
@@ -69,9 +69,9 @@ internal sealed class Matrix2
     /// Identity matrix of size n
     /// </summary>
     /// <returns></returns>
-    public static Matrix2 Identity(int n)
+    public static DenseMatrix Identity(int n)
     {
-        Matrix2 identity = new Matrix2(n, n);
+        DenseMatrix identity = new DenseMatrix(n, n);
         for (int index = 0; index < n; index++)
         {
             identity.values[index * n + index] = 1;
@@ -98,13 +98,13 @@ internal sealed class Matrix2
     /// <summary>
     /// Invert a matrix
     /// </summary>
-    public Matrix2 Inverse()
+    public DenseMatrix Inverse()
     {
         // Gauss-Jordan elimination on a copy, so this matrix is left unchanged. Each row operation
         // on work is mirrored on result, which starts as the identity and ends as the inverse. The
         // matrix must be square, since rows serves as the size.
-        Matrix2 work = new Matrix2(this);
-        Matrix2 result = Identity(rows);
+        DenseMatrix work = new DenseMatrix(this);
+        DenseMatrix result = Identity(rows);
         for (int col = 0; col < rows; col++)
         {
             // Starting below any absolute value guarantees the first candidate row is chosen, so
@@ -190,11 +190,11 @@ internal sealed class Matrix2
     /// <param name="a"></param>
     /// <param name="b"></param>
     /// <returns></returns>
-    public static Matrix2 operator *(Matrix2 a, Matrix2 b)
+    public static DenseMatrix operator *(DenseMatrix a, DenseMatrix b)
     {
         // a.columns must equal b.rows; the result is a.rows by b.columns. bIndex steps by
         // b.columns to walk down one column of b.
-        Matrix2 result = new Matrix2(a.rows, b.columns);
+        DenseMatrix result = new DenseMatrix(a.rows, b.columns);
         for (int row = 0; row < result.rows; row++)
         {
             int aOffset = row * a.columns;
@@ -222,7 +222,7 @@ internal sealed class Matrix2
     /// <param name="a"></param>
     /// <param name="v"></param>
     /// <returns></returns>
-    public static DoubleVector operator *(Matrix2 a, DoubleVector v)
+    public static DoubleVector operator *(DenseMatrix a, DoubleVector v)
     {
         DoubleVector result = new DoubleVector(a.rows);
         for (int row = 0; row < a.rows; row++)
@@ -246,9 +246,9 @@ internal sealed class Matrix2
     /// <param name="a"></param>
     /// <param name="factor"></param>
     /// <returns></returns>
-    public static Matrix2 operator *(Matrix2 a, double factor)
+    public static DenseMatrix operator *(DenseMatrix a, double factor)
     {
-        Matrix2 result = new Matrix2(a.rows, a.columns);
+        DenseMatrix result = new DenseMatrix(a.rows, a.columns);
         for (int row = 0; row < result.rows; row++)
         {
             for (int col = 0; col < result.columns; col++)
@@ -266,9 +266,9 @@ internal sealed class Matrix2
     /// <param name="a"></param>
     /// <param name="b"></param>
     /// <returns></returns>
-    public static Matrix2 operator +(Matrix2 a, Matrix2 b)
+    public static DenseMatrix operator +(DenseMatrix a, DenseMatrix b)
     {
-        Matrix2 result = new Matrix2(a.rows, b.columns);
+        DenseMatrix result = new DenseMatrix(a.rows, b.columns);
         for (int row = 0; row < result.rows; row++)
         {
             for (int col = 0; col < result.columns; col++)
@@ -286,9 +286,9 @@ internal sealed class Matrix2
     /// <param name="a"></param>
     /// <param name="b"></param>
     /// <returns></returns>
-    public static Matrix2 operator -(Matrix2 a, Matrix2 b)
+    public static DenseMatrix operator -(DenseMatrix a, DenseMatrix b)
     {
-        Matrix2 result = new Matrix2(a.rows, b.columns);
+        DenseMatrix result = new DenseMatrix(a.rows, b.columns);
         for (int row = 0; row < result.rows; row++)
         {
             for (int col = 0; col < result.columns; col++)
@@ -337,9 +337,9 @@ internal sealed class Matrix2
     /// <summary>
     /// Yields the same independent copy as the copy constructor.
     /// </summary>
-    public Matrix2 Clone()
+    public DenseMatrix Clone()
     {
-        Matrix2 matrix = new Matrix2(GetRows(), GetColumns());
+        DenseMatrix matrix = new DenseMatrix(GetRows(), GetColumns());
         for (int index = 0; index < values.Length; ++index)
         {
             matrix.values[index] = values[index];
@@ -352,10 +352,10 @@ internal sealed class Matrix2
     /// Transpose of the matrix
     /// </summary>
     /// <returns></returns>
-    public Matrix2 Transpose()
+    public DenseMatrix Transpose()
     {
         // The result is columns by rows: element (r, c) moves to (c, r).
-        Matrix2 result = new Matrix2(GetColumns(), GetRows());
+        DenseMatrix result = new DenseMatrix(GetColumns(), GetRows());
         for (int row = 0; row < rows; row++)
         {
             for (int col = 0; col < columns; ++col)

@@ -4,7 +4,7 @@ using Svg;
 /// <summary>
 /// Size and drawing of a whole SVG document.
 /// </summary>
-internal static class SvgPdfExtensions2
+internal static class SvgDocumentExtensions
 {
     public static void DrawDocument(XGraphics graphics, SvgDocument document)
     {

@@ -6,11 +6,11 @@ using SharpDX.Toolkit.Graphics;
 /// Draws each body part as a box stretched from its distal joint to its proximal joint, using the
 /// snapshot in BodyState at the moment Draw runs.
 /// </summary>
-internal sealed class SkeletonRenderer2 : RenderComponent
+internal sealed class BoneBoxRenderer : RenderComponent
 {
 	#region Constructor
 
-	public SkeletonRenderer2( IServiceRegistry registry ) : base( registry )
+	public BoneBoxRenderer( IServiceRegistry registry ) : base( registry )
 	{
 		Enabled = true;
 		Visible = true;
