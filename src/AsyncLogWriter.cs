@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 
-using Gallabex.BaseDataTypes;
 
 /// <summary>
 /// Document writer that forwards text to an inner writer on a background thread, so that

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 internal sealed class CellGrid : GridRenderer
 {
     private PlaneEquation plane;

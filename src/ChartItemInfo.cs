@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 public sealed class ChartItemInfo
 {
     private readonly int index;

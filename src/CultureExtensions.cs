@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Concurrent;
-using System.Threading;
-
 using Gallabex.BaseDataTypes;
 
 internal static class CultureExtensions

@@ -1,9 +1,5 @@
-using System;
-using System.Linq;
 using MigraDoc.DocumentObjectModel.Shapes;
 using MigraDoc.Rendering;
-using Gallabex.BaseDataTypes;
-using Gallabex.PostureAssessment.TrackingPoints;
 
 sealed class CustomShapeRenderInfo : ShapeRenderInfo
 {

@@ -1,12 +1,5 @@
 using MigraDoc.DocumentObjectModel.Shapes;
 using MigraDoc.Rendering;
-using PdfSharp.Drawing;
-using Gallabex.BaseDataTypes;
-using Gallabex.BaseDataTypes.Settings;
-using Gallabex.PostureAssessment;
-using Gallabex.Reports.Drawing;
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 public sealed class D3DImagePresenter : SharpDX.Toolkit.Graphics.GraphicsPresenter
 {
     private SharpDX.Toolkit.Graphics.RenderTarget2D backBuffer;

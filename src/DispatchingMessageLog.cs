@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 internal sealed class DispatchingMessageLog : ObservableObject, System.IDisposable
 {
     private readonly MemoryTraceListener listener;

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 /// <summary>
 /// The fields hold radians, while the Get and Set methods work in degrees.
 /// </summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Gallabex.BaseDataTypes;
-using Gallabex.PostureAssessment.TrackingPoints;
 
 /// <summary>
 /// Quickhull-style convex hull and shoelace polygon area over 2D points.

@@ -1,9 +1,6 @@
 using Gallabex.BaseDataTypes;
-using Gallabex.AssessmentShared;
 using System;
 using System.Globalization;
-using Gallabex.PostureAssessment;
-using Gallabex.PostureStatisticsCalculation;
 
 // Key helpers for person and scan identities.
 internal static class IdentityTextExtensions

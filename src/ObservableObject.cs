@@ -1,11 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using Gallabex.Visualization.Scene3D;
-using Properties = Gallabex.BaseDataTypes.Properties;
 
 public class ObservableObject : INotifyPropertyChanged
 {

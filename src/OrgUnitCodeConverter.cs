@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics.Contracts;
 using Gallabex.BaseDataTypes;
 
 /// <summary>

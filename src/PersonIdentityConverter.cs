@@ -1,12 +1,7 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Globalization;
-using System.Net;
-using System.Reflection;
-using System.Threading;
 using Gallabex.BaseDataTypes;
-using Gallabex.Utilities;
  
 internal sealed class PersonIdentityConverter : TypeConverter
 {

@@ -1,9 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
-using System.Threading.Tasks;
-
 internal sealed class PointCloudRenderer : RenderComponent
 {
     private readonly SharpDX.Color color;

@@ -1,6 +1,4 @@
 using Gallabex.BaseDataTypes;
-using Gallabex.PostureAssessment.TrackingPoints;
-using System.Collections.Generic;
 
 /// <summary>
 /// Checks the tracked points of exercise sets and logs matching sets.

@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Windows.Threading;
-using Gallabex.BaseDataTypes;
 
 /// <summary>
 /// Report block that draws the rotation markers centred in a LeftMargin-sized square at the origin,

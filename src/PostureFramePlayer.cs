@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.Windows.Threading;
-using Gallabex.BaseDataTypes;
 
 /// <summary>
 /// Steps through the frames of an exercise and pushes each one to the scene on the dispatcher at

@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Linq.Expressions;
-using System.Windows;
 using Gallabex.BaseDataTypes;
 using Gallabex.PostureAssessment;
-using Gallabex.PostureAssessment.SupportClasses;
-using Gallabex.PostureStatisticsCalculation;
 using PdfSharp.Drawing;
-using Gallabex.Reports;
 
 // Overlaying different statements in the appropriate place where needed or
 // appropriate

@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.Windows.Threading;
 using Gallabex.BaseDataTypes;
 
 /// <summary>

@@ -1,8 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Net.Mail;
-using System.Text.RegularExpressions;
  
 internal sealed class SampleToleranceComparer : IEqualityComparer<PlaneEquation>
 {

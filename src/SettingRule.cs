@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using Gallabex.Visualization.Scene3D;
 using Properties = Gallabex.BaseDataTypes.Properties;
 
 public abstract class SettingRule

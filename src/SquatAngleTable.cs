@@ -1,18 +1,6 @@
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.Rendering;
 using PdfSharp.Drawing;
-using Gallabex.BaseDataTypes;
-using Gallabex.BaseDataTypes.Settings;
-using Gallabex.PostureAssessment;
 using Gallabex.Reports.Drawing;
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
-using System.Windows;
-using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using MigraDoc.DocumentObjectModel;
 using MigraDoc.Rendering;
 using PdfSharp.Drawing;
 using Svg;

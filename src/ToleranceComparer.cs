@@ -1,8 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Windows.Threading;
-using Gallabex.BaseDataTypes;
 
 /// <summary>
 /// Treats two points as equal when both X and Y match within the tolerance held by DoubleTolerance.

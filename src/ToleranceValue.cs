@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-using Gallabex.BaseDataTypes;
 using static System.Math;
 
 

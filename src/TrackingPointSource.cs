@@ -1,4 +1,3 @@
-using Gallabex.BaseDataTypes;
 using Gallabex.PostureAssessment.TrackingPoints;
 using System.Collections.Generic;
 

@@ -1,11 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Globalization;
 using System.Net;
 using System.Reflection;
 using System.Threading;
-using Gallabex.BaseDataTypes;
 using Gallabex.Utilities;
  
 public sealed class UpdateChecker

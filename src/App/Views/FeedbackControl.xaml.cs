@@ -2,8 +2,6 @@ namespace App.Views
 {
     using System;
     using System.ComponentModel;
-    using System.Linq;
-    using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Threading;

@@ -1,6 +1,3 @@
-using System;
-using System.Windows.Data;
-
 namespace App.Views
 {
     public sealed partial class ReportHeaderControl : System.Windows.Controls.UserControl

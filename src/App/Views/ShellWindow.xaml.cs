@@ -6,7 +6,6 @@ namespace App.Views
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Threading;
     
     
     internal sealed partial class ShellWindow : System.Windows.Window {
