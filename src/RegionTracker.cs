@@ -122,14 +122,7 @@ internal sealed partial class RegionTracker
     }
     public void ClearState()
     {
-        _lastFrames = null;
-        _frameCount = 0;
-        _lastAnalysis = TrackState.Unknown;
-        Threshold = ThresholdDefault();
-        lock (LastFrameAnalysisLock)
-        {
-            LastFrameAnalysis = null;
-        }
+        Reset();
     }
     /// <summary>
     /// The filter and mask buffers persist across frames because HPFilter smooths against their
