@@ -31,9 +31,12 @@ internal sealed class CommandLineOptions
     {
       _Log.Info("Number of arguments: ");
 
+      // The value that follows the password flag is logged masked.
+      string Previous = null;
       foreach (var Arg in Items)
       {
-        _Log.Info(Arg);
+        _Log.Info(string.Compare(Previous, "-UserSetScanPassword", StringComparison.InvariantCultureIgnoreCase) == 0 ? "********" : Arg);
+        Previous = Arg;
       }
 
 
