@@ -95,7 +95,7 @@ public struct FixedValue : IComparable<FixedValue>, IFormattable {
         if (!second.IsValid) {
             return first;
         }
-        if (first.Thousandths > second.Thousandths) {
+        if (first.Thousandths < second.Thousandths) {
             return first;
         }
         return second;
@@ -109,7 +109,7 @@ public struct FixedValue : IComparable<FixedValue>, IFormattable {
         if (!second.IsValid) {
             return first;
         }
-        if (first.Thousandths < second.Thousandths) {
+        if (first.Thousandths > second.Thousandths) {
             return first;
         }
         return second;

@@ -137,4 +137,12 @@ public class ScanFileTests
 		Assert.Equal(new Size3(3, 3), view.GetCellGrid());
 		Assert.Equal(view.GetTiles().Select(t => t.Thousandths), read.Select(t => t.Thousandths));
 	}
+
+	[Fact]
+	public void FixedValueMinAndMaxPickTheSmallerAndTheLargerValue()
+	{
+		FixedValue small = FixedValue.FromDouble(1.5), large = FixedValue.FromDouble(2.5);
+		Assert.Equal(small.Thousandths, FixedValue.Min(large, small).Thousandths);
+		Assert.Equal(large.Thousandths, FixedValue.Max(small, large).Thousandths);
+	}
 }
