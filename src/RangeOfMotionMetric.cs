@@ -34,9 +34,15 @@ sealed class RangeOfMotionMetric : TrackedExercise<double>
         // window's maximum is used instead.
         if (sideChartRenderingBeginFrame > sideChartRenderingEndFrame)
         {
-            maxValue = frameSink.EnumerateWindowFrames(GetExerciseId(),
-                    _trackingPoint, _capturedDataFilter.StartFrame, _capturedDataFilter.EndFrame).Select(v => v.X)
+            double? windowMax = frameSink.EnumerateWindowFrames(GetExerciseId(),
+                    _trackingPoint, _capturedDataFilter.StartFrame, _capturedDataFilter.EndFrame).Select(v => (double?)v.X)
                 .Max();
+            // A window with no tracked frames yields 0, as an edge with none does.
+            if (!windowMax.HasValue)
+            {
+                return 0;
+            }
+            maxValue = windowMax.Value;
         }
         else
         {

@@ -218,6 +218,14 @@ public class AnalysisTests
 		Assert.True(bundle.HasBalanceLeft() && bundle.HasBalanceRight() && bundle.HasSquatLeft() && bundle.HasSquatRight());
 		Assert.Equal(new[] { processor.GetResults().SideBendLeft, processor.GetResults().SideBendRight }, bundle.GetOrderedResults(ExerciseId.SideBend));
 		Assert.Null(bundle.GetBalanceLeftFailures());
+
+		// The synthetic capture has no depth, so no shoulder surface point is tracked: a side bend
+		// window shorter than ten frames then measures 0, as a longer one does.
+		ExerciseRanges shortBend = processor.GetResults();
+		shortBend.SideBendLeft = new FrameRange(shortBend.SideBendLeft.StartFrame, shortBend.SideBendLeft.StartFrame + 6, shortBend.SideBendLeft.FrameRate);
+		var shortBundle = new AssessmentBundle(capture.Record, processor.GetContext(), shortBend);
+		shortBundle.ExecuteAll();
+		Assert.Equal(0, shortBundle.GetSideBend().GetLeftHipAngle().Value);
 	}
 
 	[Fact]
