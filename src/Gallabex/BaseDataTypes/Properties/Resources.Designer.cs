@@ -312,7 +312,7 @@ namespace Gallabex.BaseDataTypes.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ask each time except if risk group is important.
+        ///   Looks up a localized string similar to Ask each time.
         /// </summary>
         internal static string EasyModeBehavior_AskAlways {
             get {
@@ -321,7 +321,7 @@ namespace Gallabex.BaseDataTypes.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ask each time.
+        ///   Looks up a localized string similar to Ask each time except if risk group is important.
         /// </summary>
         internal static string EasyModeBehavior_AskRiskGroup {
             get {
@@ -825,7 +825,7 @@ namespace Gallabex.BaseDataTypes.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No scan results or feedback after scan.
+        ///   Looks up a localized string similar to Feedback and summary report after scan.
         /// </summary>
         internal static string ScanResultsMode_FeedbackAndSummary {
             get {
