@@ -532,9 +532,6 @@ internal sealed class LassoSelector
 				lassoPath.EndFigure(pathFigure);
 			}
 			activepPathFiguresByTouchId.Clear();
-
-			// Clears the whole path, including figures drawn with mouse or stylus.
-			lassoPath.Clear();
 		}
 
 		private void PreviewTouchDown(object sender, TouchEventArgs e)
