@@ -224,6 +224,7 @@ public sealed class PostureViewScene : SceneBase
             this.bodyPlot.BodyDepthMap = null;
             this.bodyDepthMap.SetSampleWindow(null, 0);
             this.backgroundPlot.UpdateVertices(null);
+            this.background = null;
             this.plumbline.FrameAnalysis = null;
             this.cameraSystem.RotationOrigin = Vector3.Zero;
             this.feetDirectionsVisualizer.FrameAnalysis = null;
