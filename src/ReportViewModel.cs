@@ -57,9 +57,10 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 
 	public void Dispose()
 	{
+		// The timer runs from the constructor on, so it is stopped even when no drawing host was set.
+		saveTimer.Stop();
 		if (scanIdentity != null && UserDrawingHost != null)
 		{
-			saveTimer.Stop();
 			SaveUserDrawing(saveTimer, EventArgs.Empty);
 		}
 	}
@@ -424,7 +425,7 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 				{
 					try
 					{
-						PngBitmapDecoder decoder = new PngBitmapDecoder(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+						PngBitmapDecoder decoder = new PngBitmapDecoder(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
 						UserDrawingHost.SetPreview(decoder.Frames[0]);
 						// An unflagged payload is marked dirty so the next tick uploads it again.
 						drawingDirty = !payload.GetIsFlagged();
@@ -435,6 +436,11 @@ internal sealed class ReportViewModel : ObservableObject, IDisposable
 					}
 				}
 			}
+		}
+		catch (Exception ex)
+		{
+			// Logged only: this handler is async void, so a rethrow would end the process.
+			Log.Warning(ex, "The stored drawing could not be loaded.");
 		}
 		finally
 		{
