@@ -42,15 +42,17 @@ public sealed class CrashReporter
 
         // Throws when no trace listener instance exists, before anything is flushed or disposed.
         var traceListener = MemoryTraceListener.GetInstance() ?? throw new InvalidOperationException("No loader was found to load the crash parameter.");
-        traceListener.RemoveMessageLogged((s, e) =>
-        {
-            _crashHandlerReportProvider.WriteTo(e.GetMessage());
-        });
+        traceListener.RemoveMessageLogged(HandleMessageLogged);
 
         // Flush runs before Dispose so buffered lines are written. Stop runs on exit and must
         // not throw, so a writer that was never set is skipped.
         _crashHandlerReportProvider?.Flush();
         _crashHandlerReportProvider?.Dispose();
+    }
+
+    private void HandleMessageLogged(object sender, MemoryTraceListener.TraceMessageEventArgs e)
+    {
+        _crashHandlerReportProvider.WriteTo(e.GetMessage());
     }
 
     private void HandleAppCrash(object sender, ThreadCancelEventArgs e)
