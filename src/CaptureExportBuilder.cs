@@ -77,7 +77,7 @@ internal sealed class CaptureExportBuilder : JsonExportBase
 			Age = person.GetAge(),
 			WeightKg = person.GetWeight(),
 			DominantSide = person.GetDominantSide(),
-			HasFalls = person.GetIsConsentGiven(),
+			HasFalls = person.GetHasFalls(),
 			DiscomfortAreas = person.GetMeasurements().ToArray(),
 			EvaluatedHeight = RoundTo(this.bundle.GetMotionMetric(), 2),
 		};

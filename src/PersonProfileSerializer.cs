@@ -25,7 +25,7 @@ internal static class PersonProfileSerializer
         }
 
         BinaryExtensions3.WriteInt32Value(writer, profile.GetDominantSide());
-        BinaryExtensions3.WriteNullable<bool>(writer, profile.GetIsConsentGiven(), (w, value) => w.Write(value));
+        BinaryExtensions3.WriteNullable<bool>(writer, profile.GetHasFalls(), (w, value) => w.Write(value));
 
         DiscomfortArea[] areas = profile.GetMeasurements().ToArray();
         writer.Write(areas.Length);
@@ -55,7 +55,7 @@ internal static class PersonProfileSerializer
         profile.SetLanguages(languages);
 
         profile.SetDominantSide(BinaryExtensions3.ReadEnumInt32<DominantSide>(reader, false));
-        profile.SetIsConsentGiven(BinaryExtensions3.ReadNullable<bool>(reader, r => r.ReadBoolean()));
+        profile.SetHasFalls(BinaryExtensions3.ReadNullable<bool>(reader, r => r.ReadBoolean()));
 
         DiscomfortArea[] areas = new DiscomfortArea[reader.ReadInt32()];
         for (int i = 0; i < areas.Length; i++)

@@ -204,7 +204,7 @@ public sealed class SettingsEditorViewModel : ObservableObject
         }
     }
 
-    private async Task<SettingViewModel> CreateEditorAsync(SettingCode code, bool isReadOnly)
+    private async Task<SettingViewModel> CreateEditorAsync(SettingCode code, bool isEditable)
     {
         SettingDefinition definition = SettingDefinition.Find(code);
         // Unknown code: no editor is created.
@@ -215,17 +215,17 @@ public sealed class SettingsEditorViewModel : ObservableObject
         SettingViewModel setting;
         // The first matching rule type wins; any other rule falls back to a plain text editor.
         if (definition.GetValidator() is SettingRule.BooleanRule)
-        { setting = new YesNoSettingViewModel(definition, isReadOnly); }
+        { setting = new YesNoSettingViewModel(definition, isEditable); }
         else if (definition.GetValidator() is SettingRule.MultilineTextRule)
-        { setting = new MultilineTextSettingItem(definition, isReadOnly); }
+        { setting = new MultilineTextSettingItem(definition, isEditable); }
         else if (definition.GetValidator() is SettingRule.IntegerRangeRule)
-        { setting = new IntRangeOption(definition, isReadOnly); }
+        { setting = new IntRangeOption(definition, isEditable); }
         else if (definition.GetValidator() is SettingRule.EnumRule)
-        { setting = new EnumSettingViewModel(definition, isReadOnly); }
+        { setting = new EnumSettingViewModel(definition, isEditable); }
         else if (definition.GetValidator() is SettingRule.ImageFormatRule)
-        { setting = new ImageSettingItem(definition, isReadOnly, fUserInteractionService); }
+        { setting = new ImageSettingItem(definition, isEditable, fUserInteractionService); }
         else
-        { setting = new TextSettingItem(definition, isReadOnly); }
+        { setting = new TextSettingItem(definition, isEditable); }
         // Subscribed before loading, so changes raised during LoadAsync already update HasErrors
         // and the save command.
         setting.PropertyChanged += _SettingsToEditChanged;

@@ -6,15 +6,15 @@ using System.Diagnostics.CodeAnalysis;
 /// </summary>
 public sealed class StringSetting : ValueBinding<string>
 {
-	private readonly string settingsKey;
+	private readonly string defaultValue;
 
 	private int minLength;
 	private int maxLength = int.MaxValue;
 	private bool trimValues = true;
 
-	public StringSetting(RegistrySettingsStore settings, string settingsFileKey, string settingsKey, string initialValue = null) : base(settings, settingsFileKey, initialValue)
+	public StringSetting(RegistrySettingsStore settings, string settingsFileKey, string defaultValue, string initialValue = null) : base(settings, settingsFileKey, initialValue)
 	{
-		this.settingsKey = settingsKey;
+		this.defaultValue = defaultValue;
 	}
 
 	public override string Value
@@ -22,7 +22,7 @@ public sealed class StringSetting : ValueBinding<string>
 		get
 		{
 			var store = GetResolver();
-			var key = this.settingsKey;
+			var key = this.defaultValue;
 
 			var result = store.LoadValue(key, GetName());
 
@@ -44,7 +44,7 @@ public sealed class StringSetting : ValueBinding<string>
 		}
 	}
 
-	public override void Refresh() => this.Value = this.settingsKey;
+	public override void Refresh() => this.Value = this.defaultValue;
 
 	public int GetMinLength()
 	{ return this.minLength; }

@@ -190,7 +190,7 @@ public sealed partial class SummaryReportPage : ReportPage
 		}
 
 		// A null answer stays blank, so unanswered is kept apart from No.
-		var value = this.Record.GetSubject().GetIsConsentGiven();
+		var value = this.Record.GetSubject().GetHasFalls();
 		if (!value.HasValue)
 		{
 			return string.Empty;

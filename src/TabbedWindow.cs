@@ -55,7 +55,7 @@ public class TabbedWindow : ObservableObject
         }
     }
 
-    public ICommand ShowExperimentalFeaturesCommand
+    public ICommand CloseCommand
     {
         get
         {

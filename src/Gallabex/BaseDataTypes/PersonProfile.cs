@@ -16,7 +16,7 @@ namespace Gallabex.BaseDataTypes
         private Language? language;
         private Language[] languages = new Language[0];
         private DominantSide dominantSide;
-        private bool? isConsentGiven;
+        private bool? hasFalls;
         private DiscomfortArea[] measurements = new DiscomfortArea[0];
 
         public PersonIdentity GetIdentity()
@@ -103,17 +103,16 @@ namespace Gallabex.BaseDataTypes
         }
 
         /// <summary>
-        /// Both readers, the summary page and the export, show this answer as whether the person
-        /// has had falls.
+        /// Whether the person has had falls.
         /// </summary>
-        public bool? GetIsConsentGiven()
+        public bool? GetHasFalls()
         {
-            return isConsentGiven;
+            return hasFalls;
         }
 
-        public void SetIsConsentGiven(bool? value)
+        public void SetHasFalls(bool? value)
         {
-            isConsentGiven = value;
+            hasFalls = value;
         }
 
         /// <summary>
