@@ -21,6 +21,9 @@ internal sealed class CommandLineOptions
 
   private static readonly Logger _Log = new Logger("Gallabex");
 
+  // The flag whose value is the scan password; the argument logging masks that value.
+  private const string _ScanPasswordFlag = "-UserSetScanPassword";
+
 
 
   public static CommandLineOptions Parse(string[] Items)
@@ -35,7 +38,7 @@ internal sealed class CommandLineOptions
       string Previous = null;
       foreach (var Arg in Items)
       {
-        _Log.Info(string.Compare(Previous, "-UserSetScanPassword", StringComparison.InvariantCultureIgnoreCase) == 0 ? "********" : Arg);
+        _Log.Info(string.Compare(Previous, _ScanPasswordFlag, StringComparison.InvariantCultureIgnoreCase) == 0 ? "********" : Arg);
         Previous = Arg;
       }
 
@@ -52,7 +55,7 @@ internal sealed class CommandLineOptions
           Handler(Arg);
           Handler = null;
         }
-        else if (string.Compare(Arg, "-UserSetScanPassword", StringComparison.InvariantCultureIgnoreCase) == 0)
+        else if (string.Compare(Arg, _ScanPasswordFlag, StringComparison.InvariantCultureIgnoreCase) == 0)
         {
           // Marks the password valid and sets a fallback before the value arrives, so a missing or
           // blank value keeps the fallback.
