@@ -22,9 +22,8 @@ public sealed class StringSetting : ValueBinding<string>
 		get
 		{
 			var store = GetResolver();
-			var key = this.defaultValue;
 
-			var result = store.LoadValue(key, GetName());
+			var result = store.LoadValue(this.defaultValue, GetName());
 
 			return result;
 		}
